@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Has no behaviour; Start is empty.
+/// </summary>
+public class AudioMuter : MonoBehaviour
+{
+	void Start()
+	{
+	}
+}

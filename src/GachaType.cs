@@ -1,0 +1,37 @@
+public enum GachaType
+{
+    /// <summary>
+    /// Only Free is pinned to 0; the others count up, so Rumba is 30.
+    /// </summary>
+    Free = 0,
+    ComingSoon,
+    OneStar,
+    TwoStars,
+    ThreeStars,
+    Premium1,
+    Premium2,
+    Premium3,
+    Advert,
+    Charleston,
+    QuickStep,
+    Jive,
+    Tango,
+    Salsa,
+    Waltz,
+    Halloween,
+    Xmas,
+    Shoes,
+    Hair,
+    Makeup,
+    Amulet,
+    Accessory,
+    Eye,
+    Indian,
+    Sports,
+    VIPFree,
+    VIPAdvert,
+    PasoDoble,
+    ChaCha,
+    Easter,
+    Rumba,
+}

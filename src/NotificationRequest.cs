@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class NotificationRequest : MonoBehaviour {
+
+	public void Request () {
+
+        #if UNITY_IOS
+            iOSTrackingIntegration.RequestTrackingPermission();
+        #endif
+    }
+}

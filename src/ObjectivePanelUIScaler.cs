@@ -1,0 +1,9 @@
+using UnityEngine;
+using BRIBERO.UI;
+
+/// <summary>
+/// This class has no members; attaching it to an object adds no behaviour.
+/// </summary>
+public class ObjectivePanelUIScaler : MonoBehaviour{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UnlockedCard : System.Object {
+	public DanceScript.MoveType m_moveType;
+	public Color m_backgroundColour;
+	public Sprite m_gemSprite;
+}

@@ -219,4 +219,16 @@ public class AnalyticsManager : MonoBehaviour
         analytic.Add("dancer_chemistry", m_playerInventory.GetQuantityOf(m_playerProfile.PartnerProDancer.m_inventoryId));
         return analytic;
     }
+
+    /// <summary>
+    /// The names of the game's own analytics events.
+    /// </summary>
+    public static class GameAnalyticsEvents
+    {
+        public const string purchaseRename = "purchaseRename";
+        public const string purchaseLiveShowReplay = "purchaseLiveShowReplay";
+        public const string fameRankUp = "fameRankUp";
+        public const string purchaseExtraMoves = "purchaseExtraMoves";
+        public const string purchaseEnergy = "purchaseEnergy";
+    }
 }

@@ -4,7 +4,7 @@ public class AppStoreLink : MonoBehaviour
 {
     public void OpenAppStoreLink()
     {
-        // Opens whatever URL GalvodorApiAdapter returns for URLResource.Game.
-        Application.OpenURL(GalvodorApiAdapter.GetURL(URLResource.Game));        
+        // Opens the game's store page that GalvodorApiAdapter builds.
+        Application.OpenURL(GalvodorApiAdapter.GetURL(URLResource.GAMESTORE));        
     }
 }

@@ -92,7 +92,7 @@ public class DynamicLocalize : MonoBehaviour
 		DoTranslation();
 	}
 
-	public static string Translate(string term, I2Tags tags)
+	public static string Translate(string term, I2Tags tags = null)
 	{
 		if (string.IsNullOrEmpty(term)) return string.Empty;
 

@@ -47,7 +47,7 @@ public class TVScreenButtons : MonoBehaviour
 	public void OpenSKUAppStore()
 	{
 		PlayerPrefs.SetString("RATED_VERSION", BRIBERO.Singleton<GameManager>.Instance.Version);
-		Application.OpenURL(GalvodorApiAdapter.GetURL(URLResource.Game));
+		Application.OpenURL(GalvodorApiAdapter.GetURL(URLResource.GAMESTORE));
 	}
 
 	public void NeverAskAgain()

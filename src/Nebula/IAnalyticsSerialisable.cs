@@ -1,0 +1,8 @@
+namespace Nebula {
+    /// <summary>
+    /// A value that NebulaFactory turns into the plain value it sends.
+    /// </summary>
+    public interface IAnalyticsSerialisable {
+        object ToAnalyticsValue();
+    }
+}

@@ -1,0 +1,14 @@
+/// <summary>
+/// The title banners that SwooshScript shows over the core loop.
+/// </summary>
+public enum TitleState {
+
+	Objectives,
+	ObjectivesCompleted,
+	ObjectivesFailed,
+	LevelObjectives,
+	LetsDance,
+	DressBoosters,
+	Shuffle
+
+}

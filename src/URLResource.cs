@@ -1,0 +1,8 @@
+/// <summary>
+/// The links that GalvodorApiAdapter.GetURL builds.
+/// </summary>
+public enum URLResource {
+
+	GAMESTORE
+
+}

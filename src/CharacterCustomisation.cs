@@ -2037,7 +2037,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 			{
 				continue;
 			}
-			if( currentItem.m_sku != SKUMode.NONE )
+			if( currentItem.m_sku != SKUMode.GLOBAL )
 			{
 				if( currentItem.m_sku == sku )
 				{
@@ -2112,7 +2112,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 			{
 				continue;
 			}
-			if( currentItem.m_sku == SKUMode.NONE )
+			if( currentItem.m_sku == SKUMode.GLOBAL )
 			{
 				if( currentItem.m_sku == sku )
 				{

@@ -33,7 +33,7 @@ public class ClothingRecipe : CustomDataBase
     /// The level is a zero-based index into m_levelBonuses and is clamped to the last entry. With 3
     /// entries, level 7 reads entry 2. A negative level is not clamped and throws.
     /// </summary>
-    public int GetBonusAmount(int level, CostumeBonusType bonusType, int movesMade)
+    public int GetBonusAmount(int level, CostumeBonusType bonusType, int movesMade = 0)
     {
         if(m_levelBonuses == null || m_levelBonuses.Length == 0)
         {
@@ -58,7 +58,7 @@ public class ClothingRecipe : CustomDataBase
                 {
                     // EveryKMoves with m_moveFrequency 0 throws on the modulo. With K=3 it fires
                     // on moves 3, 6, 9…, never on move 0, which FirstMove covers.
-                    if ((bonusList[i].m_bonusFrequency == BonusFrequency.FirstMove && movesMade == 0) ||
+                    if ((bonusList[i].m_bonusFrequency == BonusFrequency.Start && movesMade == 0) ||
                         (bonusList[i].m_bonusFrequency == BonusFrequency.EveryKMoves && (movesMade % bonusList[i].m_moveFrequency == 0) && movesMade > 0) ||
                          (bonusList[i].m_bonusFrequency == BonusFrequency.Throughout))
                     {
@@ -124,7 +124,7 @@ public class ClothingRecipe : CustomDataBase
             {
                 if (bonusList[i].m_bonus == bonusType)
                 {
-                    if ((bonusList[i].m_bonusFrequency == BonusFrequency.FirstMove && movesMade == 0) ||
+                    if ((bonusList[i].m_bonusFrequency == BonusFrequency.Start && movesMade == 0) ||
                         (bonusList[i].m_bonusFrequency == BonusFrequency.EveryKMoves && (movesMade % bonusList[i].m_moveFrequency == 0) && movesMade > 0) ||
                         (bonusList[i].m_bonusFrequency == BonusFrequency.Throughout))
                     {

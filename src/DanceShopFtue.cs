@@ -196,7 +196,7 @@ public class DanceShopFtue : MonoBehaviour
         {
             DanceShopSelect select = shopSelects[index];
 
-            if(select.CachedSetting.DanceType == DanceScript.DanceType.DT_Quickstep)
+            if(select.CachedSetting.DanceType == DanceScript.DanceType.Quickstep)
             {
                 isDanceOwned = true;
 

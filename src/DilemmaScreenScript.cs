@@ -314,12 +314,12 @@ public class DilemmaScreenScript : MonoBehaviour
 		int localRankMask;
 		switch (FansManager.Instance.GetCurrentRank().m_index)
 		{
-		case 0: localRankMask = (int) DilemmaContainer.RankFilterFlags.Apprentice; break;
-		case 1: localRankMask = (int) DilemmaContainer.RankFilterFlags.Initiate; break;
-		case 2: localRankMask = (int) DilemmaContainer.RankFilterFlags.JuniorFlex; break;
-		case 3: localRankMask = (int) DilemmaContainer.RankFilterFlags.SeniorFlex; break;
-		case 4: localRankMask = (int) DilemmaContainer.RankFilterFlags.Dancer; break;
-		default: localRankMask = (int) DilemmaContainer.RankFilterFlags.All; break;
+		case 0: localRankMask = (int) Dilemma.RankFlags.E; break;
+		case 1: localRankMask = (int) Dilemma.RankFlags.D; break;
+		case 2: localRankMask = (int) Dilemma.RankFlags.C; break;
+		case 3: localRankMask = (int) Dilemma.RankFlags.B; break;
+		case 4: localRankMask = (int) Dilemma.RankFlags.A; break;
+		default: localRankMask = (int) (Dilemma.RankFlags.E|Dilemma.RankFlags.D|Dilemma.RankFlags.C|Dilemma.RankFlags.B|Dilemma.RankFlags.A); break;
 		}
 		
 		// Only territories with bit value 2 are accepted.

@@ -90,7 +90,7 @@ public class DisableObjectBasedOnQuality : MonoBehaviour {
 
         // set sku
         if (transform.gameObject.activeSelf) {
-            if (m_SKU != SKUMode.ALL) {
+            if (m_SKU != SKUMode.GLOBAL) {
                 if (Application.systemLanguage == SystemLanguage.English) {
                     if (m_SKU != SKUMode.USA) {
                         transform.gameObject.SetActive(false);
@@ -188,13 +188,13 @@ public class DisableObjectBasedOnQuality : MonoBehaviour {
                 }
                 break;
             case DaysByType.TrainingDay:
-                if(Singleton<GameManager>.Instance.DayType == GameManager.CoreLoopTypeEnum.Training){
+                if(Singleton<GameManager>.Instance.DayType == GameManager.CoreLoopTypeEnum.FullDanceTraining){
                     isThisDay=true;
                 }
                 break;
             // This is a Training day that is not the first day of the round.
             case DaysByType.TrainingOtherDay:
-                if(!Singleton<GameManager>.Instance.IsFirstDayOfRound(todayDay) && Singleton<GameManager>.Instance.DayType == GameManager.CoreLoopTypeEnum.Training){
+                if(!Singleton<GameManager>.Instance.IsFirstDayOfRound(todayDay) && Singleton<GameManager>.Instance.DayType == GameManager.CoreLoopTypeEnum.FullDanceTraining){
                     isThisDay=true;
                 }
                 break;

@@ -222,11 +222,11 @@ public class DressForDanceLog : MonoBehaviour
 
         EnsureDressesForDanceExists(dressesForDanceList);
         int count = dressesForDanceList.m_data.m_dances.Count;
-        // When the first two saved dances are both OhNo, the stored data is treated as bad: every
-        // dance after the first is dropped and the result is saved again.
+        // When the first two saved dances are both Quickstep (0, what a blank entry reads as), the
+        // stored data is treated as bad: every dance after the first is dropped and saved again.
         if (count >= 2)
         {
-            if (dressesForDanceList.m_data.m_dances[0].m_danceType == DanceScript.DanceType.OhNo && dressesForDanceList.m_data.m_dances[1].m_danceType == DanceScript.DanceType.OhNo)
+            if (dressesForDanceList.m_data.m_dances[0].m_danceType == DanceScript.DanceType.Quickstep && dressesForDanceList.m_data.m_dances[1].m_danceType == DanceScript.DanceType.Quickstep)
             {
                 //Keeps only the first entry.
                 dressesForDanceList.m_data.m_dances.RemoveRange(1, count - 1);

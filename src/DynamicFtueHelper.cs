@@ -76,7 +76,7 @@ public class DynamicFtueHelper : MonoBehaviour
 
         // Waits until cascades finish, because card fullness and objectives can still change while
         // tiles are moving.
-        while (m_match3Script.m_gridState != Match3Script.GridState.Static)
+        while (m_match3Script.m_gridState != Match3Script.GridState.Idle)
         {
             yield return null;
         }
@@ -110,7 +110,7 @@ public class DynamicFtueHelper : MonoBehaviour
             yield break;
         }
 
-        while (m_match3Script.m_gridState != Match3Script.GridState.Static)
+        while (m_match3Script.m_gridState != Match3Script.GridState.Idle)
         {
             yield return null;
         }

@@ -12,15 +12,6 @@ using BRIBERO.XML;
 *  Description: Code for retrieving data on eye types available in the game
 ****************************************************/
 
-// Interface to allow u to guarantee the structure of the eyes data
-public interface EyesDataInterface
-{
-    // Determine whether this collection has an eyes recipe with a certain id
-    bool TryGetEyes(string id, out EyesRecipe data);
-
-    // Support auto-iteration through this collection using the id as the key
-    IEnumerator<KeyValuePair<string, EyesRecipe>> GetEnumerator();
-}
 
 // Eyes data associated with an eye recipe container
 public class EyesData : SerializableContainer<EyesRecipeContainer>, EyesDataInterface

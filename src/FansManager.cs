@@ -493,7 +493,7 @@ public class FansManager : BaseBehavior
             {
                 ItemType itemType = (ItemType)Enum.Parse(typeof(ItemType), item.type);
                 if (itemType == ItemType.Clothing ||
-                    itemType == ItemType.Dance)
+                    itemType == ItemType.DanceMove)
                 {
                     int quantity = 0;
                     PlayerInventory.InventoryItemInfo itemInfo;
@@ -515,7 +515,7 @@ public class FansManager : BaseBehavior
 
                         if (itemType == ItemType.Clothing)
                             newClothes = true;
-                        else if (itemType == ItemType.Dance)
+                        else if (itemType == ItemType.DanceMove)
                             newDanceMoves = true;
                     }
                 }

@@ -84,7 +84,7 @@ public class GachaBackground : MonoBehaviour
         background.m_originalColour = background.m_image.color;
     }
 
-    public void SetBoxBackground(GachaType gachaType, bool instant)
+    public void SetBoxBackground(GachaType gachaType, bool instant = false)
     {
         if (null == m_boxBackgrounds || 0 == m_boxBackgrounds.Length)
         {
@@ -108,7 +108,7 @@ public class GachaBackground : MonoBehaviour
         }
     }
 
-    public void SetDressBackground(ItemRarity rarity, bool instant)
+    public void SetDressBackground(ItemRarity rarity, bool instant = false)
     {
         for (int i = 0; i < m_dressBackgrounds.Length; ++i)
         {

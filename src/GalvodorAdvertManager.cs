@@ -28,7 +28,7 @@ public class GalvodorAdvertManager : AdvertManager<GalvodorAdvertManagerContext>
                 case GameManager.CoreLoopTypeEnum.FullDanceTraining:
                     request.Context.AnalyticsData["advert_placement"] = request.AdvertConfig.GamePlacement + "DressRehearsal";
                     break;
-                case GameManager.CoreLoopTypeEnum.Undefined:
+                case GameManager.CoreLoopTypeEnum.SingleMoveTraining:
                     request.Context.AnalyticsData["advert_placement"] = request.AdvertConfig.GamePlacement + "Training";
                     break;
             }

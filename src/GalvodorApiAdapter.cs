@@ -123,7 +123,7 @@ public class GalvodorApiAdapter : MonoBehaviour {
   }
 
 
-  public GalvodorApiOperation Download(string uriExtension, string id, string secret, string profile) {
+  public GalvodorApiOperation Download(string uriExtension, string id = null, string secret = null, string profile = null) {
     Pair<string, string>[] headerData = 
       {
         new Pair<string, string>("X-Profile",profile),
@@ -144,7 +144,7 @@ public class GalvodorApiAdapter : MonoBehaviour {
     return op;
   }
 
-  public GalvodorApiOperation Upload(string method, string uriExtension, string data, string id, string secret, string profile) {
+  public GalvodorApiOperation Upload(string method, string uriExtension, string data, string id = null, string secret = null, string profile = null) {
     Pair<string, string>[] headerData = 
       {
         new Pair<string, string>("X-Profile",profile),

@@ -489,7 +489,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
     // When the player is inactive in a leaderboard we update to get the latest data so we have the correct row
     // but we don't want to lockout the player when he does have an event so we call this function rather than
     // the boilerplate 
-    public IEnumerator SyncCurrentLeaderboard(Action onSuccess, Action onFailure)
+    public IEnumerator SyncCurrentLeaderboard(Action onSuccess = null, Action onFailure = null)
     {
         // With no pending buckets this fails at once without taking the lock.
         if (m_playerProfile.PendingBuckets == null || m_playerProfile.PendingBuckets.Count <= 0)
@@ -630,7 +630,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
         return true;
     }
 
-    public void BeginSyncAndTryHarvestLeaderboard(Action onSuccess, Action onFailure)
+    public void BeginSyncAndTryHarvestLeaderboard(Action onSuccess = null, Action onFailure = null)
     {
         StartCoroutine(SyncAndTryHarvestLeaderboard(onSuccess, onFailure));
     }
@@ -642,7 +642,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
         yield return StartCoroutine(TryHarvestLeaderboard(onSuccess, onFailure));
     }
 
-    public IEnumerator TryHarvestLeaderboard(Action onSuccess, Action onFailure)
+    public IEnumerator TryHarvestLeaderboard(Action onSuccess = null, Action onFailure = null)
     {
         // No harvest during the first-time flow, and no callback is called.
         if (FtueStoreState.IsInFTUE())

@@ -49,7 +49,7 @@ public class GalvodorApiMessenger : MonoBehaviour
         }
     }
 
-    public void AddMessageBegin(GalvodorApiMessenger.Message message, GalvodorApiMessenger.MessengerType type, Action<GalvodorApiMessenger.Message> onSuccess, Action onFailure)
+    public void AddMessageBegin(GalvodorApiMessenger.Message message, GalvodorApiMessenger.MessengerType type, Action<GalvodorApiMessenger.Message> onSuccess, Action onFailure = null)
     {
     }
 

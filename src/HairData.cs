@@ -26,18 +26,6 @@ public class HairRecipe : CustomDataBase
 }
 
 
-// Interface to allow us to guarantee the structure of the hair data
-public interface HairDataInterface
-{
-    // Determine whether this collection has a recipe with a specific Id
-    bool TryGetHair(string id, out HairRecipe data);
-
-    // Determine whether this collection has a recipe with a specific Id
-    bool TryGetHairColour(string id, out HairColorRecipe data);
-
-    // Support auto-iteration through this collection
-    IEnumerator<KeyValuePair<string, HairRecipe>> GetEnumerator();
-}
 
 
 /// <summary>

@@ -21,21 +21,6 @@ public class HeadRecipe : CustomDataBase
 }
 
 
-// Interface to allow us to guarantee the structure of the head data
-public interface HeadDataInterface
-{
-    // Determine whether this collection has a recipe with a specific Id
-    bool TryGetHead(string id, out HeadRecipe data);
-
-    // Determine whether this collection has a recipe with a specific Id
-    bool TryGetSkinColor(string id, out SkinColorRecipe data);
-
-    // Determine whether this collection has a recipe with a specific Id
-    bool TryGetEyeColor(string id, out EyeColorRecipe data);
-
-    // Support auto-iteration through this collection
-    IEnumerator<KeyValuePair<string, HeadRecipe>> GetEnumerator();
-}
 
 
 // Head data associated with a head recipe container

@@ -22,7 +22,7 @@ public partial class Match3Script : MonoBehaviour {
             for(int i = 0; i < tileScript.m_threat.m_threatEffects.Count; ++i) {
                ThreatEffect effect = tileScript.m_threat.m_threatEffects[i];
                // If we are not interval based and activate when created
-               if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.ThreatCreated && tileScript.m_threat.m_timeAlive == 0 ) {
+               if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.AtSpawn && tileScript.m_threat.m_timeAlive == 0 ) {
                   // Activate Threat
                   ActivateThreat( tileScript.m_threat, i, x );             
                   // Setting the lifetime to int.MinValue stops the ThreatCreated effect firing
@@ -43,7 +43,7 @@ public partial class Match3Script : MonoBehaviour {
                // Set Countdown graphic
                if( tileScript.IsThreat() ) {
                   // If threat has any interval based tha change graphics ( AfterKMoves, EveryKMoves )
-                  if( tileScript.m_threat.m_threatEffects[i].m_frequency != ThreatFrequency.ThreatCreated ) {                  
+                  if( tileScript.m_threat.m_threatEffects[i].m_frequency != ThreatFrequency.AtSpawn ) {                  
                      // If frequency determines a new sprite of the countdown or the number
                      if( tileScript.m_threat.m_threatEffects[i].m_frequencyDeterminesSprite || tileScript.m_threat.m_threatEffects[i].m_frequencyDeterminesNumber ) {
                         int moveValue = 0;

@@ -556,7 +556,7 @@ public partial class Match3Script : MonoBehaviour
             m_dressBoosterTileMultiplierColours.Clear();
             for (int i = 0; i < 6 && (i < m_coreLoopScoreData.m_tileMatchesByColour.Length); ++i)
             {
-                CostumeBonusType whichTileMultiplierBonus = (CostumeBonusType)((int)CostumeBonusType.Color1MultiplierChance + i);
+                CostumeBonusType whichTileMultiplierBonus = (CostumeBonusType)((int)CostumeBonusType.Tile1Multiplier + i);
                 CostumeBonus tileMultiplierBonus = dress.GetBonus(currentLevelTier, whichTileMultiplierBonus, m_movesMade);
                 if (tileMultiplierBonus != null)
                 {

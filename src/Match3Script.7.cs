@@ -55,6 +55,10 @@ public partial class Match3Script : MonoBehaviour
         HBEffect = 0x800,
         VBEffect = 0x1000,
         XBEffect = 0x2000,
+        Marked = 0x4000,
+        Frozen = 0x8000,
+        AnyCBEffect = 0x10000,
+        StillCounts = 0x20000,
         /// <summary>
         /// Any one of the four make-bomb requests. ConvertBomb and FlyingBombCoroutine test or
         /// clear all four through this mask.

@@ -264,7 +264,7 @@ public class PlayerInventory : MonoBehaviour, PlayerInventoryInterface
     /// server reports as failed are removed from the caller's list, so the list is changed on
     /// return.
     /// </summary>
-    public IEnumerator UnlockItems(List<InventoryItemData> items, Action onSuccess, Action onFailure)
+    public IEnumerator UnlockItems(List<InventoryItemData> items, Action onSuccess = null, Action onFailure = null)
     {
         SyncBlock.Locker locker = new SyncBlock.Locker();
         yield return locker.Lock(m_syncBlock, "UnlockItems");
@@ -354,7 +354,7 @@ public class PlayerInventory : MonoBehaviour, PlayerInventoryInterface
     /// Zeroed entries stay in Items with quantity 0. They are not removed, so GetQuantityOf and
     /// HasAnyOf report none, and a later reward counts them as new.
     /// </summary>
-    public IEnumerator ZeroItems(List<InventoryItemData> items, Action onSuccess, Action onFailure)
+    public IEnumerator ZeroItems(List<InventoryItemData> items, Action onSuccess = null, Action onFailure = null)
     {
         SyncBlock.Locker locker = new SyncBlock.Locker();
         yield return locker.Lock(m_syncBlock, "ZeroItems");

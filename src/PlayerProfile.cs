@@ -1605,7 +1605,7 @@ public class PlayerProfile : MonoBehaviour
 		StartCoroutine(ConsumeStars(null, null));
 	}
 
-	public IEnumerator ConsumeStars(Action onSuccess, Action onFailure)
+	public IEnumerator ConsumeStars(Action onSuccess = null, Action onFailure = null)
 	{
 		Log("ConsumeStars Entry");
 		SyncBlock.Locker locker = new SyncBlock.Locker();
@@ -2205,7 +2205,7 @@ public class PlayerProfile : MonoBehaviour
 		locker.Unlock();
 	}
 
-	public IEnumerator AddStars(int newStars, Action onSuccess, Action onFailure)
+	public IEnumerator AddStars(int newStars, Action onSuccess = null, Action onFailure = null)
 	{
 		PlayerPrefs.SetInt("New_Stars", newStars);
 		Log("AddStars Entry");
@@ -2366,7 +2366,7 @@ public class PlayerProfile : MonoBehaviour
 		yield return batch.Apply();
 	}
 
-	public IEnumerator SetFans(long newFans, Action onSuccess, Action onFailure)
+	public IEnumerator SetFans(long newFans, Action onSuccess = null, Action onFailure = null)
 	{
 		m_gameStateVariables.m_newFans = false; // this is so that these fans can be added at the next dilemma
 		m_gameStateVariables.m_previousFans = newFans;
@@ -2408,7 +2408,7 @@ public class PlayerProfile : MonoBehaviour
 		locker.Unlock();
 	}
 
-	public void ClaimReward(string challenge, bool lifetime, Action onSuccess, Action onFailure)
+	public void ClaimReward(string challenge, bool lifetime = false, Action onSuccess = null, Action onFailure = null)
 	{
 		StartCoroutine(ClaimRewardHelper(challenge, lifetime, onSuccess, onFailure));
 	}
@@ -2595,7 +2595,7 @@ public class PlayerProfile : MonoBehaviour
 		locker.Unlock();
 	}
 
-	public IEnumerator SetFtueState(FtueStoreState.FTUEState ftueState, Action onSuccess, Action onFailure)
+	public IEnumerator SetFtueState(FtueStoreState.FTUEState ftueState, Action onSuccess = null, Action onFailure = null)
 	{
 		PlayerPrefs.SetString("FtueState", ftueState.ToString());
 
@@ -2667,7 +2667,7 @@ public class PlayerProfile : MonoBehaviour
 		locker.Unlock();
 	}
 
-	public IEnumerator AddEnergy(float addedEnergy, Action onSuccess, Action onFailure)
+	public IEnumerator AddEnergy(float addedEnergy, Action onSuccess = null, Action onFailure = null)
 	{
 		Log("AddEnergy Entry");
 		SyncBlock.Locker locker = new SyncBlock.Locker();
@@ -2913,7 +2913,7 @@ public class PlayerProfile : MonoBehaviour
 		StartCoroutine(GenerateAndSetObjectives(m_playerInventory, m_match3Objectives, GameManager.CoreLoopTypeEnum.SingleMoveTraining, false, null, null));
 	}
 
-	public void BeginGenerateAndSetObjectives(PlayerInventoryInterface inventory, Match3Objectives objectives, GameManager.CoreLoopTypeEnum coreLoopType, bool fixupOnly, Action onSuccess, Action onFailure)
+	public void BeginGenerateAndSetObjectives(PlayerInventoryInterface inventory, Match3Objectives objectives, GameManager.CoreLoopTypeEnum coreLoopType, bool fixupOnly, Action onSuccess, Action onFailure = null)
 	{
 		StartCoroutine(GenerateAndSetObjectives(inventory, objectives, coreLoopType, fixupOnly, onSuccess, onFailure));
 	}
@@ -3115,7 +3115,7 @@ public class PlayerProfile : MonoBehaviour
 	{
 	}
 
-	public IEnumerator GiveCurrency(int amount, string reason, Action onSuccess, Action onFailure)
+	public IEnumerator GiveCurrency(int amount, string reason, Action onSuccess = null, Action onFailure = null)
 	{
 		SyncBlock.Locker locker = new SyncBlock.Locker();
 		yield return locker.Lock(m_syncBlock, "GiveCurrency");

@@ -17,8 +17,8 @@ public class ProDilemmaButton : MonoBehaviour
 
 		//quickly check if this has already been shown today
 		if(PlayerPrefs.GetInt("LastProDilemmaDate", -1) == GameManager.GetCurrentTime().DayOfYear &&
-			(FtueStoreState.IsInFTUE() == false || superState > FtueStoreState.FTUEState.ProDilemma_SkipFTUEEarly) || // Show pro dilemma for players that skipped the FTUE in some manner
-		   m_proDilemmaManager == null || superState < FtueStoreState.FTUEState.ProDilemma_Stage1_1)
+			(FtueStoreState.IsInFTUE() == false || superState > FtueStoreState.FTUEState.ProDilemma) || // Show pro dilemma for players that skipped the FTUE in some manner
+		   m_proDilemmaManager == null || superState < FtueStoreState.FTUEState.ProDilemma)
 		{
 			gameObject.SetActive(false);
 		}

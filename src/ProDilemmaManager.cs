@@ -304,7 +304,7 @@ public class ProDilemmaManager : MonoBehaviour
 		 {
 			// The FTUE always shows dilemma 0. If the pool is empty, the previous selection is
 			// reused.
-			if (PlayerPrefs.GetInt("ProDilemmaFTUE", 0) == 0 || FtueStoreState.Instance.getSuperState() <= FtueStoreState.State.DIL1)
+			if (PlayerPrefs.GetInt("ProDilemmaFTUE", 0) == 0 || FtueStoreState.Instance.getSuperState() <= FtueStoreState.FTUEState.ProDilemma)
 			{
 				m_selectedDilemma = 0;
 			}

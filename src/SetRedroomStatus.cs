@@ -98,7 +98,7 @@ public class SetRedroomStatus : MonoBehaviour
         {
             BRIBERO.Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.CloseSeasonal);
 
-            if (GalvodorApiLeaderboard.LeaderboardsResultState != GalvodorApiLeaderboard.GalvodorApiLeaderboardResult.None
+            if (GalvodorApiLeaderboard.LeaderboardsResultState != LeaderboardsResultManager.LeaderboardDisplayState.InProgress
 				&& RedroomIsInSuitableStateForDialog()
 				&& m_leaderboardsResultManager != null
 				&& m_leaderboardsResultManager.CheckForDisplayResultsInfo())

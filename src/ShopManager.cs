@@ -442,7 +442,7 @@ public class ShopManager : BaseBehavior, IStoreListener
 		foreach (IapProduct product in m_products)
 		{
 			var type = m_shopBundleManager.GetBundleType(product);
-			bool addBundle = type == ShopBundleManager.BundleType.Normal || product == bundleToShow;
+			bool addBundle = type == ShopBundleManager.BundleType.NotBundle || product == bundleToShow;
 			if (addBundle)
 			{
 				if (product == bundleToShow)
@@ -664,7 +664,7 @@ public class ShopManager : BaseBehavior, IStoreListener
 		{
 			switch (m_shopBundleManager.GetBundleType(iapProduct))
 			{
-				case ShopBundleManager.BundleType.Normal:
+				case ShopBundleManager.BundleType.NotBundle:
 					// Normal bundles can be bought again. All other bundle types are
 					// non-consumable, so the store records ownership and BuyProduct's hasReceipt
 					// path applies to them.

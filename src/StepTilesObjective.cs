@@ -403,7 +403,7 @@ public class StepTilesObjective : MonoBehaviour {
 		}	
 
 		// Refused unless the card is full, the grid awaits input and a move is left.
-		if (!IsFull () || m_topPanel.m_match3.m_gridState != Match3.GridState.AWAITING_INPUT || m_topPanel.m_movesRemaining == 0) {
+		if (!IsFull () || m_topPanel.m_match3.m_gridState != Match3Script.GridState.Idle || m_topPanel.m_movesRemaining == 0) {
 			return false; 
 		}
 

@@ -160,7 +160,7 @@ public class SwooshScript : MonoBehaviour
 
 			// Training and FTUE runs show the dance text and wait twice the usual delay. Other
 			// runs show the dress booster text and raise OnDisplayDressBoosters.
-			if( Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopTypes.Training || m_match3.m_runningFtue )
+			if( Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopTypeEnum.SingleMoveTraining || m_match3.m_runningFtue )
 			{
 				AnimateText( TitleState.LetsDance );
 				yield return new WaitForSeconds( m_swooshDelay * 2.0f);
@@ -210,7 +210,7 @@ public class SwooshScript : MonoBehaviour
 		// For objectives, input goes back to the board only after the banner has left.
 		if( state == TitleState.LevelObjectives )
 		{
-			if( Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopTypes.Training )
+			if( Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopTypeEnum.SingleMoveTraining )
 			{
 				m_match3.EnableInput( true );
 				m_match3.TrainingApplyBoosters();

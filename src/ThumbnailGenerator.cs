@@ -325,7 +325,7 @@ public class ThumbnailGenerator : MonoBehaviour
                 {
                     var clothingItem = characterCustomisation.GetClothingRecipe(item.m_itemId);
 
-                    var mannequin = (clothingItem != null) ? clothingItem.m_mannequinToUse : ClothingRecipe.MannequinToUse.Primary;
+                    var mannequin = (clothingItem != null) ? clothingItem.m_mannequinToUse : ClothingRecipe.MannequinToUse.Default;
 
                     setup.thumbnailAdapter.SelectMannequinToUse(mannequin);
                 }
@@ -335,7 +335,7 @@ public class ThumbnailGenerator : MonoBehaviour
 
                 // Head accessories are rebuilt from a fresh CharacterData holding only that
                 // accessory plus a fixed hair id.
-                if (item.m_part == CharacterCustomisation.Part.Accessory && item.m_accessoryPlacement == ThumbnailItem.AccessoryPlacement.Head)
+                if (item.m_part == CharacterCustomisation.Part.Accessory && item.m_accessoryPlacement == AccessoryPlacement.Head)
                 {
                     CharacterData characterData = new CharacterData();
 

@@ -21,9 +21,9 @@ public class TurnLightOn : MonoBehaviour
         //check here OR on start since scenes might load and then update with transition scene
         if (m_sceneSwitcher != null)
         {
-            // The light is on only from the OldSceneDown stage onward, as defined by the
-            // SceneState order.
-            if (m_swapScript.GetState() >= SceneSwapScript.SceneState.OldSceneDown)
+            // The light is on from the Flash stage, where the old scene goes down, onward, as
+            // defined by the SceneState order.
+            if (m_swapScript.GetState() >= SceneSwapScript.SceneState.Flash)
             {
                 m_light.enabled = true;
             }

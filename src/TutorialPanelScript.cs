@@ -11,9 +11,9 @@ public class TutorialPanelScript : MonoBehaviour
 
     void Start()
     {
-        // In the calendar loop the panel is never shown. Elsewhere it animates in, and an
+        // In the live show loop the panel is never shown. Elsewhere it animates in, and an
         // animation event then pauses the game.
-        if (BRIBERO.Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopEnum.CALENDAR)
+        if (BRIBERO.Singleton<GameManager>.Instance.CoreLoopType == GameManager.CoreLoopTypeEnum.FullDanceShow)
         {
             gameObject.SetActive(false);
         }

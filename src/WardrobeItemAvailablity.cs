@@ -61,7 +61,7 @@ public class WardrobeItemAvailablity
 
 	static bool ShouldShowForSKU( CustomDataBase item )
 	{
-		return item.m_sku == SKUMode.All || item.m_sku == SKUMode.USA;
+		return item.m_sku == SKUMode.GLOBAL || item.m_sku == SKUMode.USA;
 	}
 
 	static int GetPurchasedQuantity( string itemId , PlayerInventory playerInventory )

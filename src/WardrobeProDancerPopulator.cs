@@ -116,11 +116,11 @@ public class WardrobeProDancerPopulator : BaseBehavior
             {
                 // If either owned, go with the owner
                 return countB - countA;
-            } else if (a.m_proType == ProDancers.ProDancerType.original || a.m_proType == ProDancers.ProDancerType.aliana)
+            } else if (a.m_proType == ProDancers.ProDancerType.alonzo || a.m_proType == ProDancers.ProDancerType.aliana)
             {
                 // Two owned, default then alpha
                 return -1;
-            } else if( b.m_proType == ProDancers.ProDancerType.original || b.m_proType == ProDancers.ProDancerType.aliana )
+            } else if( b.m_proType == ProDancers.ProDancerType.alonzo || b.m_proType == ProDancers.ProDancerType.aliana )
             {
                 return 1;
             } else

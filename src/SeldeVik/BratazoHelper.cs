@@ -39,7 +39,7 @@ public static class BratazoHelper {
 	/// The merge event is sent first. The OAuth identity is added only inside the settings
 	/// callback, so it waits for SetUserSettings to answer.
 	/// </summary>
-	public static void SetEVMERAPlayerSettings(string secret, string id, string profile, int lastLogin, int creationTime, string oldId, bool isMerge) {
+	public static void SetEVMERAPlayerSettings(string secret, string id, string profile, int lastLogin, int creationTime, string oldId = null, bool isMerge = false) {
 		System.Security.Cryptography.SHA1CryptoServiceProvider sha1provider = new System.Security.Cryptography.SHA1CryptoServiceProvider();
 		// ASCII encoding turns every non-ASCII character into '?', so secrets that differ only in
 		// such characters hash the same.

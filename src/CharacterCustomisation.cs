@@ -1549,11 +1549,11 @@ public partial class CharacterCustomisation : MonoBehaviour
 		// Run accessory logic now that accessory type has been swapped
 		ActivateAccessoriesBasedOnCompatibility();
 
-		// GPU cloth buffers are rebuilt only when UpdatePhysics queued a cloth parameter swap
-		// during this swap.
+		// The recorded cloth parameters are applied only when UpdatePhysics queued a cloth
+		// parameter swap during this swap.
 		if (m_clothUpdated == true)
 		{
-			ClothManager.CreateGpuBuffersForCloth();
+			StartCoroutine(ClothManager.UpdateParameters());
 		}
 
 		if( OnSwapComplete != null )

@@ -54,7 +54,7 @@ public class CombineSkinnedMesh : MonoBehaviour
 
         // All distinct textures are packed into one atlas, so the merged mesh needs a single
         // material and draw call.
-        TextureAtlasBuilder builder = new TextureAtlasBuilder(canResize: true);
+        TextureAtlasBuilder builder = new TextureAtlasBuilder(mipMapped: true);
 
         // setup the extra UV channels we want (these have to match the
         // shaders - 7 is our max)

@@ -13,6 +13,32 @@ public abstract class SwapOperation : System.Collections.IEnumerator
 	public object Current			{ get { return null; } }
 	public bool MoveNext			() { return !IsDone(); }
 	public void Reset				() { }
+
+	/// <summary>
+	/// The renderers whose materials Complete puts on the render queue and layer keywords given.
+	/// </summary>
+	protected virtual UnityEngine.Renderer[] SwappedRenderers() { return new UnityEngine.Renderer[0]; }
+
+	// CharacterCustomisation.CompleteSwap's first phase: true while the loads still run.
+	public bool PerformAsynchronous	() { return !IsDone(); }
+	// Its second phase: true while the operation must wait another frame to complete.
+	public bool PerformSynchronous	(int renderQueue, string[] renderLayers) { return !IsDone(); }
+
+	public void Complete(int renderQueue, string[] renderLayers)
+	{
+		DoSwap();
+		foreach (UnityEngine.Renderer renderer in SwappedRenderers()) {
+			foreach (UnityEngine.Material mat in renderer.sharedMaterials) {
+				if (mat == null)
+					continue;
+				mat.renderQueue = renderQueue;
+				if (renderLayers != null) {
+					foreach (string keyword in renderLayers)
+						mat.EnableKeyword(keyword);
+				}
+			}
+		}
+	}
 }
 public class SkinnedMeshSwapOperation : SwapOperation
 {
@@ -24,6 +50,7 @@ public class SkinnedMeshSwapOperation : SwapOperation
 		m_targetRenderer = targetRenderer;
 		m_loadOperation = new GameObjectAsset(assetDefinition);
 	}
+	protected override UnityEngine.Renderer[] SwappedRenderers() { return new UnityEngine.Renderer[] { m_targetRenderer }; }
 	
 	public override float	Progress()
 	{
@@ -64,6 +91,7 @@ public class RendererMaterialSwapOperation : SwapOperation
 		m_matIndex = matIndex;
 		m_loadOperation = new MaterialAsset(assetDefinition);
 	}
+	protected override UnityEngine.Renderer[] SwappedRenderers() { return new UnityEngine.Renderer[] { m_targetRenderer }; }
 	
 	public override float	Progress()
 	{
@@ -109,6 +137,7 @@ public class ColourSwapOperation : SwapOperation
 		m_colour = colour;
 		m_shaderAttributeName = shaderAttributeName;
 	}
+	protected override UnityEngine.Renderer[] SwappedRenderers() { return m_targetRenderers; }
 	
 	public override float	Progress()
 	{

@@ -362,7 +362,7 @@ public class FameMap : MonoBehaviour
         
         if(FansManager.Instance.GetFameRewards().Count <= 0)
         {
-            FansManager.SyncFameRewards(m_galvodorApiAdapter, m_playerProfile);
+            StartCoroutine(FansManager.SyncFameRewards(m_galvodorApiAdapter, m_playerProfile));
         }
         m_scrollRect = gameObject.GetComponentInParent<ScrollRect>();
 

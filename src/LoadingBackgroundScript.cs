@@ -27,6 +27,13 @@ public class LoadingBackgroundScript : MonoBehaviour
     public static event Action OnBlurScreenActivated;
     private bool initialScreenBlocked;
 
+    private void OnEnable()
+    {
+        BlurScreenActive = true;
+        if (OnBlurScreenActivated != null)
+            OnBlurScreenActivated();
+    }
+
     private void OnDisable()
     {
         BlurScreenActive = false;

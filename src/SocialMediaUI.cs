@@ -91,12 +91,22 @@ public class SocialMediaUI : FullInspector.BaseBehavior
 
     protected override void Awake()
     {
+        BRIBERO.Singleton<GameManager>.Instance.m_eventManager.Subscribe(HandleGameManagerEvent);
     }
 
     void OnDestroy()
     {
         if (BRIBERO.Singleton<GameManager>.Instance != null)
         {
+            BRIBERO.Singleton<GameManager>.Instance.m_eventManager.Unsubscribe(HandleGameManagerEvent);
+        }
+    }
+
+    void HandleGameManagerEvent(MonoBehaviour eventSource, EventManager.EventPayload eventArgs)
+    {
+        if (eventArgs.Event == EventManager.EventType.ToggleGlitter)
+        {
+            ToggleSocialMediaPanel();
         }
     }
 

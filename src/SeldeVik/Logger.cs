@@ -21,7 +21,8 @@ namespace SeldeVik
             INFO = 2,
             WARNING = 3,
             FATAL = 4,
-            REMOTE = 32
+            REMOTE = 32,
+            EXTERNAL = 64   // for an outside log reader (the AutoTest harness), not the console
         }
 
         public static void handleLog( string logString, string stackTrace, LogType type){
@@ -40,6 +41,12 @@ namespace SeldeVik
         }
 
         public static void debug( string str , Priority prio){
+            if( ( prio & Priority.EXTERNAL) != 0){
+                if( AutoTest.instance != null && Thread.CurrentThread.ManagedThreadId == BratazoEngine.instance.mainThreadId){
+                    AutoTest.instance.sendLogMessage( str);
+                }
+                return;
+            }
             if( isDebugBuild || prio > Priority.DEBUG ){
                 Debug.Log( "KSDK " + DateTime.UtcNow.ToString("o")+" "+Thread.CurrentThread.ManagedThreadId+" "+prio+" "+str);
             }

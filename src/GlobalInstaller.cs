@@ -33,8 +33,9 @@ public class GlobalInstaller : Zenject.MonoInstaller
 		Container.Bind<PurchasableItemData>().ToSingleGameObject();
 		Container.Bind<DaysTrainedLog>().ToSingleGameObject();
 		Container.Bind<DressForDanceLog>().ToSingleGameObject();
-        // The analytics factory uses the API base URI with "/analytics" appended.
-        Container.Bind<NebulaFactory>().ToSingleMethod(c => new NebulaFactory(GalvodorApiAdapter.DefaultBaseURI() + "/analytics"));
+        // The analytics factory uses the API base URI, the stored one as GalvodorApiAdapter does,
+        // with "/analytics" appended.
+        Container.Bind<NebulaFactory>().ToSingleMethod(c => new NebulaFactory(PlayerPrefs.GetString("NebulaURI", GalvodorApiAdapter.DefaultBaseURI()) + "/analytics"));
 
 	}
 }

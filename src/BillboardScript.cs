@@ -1,6 +1,5 @@
 using UnityEngine;
 using BRIBERO;
-using RSG;
 
 
 public class BillboardScript : MonoBehaviour

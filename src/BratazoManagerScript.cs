@@ -6,13 +6,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Collections;
 using DeltaDNA;
-using AppsFlyerSDK;
-using BRIBERO.BRIBEROShare;
-using CI.HttpClient;
 using System.Runtime.CompilerServices;
 using UnityEngine.Networking;
 using Zenject;
-using BRIBERO.Settings;
 
 
 /// <summary>

@@ -1107,7 +1107,7 @@ public class CoreTopPanelScript : BaseBehavior
 		scoreData.m_totalStarsAwarded = totalStarsGranted;
 	}
 	
-	public void CompleteStarObjective(bool completeAll)
+	public void CompleteStarObjective(bool completeAll = false)
 	{
 		for(int i = 0; i < m_danceStarObjectives.Length; i++)
 		{

@@ -1124,7 +1124,7 @@ public class CostumeDesignerPopup : MonoBehaviour
             {
                 var recipe = kv.Value;
                 if (recipe.m_dance != DanceScript.DanceType.Any
-                    &&  ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Shoes, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.Suitable.No
+                    &&  ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Shoes, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.MatchType.NoMatch
                     && CanBeRecommended(kv.Key, kv.Value))
                 {
                     shoesids.Add(kv.Key);
@@ -1135,7 +1135,7 @@ public class CostumeDesignerPopup : MonoBehaviour
         foreach (var kv in m_accessories)
         {
             var recipe = kv.Value;
-            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Accessory, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.Suitable.No
+            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Accessory, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.MatchType.NoMatch
                 && CanBeRecommended(kv.Key, kv.Value))
             {
                 accessoryids.Add(kv.Key);
@@ -1145,7 +1145,7 @@ public class CostumeDesignerPopup : MonoBehaviour
         foreach (var kv in m_amulets)
         {
             var recipe = kv.Value;
-            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Amulet, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.Suitable.No
+            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Amulet, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.MatchType.NoMatch
                 && CanBeRecommended(kv.Key, kv.Value))
             {
                 amuletids.Add(kv.Key);
@@ -1155,7 +1155,7 @@ public class CostumeDesignerPopup : MonoBehaviour
         foreach (var kv in m_makeup)
         {
             var recipe = kv.Value;
-            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Makeup, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.Suitable.No
+            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Makeup, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.MatchType.NoMatch
                 && CanBeRecommended(kv.Key, kv.Value))
             {
                 makeupids.Add(kv.Key);
@@ -1165,7 +1165,7 @@ public class CostumeDesignerPopup : MonoBehaviour
         foreach (var kv in m_hair)
         {
             var recipe = kv.Value;
-            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Hair, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.Suitable.No
+            if (ClothingTags.IsSuitable(dressTags, outfitFilter, CharacterCustomisation.Part.Hair, kv.Key, recipe, m_playerProfile, m_playerInventory) != ClothingTags.MatchType.NoMatch
                 && CanBeRecommended(kv.Key, kv.Value))
             {
                 hairids.Add(kv.Key);

@@ -325,13 +325,13 @@ public class DailyChallengeCellScript : MonoBehaviour
 
         if(m_flyingGemsHoldingCurrencyOpen == 0)
         {
-            BRIBERO.Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.CloseSimpleCurrencyCanvas, null);
+            BRIBERO.Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.CloseSimpleCurrencyCanvas);
         }
     }
 
     void OpenGemPanel()
     {
-        BRIBERO.Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.OpenSimpleCurrencyCanvas, null);
+        BRIBERO.Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.OpenSimpleCurrencyCanvas);
     }
 
     /// <summary>

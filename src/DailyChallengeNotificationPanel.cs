@@ -147,7 +147,7 @@ public class DailyChallengeNotificationPanel : MonoBehaviour
 
         // Early in the FTUE the top bar stays hidden after a notification, whatever its earlier
         // state.
-        if (FtueStoreState.IsInFTUE() && FtueStoreState.Instance.getSuperState() <= FtueStoreState.SuperState.Intro_Daily_Challenge_Prompt_3)
+        if (FtueStoreState.IsInFTUE() && FtueStoreState.Instance.getSuperState() <= FtueStoreState.FTUEState.TrainingResult)
         {
             GameManager.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.HideTopBar);
         }

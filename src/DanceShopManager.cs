@@ -6,11 +6,7 @@ using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
-using EasyMobile;
-using Com.TheFallenGames.OSA.Util;
-using OnePF;
 using Zenject;
-using PxPre.LowBloom;
 
 public class DanceShopManager : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.XR;
 using System.Collections.Generic;
 using BRIBERO;
 using BRIBERO.XML;

@@ -1,10 +1,8 @@
-using GalvodorSDK.Advertising;
 using I2.Loc;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using AssetPackage;
 using UnityEngine.UI;
 using FullInspector;
 using Zenject;
@@ -95,11 +93,11 @@ public class FansManager : BaseBehavior
             rank.m_index = i;
             if (i < m_upToTransitionList.m_gradients.Count)//if it's in up to transition
             {
-                rank.m_fansTillNextRank = m_upToTransitionList.m_gradients[i].NewSubPointsForNextPoint;
+                rank.m_fansTillNextRank = (long)m_upToTransitionList.m_gradients[i].NewSubPointsForNextPoint;
             }
             else
             {
-                rank.m_fansTillNextRank = m_aboveTransitionList.m_gradients[i].NewSubPointsForNextPoint;
+                rank.m_fansTillNextRank = (long)m_aboveTransitionList.m_gradients[i].NewSubPointsForNextPoint;
             }
             rank.m_name = GetRankName(i);
             rank.m_sprite = GetRankImage(i);

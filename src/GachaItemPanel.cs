@@ -148,7 +148,7 @@ public class GachaItemPanel : MonoBehaviour
                 {
                     name = DynamicLocalize.Translate("<POPUP_PURCHASE_TITLE_HAIR_ACCESSORY>");
                 }
-                else if (accessItem.m_placement == AccessoryPlacement.Ear)
+                else if (accessItem.m_placement == AccessoryPlacement.LeftEar)
                 {
                     name = DynamicLocalize.Translate("<POPUP_PURCHASE_TITLE_EARING>");
                 }

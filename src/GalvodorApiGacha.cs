@@ -7,7 +7,6 @@ using Zenject;
 using UnityEngine.UI;
 using SeldeVik;
 using System.Linq;
-using ArabicSupport;
 
 public class GalvodorApiGacha : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System;
 using UnityEngine;
 using BRIBERO;
-using ExtensionMethods;
 using Zenject;
 
 public class GalvodorApiLeaderboard : MonoBehaviour

@@ -757,7 +757,7 @@ public class LeaderboardCharacterManager : BaseBehavior
                     uiTexts.m_playerName.text = m_playerInfo[playerIndex].name;
                 }
             
-                uiTexts.m_playerScore.text = TotalScoreToTextScript.FormatFans(playerData.score);
+                uiTexts.m_playerScore.text = TotalScoreToTextScript.FormatFans((long)playerData.score);
                 uiTexts.m_position.text = AddSuffix(playerIndex + 1);
 
                 uiTexts.m_playerName.enabled = true;
@@ -768,7 +768,7 @@ public class LeaderboardCharacterManager : BaseBehavior
                 if (m_activeIndex == playerIndex)
                 {
                     // The rank icon uses score plus initial fame.
-                    long fans = playerData.score + playerData.metadata.initialFame;
+                    long fans = (long)(playerData.score + playerData.metadata.initialFame);
                     m_rankIcon.SetRank(fans);
 
                     int lastTrophyLevel =  playerData.metadata.GetMiscQuantity("LEADERBOARD_TROPHY", 0);

@@ -4,7 +4,6 @@ using Zenject;
 using System.Collections.Generic;
 using System.Collections;
 using System.Text;
-using DG.Tweening;
 
 public class LeaderboardEndOfWeek : MonoBehaviour
 {

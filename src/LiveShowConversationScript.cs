@@ -1,4 +1,3 @@
-using Stores;
 using System;
 using UnityEngine;
 using UI.Sources;

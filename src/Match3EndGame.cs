@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using FullInspector;
-using DG.Tweening;
-using StringTable;
 
 /// <summary>
 /// End-of-round sequence: Delay, then one bomb per remaining move, then detonation, then step tiles

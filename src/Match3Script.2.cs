@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using BRIBERO;
 using Jurassic;
 using Jurassic.Library;
-using DEV_ArrayOfFunctions;
 
 
 public partial class Match3Script : MonoBehaviour {
@@ -812,7 +811,7 @@ public partial class Match3Script : MonoBehaviour {
                      OutOfMoves();
                   }
                   if(m_cakeTimeOverEvent != null) {
-                     m_cakeTimeOverEvent();
+                     m_cakeTimeOverEvent.Invoke();
                   }
                } break;
             default: {
@@ -861,7 +860,7 @@ public partial class Match3Script : MonoBehaviour {
                      OutOfMoves();
                   }
                   if(m_cakeTimeOverEvent != null) {
-                     m_cakeTimeOverEvent();
+                     m_cakeTimeOverEvent.Invoke();
                   }
                } break;
             default: {
@@ -878,7 +877,7 @@ public partial class Match3Script : MonoBehaviour {
             OutOfMoves();
          }
          if(m_cakeTimeOverEvent != null) {
-            m_cakeTimeOverEvent();
+            m_cakeTimeOverEvent.Invoke();
          }
       }
       // Check for no moves left and shuffle
@@ -910,7 +909,7 @@ public partial class Match3Script : MonoBehaviour {
       m_bBombsDontNeedMatches = true;
       animScript.PlaySuperCakeTimeAnim();
       if(m_outOfMovesEvent != null) {
-         m_outOfMovesEvent();
+         m_outOfMovesEvent.Invoke();
       }
       m_coreLoopScoreData.m_scoreBeforeBonusTime = m_totalScore;
       if(GameManager.Instance.CoreLoopType != GameManager.CoreLoopTypeEnum.FullDanceShow && 

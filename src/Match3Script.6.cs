@@ -8,7 +8,6 @@ using Zenject;
 using Newtonsoft.Json.Linq;
 using UnityEngine.SceneManagement;
 
-using ArabicTextSupport;
 
 /*
  * This script controls the Match 3 puzzle gameplay.
@@ -191,7 +190,7 @@ public partial class Match3Script : MonoBehaviour
 		switch (Singleton<GameManager>.Instance.CoreLoopType)
 		{
 			case GameManager.CoreLoopTypeEnum.FullDanceTraining:
-			case GameManager.CoreLoopTypeEnum.BasicTraining:
+			case GameManager.CoreLoopTypeEnum.SingleMoveTraining:
 				Singleton<GameManager>.Instance.m_eventManager.RaiseEvent(this, EventManager.EventType.OpenMatch3Objectives);
 				m_sceneSwapScript.DisableObjects();
 				break;

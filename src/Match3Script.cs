@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using BRIBERO.SceneManagement;
 using BRIBERO;
 using Zenject;
 using System;
-using BRIBERO.AccountSystem;
 using BRIBERO.Sound;
 
 public partial class Match3Script : MonoBehaviour

@@ -52,7 +52,7 @@ public class MaterialModifier : MonoBehaviour {
 			m_environmentColours = m_colourCoordinatorShow;
 		}
 
-		else if(newState == SceneSwapScript.SceneState.FlashToTrain)
+		else if(newState == SceneSwapScript.SceneState.TrainingToFlash)
 		{
 			m_environmentColours = m_colourCoordinatorTrain;
 		}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BRIBERO.UI;
 
 /// <summary>
 /// This class has no members; attaching it to an object adds no behaviour.

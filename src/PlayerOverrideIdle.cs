@@ -16,10 +16,10 @@ public class PlayerOverrideIdle : StateMachineBehaviour {
         // The hash is recomputed on each entry and is the same every time.
         int turnOnArmCorrective = Animator.StringToHash("TurnOnArmCorrective"); 
 
-        // Only Boogie turns the arm corrective on; every other type turns it off, so entry always
+        // Only Jive turns the arm corrective on; every other type turns it off, so entry always
         // overwrites the previous value.
         switch (m_danceType) {
-            case DanceScript.DanceType.Boogie:
+            case DanceScript.DanceType.Jive:
                 animator.SetBool(turnOnArmCorrective, true);
                 break;
             default:

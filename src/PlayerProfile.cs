@@ -6,14 +6,12 @@ using SeldeVik;
 using Newtonsoft.Json;
 #if UNITY_IOS || UNITY_TVOS
 using UnityEngine.SocialPlatforms.GameCenter;
-using Prime31;
 #endif
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using BRIBERO;
 using BRIBERO.AssetBundles;
 using MiniJSON;
-using GooglePlayGames.OurUtils;
 using Zenject;
 
 public class PlayerProfile : MonoBehaviour
@@ -2632,7 +2630,7 @@ public class PlayerProfile : MonoBehaviour
 		locker.Unlock();
 	}
 
-	public IEnumerator SetPlayerName(string playerName, Action onSuccess, Action onFailure)
+	public IEnumerator SetPlayerName(string playerName, Action onSuccess, Action onFailure = null)
 	{
 		Log("SetPlayerName Entry");
 		SyncBlock.Locker locker = new SyncBlock.Locker();
@@ -2913,7 +2911,7 @@ public class PlayerProfile : MonoBehaviour
 		StartCoroutine(GenerateAndSetObjectives(m_playerInventory, m_match3Objectives, GameManager.CoreLoopTypeEnum.SingleMoveTraining, false, null, null));
 	}
 
-	public void BeginGenerateAndSetObjectives(PlayerInventoryInterface inventory, Match3Objectives objectives, GameManager.CoreLoopTypeEnum coreLoopType, bool fixupOnly, Action onSuccess, Action onFailure = null)
+	public void BeginGenerateAndSetObjectives(PlayerInventoryInterface inventory, Match3Objectives objectives, GameManager.CoreLoopTypeEnum coreLoopType, bool fixupOnly, Action onSuccess = null, Action onFailure = null)
 	{
 		StartCoroutine(GenerateAndSetObjectives(inventory, objectives, coreLoopType, fixupOnly, onSuccess, onFailure));
 	}

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.IO;
-using HutongGames.PlayMaker;
 using I2.Loc;
 using DeltaDNA;
 using System.Collections;

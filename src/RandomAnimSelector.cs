@@ -1,5 +1,3 @@
-using Enums;
-using Gamelogic.Extensions;
 using System;
 using UnityEngine;
 using BRIBERO;

@@ -360,7 +360,7 @@ public class RecommendsScript : MonoBehaviour
         float rarityMultiplier = 1f;
         switch (dressRecipe.m_rarity)
         {
-            case ItemRarity.Normal:
+            case ItemRarity.Common:
                 break;
             case ItemRarity.Rare:
                 rarityMultiplier = m_recommendsParameters.m_rareBonusMultiplier;

@@ -19,7 +19,7 @@ public class RedRoomAdvert : MonoBehaviour
 			string decisionPoint;
 			// Selects a decision point, which both picks the campaign and prefixes the PlayerPrefs
 			// keys used for its version and seen count.
-			if (Singleton<ScenePackageManager>.Instance.m_returningToRedRoom)
+			if (BRIBERO.Singleton<ScenePackageManager>.Instance.m_returningToRedRoom)
 			{
 				decisionPoint = "ReturnToRedRoom";
 			}
@@ -96,7 +96,7 @@ public class RedRoomAdvert : MonoBehaviour
 	IEnumerator WaitToShow(ImageMessage imageMessage)
 	{
 		// Waits for the loading canvas to go away so the message does not appear beneath it.
-		while (Singleton<GameManager>.Instance.m_loadingScreenManager.IsLoadingCanvasActive())
+		while (BRIBERO.Singleton<GameManager>.Instance.m_loadingScreenManager.IsLoadingCanvasActive())
 		{
 			yield return null;
 		}

@@ -1,10 +1,7 @@
-using exdInternal;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using AnimationOrTween;
-using EnhancedUI.EnhancedScroller;
 using Zenject;
 
 /// <summary>

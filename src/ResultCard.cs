@@ -1,5 +1,4 @@
 using UnityEngine;
-using Prime31;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -50,7 +49,7 @@ public class ResultCard : ResultObjective
         m_fanLevelParameters = GameObject.Find("FanLevelParameters").GetComponent<FanLevelParameters>();
     }
 
-	public void SetTintElementsColour(Color colour, float scaler)
+	public void SetTintElementsColour(Color colour, float scaler = 1.0f)
 	{
 		SetCardBackground (colour, scaler);
 	}

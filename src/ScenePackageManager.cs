@@ -6,7 +6,6 @@ using BRIBERO.Sound;
 using BRIBERO.AssetBundles;
 using System.Collections;
 using System.Collections.Generic;
-using BRIBERO.UI;
 using Zenject;
 using SeldeVik;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Tapjoy;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;

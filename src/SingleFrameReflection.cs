@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using HighlightingSystem;
 
 public class SingleFrameReflection : MonoBehaviour {
 

@@ -1,4 +1,3 @@
-using cakeslice;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;

@@ -28,7 +28,7 @@ public class UIAnimation : MonoBehaviour {
 		}
 	
 	
-		public static void LinearInterpolation(AnimationType type, GameObject obj, Vector3 start, Vector3 dest, float speed, bool destroyAtFinish, bool worldSpace) 
+		public static void LinearInterpolation(AnimationType type, GameObject obj, Vector3 start, Vector3 dest, float speed, bool destroyAtFinish = false, bool worldSpace = false) 
 		{	
 				EnsureSingleton();
 				uiAnimation.StartLerp(type, obj, start, dest, speed, destroyAtFinish, worldSpace, 0, null);

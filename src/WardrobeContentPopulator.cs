@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
-using BRIBERO.Utilities;
 using BRIBERO;
 using Zenject;
 using FullInspector;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using BRIBERO;
 
 public class WwiseAudioEvent : MonoBehaviour
 {

@@ -976,8 +976,8 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 		bool destroy = false;
 		if (arg.ContainsKey ("action")) {
 			if (arg.ContainsKey ("options")) {
-				List<Object> opts = (List<Object>) arg["options"];
-				foreach(Object o in opts) {
+				List<System.Object> opts = (List<System.Object>) arg["options"];
+				foreach(System.Object o in opts) {
 					// A "dontDestroyPopup" option sets destroy to true, and that value goes to
 					// closePopup as its dontDestroyPopup argument.
 					if (o.Equals("dontDestroyPopup")) {

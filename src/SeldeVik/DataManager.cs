@@ -91,12 +91,20 @@ namespace SeldeVik
 		/// </summary>
 		public void sendEvent(Dictionary<string, object> evt, Func<KarmaDataResult<EventResult>, object> cb)
 		{
-			call("POST", "/bratazo/events", evt, cb);
+			call("POST", "/bratazo/events", evt, delegate (KarmaDataResult<EventResult> r) {
+				if (r.status == "success" && r.data == null) {
+					r.data = new EventResult();
+				}
+				if (r.status == "success" && r.data.events == null) {
+					r.data.events = new List<Dictionary<string, object>>();
+				}
+				return cb == null ? null : cb(r);
+			});
 		}
 
 		/// <summary>
 		/// GET /bratazo/games/{gameId}/schedule. When the server cannot be reached, the schedule
-		/// saved from the last answer is used.
+		/// saved from the last answer is used. Any answer without a schedule is a "fail".
 		/// </summary>
 		public void getSchedule(Func<KarmaDataResult<Schedule>, object> cb)
 		{
@@ -112,7 +120,12 @@ namespace SeldeVik
 						res = saved;
 					}
 				}
-				deliver(res, cb);
+				deliver(res, delegate (KarmaDataResult<Schedule> r) {
+					if (r.status != "success" || r.data == null || r.data.content == null) {
+						r = new KarmaDataResult<Schedule>("fail", r.reason ?? "noSchedule");
+					}
+					return cb == null ? null : cb(r);
+				});
 			});
 		}
 

@@ -35,7 +35,7 @@ namespace SeldeVik {
                 if (obj.GetType() == typeof(Jurassic.Library.ObjectInstance)) {
                     result = new Dictionary<string, object>();
                     foreach (var prop in (obj as Jurassic.Library.ObjectInstance).Properties) {
-                        (result as Dictionary<string, object>) [prop.Name] = jurassicToCs(prop.Value);
+                        (result as Dictionary<string, object>) [prop.Key.ToString()] = jurassicToCs(prop.Value);
                     }
                 } else if (obj.GetType() == typeof(Jurassic.Library.ArrayInstance)) {
                     result = new List<object>();

@@ -1,0 +1,31 @@
+// Stand-in for the engine's Android Java bridge (UnityEngine.AndroidJavaObject, AndroidJavaClass, AndroidJNI).
+// The platform here is not Android: nothing is called, every answer is the default (null/0/false).
+using System;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return default(T); }
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+        public T Get<T>(string fieldName) { return default(T); }
+        public T GetStatic<T>(string fieldName) { return default(T); }
+        public void Dispose() { }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    public static class AndroidJNI
+    {
+        public static IntPtr FindClass(string name) { return IntPtr.Zero; }
+        public static IntPtr GetStaticFieldID(IntPtr clazz, string name, string sig) { return IntPtr.Zero; }
+        public static IntPtr GetStaticObjectField(IntPtr clazz, IntPtr fieldID) { return IntPtr.Zero; }
+    }
+}

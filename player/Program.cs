@@ -1,0 +1,29 @@
+// The start: `Player [--server URL] [--frames N]`. --server stores URL under the client's own
+// PlayerPrefs key NebulaURI, the address of the game's server.
+using System;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		int maxFrames = 3000;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			if (args[i] == "--server")
+			{
+				PlayerPrefs.SetString("NebulaURI", args[i + 1]);
+				PlayerPrefs.Save();
+			}
+			else if (args[i] == "--frames")
+			{
+				maxFrames = int.Parse(args[i + 1]);
+			}
+		}
+
+		BootResult result = Boot.Run(maxFrames);
+		Console.WriteLine(result.Message);
+		EngineLoop.Quit();
+		return result.Succeeded ? 0 : 1;
+	}
+}

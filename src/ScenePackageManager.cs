@@ -877,7 +877,7 @@ public class ScenePackageManager : Singleton<ScenePackageManager>
         {
             yield return null;
         }
-        while (SeldeVik.BratazoMonoBehaviour.provider.isAdShow);
+        while (provider.isAdShow);
         m_streamingAsync = Singleton<BundleManager>.Instance.LoadLevelAsync(sceneName, true);
         yield return m_streamingAsync;
         m_streamingAsync                                                    = null;

@@ -137,6 +137,28 @@ namespace UnityEngine
             return v;
         }
 
+        // What the engine's deserialization leaves in a new game object's serialized fields: no
+        // nulls but for object references (strings empty, arrays and lists empty, serializable
+        // classes made, to the engine's depth limit).
+        internal static void FillSerialized(object o, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t.Assembly != Stubs && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    Type ft = f.FieldType;
+                    if (!IsSerialized(f) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || f.GetValue(o) != null) continue;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (!ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object v = Activator.CreateInstance(ft);
+                        if (!ft.IsGenericType) FillSerialized(v, depth + 1);
+                        f.SetValue(o, v);
+                    }
+                }
+        }
+
         internal static object New(Type t)
         {
             try { return Activator.CreateInstance(t, true); }

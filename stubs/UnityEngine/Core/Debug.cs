@@ -24,7 +24,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+        public static void LogException(Exception exception) =>
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message,
+                  string.Join("\n", Array.FindAll((exception.StackTrace ?? "").Split('\n'), l => !l.Contains("System.Reflection.") && !l.Contains("InvokeStub_"))));
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogAssertion(object message) => Write(LogType.Assert, message);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }

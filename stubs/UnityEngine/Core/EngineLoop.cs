@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (engine core): the frame driver that the start (player/) and the tests step.
 //
-//   EngineLoop.Step()                 runs one frame: Time advances by FrameStep (x Time.timeScale), pending scene loads,
+//   EngineLoop.Step()                 runs one frame: objects Destroy()ed between frames go, Time advances by FrameStep (x Time.timeScale), pending scene loads,
 //                                     FixedUpdate (+ WaitForFixedUpdate) as many times as fit, Start of new behaviours,
 //                                     Update, Invoke timers, coroutines (null, WaitForSeconds, async operations...),
 //                                     LateUpdate, WaitForEndOfFrame coroutines, Destroy()ed objects, PlayerPrefs save.
@@ -16,9 +16,10 @@
 //   EngineLoop.Quit()                 OnApplicationQuit to every behaviour, Application.quitting, destroys every object,
 //                                     saves PlayerPrefs.
 //   EngineLoop.SetFocus(bool) / SetPause(bool)   sends OnApplicationFocus / OnApplicationPause to every behaviour.
-//   EngineLoop.Reset()                fresh engine for a test: destroys every object without messages, clears coroutines,
-//                                     timers, scenes and Time, and reloads PlayerPrefs from Application.persistentDataPath
-//                                     (which follows the GAME_DATA_DIR environment variable).
+//   EngineLoop.Reset()                fresh engine for a test: drops every object without messages, clears coroutines,
+//                                     timers, Time, loaded scenes and the SceneManager events (registered scene builders
+//                                     stay), and reloads PlayerPrefs from Application.persistentDataPath (which follows
+//                                     the GAME_DATA_DIR environment variable). FrameStep and RethrowExceptions stay.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,6 +55,7 @@ namespace UnityEngine
         {
             if (HasQuit) return;
             long start = s_clock.ElapsedMilliseconds;
+            ProcessDestroyQueue();
             Time.BeginFrame(FrameStep);
             SceneManager.ProcessPending();
             for (int n = 0; n < 10 && Time.fixedTime + Time.fixedDeltaTime <= Time.time; n++)

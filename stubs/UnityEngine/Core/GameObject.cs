@@ -88,6 +88,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(t)) return m_transform;
             var c = (Component)Cloner.New(t);
+            Cloner.FillSerialized(c);
             c.m_gameObject = this;
             m_components.Add(c);
             if (c is MonoBehaviour mb) EngineLoop.s_behaviours.Add(mb);

@@ -82,6 +82,7 @@ namespace UnityEngine
                 JsonObjectContract c = base.CreateObjectContract(objectType);
                 c.DefaultCreator = () => Cloner.New(objectType);
                 c.DefaultCreatorNonPublic = false;
+                c.OverrideCreator = null;
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

@@ -79,6 +79,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Cloner.New(type);
+            Cloner.FillSerialized(so);
             Init(so);
             return so;
         }

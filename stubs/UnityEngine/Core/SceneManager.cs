@@ -181,6 +181,7 @@ namespace UnityEngine.SceneManagement
         {
             s_scenes.Clear(); s_all.Clear(); s_pending.Clear();
             s_active = s_building = 0;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }
     }
 }

@@ -63,7 +63,7 @@ public static class Boot
 		LoadingManager loading = UnityEngine.Object.FindObjectOfType<LoadingManager>();
 		if (loading == null)
 			return new List<string> { "(loading not started)" };
-		return loading.Jobs.Where(j => !j.Done).Select(j => j.job.Name).ToList();
+		return loading.Jobs.Where(j => !j.Done).Select(j => j.job.Name + (j.InProgress ? " (running)" : " (waiting)")).ToList();
 	}
 
 	/// <summary>
@@ -74,7 +74,7 @@ public static class Boot
 	static void BuildBootstrapScene(Scene scene)
 	{
 		// Prefabs are assets, not scene objects: they are kept under an inactive holder so that
-		// their components never wake; the container instantiates them.
+		// their components never wake; the game instantiates them.
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		UnityEngine.Object.DontDestroyOnLoad(prefabs);
@@ -87,8 +87,21 @@ public static class Boot
 		SetSerializedField(installer, "m_analyticsManagerPrefab", analyticsManagerPrefab);
 		root.Install(installer);
 
+		// The one-off global objects GlobalObjectLoader instantiates: the SDK's embedding object
+		// with the game's bridge to it.
+		GameObject globalObjects = new GameObject("GlobalObjects");
+		globalObjects.transform.SetParent(prefabs.transform);
+		GameObject bratazo = new GameObject("Bratazo");
+		bratazo.transform.SetParent(globalObjects.transform);
+		bratazo.AddComponent<Canvas>();
+		bratazo.AddComponent<GraphicRaycaster>();
+		bratazo.AddComponent<SeldeVik.BratazoMonoBehaviour>();
+		bratazo.AddComponent<BratazoManagerScript>();
+
 		var sceneObjects = new List<GameObject>();
-		sceneObjects.Add(Inactive<GlobalObjectLoader>("GlobalObjectLoader"));
+		GameObject loader = Inactive<GlobalObjectLoader>("GlobalObjectLoader");
+		loader.GetComponent<GlobalObjectLoader>().m_globalObjects = globalObjects;
+		sceneObjects.Add(loader);
 		GameObject bootstrap = Inactive<BootstrapScript>("Bootstrap");
 		sceneObjects.Add(bootstrap);
 		sceneObjects.Add(BuildLoadingScreen(bootstrap.GetComponent<BootstrapScript>()));

@@ -21,9 +21,14 @@ public static class Program
 			}
 		}
 
+		// The player runs in real time, as the engine's does, so that network answers arrive
+		// within the frames they would.
+		EngineLoop.PaceToRealTime = true;
 		BootResult result = Boot.Run(maxFrames);
 		Console.WriteLine(result.Message);
 		EngineLoop.Quit();
-		return result.Succeeded ? 0 : 1;
+		// The process ends with the player, as the engine's does, whatever threads the game left.
+		Environment.Exit(result.Succeeded ? 0 : 1);
+		return 1;
 	}
 }

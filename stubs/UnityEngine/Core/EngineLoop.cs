@@ -226,8 +226,11 @@ namespace UnityEngine
                 if (!c.m_done && c.Ready(phase)) Resume(c);
         }
 
+        // As with the engine, a coroutine that yields a nested routine or coroutine that ends at
+        // once goes on at the next frame, not within the same call.
         static void Resume(Coroutine c)
         {
+            IEnumerator startedNow = null;
             while (!c.m_done)
             {
                 if (c.m_stack.Count == 0) { Finish(c); return; }
@@ -236,7 +239,12 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { c.m_done = true; Report(e, c.m_owner); return; }
                 if (c.m_done) return;
-                if (!more) { c.m_stack.Pop(); continue; }
+                if (!more)
+                {
+                    c.m_stack.Pop();
+                    if (top != startedNow || c.m_stack.Count == 0) continue;
+                    c.m_readyFrame = Time.frameCount + 1; c.m_wait = Coroutine.Wait.Frame; return;
+                }
                 object y = top.Current;
                 c.m_readyFrame = Time.frameCount + 1;
                 switch (y)
@@ -245,12 +253,12 @@ namespace UnityEngine
                     case WaitForEndOfFrame _: c.m_wait = Coroutine.Wait.EndOfFrame; c.m_readyFrame = s_endPhase ? Time.frameCount + 1 : Time.frameCount; return;
                     case WaitForFixedUpdate _: c.m_wait = Coroutine.Wait.Fixed; return;
                     case Coroutine other:
-                        if (other.m_done) continue;
+                        if (other.m_done) { c.m_wait = Coroutine.Wait.Frame; return; }
                         c.m_wait = Coroutine.Wait.Other; other.m_waiters.Add(c); return;
                     case AsyncOperation op:
                         if (op.isDone) continue;
                         c.m_wait = Coroutine.Wait.Operation; c.m_on = op; return;
-                    case IEnumerator nested: c.m_stack.Push(nested); continue;
+                    case IEnumerator nested: c.m_stack.Push(nested); startedNow = nested; continue;
                     default: c.m_wait = Coroutine.Wait.Frame; return;
                 }
             }

@@ -1,0 +1,87 @@
+// Stand-in of the game's server: the in-memory state (profiles, weekly buckets, SDK users) and the settings it answers from.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer;
+
+// A player profile: credentials, the ProfileInfo fields the client reads, inventory and side data.
+public class Profile
+{
+	public string Id, ProfileId, Secret, GdprToken;
+	// The client's ProfileInfo, field for field.
+	public JObject Info;
+	public Dictionary<string, int> Inventory = new Dictionary<string, int>();
+	public List<JObject> Messages = new List<JObject>();
+	public HashSet<string> FinishedChallenges = new HashSet<string>(), RedeemedCodes = new HashSet<string>();
+	public int DailyChallengesEndTime, LastLogin, Training, Rehearsal, Show;
+	public bool StartingInventoryGiven;
+	public string Appstore, Device, AdvertisingId;
+
+	public int Int(string key) => (int?)Info[key] ?? 0;
+	public int HardCurrency { get => Int("hardcurrency"); set => Info["hardcurrency"] = value; }
+	public double Fans { get => (double?)Info["fans"] ?? 0; set => Info["fans"] = value; }
+	public JObject Kv => (JObject)Info["kv"];
+}
+
+// One weekly leaderboard bucket: scores and metadata per profile id.
+public class Bucket
+{
+	public string Id;
+	public int EndTime;
+	public Dictionary<string, double> Scores = new Dictionary<string, double>();
+	public Dictionary<string, JObject> Metadata = new Dictionary<string, JObject>();
+	public HashSet<string> Harvested = new HashSet<string>();
+}
+
+// A user of the SDK's remote service.
+public class SdkUser
+{
+	public string UserId, UserName, Email, Password;
+	public List<JObject> Credentials = new List<JObject>();
+	public JObject Settings = new JObject();
+}
+
+// What the server hands out; tests may change any of it before or while the client runs.
+public class ServerConfig
+{
+	// The ServerInformation of GET /general (serverTime is filled in per request).
+	public JObject General = JObject.Parse(@"{
+  ""minimumSupportedVersion"": ""1.0"",
+  ""leaderboardRewards"": { ""rewards"": [] }, ""rankUpRewards"": { ""rewards"": [] },
+  ""energyData"": { ""startingEnergy"": 50, ""maxEnergy"": 50, ""energyPerSecond"": 0.0027777778,
+""trainingEnergyCost"": 5, ""rehearsalEnergyCost"": 10, ""showEnergyCost"": 15, ""refilEnergyCostHardCurrency"": 20,
+""energyPerSecondTariffs"": [0.0027777778, 0.0041666667, 0.0055555556], ""maxEnergyTariffs"": [50, 60, 75] },
+  ""gachaData"": [], ""showTimer"": 86400, ""showCost"": 50, ""gachaTimer"": 14400,
+  ""extraDanceMoveCost1"": 50, ""extraDanceMoveCost2"": 100, ""extraDanceMoveCost3"": 200, ""extraDanceMoveCost4"": 400,
+  ""autoPaymentThreshold"": 200, ""renameCost"": 200,
+  ""respinCost1"": 5, ""respinCost2"": 10, ""respinCost3"": 20, ""respinCost4"": 40, ""VIPCost"": 300,
+  ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
+	public int StartingHardCurrency = 100;
+	// Items ({id, quantity}) a new profile receives from /startinginventory.
+	public JArray StartingInventory = new JArray();
+	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
+	public JArray FameRewards = new JArray();
+	// Hard-currency prices by item id (/purchasableitems, /purchaseforhardcurrency).
+	public Dictionary<string, int> ItemCosts = new Dictionary<string, int>();
+	public JArray Iaps = new JArray(), OfferTriggers = new JArray();
+	// Exclusive offers ({id, item, limit, startTime, endTime, cost}).
+	public JArray Exclusives = new JArray();
+	// Redeemable codes and their rewards ({id, type, quantity}; id "HardCurrency" of type Currency adds gems).
+	public Dictionary<string, JArray> RedeemCodes = new Dictionary<string, JArray>();
+	// League tiers of GET /weeklyleaderboards/league (playerInfo is filled in per profile).
+	public JObject League = MakeLeague();
+	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
+	public JObject SdkSchedule;
+
+	static JObject MakeLeague()
+	{
+		var positions = new JArray();
+		for (int i = 0; i < 10; i++) positions.Add(new JObject { ["tierUp"] = false, ["rewards"] = new JArray() });
+		return new JObject
+		{
+			["leagueVersion"] = 1, ["id"] = "league1",
+			["tiers"] = new JArray { new JObject { ["id"] = 1, ["name"] = "League 1", ["positions"] = positions } }
+		};
+	}
+}

@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using BRIBERO;
+using UnityEngine;
+using Xunit;
+
+public class BootTests
+{
+	[Fact]
+	public void Boot_runs_every_loading_job_and_logs_into_the_profile_the_server_created()
+	{
+		using var env = new GameEnvironment();
+
+		BootResult result = Boot.Run(900);
+
+		Assert.True(result.Succeeded, result.Message);
+		Assert.Equal("SplashScreenScene", result.NextScene);
+		Assert.Equal(14, Object.FindObjectOfType<LoadingManager>().Jobs.Count(j => j.Done));
+		string profile = Object.FindObjectOfType<PlayerProfile>().Profile;
+		Assert.Equal(profile, PlayerPrefs.GetString("Profile"));
+		lock (env.Server.Sync)
+		{
+			Assert.True(env.Server.Profiles.ContainsKey(profile));
+			Assert.Contains("POST /combi/" + profile + "/login 200", env.Server.RequestLog);
+		}
+	}
+
+	[Fact]
+	public void Boot_downloads_the_core_stage_and_stops_at_the_error_popup_on_a_bad_hash()
+	{
+		string content = Directory.CreateTempSubdirectory("game-content").FullName;
+		string platform = Path.Combine(content, "AssetBundles", "Linux");
+		Directory.CreateDirectory(platform);
+		File.WriteAllText(Path.Combine(platform, "core"), "core bundle");
+		string stages = "<ArrayOfAvailableDownloadStage><AvailableDownloadStage><Name>Core</Name><Files>"
+			+ "<AvailableFile><Path>core</Path><Hash>{0}</Hash><Size>11</Size></AvailableFile>"
+			+ "</Files></AvailableDownloadStage></ArrayOfAvailableDownloadStage>";
+		File.WriteAllText(Path.Combine(platform, "stages.xml"), string.Format(stages, GameUpdater.HashFile(Path.Combine(platform, "core"))));
+
+		using (var env = new GameEnvironment(content))
+		{
+			Assert.True(Boot.Run(900).Succeeded);
+			Assert.Equal("core bundle", File.ReadAllText(Path.Combine(env.DataDir, "downloadedContent", "core")));
+			Assert.Contains("core", GameUpdater.CoreAssetBundles);
+		}
+
+		File.WriteAllText(Path.Combine(platform, "stages.xml"), string.Format(stages, "0123456789abcdef0123456789abcdef"));
+		using (var env = new GameEnvironment(content))
+		{
+			BootResult result = Boot.Run(150);
+			Assert.False(result.Succeeded);
+			Assert.Contains(result.UnfinishedJobs, j => j.StartsWith("DownloadPackages"));
+			Assert.True(GameObject.Find("downloadErrorPopup").activeInHierarchy);
+			Assert.False(File.Exists(Path.Combine(env.DataDir, "downloadedContent", "core")));
+		}
+	}
+}

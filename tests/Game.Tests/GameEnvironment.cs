@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine and the game keep static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh engine with its own data folder, and the game server's stand-in on a free port that
+/// the client's NebulaURI setting points at.
+/// </summary>
+public sealed class GameEnvironment : IDisposable
+{
+	public readonly GameServer.Server Server = new GameServer.Server();
+	public readonly string DataDir = Directory.CreateTempSubdirectory("game-tests").FullName;
+
+	public GameEnvironment(string contentDir = null)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		Zenject.GlobalCompositionRoot.Reset();
+		EngineLoop.Reset();
+		EngineLoop.PaceToRealTime = true;
+		Server.ContentDir = contentDir;
+		PlayerPrefs.SetString("NebulaURI", Server.StartOnFreePort());
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		Server.Stop();
+	}
+}

@@ -1,5 +1,5 @@
 // The start: `Player [--server URL] [--frames N]`. --server stores URL under the client's own
-// PlayerPrefs key NebulaURI, the address of the game's server.
+// PlayerPrefs key NebulaURI, the address of the game's server, and under the SDK's server setting.
 using System;
 using UnityEngine;
 
@@ -13,6 +13,7 @@ public static class Program
 			if (args[i] == "--server")
 			{
 				PlayerPrefs.SetString("NebulaURI", args[i + 1]);
+				PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, args[i + 1]);
 				PlayerPrefs.Save();
 			}
 			else if (args[i] == "--frames")

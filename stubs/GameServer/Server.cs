@@ -176,7 +176,8 @@ public partial class Server
 
 	Reply Dispatch(Req req, byte[] raw, string query)
 	{
-		string[] parts = req.Path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+		// Inner empty segments stay: the SDK sends an empty game id as "/games//schedule".
+		string[] parts = req.Path.TrimStart('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
 		if (req.Method == "GET" && parts.Length > 0 && (parts[0] == "AssetBundles" || (parts[0] == "bratazo" && parts.Length > 2 && (parts[1] == "packages" || parts[1] == "images"))))
 			return Content(parts);
 		foreach (Route route in m_routes)

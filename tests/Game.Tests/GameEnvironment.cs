@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// A fresh engine with its own data folder, and the game server's stand-in on a free port that
-/// the client's NebulaURI setting points at.
+/// the settings of the client (NebulaURI) and of its SDK point at.
 /// </summary>
 public sealed class GameEnvironment : IDisposable
 {
@@ -22,7 +22,9 @@ public sealed class GameEnvironment : IDisposable
 		EngineLoop.Reset();
 		EngineLoop.PaceToRealTime = true;
 		Server.ContentDir = contentDir;
-		PlayerPrefs.SetString("NebulaURI", Server.StartOnFreePort());
+		string url = Server.StartOnFreePort();
+		PlayerPrefs.SetString("NebulaURI", url);
+		PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, url);
 	}
 
 	public void Dispose()

@@ -56,7 +56,7 @@ public class ClothingRecipe : CustomDataBase
                 if (bonusList[i].m_bonus == bonusType)
                 {
                     // EveryKMoves with m_moveFrequency 0 throws on the modulo. With K=3 it fires
-                    // on moves 3, 6, 9…, never on move 0, which FirstMove covers.
+                    // on moves 3, 6, 9…, never on move 0, which Start covers.
                     if ((bonusList[i].m_bonusFrequency == BonusFrequency.Start && movesMade == 0) ||
                         (bonusList[i].m_bonusFrequency == BonusFrequency.EveryKMoves && (movesMade % bonusList[i].m_moveFrequency == 0) && movesMade > 0) ||
                          (bonusList[i].m_bonusFrequency == BonusFrequency.Throughout))

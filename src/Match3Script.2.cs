@@ -24,7 +24,7 @@ public partial class Match3Script : MonoBehaviour {
                if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.AtSpawn && tileScript.m_threat.m_timeAlive == 0 ) {
                   // Activate Threat
                   ActivateThreat( tileScript.m_threat, i, x );             
-                  // Setting the lifetime to int.MinValue stops the ThreatCreated effect firing
+                  // Setting the lifetime to int.MinValue stops the AtSpawn effect firing
                   // again, since the lifetime can no longer equal 0 at the next check. It also
                   // keeps the AfterKMoves and EveryKMoves checks false on later effects of the
                   // same threat, because the count starts far below zero.

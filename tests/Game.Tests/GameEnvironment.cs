@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,13 @@ public sealed class GameEnvironment : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		Zenject.GlobalCompositionRoot.Reset();
 		EngineLoop.Reset();
+		// The SDK keeps its engine, rules and user sign-in for the whole process, as a fresh start
+		// of the game would not: each test starts them anew.
+		foreach (string field in new[] { "__instance", "rulesText", "userManagerInitialised" })
+		{
+			FieldInfo f = typeof(SeldeVik.BratazoEngine).GetField(field, BindingFlags.Static | BindingFlags.NonPublic);
+			f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
+		}
 		EngineLoop.PaceToRealTime = true;
 		Server.ContentDir = contentDir;
 		string url = Server.StartOnFreePort();

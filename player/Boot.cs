@@ -41,7 +41,8 @@ public static class Boot
 		try
 		{
 			SceneManager.LoadScene(BootstrapScene);
-			EngineLoop.RunUntil(() => result.NextScene != null && Unfinished().Count == 0, maxFrames);
+			var reported = new HashSet<string>();
+			EngineLoop.RunUntil(() => { ReportJobs(reported); return result.NextScene != null && Unfinished().Count == 0; }, maxFrames);
 		}
 		finally
 		{
@@ -56,6 +57,22 @@ public static class Boot
 			: string.Format("Boot did not finish in {0} frames. Loading jobs not finished: {1}. Next scene asked for: {2}.",
 				result.Frames, result.UnfinishedJobs.Count == 0 ? "none" : string.Join(", ", result.UnfinishedJobs), result.NextScene ?? "none");
 		return result;
+	}
+
+	// Prints each loading job as it starts and ends.
+	static void ReportJobs(HashSet<string> reported)
+	{
+		LoadingManager loading = UnityEngine.Object.FindObjectOfType<LoadingManager>();
+		if (loading == null)
+			return;
+		foreach (LoadingManager.RunningJob job in loading.Jobs)
+		{
+			string state = job.Done ? "done" : job.InProgress ? "started" : null;
+			if (state == "done" && reported.Add(job.job.Name + " started"))
+				Debug.Log("Loading job " + job.job.Name + " started");
+			if (state != null && reported.Add(job.job.Name + " " + state))
+				Debug.Log(string.Format("Loading job {0} {1}{2}", job.job.Name, state, state == "done" ? string.Format(" ({0:0.00} s)", job.duration) : ""));
+		}
 	}
 
 	static List<string> Unfinished()

@@ -29,8 +29,16 @@ public class GalvodorApiMessenger : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Raises OnMessagesSynced for the messages held, unless a post is still in flight (its end
+    /// raises it then).
+    /// </summary>
     public void CallSyncedIfReady()
     {
+        if (!Busy && OnMessagesSynced != null)
+        {
+            OnMessagesSynced();
+        }
     }
 
     private void Awake()
@@ -49,8 +57,47 @@ public class GalvodorApiMessenger : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Posts the message in a batch; once the server has it, it joins the type's messages and
+    /// AllMessages (the oldest going past m_maxMessages), onSuccess gets it and
+    /// OnMessagesSynced is raised.
+    /// </summary>
     public void AddMessageBegin(GalvodorApiMessenger.Message message, GalvodorApiMessenger.MessengerType type, Action<GalvodorApiMessenger.Message> onSuccess, Action onFailure = null)
     {
+        StartCoroutine(AddMessage(message, type, onSuccess, onFailure));
+    }
+
+    private System.Collections.IEnumerator AddMessage(GalvodorApiMessenger.Message message, GalvodorApiMessenger.MessengerType type, Action<GalvodorApiMessenger.Message> onSuccess, Action onFailure)
+    {
+        SyncBlock.Locker locker = new SyncBlock.Locker();
+        yield return locker.Lock(this.m_syncBlock, "AddMessage");
+
+        bool sent = false;
+        BatchPost batch = new BatchPost();
+        yield return batch.AddPrivateMessage(message, delegate (GalvodorApiMessenger.Message m) { sent = true; }, onFailure);
+        yield return batch.Apply();
+
+        if (sent)
+        {
+            message.timestamp = (uint)BRIBERO.Utilities.GetUnixTimestampNow();
+            this.m_messengerSetups[type].Messages.Add(message);
+            this.AllMessages.Add(message);
+            while (this.AllMessages.Count > this.m_maxMessages)
+            {
+                this.m_messengerSetups[type].Messages.Remove(this.AllMessages[0]);
+                this.AllMessages.RemoveAt(0);
+            }
+        }
+        locker.Unlock();
+
+        if (sent)
+        {
+            if (onSuccess != null)
+            {
+                onSuccess(message);
+            }
+            CallSyncedIfReady();
+        }
     }
 
     [Serializable]

@@ -450,7 +450,10 @@ public class DressStringPopulator : BaseBehavior
 
     void PopulateRarityIcons(DressLabels label, ClothingRecipe dressRecipe)
     {
-
+        foreach (KeyValuePair<ItemRarity, DressRarityPanel> rarityIcon in label.m_dressRarityIcons)
+        {
+            rarityIcon.Value.m_rootObject.SetActive(rarityIcon.Key == dressRecipe.m_rarity);
+        }
     }
 
     // used in the localisation layout

@@ -12,51 +12,18 @@ namespace FullInspector {
 
     /// <summary>
     /// A MonoBehaviour whose state the inspector serializer keeps. Here the fields stay on the
-    /// object, so saving and restoring the state are plain no-ops.
+    /// object, so there is no state to save or restore.
     /// </summary>
-    public abstract class BaseBehavior<TSerializer> : MonoBehaviour, ISerializationCallbackReceiver
+    public abstract class BaseBehavior<TSerializer> : MonoBehaviour
         where TSerializer : BaseSerializer {
         protected virtual void Awake() {
-            RestoreState();
-        }
-
-        protected virtual void OnValidate() {
-        }
-
-        public void SaveState() {
-        }
-
-        public void RestoreState() {
-        }
-
-        void ISerializationCallbackReceiver.OnBeforeSerialize() {
-            SaveState();
-        }
-
-        void ISerializationCallbackReceiver.OnAfterDeserialize() {
-            RestoreState();
         }
     }
 
     /// <summary>The ScriptableObject counterpart of BaseBehavior.</summary>
-    public abstract class BaseScriptableObject<TSerializer> : ScriptableObject, ISerializationCallbackReceiver
+    public abstract class BaseScriptableObject<TSerializer> : ScriptableObject
         where TSerializer : BaseSerializer {
         protected virtual void OnEnable() {
-            RestoreState();
-        }
-
-        public void SaveState() {
-        }
-
-        public void RestoreState() {
-        }
-
-        void ISerializationCallbackReceiver.OnBeforeSerialize() {
-            SaveState();
-        }
-
-        void ISerializationCallbackReceiver.OnAfterDeserialize() {
-            RestoreState();
         }
     }
 

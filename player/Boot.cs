@@ -42,7 +42,12 @@ public static class Boot
 		{
 			SceneManager.LoadScene(BootstrapScene);
 			var reported = new HashSet<string>();
-			EngineLoop.RunUntil(() => { ReportJobs(reported); return result.NextScene != null && Unfinished().Count == 0; }, maxFrames);
+			EngineLoop.RunUntil(() =>
+			{
+				LoadingManager loading = UnityEngine.Object.FindObjectOfType<LoadingManager>();
+				ReportJobs(loading, reported);
+				return result.NextScene != null && Unfinished(loading).Count == 0;
+			}, maxFrames);
 		}
 		finally
 		{
@@ -50,7 +55,7 @@ public static class Boot
 		}
 
 		result.Frames = EngineLoop.FrameCount;
-		result.UnfinishedJobs = Unfinished();
+		result.UnfinishedJobs = Unfinished(UnityEngine.Object.FindObjectOfType<LoadingManager>());
 		result.Succeeded = result.NextScene != null && result.UnfinishedJobs.Count == 0;
 		result.Message = result.Succeeded
 			? string.Format("Boot finished in {0} frames: every loading job done, next scene '{1}' loaded.", result.Frames, result.NextScene)
@@ -60,9 +65,8 @@ public static class Boot
 	}
 
 	// Prints each loading job as it starts and ends.
-	static void ReportJobs(HashSet<string> reported)
+	static void ReportJobs(LoadingManager loading, HashSet<string> reported)
 	{
-		LoadingManager loading = UnityEngine.Object.FindObjectOfType<LoadingManager>();
 		if (loading == null)
 			return;
 		foreach (LoadingManager.RunningJob job in loading.Jobs)
@@ -75,9 +79,8 @@ public static class Boot
 		}
 	}
 
-	static List<string> Unfinished()
+	static List<string> Unfinished(LoadingManager loading)
 	{
-		LoadingManager loading = UnityEngine.Object.FindObjectOfType<LoadingManager>();
 		if (loading == null)
 			return new List<string> { "(loading not started)" };
 		return loading.Jobs.Where(j => !j.Done).Select(j => j.job.Name + (j.InProgress ? " (running)" : " (waiting)")).ToList();

@@ -33,10 +33,10 @@ public static class Boot
 		var result = new BootResult();
 		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) =>
 		{
-			if (scene.name != BootstrapScene && result.NextScene == null)
+			if (mode == LoadSceneMode.Single && scene.name != BootstrapScene && result.NextScene == null)
 				result.NextScene = scene.name;
 		};
-		SceneManager.RegisterSceneBuilder(BootstrapScene, BuildBootstrapScene);
+		Placeholders.RegisterScenes();
 		SceneManager.sceneLoaded += onLoaded;
 		try
 		{
@@ -87,92 +87,87 @@ public static class Boot
 	}
 
 	/// <summary>
-	/// What the bootstrap scene holds: the global container with GlobalInstaller, and the scene's
-	/// GlobalObjectLoader and BootstrapScript. The scene's objects are made inactive, injected,
-	/// then activated, so that every Awake sees its injected fields, as with the engine's load.
+	/// What the bootstrap scene holds: the global container with GlobalInstaller, the scene's
+	/// GlobalObjectLoader (with the global objects prefab and the scene lists) and BootstrapScript,
+	/// and the camera compositor, which keeps itself across scene loads.
 	/// </summary>
-	static void BuildBootstrapScene(Scene scene)
+	public static void BuildBootstrapScene(Scene scene)
 	{
-		// Prefabs are assets, not scene objects: they are kept under an inactive holder so that
-		// their components never wake; the game instantiates them.
-		GameObject prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		UnityEngine.Object.DontDestroyOnLoad(prefabs);
-		GameObject analyticsManagerPrefab = new GameObject("AnalyticsManager");
-		analyticsManagerPrefab.transform.SetParent(prefabs.transform);
+		GameObject analyticsManagerPrefab = Placeholders.Prefab("AnalyticsManager");
 		analyticsManagerPrefab.AddComponent<AnalyticsManager>();
 
 		GlobalCompositionRoot root = GlobalCompositionRoot.Instance;
 		GlobalInstaller installer = root.gameObject.AddComponent<GlobalInstaller>();
-		SetSerializedField(installer, "m_analyticsManagerPrefab", analyticsManagerPrefab);
+		Placeholders.Set(installer, "m_analyticsManagerPrefab", analyticsManagerPrefab);
 		root.Install(installer);
 
-		// The one-off global objects GlobalObjectLoader instantiates: the SDK's embedding object
-		// with the game's bridge to it.
-		GameObject globalObjects = new GameObject("GlobalObjects");
-		globalObjects.transform.SetParent(prefabs.transform);
-		GameObject bratazo = new GameObject("Bratazo");
-		bratazo.transform.SetParent(globalObjects.transform);
+		GameObject loader = Placeholders.Root("GlobalObjectLoader");
+		GlobalObjectLoader globalObjectLoader = loader.AddComponent<GlobalObjectLoader>();
+		globalObjectLoader.m_globalObjects = BuildGlobalObjects();
+		globalObjectLoader.m_devBuildScenes = new[] { "DevOptionsScene" };
+		GameObject bootstrap = Placeholders.Root("Bootstrap");
+		BuildLoadingScreen(bootstrap.AddComponent<BootstrapScript>());
+		Placeholders.Root("CameraCompositor").AddComponent<CameraCompositor>();
+		Placeholders.Finish(scene);
+	}
+
+	/// <summary>
+	/// The one-off global objects that GlobalObjectLoader instantiates: the SDK's embedding object
+	/// with the game's bridge to it, the tutorial's state with its super state sequence, and the
+	/// loading screen that covers each scene switch.
+	/// </summary>
+	static GameObject BuildGlobalObjects()
+	{
+		GameObject globalObjects = Placeholders.Prefab("GlobalObjects");
+		GameObject bratazo = Placeholders.Child(globalObjects, "Bratazo");
 		bratazo.AddComponent<Canvas>();
 		bratazo.AddComponent<GraphicRaycaster>();
 		bratazo.AddComponent<SeldeVik.BratazoMonoBehaviour>();
 		bratazo.AddComponent<BratazoManagerScript>();
 
-		var sceneObjects = new List<GameObject>();
-		GameObject loader = Inactive<GlobalObjectLoader>("GlobalObjectLoader");
-		loader.GetComponent<GlobalObjectLoader>().m_globalObjects = globalObjects;
-		sceneObjects.Add(loader);
-		GameObject bootstrap = Inactive<BootstrapScript>("Bootstrap");
-		sceneObjects.Add(bootstrap);
-		sceneObjects.Add(BuildLoadingScreen(bootstrap.GetComponent<BootstrapScript>()));
+		// Entry i describes state i; each state leads to the next one of the tutorial, and End
+		// stays. The live tutorial round is not a checkpoint: quitting it starts it again.
+		FtueStoreState ftue = Placeholders.Child<FtueStoreState>(globalObjects, "FtueStoreState");
+		var states = (FtueStoreState.FTUEState[])Enum.GetValues(typeof(FtueStoreState.FTUEState));
+		ftue.SuperStateSequence = states.Select(state => new FtueStoreState.SuperState
+		{
+			m_state = state,
+			m_nextState = state >= FtueStoreState.FTUEState.End ? FtueStoreState.FTUEState.End : state + 1,
+			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
+		}).ToArray();
 
-		SceneCompositionRoot.InjectScene(root.Container, scene);
-		foreach (GameObject go in sceneObjects)
-			go.SetActive(true);
+		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");
+		GameObject loadingCanvas = Placeholders.Child(loadingScreen.gameObject, "LoadingCanvas");
+		loadingCanvas.AddComponent<Canvas>();
+		loadingCanvas.AddComponent<LoadingBackgroundScript>();
+		loadingScreen.m_loadingCanvasObj = loadingCanvas;
+		GameObject preloadCanvas = Placeholders.Child(loadingScreen.gameObject, "PreloadDemandCanvas");
+		preloadCanvas.AddComponent<Canvas>();
+		loadingScreen.m_preloadDemandCanvasObj = preloadCanvas;
+		Placeholders.Set(loadingScreen, "m_scenesRequiringSpinner", new HashSet<string> { "MapScene", "Match3Scene", "Match3SceneLive",
+			"Match3SceneTraining", "WardrobeScene", "LeaderboardsScene", "DilemmaScene", "DilemmaChoosingScene", "DanceShopScene" });
+		return globalObjects;
 	}
 
 	/// <summary>
 	/// The loading screen's canvas: the progress bar and its texts, and the three popups, hidden,
 	/// that BootstrapScript shows on errors.
 	/// </summary>
-	static GameObject BuildLoadingScreen(BootstrapScript bootstrap)
+	static void BuildLoadingScreen(BootstrapScript bootstrap)
 	{
-		GameObject canvas = new GameObject("LoadingCanvas");
-		canvas.SetActive(false);
+		GameObject canvas = Placeholders.Root("LoadingCanvas");
 		canvas.AddComponent<Canvas>();
-		SetSerializedField(bootstrap, "m_progressBarFill", UiChild<Image>(canvas, "ProgressBarFill"));
-		SetSerializedField(bootstrap, "m_progressBarFileText", UiChild<Text>(canvas, "ProgressBarFileText"));
-		SetSerializedField(bootstrap, "m_progressBarBytesText", UiChild<Text>(canvas, "ProgressBarBytesText"));
-		SetSerializedField(bootstrap, "m_progressBarCenteredText", UiChild<Text>(canvas, "ProgressBarCenteredText"));
+		Placeholders.Set(bootstrap, "m_progressBarFill", Placeholders.Child<Image>(canvas, "ProgressBarFill"));
+		Placeholders.Set(bootstrap, "m_progressBarFileText", Placeholders.Child<Text>(canvas, "ProgressBarFileText"));
+		Placeholders.Set(bootstrap, "m_progressBarBytesText", Placeholders.Child<Text>(canvas, "ProgressBarBytesText"));
+		Placeholders.Set(bootstrap, "m_progressBarCenteredText", Placeholders.Child<Text>(canvas, "ProgressBarCenteredText"));
 		foreach (string popup in new[] { "m_downloadErrorPopup", "m_internetErrorPopup", "m_unsupportedVersionPopup" })
 		{
-			GameObject go = new GameObject(popup.Substring(2));
-			go.transform.SetParent(canvas.transform);
+			GameObject go = Placeholders.Child(canvas, popup.Substring(2));
 			go.SetActive(false);
-			SetSerializedField(bootstrap, popup, go);
+			Placeholders.Set(bootstrap, popup, go);
 			if (popup == "m_downloadErrorPopup")
-				SetSerializedField(bootstrap, "m_downloadErrorText", UiChild<Text>(go, "DownloadErrorText"));
+				Placeholders.Set(bootstrap, "m_downloadErrorText", Placeholders.Child<Text>(go, "DownloadErrorText"));
 		}
-		return canvas;
-	}
-
-	static T UiChild<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform);
-		return go.AddComponent<T>();
-	}
-
-	static GameObject Inactive<T>(string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		go.AddComponent<T>();
-		return go;
-	}
-
-	static void SetSerializedField(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 	}
 }

@@ -75,6 +75,13 @@ public class GlobalObjectLoader : MonoBehaviour
 					CreatePermanentScene(m_preloadPermanentScenes[i], ScenePackage.PriorityType.PreloadPermanent);
 				}
 			}
+			if (m_devBuildScenes != null)
+			{
+				for (int i = 0; i < m_devBuildScenes.Length; ++i)
+				{
+					ScenePackageManager.Instance.AddSceneToManagedList(m_devBuildScenes[i], ScenePackage.PriorityType.Permanent);
+				}
+			}
 
 		}
 		else if (m_instance != this)

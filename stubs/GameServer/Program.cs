@@ -1,4 +1,4 @@
-// Stand-in of the game's server: the console start (--port N | --prefix URL, --content DIR).
+// Stand-in of the game's server: the console start (--port N | --prefix URL, --content DIR, --state FILE).
 using System;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -10,16 +10,17 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string prefix = "http://localhost:3000/", content = null;
+		string prefix = "http://localhost:3000/", content = null, state = null;
 		for (int i = 0; i < args.Length; i += 2)
 		{
 			string value = i + 1 < args.Length ? args[i + 1] : null;
 			if (value != null && args[i] == "--port" && int.TryParse(value, out int port)) prefix = "http://localhost:" + port + "/";
 			else if (value != null && args[i] == "--prefix") prefix = value.EndsWith("/") ? value : value + "/";
 			else if (value != null && args[i] == "--content") content = value;
-			else { Console.Error.WriteLine("usage: GameServer [--port N | --prefix URL] [--content DIR]"); return 2; }
+			else if (value != null && args[i] == "--state") state = value;
+			else { Console.Error.WriteLine("usage: GameServer [--port N | --prefix URL] [--content DIR] [--state FILE]"); return 2; }
 		}
-		var server = new Server { ContentDir = content, Log = Console.WriteLine };
+		var server = new Server { ContentDir = content, StateFile = state, Log = Console.WriteLine };
 		try { server.Start(prefix); }
 		catch (HttpListenerException e) { Console.Error.WriteLine("cannot listen on " + prefix + ": " + e.Message); return 1; }
 		Console.WriteLine("Game server stand-in listening on " + prefix + (content != null ? " (content: " + content + ")" : ""));

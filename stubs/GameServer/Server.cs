@@ -67,6 +67,8 @@ public partial class Server
 	public readonly List<string> RequestLog = new List<string>();
 	// Folder served under /AssetBundles/... and /bratazo/(packages|images)/...; null serves no files.
 	public string ContentDir;
+	// File that keeps the profiles, buckets and SDK users across runs, as the real server does; null keeps none.
+	public string StateFile;
 	public Action<string> Log;
 	public string Prefix { get; private set; }
 
@@ -96,6 +98,13 @@ public partial class Server
 
 	public void Start(string prefix)
 	{
+		if (StateFile != null && File.Exists(StateFile))
+		{
+			JObject saved = JObject.Parse(File.ReadAllText(StateFile));
+			foreach (var p in saved["Profiles"].ToObject<Dictionary<string, Profile>>()) Profiles[p.Key] = p.Value;
+			foreach (var b in saved["Buckets"].ToObject<Dictionary<string, Bucket>>()) Buckets[b.Key] = b.Value;
+			foreach (var u in saved["SdkUsers"].ToObject<Dictionary<string, SdkUser>>()) SdkUsers[u.Key] = u.Value;
+		}
 		Prefix = prefix.EndsWith("/") ? prefix : prefix + "/";
 		m_listener = new HttpListener();
 		m_listener.Prefixes.Add(Prefix);
@@ -155,6 +164,8 @@ public partial class Server
 			{
 				reply = Dispatch(req, raw, q < 0 ? string.Empty : rawUrl.Substring(q));
 				RequestLog.Add(req.Method + " " + req.Path + " " + reply.Status);
+				if (StateFile != null && req.Method != "GET")
+					File.WriteAllText(StateFile, JsonConvert.SerializeObject(new { Profiles, Buckets, SdkUsers }));
 			}
 		}
 		catch (Exception e)

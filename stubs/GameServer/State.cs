@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the in-memory state (profiles, weekly buckets, SDK users) and the settings it answers from.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer;
@@ -19,9 +20,9 @@ public class Profile
 	public string Appstore, Device, AdvertisingId;
 
 	public int Int(string key) => (int?)Info[key] ?? 0;
-	public int HardCurrency { get => Int("hardcurrency"); set => Info["hardcurrency"] = value; }
-	public double Fans { get => (double?)Info["fans"] ?? 0; set => Info["fans"] = value; }
-	public JObject Kv => (JObject)Info["kv"];
+	[JsonIgnore] public int HardCurrency { get => Int("hardcurrency"); set => Info["hardcurrency"] = value; }
+	[JsonIgnore] public double Fans { get => (double?)Info["fans"] ?? 0; set => Info["fans"] = value; }
+	[JsonIgnore] public JObject Kv => (JObject)Info["kv"];
 }
 
 // One weekly leaderboard bucket: scores and metadata per profile id.

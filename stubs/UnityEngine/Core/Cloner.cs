@@ -100,11 +100,17 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
                     if (t == typeof(Transform) && (f.Name == "m_parent" || f.Name == "m_children")) continue;
-                    if (stub ? f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) : !IsSerialized(f)) continue;
+                    if (stub ? f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) : !IsSerialized(f) && !InspectorSerialized(src, f)) continue;
                     f.SetValue(dst, Copy(f.GetValue(src), map));
                 }
             }
         }
+
+        // FullInspector's serializer keeps a behaviour's public and [SerializeField] fields of any type, dictionaries
+        // and sets too.
+        static bool InspectorSerialized(object src, FieldInfo f) =>
+            src is FullInspector.BaseBehavior<FullInspector.FullSerializerSerializer> && !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized
+            && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 
         static object Copy(object v, Dictionary<object, object> map)
         {
@@ -118,6 +124,21 @@ namespace UnityEngine
                 var n = (Array)a.Clone();
                 map[v] = n;
                 for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), map), i);
+                return n;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(HashSet<>))
+            {
+                object n = Activator.CreateInstance(t);
+                map[v] = n;
+                MethodInfo add = t.GetMethod("Add");
+                foreach (object e in (IEnumerable)v) add.Invoke(n, new[] { Copy(e, map) });
+                return n;
+            }
+            if (v is IDictionary d && t.IsGenericType)
+            {
+                var n = (IDictionary)Activator.CreateInstance(t);
+                map[v] = n;
+                foreach (DictionaryEntry e in d) n[Copy(e.Key, map)] = Copy(e.Value, map);
                 return n;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))

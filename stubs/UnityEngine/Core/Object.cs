@@ -83,7 +83,14 @@ namespace UnityEngine
             foreach (Object o in Live(type)) return o;
             return null;
         }
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(Live(type)).ToArray();
+        // An array of the asked type, as the engine's, so that callers may cast it to T[].
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var list = new List<Object>(Live(type));
+            var array = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            list.CopyTo(array);
+            return array;
+        }
 
         static IEnumerable<Object> Live(Type type)
         {

@@ -63,6 +63,7 @@ namespace UnityEngine.SceneManagement
             if (!s_build.Contains(name)) s_build.Add(name);
             s_builders[name] = build;
         }
+        public static bool HasSceneBuilder(string name) => s_builders.ContainsKey(name);
 
         internal static Data Find(int handle) => handle == DontDestroyHandle ? s_dontDestroy : s_all.TryGetValue(handle, out Data d) ? d : null;
         internal static int CreationHandle { get { if (s_building != 0) return s_building; Active(); return s_active; } }
@@ -150,6 +151,7 @@ namespace UnityEngine.SceneManagement
                 catch (Exception e) { EngineLoop.Report(e, null); }
                 finally { s_building = 0; }
             }
+            else Debug.Log("Scene '" + name + "' has no builder: it loaded empty.");
             sceneLoaded?.Invoke(s, mode);
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, s);
         }

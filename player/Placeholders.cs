@@ -1,0 +1,81 @@
+// Shared helpers of the scene builders: what a scene file would hold, with blank placeholders for
+// art and prefabs. A scene's objects are made inactive, injected, then activated, so that every
+// Awake sees its injected fields, as with the engine's load.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+public static class Placeholders
+{
+	/// <summary>Every scene the player can build, by name.</summary>
+	public static void RegisterScenes()
+	{
+		SceneManager.RegisterSceneBuilder(Boot.BootstrapScene, Boot.BuildBootstrapScene);
+		SceneManager.RegisterSceneBuilder("SplashScreenScene", SplashScreenSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
+		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);
+	}
+
+	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>
+	public static GameObject Prefab(string name)
+	{
+		if (s_prefabs == null)
+		{
+			s_prefabs = new GameObject("Prefabs");
+			s_prefabs.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(s_prefabs);
+		}
+		return Child(s_prefabs, name);
+	}
+
+	static GameObject s_prefabs;
+
+	/// <summary>A scene's root object, inactive until the scene is injected.</summary>
+	public static GameObject Root(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	/// <summary>The root of a managed scene: its ScenePackage, named after the scene.</summary>
+	public static ScenePackage Package(Scene scene)
+	{
+		return Root(scene.name).AddComponent<ScenePackage>();
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform);
+		return go;
+	}
+
+	public static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+
+	/// <summary>The scene's injection, then its root objects wake.</summary>
+	public static void Finish(Scene scene)
+	{
+		SceneCompositionRoot.InjectScene(GlobalCompositionRoot.Instance.Container, scene);
+		foreach (GameObject go in scene.GetRootGameObjects())
+			go.SetActive(true);
+	}
+
+	public static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	/// <summary>A persistent call, as the scene's inspector wires a button or event to a handler.</summary>
+	public static void Wire(UnityEventBase unityEvent, UnityEngine.Object target, string method, object argument = null)
+	{
+		unityEvent.AddPersistentListener(target, method, argument);
+	}
+}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // The engine and the game keep static state, so the tests run one at a time.
@@ -19,6 +20,18 @@ public sealed class GameEnvironment : IDisposable
 	public GameEnvironment(string contentDir = null)
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		Restart();
+		EngineLoop.PaceToRealTime = true;
+		Server.ContentDir = contentDir;
+		string url = Server.StartOnFreePort();
+		PlayerPrefs.SetString("NebulaURI", url);
+		PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, url);
+	}
+
+	/// <summary>A fresh start of the game on the same data folder and server, as a second run of the player.</summary>
+	public void Restart()
+	{
+		EngineLoop.Quit();
 		Zenject.GlobalCompositionRoot.Reset();
 		EngineLoop.Reset();
 		// The SDK keeps its engine, rules and user sign-in for the whole process, as a fresh start
@@ -28,11 +41,19 @@ public sealed class GameEnvironment : IDisposable
 			FieldInfo f = typeof(SeldeVik.BratazoEngine).GetField(field, BindingFlags.Static | BindingFlags.NonPublic);
 			f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
 		}
-		EngineLoop.PaceToRealTime = true;
-		Server.ContentDir = contentDir;
-		string url = Server.StartOnFreePort();
-		PlayerPrefs.SetString("NebulaURI", url);
-		PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, url);
+	}
+
+	/// <summary>Boots, then runs the play lines; fails the test with the player's reason if either stops.</summary>
+	public void Play(params string[] lines)
+	{
+		if (!EngineLoop.HasQuit && Object.FindObjectOfType<LoadingManager>() == null)
+		{
+			BootResult boot = Boot.Run(900);
+			Assert.True(boot.Succeeded, boot.Message);
+		}
+		global::Play.MaxFrames = 900;
+		string stopped = global::Play.Run(lines);
+		Assert.True(stopped == null, stopped);
 	}
 
 	public void Dispose()

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement: Scene, SceneManager, LoadSceneMode.
 // Scenes are not written: loading one makes an empty scene, runs the builder that the start registered for that name
 // with SceneManager.RegisterSceneBuilder(string name, Action<Scene> build) (the registration order gives the build
-// indices), and raises the events; a Single load first destroys every object not marked DontDestroyOnLoad.
+// indices; a scene with no builder loads empty and says so), and raises the events; a Single load first destroys every
+// object not marked DontDestroyOnLoad.
 // LoadScene and LoadSceneAsync take effect at the start of the next EngineLoop.Step().
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (animation): controllers, clips, legacy Animation, StateMachineBehaviour, Avatar; plain holders.
+// Stand-in for UnityEngine (animation): controllers with the states, transitions and behaviours a scene builder gives them,
+// clips, legacy Animation (its time runs each frame; a clip that does not loop ends), StateMachineBehaviour, Avatar.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -6,10 +7,80 @@ namespace UnityEngine
 {
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
+    // A controller as the editor builds it, here set up by a scene builder: the base layer's states (the first added is the
+    // default state), each with its clip (its length is the state's), transitions and StateMachineBehaviours.
     public class RuntimeAnimatorController : Object
     {
         public virtual AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         public int layerCount { get; set; } = 1;
+        public readonly List<AnimatorState> states = new List<AnimatorState>();
+        public readonly List<AnimatorStateTransition> anyStateTransitions = new List<AnimatorStateTransition>();
+        public AnimatorState defaultState { get; set; }
+
+        public AnimatorState AddState(string name, AnimationClip motion)
+        {
+            var s = new AnimatorState { name = name, motion = motion };
+            states.Add(s);
+            if (defaultState == null) defaultState = s;
+            if (motion != null && System.Array.IndexOf(animationClips, motion) < 0) animationClips = new List<AnimationClip>(animationClips) { motion }.ToArray();
+            return s;
+        }
+        public AnimatorState AddState(string name, float clipLength) => AddState(name, new AnimationClip { name = name, length = clipLength });
+        public AnimatorStateTransition AddAnyStateTransition(AnimatorState destinationState)
+        {
+            var t = new AnimatorStateTransition { destinationState = destinationState };
+            anyStateTransitions.Add(t);
+            return t;
+        }
+    }
+
+    public enum AnimatorConditionMode { If = 1, IfNot = 2, Greater = 3, Less = 4, Equals = 6, NotEqual = 7 }
+
+    public sealed class AnimatorCondition
+    {
+        public AnimatorConditionMode mode;
+        public float threshold;
+        public string parameter;
+    }
+
+    public sealed class AnimatorState
+    {
+        public string name;
+        public string tag = "";
+        public AnimationClip motion;
+        public float speed = 1f;
+        public readonly List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
+        public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+
+        // With exit time: taken once the state has run its length (normalized time 1), after its conditions, if any, hold.
+        public AnimatorStateTransition AddTransition(AnimatorState destinationState, bool defaultExitTime = false)
+        {
+            var t = new AnimatorStateTransition { destinationState = destinationState, hasExitTime = defaultExitTime };
+            transitions.Add(t);
+            return t;
+        }
+        public T AddStateMachineBehaviour<T>() where T : StateMachineBehaviour
+        {
+            T b = ScriptableObject.CreateInstance<T>();
+            behaviours.Add(b);
+            return b;
+        }
+    }
+
+    // duration in seconds; a trigger that a taken transition's condition names is consumed.
+    public sealed class AnimatorStateTransition
+    {
+        public AnimatorState destinationState;
+        public bool hasExitTime;
+        public float exitTime = 1f;
+        public float duration;
+        public readonly List<AnimatorCondition> conditions = new List<AnimatorCondition>();
+
+        public AnimatorStateTransition AddCondition(AnimatorConditionMode mode, float threshold, string parameter)
+        {
+            conditions.Add(new AnimatorCondition { mode = mode, threshold = threshold, parameter = parameter });
+            return this;
+        }
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -75,8 +146,8 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
     }
 
-    // Legacy animation component: clips by name; playing marks the state enabled, nothing moves.
-    public sealed class Animation : Behaviour, IEnumerable
+    // Legacy animation component: clips by name; a playing state's time runs each frame and, unless it loops, it stops at its length.
+    public sealed class Animation : Behaviour, IEnumerable, EngineLoop.IAnimated
     {
         readonly List<AnimationState> m_states = new List<AnimationState>();
 
@@ -106,6 +177,18 @@ namespace UnityEngine
         public void Rewind() { foreach (AnimationState s in m_states) s.time = 0f; }
         public void Sample() { }
         public IEnumerator GetEnumerator() => m_states.GetEnumerator();
+
+        void EngineLoop.IAnimated.Advance(float deltaTime)
+        {
+            if (!m_enabled) return;
+            foreach (AnimationState s in m_states)
+            {
+                if (!s.enabled) continue;
+                s.time += deltaTime * s.speed;
+                WrapMode mode = s.wrapMode != WrapMode.Default ? s.wrapMode : s.clip != null && s.clip.wrapMode != WrapMode.Default ? s.clip.wrapMode : wrapMode;
+                if (s.time >= s.length && (mode == WrapMode.Once || mode == WrapMode.Default)) { s.enabled = false; s.time = 0f; }
+            }
+        }
     }
 
     // Script attached to a state of an animator controller; the engine calls these as states change.

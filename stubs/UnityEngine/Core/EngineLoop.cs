@@ -3,7 +3,7 @@
 //   EngineLoop.Step()                 runs one frame: objects Destroy()ed between frames go, Time advances by FrameStep (x Time.timeScale), pending scene loads,
 //                                     FixedUpdate (+ WaitForFixedUpdate) as many times as fit, Start of new behaviours,
 //                                     Update, Invoke timers, coroutines (null, WaitForSeconds, async operations...),
-//                                     LateUpdate, WaitForEndOfFrame coroutines, Destroy()ed objects, PlayerPrefs save.
+//                                     animators, particle systems and legacy animations (IAnimated) by Time.deltaTime, LateUpdate, WaitForEndOfFrame coroutines, Destroy()ed objects, PlayerPrefs save.
 //   EngineLoop.Run(int frames)        Step() that many times (stops early once quit).
 //   EngineLoop.RunUntil(Func<bool> condition, int maxFrames)  steps until condition() is true; returns it.
 //   EngineLoop.FrameStep              seconds per frame (default 1/30).
@@ -49,6 +49,8 @@ namespace UnityEngine
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
         static bool s_endPhase;
 
+        internal interface IAnimated { void Advance(float deltaTime); }
+
         internal sealed class Invocation { public MonoBehaviour owner; public string name; public float due, rate; public bool repeat; }
 
         public static void Step()
@@ -80,6 +82,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(Coroutine.Wait.Frame);
             foreach (AsyncOperation op in s_operations.ToArray()) op.Poll();
+            Animate();
             Each("LateUpdate");
             s_endPhase = true;
             RunCoroutines(Coroutine.Wait.EndOfFrame);
@@ -131,6 +134,13 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reload();
+        }
+
+        // The engine's animation and particle update, after the scripts' Update: each such component of an active object advances.
+        static void Animate()
+        {
+            foreach (GameObject go in s_gameObjects.ToArray())
+                if (go.activeInHierarchy) foreach (Component c in go.m_components.ToArray()) if (c is IAnimated a && !c.m_destroyed) a.Advance(Time.deltaTime);
         }
 
         static void Each(string message)

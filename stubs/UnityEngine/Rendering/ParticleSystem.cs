@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine (particles): ParticleSystem with play state and start values; no particles are simulated.
+// Stand-in for UnityEngine (particles): ParticleSystem with play state and start values; it plays on activation when playOnAwake,
+// its time runs each frame (x playbackSpeed) and a non-looping system stops after its duration; no particles are simulated.
 namespace UnityEngine
 {
-    public class ParticleSystem : Component
+    public class ParticleSystem : Component, EngineLoop.IAnimated
     {
         public struct Particle
         {
@@ -17,6 +18,7 @@ namespace UnityEngine
         }
 
         bool m_playing, m_paused;
+        int m_lastFrame = -2;
 
         public bool isPlaying => m_playing && !m_paused;
         public bool isPaused => m_paused;
@@ -35,11 +37,11 @@ namespace UnityEngine
         public float emissionRate { get; set; } = 10f;
 
         public void Play() => Play(true);
-        public void Play(bool withChildren) { m_playing = true; m_paused = false; }
+        public void Play(bool withChildren) { if (!m_playing) time = 0f; m_playing = true; m_paused = false; }
         public void Pause() => Pause(true);
         public void Pause(bool withChildren) { m_paused = true; }
         public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { m_playing = false; m_paused = false; }
+        public void Stop(bool withChildren) { m_playing = false; m_paused = false; time = 0f; }
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { }
         public bool IsAlive() => IsAlive(true);
@@ -48,6 +50,17 @@ namespace UnityEngine
         public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true);
         public void Simulate(float t, bool withChildren, bool restart) { if (restart) time = 0f; time += t; }
         public void Emit(int count) { }
+
+        // Each frame of an active object: a system just activated plays when playOnAwake; a playing one runs on.
+        void EngineLoop.IAnimated.Advance(float deltaTime)
+        {
+            bool activated = m_lastFrame != Time.frameCount - 1;
+            m_lastFrame = Time.frameCount;
+            if (activated && playOnAwake) Play();
+            else if (!isPlaying) return;
+            time += deltaTime * playbackSpeed;
+            if (!loop && time >= duration) Stop();
+        }
         public int GetParticles(Particle[] particles) => 0;
         public void SetParticles(Particle[] particles, int size) { }
     }

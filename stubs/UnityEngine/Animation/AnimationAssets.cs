@@ -156,15 +156,21 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_states.Exists(s => s.enabled);
 
-        public AnimationState this[string name] => m_states.Find(s => s.name == name);
-        public void AddClip(AnimationClip c, string newName) { if (this[newName] == null) m_states.Add(new AnimationState { clip = c, name = newName }); }
+        public AnimationState this[string name]
+        {
+            get
+            {
+                if (clip != null && clip.name == name && !m_states.Exists(s => s.name == name)) AddClip(clip, name);
+                return m_states.Find(s => s.name == name);
+            }
+        }
+        public void AddClip(AnimationClip c, string newName) { if (!m_states.Exists(s => s.name == newName)) m_states.Add(new AnimationState { clip = c, name = newName }); }
         public int GetClipCount() => m_states.Count;
         public bool IsPlaying(string name) => this[name]?.enabled == true;
         public bool Play() => clip != null ? Play(clip.name) : false;
         public bool Play(string name)
         {
             AnimationState s = this[name];
-            if (s == null && clip != null && clip.name == name) { AddClip(clip, name); s = this[name]; }
             if (s == null) return false;
             foreach (AnimationState o in m_states) o.enabled = false;
             s.enabled = true; s.time = 0f;

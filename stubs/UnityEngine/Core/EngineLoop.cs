@@ -3,7 +3,8 @@
 //   EngineLoop.Step()                 runs one frame: objects Destroy()ed between frames go, Time advances by FrameStep (x Time.timeScale), pending scene loads,
 //                                     FixedUpdate (+ WaitForFixedUpdate) as many times as fit, Start of new behaviours,
 //                                     Update, Invoke timers, coroutines (null, WaitForSeconds, async operations...),
-//                                     animators, particle systems and legacy animations (IAnimated) by Time.deltaTime, LateUpdate, WaitForEndOfFrame coroutines, Destroy()ed objects, PlayerPrefs save.
+//                                     animators, particle systems and legacy animations (IAnimated) by Time.deltaTime,
+//                                     LateUpdate, WaitForEndOfFrame coroutines, Destroy()ed objects, PlayerPrefs save.
 //   EngineLoop.Run(int frames)        Step() that many times (stops early once quit).
 //   EngineLoop.RunUntil(Func<bool> condition, int maxFrames)  steps until condition() is true; returns it.
 //   EngineLoop.FrameStep              seconds per frame (default 1/30).

@@ -122,7 +122,10 @@ public static class Boot
 		GameObject bratazo = Placeholders.Child(globalObjects, "Bratazo");
 		bratazo.AddComponent<Canvas>();
 		bratazo.AddComponent<GraphicRaycaster>();
-		bratazo.AddComponent<SeldeVik.BratazoMonoBehaviour>();
+		BratazoUIScript sdk = bratazo.AddComponent<BratazoUIScript>();
+		sdk.BratazoAppId = "dancegame";
+		sdk.BratazoProdServer = PlayerPrefs.GetString("NebulaURI");
+		sdk.Portrait = true;
 		bratazo.AddComponent<BratazoManagerScript>();
 
 		// Entry i describes state i; each state leads to the next one of the tutorial, and End

@@ -1,5 +1,5 @@
 // The start: `Player [--server URL] [--frames N] [--play FILE]`. --server stores URL under the client's own
-// PlayerPrefs key NebulaURI, the address of the game's server, and under the SDK's server setting.
+// PlayerPrefs key NebulaURI, the address of the game's server, which the SDK's embedding object holds too.
 using System;
 using System.IO;
 using UnityEngine;
@@ -15,7 +15,6 @@ public static class Program
 			if (args[i] == "--server")
 			{
 				PlayerPrefs.SetString("NebulaURI", args[i + 1]);
-				PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, args[i + 1]);
 				PlayerPrefs.Save();
 			}
 			else if (args[i] == "--frames")

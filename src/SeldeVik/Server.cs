@@ -1,31 +1,25 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using SeldeVik.MiniJSON;
 using UnityEngine;
 
 namespace SeldeVik
 {
 	/// <summary>
-	/// Client of the SDK's remote service. Requests run on the thread pool; their results are
+	/// Client of the SDK's remote service. Requests go through HTTP.Request; their results are
 	/// waited for by a coroutine of the embedding script, so every callback runs on the main thread.
-	/// The address is the PlayerPrefs setting SERVER_ADDRESS_KEY, else the engine's BratazoServer,
-	/// else DEFAULT_SERVER_ADDRESS.
+	/// The address is the engine's BratazoServer, else DEFAULT_SERVER_ADDRESS.
 	/// </summary>
 	public class Server
 	{
-		public const string SERVER_ADDRESS_KEY = "BratazoServerURI";
 		public const string DEFAULT_SERVER_ADDRESS = "http://localhost:3000";
 		public const int TIMEOUT_SECONDS = 20;
 
 		public string deviceId;
 		public string address;
-
-		private static HttpClient client = null;
 
 		public Server()
 		{
@@ -36,10 +30,7 @@ namespace SeldeVik
 
 		public static string serverAddress()
 		{
-			string s = PlayerPrefs.GetString(SERVER_ADDRESS_KEY, string.Empty);
-			if (string.IsNullOrEmpty(s)) {
-				s = BratazoEngine.instance.BratazoServer;
-			}
+			string s = BratazoEngine.instance.BratazoServer;
 			if (string.IsNullOrEmpty(s)) {
 				s = DEFAULT_SERVER_ADDRESS;
 			}
@@ -88,59 +79,39 @@ namespace SeldeVik
 			});
 		}
 
-		private static HttpClient httpClient()
-		{
-			if (client == null) {
-				client = new HttpClient();
-				client.Timeout = TimeSpan.FromSeconds(TIMEOUT_SECONDS);
-			}
-			return client;
-		}
-
 		private static void send(string method, string url, byte[] payload, Action<int, byte[], string> cb)
 		{
-			Task<KeyValuePair<int, byte[]>> task = sendAsync(method, url, payload);
+			HTTP.Request req = new HTTP.Request(method, url, payload);
+			req.Send();
 			MonoBehaviour runner = BratazoEngine.instance.embeddingScript;
 			if (runner != null) {
-				runner.StartCoroutine(waitFor(task, cb));
+				runner.StartCoroutine(waitFor(req, cb));
 			} else {
-				try {
-					task.Wait();
-				} catch (Exception) {
+				DateTime deadline = DateTime.UtcNow.AddSeconds(TIMEOUT_SECONDS);
+				while (!req.isDone && DateTime.UtcNow < deadline) {
+					Thread.Sleep(10);
 				}
-				finish(task, cb);
+				finish(req, cb);
 			}
 		}
 
-		private static async Task<KeyValuePair<int, byte[]>> sendAsync(string method, string url, byte[] payload)
+		private static IEnumerator waitFor(HTTP.Request req, Action<int, byte[], string> cb)
 		{
-			HttpRequestMessage req = new HttpRequestMessage(new HttpMethod(method), url);
-			if (payload != null) {
-				req.Content = new ByteArrayContent(payload);
-				req.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-			}
-			using (HttpResponseMessage resp = await httpClient().SendAsync(req).ConfigureAwait(false)) {
-				byte[] data = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-				return new KeyValuePair<int, byte[]>((int) resp.StatusCode, data);
-			}
-		}
-
-		private static IEnumerator waitFor(Task<KeyValuePair<int, byte[]>> task, Action<int, byte[], string> cb)
-		{
-			while (!task.IsCompleted) {
+			DateTime deadline = DateTime.UtcNow.AddSeconds(TIMEOUT_SECONDS);
+			while (!req.isDone && DateTime.UtcNow < deadline) {
 				yield return null;
 			}
-			finish(task, cb);
+			finish(req, cb);
 		}
 
-		private static void finish(Task<KeyValuePair<int, byte[]>> task, Action<int, byte[], string> cb)
+		private static void finish(HTTP.Request req, Action<int, byte[], string> cb)
 		{
-			if (task.IsFaulted || task.IsCanceled) {
-				string error = task.Exception != null ? task.Exception.GetBaseException().Message : "timeout";
+			if (!req.isDone || req.exception != null) {
+				string error = req.isDone ? req.exception.GetBaseException().Message : "timeout";
 				Logger.debug("Server: request failed: " + error, Logger.Priority.INFO);
 				cb(0, null, error);
 			} else {
-				cb(task.Result.Key, task.Result.Value, null);
+				cb(req.response.status, req.response.bytes, null);
 			}
 		}
 	}

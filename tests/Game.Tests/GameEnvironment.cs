@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// A fresh engine with its own data folder, and the game server's stand-in on a free port that
-/// the settings of the client (NebulaURI) and of its SDK point at.
+/// the client's setting (NebulaURI, which the SDK's embedding object takes too) points at.
 /// </summary>
 public sealed class GameEnvironment : IDisposable
 {
@@ -25,7 +25,6 @@ public sealed class GameEnvironment : IDisposable
 		Server.ContentDir = contentDir;
 		string url = Server.StartOnFreePort();
 		PlayerPrefs.SetString("NebulaURI", url);
-		PlayerPrefs.SetString(SeldeVik.Server.SERVER_ADDRESS_KEY, url);
 	}
 
 	/// <summary>A fresh start of the game on the same data folder and server, as a second run of the player.</summary>

@@ -27,7 +27,10 @@ public class SdkTests
 
 		UserStatus user = BratazoEngine.instance.userManager.getUserStatus();
 		lock (env.Server.Sync)
+		{
 			Assert.True(env.Server.SdkUsers.ContainsKey(user.userId));
+			Assert.Contains("GET /bratazo/games/dancegame/schedule 200", env.Server.RequestLog);
+		}
 		Assert.True(File.Exists(Path.Combine(env.DataDir, "bratazo", "packages", "rules1", "assets", "rules")));
 	}
 }

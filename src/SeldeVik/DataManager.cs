@@ -199,9 +199,9 @@ namespace SeldeVik
 
 		/// <summary>
 		/// GET /bratazo/users/{userId}/summary?gameId=: the user with kp, support (each with its
-		/// cause and game), settings and achievements, as plain JSON.
+		/// cause and game), settings and achievements.
 		/// </summary>
-		public void getUserSummary(string userId, Func<KarmaDataResult<Dictionary<string, object>>, object> cb)
+		public void getUserSummary(string userId, Func<KarmaDataResult<UserSummary>, object> cb)
 		{
 			if (noUser(userId, cb)) {
 				return;

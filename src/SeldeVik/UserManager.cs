@@ -157,10 +157,10 @@ namespace SeldeVik
 		/// Stores the user's summary (user, support with its causes and games, settings) and
 		/// experiment groups, tells the Database it changed, then sends the game's user settings.
 		/// </summary>
-		private void syncFromServer(Func<KarmaDataResult<Dictionary<string, object>>, object> cb)
+		private void syncFromServer(Func<KarmaDataResult<UserSummary>, object> cb)
 		{
 			string userId = status.userId;
-			dm.getUserSummary(userId, delegate (KarmaDataResult<Dictionary<string, object>> res) {
+			dm.getUserSummary(userId, delegate (KarmaDataResult<UserSummary> res) {
 				if (res.status == "success" && res.data != null && userId == status.userId) {
 					storeSummary(userId, res.data);
 				}
@@ -182,42 +182,27 @@ namespace SeldeVik
 			});
 		}
 
-		private void storeSummary(string userId, Dictionary<string, object> s)
+		private void storeSummary(string userId, UserSummary s)
 		{
-			Dictionary<string, object> user = new Dictionary<string, object>(s);
-			user.Remove("support");
-			user.Remove("settings");
-			user.Remove("achievements");
-			db.setObject("users/" + userId, user);
-			if (s.ContainsKey("kp") && s["kp"] is long) {
-				status.kps = (int) (long) s["kp"];
-			}
-			List<Dictionary<string, object>> supports = new List<Dictionary<string, object>>();
-			foreach (Dictionary<string, object> sup in Database.dictList(s.ContainsKey("support") ? s["support"] : null)) {
-				Dictionary<string, object> rec = new Dictionary<string, object>(sup);
-				Dictionary<string, object> cause = rec.ContainsKey("cause") ? rec["cause"] as Dictionary<string, object> : null;
-				Dictionary<string, object> game = rec.ContainsKey("game") ? rec["game"] as Dictionary<string, object> : null;
-				if (cause != null && cause.ContainsKey("causeId")) {
-					db.setObject("causes/" + cause["causeId"], cause);
+			db.setObject("users/" + userId, new User { userId = s.userId, userName = s.userName, kp = s.kp, games = s.games, friends = s.friends, causes = s.causes, credentials = s.credentials });
+			status.kps = s.kp;
+			List<UserSupport> supports = new List<UserSupport>();
+			foreach (UserSupport sup in s.support ?? new List<UserSupport>()) {
+				if (sup.cause != null && sup.cause.causeId != null) {
+					db.setObject("causes/" + sup.cause.causeId, sup.cause);
 				}
-				if (game != null && game.ContainsKey("gameId")) {
-					db.setObject("games/" + game["gameId"], game);
+				if (sup.game != null && sup.game.gameId != null) {
+					db.setObject("games/" + sup.game.gameId, sup.game);
 				}
-				rec.Remove("cause");
-				rec.Remove("game");
-				supports.Add(rec);
+				supports.Add(new UserSupport { userId = sup.userId, causeId = sup.causeId, gameId = sup.gameId, kp = sup.kp });
 			}
 			db.setObject("supports/" + userId, supports);
-			if (s.ContainsKey("achievements")) {
-				db.setObject("achievements/" + userId, s["achievements"]);
+			if (s.achievements != null) {
+				db.setObject("achievements/" + userId, s.achievements);
 			}
-			Dictionary<string, object> settings = s.ContainsKey("settings") ? s["settings"] as Dictionary<string, object> : null;
-			if (settings != null && settings.ContainsKey("settings")) {
-				settings = settings["settings"] as Dictionary<string, object>;
-			}
-			if (settings != null) {
-				status.settings = new Dictionary<string, object>(settings);
-				db.setObject("settings/" + userId + "/" + gameId, settings);
+			if (s.settings != null && s.settings.settings != null) {
+				status.settings = new Dictionary<string, object>(s.settings.settings);
+				db.setObject("settings/" + userId + "/" + gameId, s.settings.settings);
 			}
 			save();
 		}
@@ -258,11 +243,11 @@ namespace SeldeVik
 		/// <summary>
 		/// Re-reads the user's summary (after the user changed the cause they support).
 		/// </summary>
-		public void updateUserSupport(Func<KarmaDataResult<Dictionary<string, object>>, object> cb)
+		public void updateUserSupport(Func<KarmaDataResult<UserSummary>, object> cb)
 		{
 			if (!status.isAuthenticated()) {
 				if (cb != null) {
-					cb(new KarmaDataResult<Dictionary<string, object>>("fail", "notAuthenticated"));
+					cb(new KarmaDataResult<UserSummary>("fail", "notAuthenticated"));
 				}
 				return;
 			}

@@ -31,6 +31,7 @@ public class SdkTests
 			Assert.True(env.Server.SdkUsers.ContainsKey(user.userId));
 			Assert.Contains("GET /bratazo/games/dancegame/schedule 200", env.Server.RequestLog);
 		}
+		Assert.NotNull(BratazoEngine.instance.database.getObject("supports/" + user.userId));
 		Assert.True(File.Exists(Path.Combine(env.DataDir, "bratazo", "packages", "rules1", "assets", "rules")));
 	}
 }

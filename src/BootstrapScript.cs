@@ -495,15 +495,16 @@ public class BootstrapScript : MonoBehaviour
 
         public IEnumerator Run(JobStatus jobStatus)
         {
-            // The retry handler is attached only while the two leaderboard calls run. A network
+            // The retry handler is attached only while the leaderboard and messages calls run. A network
             // failure in that window opens the internet error popup, and GalvodorApiRetry sets
             // RetryOperation to resume.
             m_galvodorApiAdapter.OnNetworkOperationNeedsRetry += OnGalvodorApiNeedsRetry;
 
             yield return m_galvodorApiLeaderboards.SyncCurrentLeaderboard();
             yield return m_galvodorApiLeaderboards.TryHarvestLeaderboard();
+            yield return m_galvodorApiMessenger.SyncMessages();
 
-            // If either call above never completes, this line never runs and the handler stays
+            // If any call above never completes, this line never runs and the handler stays
             // subscribed.
             m_galvodorApiAdapter.OnNetworkOperationNeedsRetry -= OnGalvodorApiNeedsRetry;
         }

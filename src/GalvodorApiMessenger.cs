@@ -100,6 +100,34 @@ public class GalvodorApiMessenger : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Reads each type's messages back from the server (its setup's endpoint), replacing those
+    /// held; AllMessages holds them all, oldest first. OnMessagesSynced is raised.
+    /// </summary>
+    public System.Collections.IEnumerator SyncMessages()
+    {
+        SyncBlock.Locker locker = new SyncBlock.Locker();
+        yield return locker.Lock(this.m_syncBlock, "SyncMessages");
+
+        List<GalvodorApiMessenger.Message> all = new List<GalvodorApiMessenger.Message>();
+        foreach (MessengerSetup setup in this.m_messengerSetups.Values)
+        {
+            GalvodorApiOperation op = m_galvodorApiAdapter.Download("/profiles/" + m_playerProfile.Profile + "/messages/" + setup.Endpoint, m_playerProfile.Id, m_playerProfile.Secret, m_playerProfile.Profile);
+            yield return StartCoroutine(m_galvodorApiAdapter.WaitOnOperationRepeat(op));
+            MessengerResponse response = op.DeserializeResponse<MessengerResponse>();
+            if (response != null && response.success)
+            {
+                setup.Messages = response.messages;
+            }
+            all.AddRange(setup.Messages);
+        }
+        all.Sort((a, b) => a.timestamp.CompareTo(b.timestamp));
+        this.AllMessages = all;
+        locker.Unlock();
+
+        CallSyncedIfReady();
+    }
+
     [Serializable]
     public class MessengerResponse
     {

@@ -167,6 +167,7 @@ public partial class Server
 			if ((bool?)r.J("getInventory") == true) responses.Add(Cached("/inventories/" + p.ProfileId, InventoryJson(p)));
 			return Blob(p, new JObject { ["failedItems"] = new JArray(), ["responses"] = responses });
 		});
+		Add("GET", "/profiles/{p}/messages/{type}", true, r => Ok(new JObject { ["messages"] = new JArray(r["type"] == "private" ? r.Me.Messages.Select(m => m.DeepClone()) : Enumerable.Empty<JToken>()) }));
 		Add("POST", "/profiles/{p}/energytariffs", true, r =>
 		{
 			r.Me.Info["energy"] = EnergyNow(r.Me); r.Me.Info["energyTime"] = Now();

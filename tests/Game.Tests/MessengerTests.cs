@@ -6,7 +6,7 @@ using Xunit;
 public class MessengerTests
 {
 	[Fact]
-	public void A_private_message_goes_to_the_server_and_into_the_synced_messages()
+	public void A_private_message_goes_to_the_server_and_into_the_synced_messages_and_comes_back_after_a_restart()
 	{
 		using var env = new GameEnvironment();
 		Assert.True(Boot.Run(900).Succeeded);
@@ -24,5 +24,10 @@ public class MessengerTests
 		string profile = PlayerPrefs.GetString("Profile");
 		lock (env.Server.Sync)
 			Assert.Equal("MSG_WELCOME", (string)env.Server.Profiles[profile].Messages.Single()["contents"]);
+
+		// A fresh start reads the messages back from the server during the boot.
+		env.Restart();
+		Assert.True(Boot.Run(900).Succeeded);
+		Assert.Equal("MSG_WELCOME", GalvodorApiMessenger.Instance.AllMessages.Single().contents);
 	}
 }

@@ -106,6 +106,7 @@ public class AnalyticsHelper
 #if UNITY_EDITOR || INTERNAL
 		Debug.Log(json);
 #endif
+		m_nebulaFactory.SendEvent(analyticsEvent);
 	}
 	
 	private void AddMeasures(Dictionary<string, object> analyticsEvent)

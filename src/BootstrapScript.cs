@@ -475,6 +475,7 @@ public class BootstrapScript : MonoBehaviour
         public IEnumerator Run(JobStatus jobStatus)
         {
             Start();
+            EventSender(new Dictionary<string, object> { { "t", "ss" } }, "ss");
 
             yield return null;
         }
@@ -1098,6 +1099,10 @@ public class BootstrapScript : MonoBehaviour
 
         analyticsEvent["prg_lin"] = "??";
         analyticsEvent["prg_lvl"] = "??";
+
+        // A session's start or end event goes out at once, with any events queued before it.
+        m_nebulaFactory.SendEvent(analyticsEvent);
+        m_nebulaFactory.FlushEvents();
     }
 
     void InitAnalytics()

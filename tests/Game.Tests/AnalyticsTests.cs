@@ -63,4 +63,19 @@ public class AnalyticsTests
 			restarted.Stop();
 		}
 	}
+
+	[Fact]
+	public void The_boot_sends_the_session_start_event_through_nebula_to_the_analytics_endpoint()
+	{
+		using var env = new GameEnvironment();
+		Assert.True(Boot.Run(900).Succeeded);
+
+		lock (env.Server.Sync)
+		{
+			JObject start = env.Server.AnalyticsEvents.Single(e => (string)e["t"] == "ss");
+			Assert.Equal(1, (long)start["e"]);
+			Assert.Equal("n", (string)start["u_typ"]);
+			Assert.Equal(5, start["cur_dol"].Count());
+		}
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (namespace Facebook.Unity): never signed in; login and Graph API calls answer at once with an error.
+// Stand-in for the Facebook SDK (namespace Facebook.Unity): never signed in; login and Graph API calls answer at once with an error; app events and purchases are recorded.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -67,8 +67,20 @@ namespace Facebook.Unity
             if (callback != null) callback(new ErrorResult());
         }
 
-        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null) { }
+        /// <summary>Every app event given to LogAppEvent, in order (nothing is sent).</summary>
+        public static readonly List<KeyValuePair<string, Dictionary<string, object>>> LoggedAppEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
 
-        public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null) { }
+        /// <summary>Every purchase given to LogPurchase, in order (nothing is sent).</summary>
+        public static readonly List<KeyValuePair<float, string>> LoggedPurchases = new List<KeyValuePair<float, string>>();
+
+        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        {
+            LoggedAppEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(logEvent, parameters));
+        }
+
+        public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
+        {
+            LoggedPurchases.Add(new KeyValuePair<float, string>(logPurchase, currency));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -37,5 +38,8 @@ public class FacebookManagerTests
 
 		facebook.DestroyFriends();
 		Assert.Null(facebook.fbFriends);
+
+		facebook.LogCompletedTutorialEvent("Finished_FTUE", true);
+		Assert.Equal("1", FB.LoggedAppEvents.Last(e => e.Key == AppEventName.CompletedTutorial).Value[AppEventParameterName.Success]);
 	}
 }

@@ -9,6 +9,7 @@ public static class MapSceneBuilder
 		ScenePackage package = Placeholders.Package(scene);
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
 		OptionsMenuBuilder.Build(package.gameObject);
+		OptionsMenuBuilder.BuildPlayerName(package.gameObject);
 		Placeholders.Finish(scene);
 	}
 }

@@ -1,8 +1,10 @@
 // The map's options sidebar: the button that opens it, and the sidebar (OptionsMenuScript) with
-// the version, its labels (I2 Localize terms), the language button and the close button.
-using I2.Loc;
+// the version, its labels (I2 Localize terms), the language button and the close button; and the
+// player's name panel (PlayerNameScript) with its input overlay and errors.
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
+using I2.Loc;
 
 public static class OptionsMenuBuilder
 {
@@ -23,6 +25,39 @@ public static class OptionsMenuBuilder
 		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
 		GameObject close = Label(menu, "CloseButton", "CLOSE");
 		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
+	}
+
+	/// <summary>
+	/// The name shown on the map, and the overlay that asks for one: the input field, the confirm
+	/// button and the errors, hidden; the confirm pays for the name (the first one is free). The
+	/// profanity list is the text asset Profanity.
+	/// </summary>
+	public static void BuildPlayerName(GameObject parent)
+	{
+		GameObject panel = Placeholders.Child(parent, "PlayerNameCanvas");
+		panel.AddComponent<Canvas>();
+		PlayerNameScript script = panel.AddComponent<PlayerNameScript>();
+		Placeholders.Set(script, "m_playerNameBox", Placeholders.Child<Text>(panel, "PlayerName"));
+		GameObject overlay = Placeholders.Child(panel, "NameOverlay");
+		overlay.SetActive(false);
+		Placeholders.Set(script, "m_overlay", overlay);
+		Label(overlay, "Prompt", "NAME_PROMPT");
+		InputField input = Placeholders.Child<InputField>(overlay, "NameInput");
+		input.textComponent = Placeholders.Child<Text>(input.gameObject, "Text");
+		Placeholders.Set(script, "m_inputField", input);
+		GameObject confirm = Label(overlay, "ConfirmButton", "NAME_CONFIRM");
+		Placeholders.Wire(confirm.AddComponent<Button>().onClick, script, "ButtonSubmitName");
+		Placeholders.Set(script, "m_confirmButtonObj", confirm);
+		foreach (string error in new[] { "TooShortError", "NotAllowedError", "SameNameError" })
+		{
+			GameObject go = Label(overlay, error, "NAME_" + error.Replace("Error", "").ToUpperInvariant());
+			go.SetActive(false);
+			Placeholders.Set(script, "m_" + char.ToLowerInvariant(error[0]) + error.Substring(1), go);
+		}
+		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
+		var confirmed = new UnityEvent();
+		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));
+		Placeholders.Set(script, "m_onConfirmActions", new[] { confirmed });
 	}
 
 	/// <summary>A text with its Localize term.</summary>

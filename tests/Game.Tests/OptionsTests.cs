@@ -1,3 +1,4 @@
+using System.Linq;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,5 +24,19 @@ public class OptionsTests
 		{
 			LocalizationManager.ResetLanguage();
 		}
+	}
+
+	[Fact]
+	public void A_profane_name_is_refused_and_a_good_one_is_saved_on_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Damnation", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/NotAllowedError").activeSelf);
+
+		env.Play("tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Bella"; }, 300));
+		Assert.Equal("Bella", GameObject.Find("MapScene/PlayerNameCanvas/PlayerName").GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay"));
 	}
 }

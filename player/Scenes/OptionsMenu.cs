@@ -1,5 +1,5 @@
 // The map's options sidebar: the button that opens it, and the sidebar (OptionsMenuScript) with
-// the version, its labels (I2 Localize terms), the language button and the close button; and the
+// the version, its labels (I2 Localize terms), the language, redeem code and close buttons; and the
 // player's name panel (PlayerNameScript) with its input overlay and errors.
 using UnityEngine;
 using UnityEngine.Events;
@@ -23,8 +23,27 @@ public static class OptionsMenuBuilder
 		SetLanguage setLanguage = language.AddComponent<SetLanguage>();
 		setLanguage._Language = "French";
 		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
+		BuildRedeemCode(menu);
 		GameObject close = Label(menu, "CloseButton", "CLOSE");
 		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
+	}
+
+	/// <summary>The code field with its redeem button and the four answers, hidden.</summary>
+	static void BuildRedeemCode(GameObject menu)
+	{
+		GameObject panel = Placeholders.Child(menu, "RedeemCode");
+		RedeemCode redeem = panel.AddComponent<RedeemCode>();
+		InputField input = Placeholders.Child<InputField>(panel, "CodeInput");
+		input.textComponent = Placeholders.Child<Text>(input.gameObject, "Text");
+		Placeholders.Set(redeem, "m_code", input.textComponent);
+		GameObject button = Label(panel, "RedeemButton", "REDEEM");
+		Placeholders.Wire(button.AddComponent<Button>().onClick, redeem, "StartRedeemCode");
+		foreach (string answer in new[] { "success", "invalid", "expired", "used" })
+		{
+			GameObject go = Label(panel, "Redeem" + char.ToUpperInvariant(answer[0]) + answer.Substring(1), "REDEEM_" + answer.ToUpperInvariant());
+			go.SetActive(false);
+			Placeholders.Set(redeem, "m_" + answer, go);
+		}
 	}
 
 	/// <summary>

@@ -69,7 +69,10 @@ public class ServerConfig
 	// Exclusive offers ({id, item, limit, startTime, endTime, cost}).
 	public JArray Exclusives = new JArray();
 	// Redeemable codes and their rewards ({id, type, quantity}; id "HardCurrency" of type Currency adds gems).
-	public Dictionary<string, JArray> RedeemCodes = new Dictionary<string, JArray>();
+	public Dictionary<string, JArray> RedeemCodes = new Dictionary<string, JArray>
+	{
+		["WELCOME50"] = JArray.Parse(@"[{ ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 50 }]")
+	};
 	// League tiers of GET /weeklyleaderboards/league (playerInfo is filled in per profile).
 	public JObject League = MakeLeague();
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".

@@ -39,4 +39,25 @@ public class OptionsTests
 		Assert.Equal("Bella", GameObject.Find("MapScene/PlayerNameCanvas/PlayerName").GetComponent<Text>().text);
 		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay"));
 	}
+
+	[Fact]
+	public void A_code_is_redeemed_once_and_refused_the_second_time()
+	{
+		using var env = new GameEnvironment();
+		const string panel = "MapScene/OptionsCanvas/OptionsMenu/RedeemCode/";
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName", "tap OpenOptionsWindow.OpenOptionsWindowAction");
+		int gems = PlayerProfile.Instance.HardCurrency;
+
+		env.Play("tap InputField.set_text WELCOME50", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemSuccess") != null, 300));
+		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
+
+		// The same code again is only sent once the field has changed.
+		env.Play("tap InputField.set_text NOPE", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemInvalid") != null, 300));
+		env.Play("tap InputField.set_text WELCOME50", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemUsed") != null, 300));
+		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
+	}
 }

@@ -475,6 +475,7 @@ public class BootstrapScript : MonoBehaviour
         public IEnumerator Run(JobStatus jobStatus)
         {
             Start();
+            EventSender(new Dictionary<string, object> { { "t", "ss" } }, "ss");
 
             yield return null;
         }
@@ -495,15 +496,16 @@ public class BootstrapScript : MonoBehaviour
 
         public IEnumerator Run(JobStatus jobStatus)
         {
-            // The retry handler is attached only while the two leaderboard calls run. A network
+            // The retry handler is attached only while the leaderboard and messages calls run. A network
             // failure in that window opens the internet error popup, and GalvodorApiRetry sets
             // RetryOperation to resume.
             m_galvodorApiAdapter.OnNetworkOperationNeedsRetry += OnGalvodorApiNeedsRetry;
 
             yield return m_galvodorApiLeaderboards.SyncCurrentLeaderboard();
             yield return m_galvodorApiLeaderboards.TryHarvestLeaderboard();
+            yield return m_galvodorApiMessenger.SyncMessages();
 
-            // If either call above never completes, this line never runs and the handler stays
+            // If any call above never completes, this line never runs and the handler stays
             // subscribed.
             m_galvodorApiAdapter.OnNetworkOperationNeedsRetry -= OnGalvodorApiNeedsRetry;
         }
@@ -1097,6 +1099,10 @@ public class BootstrapScript : MonoBehaviour
 
         analyticsEvent["prg_lin"] = "??";
         analyticsEvent["prg_lvl"] = "??";
+
+        // A session's start or end event goes out at once, with any events queued before it.
+        m_nebulaFactory.SendEvent(analyticsEvent);
+        m_nebulaFactory.FlushEvents();
     }
 
     void InitAnalytics()

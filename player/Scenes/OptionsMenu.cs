@@ -1,0 +1,89 @@
+// The map's options sidebar: the button that opens it, and the sidebar (OptionsMenuScript) with
+// the version, its labels (I2 Localize terms), the language, redeem code and close buttons; and the
+// player's name panel (PlayerNameScript) with its input overlay and errors.
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using I2.Loc;
+
+public static class OptionsMenuBuilder
+{
+	public static void Build(GameObject parent)
+	{
+		GameObject canvas = Placeholders.Child(parent, "OptionsCanvas");
+		canvas.AddComponent<Canvas>();
+		GameObject open = Label(canvas, "OptionsButton", "OPTIONS");
+		Placeholders.Wire(open.AddComponent<Button>().onClick, open.AddComponent<OpenOptionsWindow>(), "OpenOptionsWindowAction");
+
+		GameObject menu = Placeholders.Child(canvas, "OptionsMenu");
+		OptionsMenuScript options = menu.AddComponent<OptionsMenuScript>();
+		options.version = Placeholders.Child<Text>(menu, "Version");
+		Label(menu, "Title", "OPTIONS_TITLE");
+		GameObject language = Label(menu, "LanguageButton", "OPTIONS_LANGUAGE");
+		SetLanguage setLanguage = language.AddComponent<SetLanguage>();
+		setLanguage._Language = "French";
+		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
+		BuildRedeemCode(menu);
+		GameObject close = Label(menu, "CloseButton", "CLOSE");
+		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
+	}
+
+	/// <summary>The code field with its redeem button and the four answers, hidden.</summary>
+	static void BuildRedeemCode(GameObject menu)
+	{
+		GameObject panel = Placeholders.Child(menu, "RedeemCode");
+		RedeemCode redeem = panel.AddComponent<RedeemCode>();
+		InputField input = Placeholders.Child<InputField>(panel, "CodeInput");
+		input.textComponent = Placeholders.Child<Text>(input.gameObject, "Text");
+		Placeholders.Set(redeem, "m_code", input.textComponent);
+		GameObject button = Label(panel, "RedeemButton", "REDEEM");
+		Placeholders.Wire(button.AddComponent<Button>().onClick, redeem, "StartRedeemCode");
+		foreach (string answer in new[] { "success", "invalid", "expired", "used" })
+		{
+			GameObject go = Label(panel, "Redeem" + char.ToUpperInvariant(answer[0]) + answer.Substring(1), "REDEEM_" + answer.ToUpperInvariant());
+			go.SetActive(false);
+			Placeholders.Set(redeem, "m_" + answer, go);
+		}
+	}
+
+	/// <summary>
+	/// The name shown on the map, and the overlay that asks for one: the input field, the confirm
+	/// button and the errors, hidden; the confirm pays for the name (the first one is free). The
+	/// profanity list is the text asset Profanity.
+	/// </summary>
+	public static void BuildPlayerName(GameObject parent)
+	{
+		GameObject panel = Placeholders.Child(parent, "PlayerNameCanvas");
+		panel.AddComponent<Canvas>();
+		PlayerNameScript script = panel.AddComponent<PlayerNameScript>();
+		Placeholders.Set(script, "m_playerNameBox", Placeholders.Child<Text>(panel, "PlayerName"));
+		GameObject overlay = Placeholders.Child(panel, "NameOverlay");
+		overlay.SetActive(false);
+		Placeholders.Set(script, "m_overlay", overlay);
+		Label(overlay, "Prompt", "NAME_PROMPT");
+		InputField input = Placeholders.Child<InputField>(overlay, "NameInput");
+		input.textComponent = Placeholders.Child<Text>(input.gameObject, "Text");
+		Placeholders.Set(script, "m_inputField", input);
+		GameObject confirm = Label(overlay, "ConfirmButton", "NAME_CONFIRM");
+		Placeholders.Wire(confirm.AddComponent<Button>().onClick, script, "ButtonSubmitName");
+		Placeholders.Set(script, "m_confirmButtonObj", confirm);
+		foreach (string error in new[] { "TooShortError", "NotAllowedError", "SameNameError" })
+		{
+			GameObject go = Label(overlay, error, "NAME_" + error.Replace("Error", "").ToUpperInvariant());
+			go.SetActive(false);
+			Placeholders.Set(script, "m_" + char.ToLowerInvariant(error[0]) + error.Substring(1), go);
+		}
+		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
+		var confirmed = new UnityEvent();
+		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));
+		Placeholders.Set(script, "m_onConfirmActions", new[] { confirmed });
+	}
+
+	/// <summary>A text with its Localize term.</summary>
+	static GameObject Label(GameObject parent, string name, string term)
+	{
+		GameObject go = Placeholders.Child<Text>(parent, name).gameObject;
+		go.AddComponent<Localize>().mTerm = term;
+		return go;
+	}
+}

@@ -1,0 +1,63 @@
+using System.Linq;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class OptionsTests
+{
+	[Fact]
+	public void The_map_options_menu_opens_switches_the_language_and_closes()
+	{
+		using var env = new GameEnvironment();
+		try
+		{
+			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage");
+
+			Assert.Equal("fr", LocalizationManager.CurrentLanguageCode);
+			Assert.Equal("Paramètres", GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/Title").GetComponent<Text>().text);
+			env.Play("tap OptionsMenuScript.CloseOptionsMenuAction");
+			Assert.Null(GameObject.Find("MapScene/OptionsCanvas/OptionsMenu"));
+		}
+		finally
+		{
+			LocalizationManager.ResetLanguage();
+		}
+	}
+
+	[Fact]
+	public void A_profane_name_is_refused_and_a_good_one_is_saved_on_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Damnation", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/NotAllowedError").activeSelf);
+
+		env.Play("tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Bella"; }, 300));
+		Assert.Equal("Bella", GameObject.Find("MapScene/PlayerNameCanvas/PlayerName").GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay"));
+	}
+
+	[Fact]
+	public void A_code_is_redeemed_once_and_refused_the_second_time()
+	{
+		using var env = new GameEnvironment();
+		const string panel = "MapScene/OptionsCanvas/OptionsMenu/RedeemCode/";
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName", "tap OpenOptionsWindow.OpenOptionsWindowAction");
+		int gems = PlayerProfile.Instance.HardCurrency;
+
+		env.Play("tap InputField.set_text WELCOME50", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemSuccess") != null, 300));
+		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
+
+		// The same code again is only sent once the field has changed.
+		env.Play("tap InputField.set_text NOPE", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemInvalid") != null, 300));
+		env.Play("tap InputField.set_text WELCOME50", "tap RedeemCode.StartRedeemCode");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemUsed") != null, 300));
+		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
+	}
+}

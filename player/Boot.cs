@@ -136,6 +136,11 @@ public static class Boot
 			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
 		}).ToArray();
 
+		// The pro dancers' table, read by the rounds for the current pro's abilities.
+		Placeholders.Set(Placeholders.Child<ProDancers>(globalObjects, "ProDancers"), "m_proDancersArray", new[] {
+			new ProDancers.ProDancer { m_id = "ALONZO", m_inventoryId = "ALONZO", m_proType = ProDancers.ProDancerType.alonzo },
+			new ProDancers.ProDancer { m_id = "ALIANA", m_inventoryId = "ALIANA", m_proType = ProDancers.ProDancerType.aliana } });
+
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");
 		GameObject loadingCanvas = Placeholders.Child(loadingScreen.gameObject, "LoadingCanvas");
 		loadingCanvas.AddComponent<Canvas>();

@@ -17,6 +17,10 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("SplashScreenScene", SplashScreenSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
+		SceneManager.RegisterSceneBuilder("Match3Scene", Match3SceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("Match3SceneTraining", Match3SceneBuilder.Build);
+		foreach (string dance in DanceSceneBuilder.Names)
+			SceneManager.RegisterSceneBuilder(dance, DanceSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);
 	}
 
@@ -33,6 +37,12 @@ public static class Placeholders
 	}
 
 	static GameObject s_prefabs;
+
+	/// <summary>A blank sprite, for the art a scene's field holds, named as its art.</summary>
+	public static Sprite Sprite(string name = "Sprite")
+	{
+		return UnityEngine.Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+	}
 
 	/// <summary>A scene's root object, inactive until the scene is injected.</summary>
 	public static GameObject Root(string name)

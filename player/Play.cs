@@ -208,6 +208,9 @@ public static class Play
 		foreach (Text text in t.GetComponents<Text>())
 			if (text.enabled && text.text.Length > 0)
 				line.Add("\"" + text.text.Replace("\n", "\\n") + "\"");
+		SpriteRenderer sprite = t.GetComponent<SpriteRenderer>();
+		if (sprite != null && sprite.enabled && sprite.sprite != null)
+			line.Add("[" + sprite.sprite.name + "]");
 		if (camera != null && !(t is RectTransform) && t.position != Vector3.zero)
 		{
 			Vector3 s = camera.WorldToScreenPoint(t.position);

@@ -6,7 +6,7 @@ public enum TitleState {
 	Objectives,
 	ObjectivesCompleted,
 	ObjectivesFailed,
-	LevelObjectives,
+	LevelObjectives = Objectives,
 	LetsDance,
 	DressBoosters,
 	Shuffle

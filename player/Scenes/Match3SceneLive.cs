@@ -1,4 +1,4 @@
-// The live tutorial round's scene: its package and the scene switcher.
+// The live tutorial round's scene: the match-3 round's scene (Match3Scene.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -6,8 +6,6 @@ public static class Match3SceneLiveBuilder
 {
 	public static void Build(Scene scene)
 	{
-		ScenePackage package = Placeholders.Package(scene);
-		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
-		Placeholders.Finish(scene);
+		Match3SceneBuilder.Build(scene);
 	}
 }

@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class Match3Tests
+{
+	[Fact]
+	public void A_swipe_that_matches_clears_refills_and_spends_a_move_and_one_that_does_not_swaps_back()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "frames 200");
+		Match3Script match3 = Match3Script.Instance;
+		int moves = match3.m_topPanelScript.GetMovesRemaining();
+		int[] before = Colours();
+
+		env.Play(Swipe(false), "frames 60");
+		Assert.Equal(before, Colours());
+		Assert.Equal(moves, match3.m_topPanelScript.GetMovesRemaining());
+
+		env.Play(Swipe(true), "frames 200");
+		Assert.Equal(moves - 1, match3.m_topPanelScript.GetMovesRemaining());
+		Assert.Equal((moves - 1).ToString(), GameObject.Find("Match3SceneLive/Canvas/TopPanel/Moves/MovesText").GetComponent<Text>().text);
+		Assert.True(Colours().Where((c, i) => c != before[i]).Count() >= 3);
+		Assert.Equal(Match3Script.GridState.Idle, match3.m_gridState);
+		Assert.DoesNotContain(-1, Colours());
+	}
+
+	static int[] Colours()
+	{
+		return (int[])((int[])typeof(Match3Script).GetField("m_tileColours", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Match3Script.Instance)).Clone();
+	}
+
+	/// <summary>A swipe between two neighbouring tiles whose swap makes a line of three, or makes none.</summary>
+	static string Swipe(bool matching)
+	{
+		Match3Script match3 = Match3Script.Instance;
+		int w = match3.m_gridWidth, h = match3.m_gridHeight;
+		int[] colours = Colours();
+		for (int i = 0; i < w * h; i++)
+			foreach (int j in new[] { i % w < w - 1 ? i + 1 : -1, i + w < w * h ? i + w : -1 })
+			{
+				if (j < 0)
+					continue;
+				int[] swapped = (int[])colours.Clone();
+				(swapped[i], swapped[j]) = (swapped[j], swapped[i]);
+				if (HasLine(swapped, w, h) != matching)
+					continue;
+				Vector3 a = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(i % w, i / w));
+				Vector3 b = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(j % w, j / w));
+				return string.Format("swipe {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y);
+			}
+		throw new Xunit.Sdk.XunitException("no such swipe on the board");
+	}
+
+	static bool HasLine(int[] c, int w, int h)
+	{
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+			{
+				int k = c[x + y * w];
+				if (x + 2 < w && c[x + 1 + y * w] == k && c[x + 2 + y * w] == k)
+					return true;
+				if (y + 2 < h && c[x + (y + 1) * w] == k && c[x + (y + 2) * w] == k)
+					return true;
+			}
+		return false;
+	}
+}

@@ -153,7 +153,8 @@ public class ParticleEffectManager : BaseBehavior
 
     void Update()
     {
-        m_movingParticles.ForEach(particle =>
+        // A copy is walked, since finished particles are removed from the list inside the loop.
+        new List<MovingParticle>(m_movingParticles).ForEach(particle =>
         {
             // Time comes from the BRIBERO time singleton rather than UnityEngine.Time, so movement
             // follows whatever scaling that service applies.

@@ -136,6 +136,8 @@ public static class Boot
 			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
 		}).ToArray();
 
+		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
+
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");
 		GameObject loadingCanvas = Placeholders.Child(loadingScreen.gameObject, "LoadingCanvas");
 		loadingCanvas.AddComponent<Canvas>();

@@ -224,6 +224,7 @@ public class GameManager : BRIBERO.Singleton<GameManager>
 				CoreLoopsBegunToday = 0;
 				LiveShowsBegunToday = 0;
 				CheckDailyEvents ();
+				BRIBERO.Singleton<DilemmaManager>.Instance.StartOfNewDay();
 
 			GameDecisionCostumesMade = false;
 			PlayerDecisionCostumesMade = false;

@@ -72,6 +72,35 @@ public class SwitchManagedScene : MonoBehaviour
 
 	{
 
+		DilemmaManager dilemmaManager = Singleton<DilemmaManager>.Instance;
+
+		DilemmaInstance coreDilemma = dilemmaManager.m_activeDilemmas[Dilemma.DilemmaSource.CoreLoop];
+
+		// Today's core dilemma is due once enough core loops have begun; else the map's checks pick an
+		// unanswered dilemma or one whose result is due. The scene pushed is the one that
+		// RevisitCurrentDilemmaScreen opens.
+		if (coreDilemma.GameDilemmaChoice == DilemmaInstance.GameDilemmaChoiceEnum.NotChosen && coreDilemma.GameDilemmaState == DilemmaInstance.GameDilemmaStateEnum.NotChosenYet
+
+			&& Singleton<GameManager>.Instance.CoreLoopsBegunToday >= dilemmaManager.CoreLoopsTillCoreDilemma)
+
+		{
+
+			dilemmaManager.ActiveDilemma = coreDilemma;
+
+		}
+
+		else if (dilemmaManager.DilemmaButtonOnMap() == Dilemma.DilemmaSource.None && dilemmaManager.DilemmaResultButtonOnMap() == Dilemma.DilemmaSource.None)
+
+		{
+
+			return;
+
+		}
+
+		DilemmaInstance instance = dilemmaManager.ActiveDilemma;
+
+		this.PushNextScene(instance.GameDilemmaChoice == DilemmaInstance.GameDilemmaChoiceEnum.NotChosen && instance.GameDilemmaState != DilemmaInstance.GameDilemmaStateEnum.PlayerChosenResultToday ? "DilemmaChoosingScene" : instance.DilemmaSceneName);
+
 	}
 
 	

@@ -8,6 +8,7 @@ public static class Match3SceneLiveBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
+		TutorialLiveRound.Add(package.gameObject);
 		Placeholders.Finish(scene);
 	}
 }

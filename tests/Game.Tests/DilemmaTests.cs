@@ -34,4 +34,39 @@ public class DilemmaTests
 			"tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene MapScene");
 		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
 	}
+
+	[Fact]
+	public void The_live_rounds_conversation_shows_its_lines_and_an_option_moves_it_on_then_closes_it()
+	{
+		using var env = new GameEnvironment();
+		const string Popup = "Match3SceneLive/RoundConversation/Popup";
+		env.Play("scene Match3SceneLive", "frames 60");
+		Assert.Equal("Welcome to your first show! The judges are watching.", TextAt(Popup + "/Top/RoundConversationTopPanel(Clone)/Body/BodyText"));
+		Assert.Equal("How do I dance?", TextAt(Popup + "/Options/RoundConversationOptionPanel(Clone)/Text"));
+
+		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 60");
+		Assert.StartsWith("Match three tiles", TextAt(Popup + "/Top/RoundConversationTopPanel(Clone)/Body/BodyText"));
+		Assert.Equal("Let's dance!", TextAt(Popup + "/Options/RoundConversationOptionPanel(Clone)/Text"));
+		Assert.Single(GameObject.Find(Popup + "/Options").transform.Cast<Transform>());
+
+		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 2");
+		Assert.Null(GameObject.Find(Popup));
+		Assert.Equal(FtueStoreState.FTUEState.Match3Intro, FtueStoreState.GetSuperState());
+	}
+
+	[Fact]
+	public void The_tutorial_moves_past_the_live_round_saves_its_state_and_a_restart_resumes_there()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap ConversationOptionPanel.OnClickListener", "tap ConversationOptionPanel.OnClickListener",
+			"tap FtueScene.TriggerIncrementSubState", "scene MapScene", "frames 5");
+		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
+		lock (env.Server.Sync)
+			Assert.Equal("BloggerIntro", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
+
+		env.Restart();
+		env.Play("scene MapScene");
+		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
+		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+	}
 }

@@ -8,6 +8,7 @@ public static class MapSceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
+		ProDilemmaMap.Add(package.gameObject);
 		Placeholders.Finish(scene);
 	}
 }

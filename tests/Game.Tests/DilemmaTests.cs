@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -68,5 +69,36 @@ public class DilemmaTests
 		env.Play("scene MapScene");
 		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
 		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+	}
+
+	// The pro dilemmas as the "ProDilemmas" engagement's source serves them, kept by an earlier download.
+	const string ProDilemmasJson = @"{""dilemmas"":[
+		{""owner"":0,""id"":100,""dialogueText"":""I have two shows tonight. Which one should I dance in?"",""choices"":[{""optionText"":""<The big one>""},{""optionText"":""<The small one>""}],
+		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Go for the big show!""},{""dialogueText"":""You're right, thank you!""},{""dialogueText"":""The crowd loved her."",""rewardType"":""F"",""rewardValue"":40}]},
+			{""dialogue"":[{""dialogueText"":""The small one.""},{""dialogueText"":""I'll rest then.""},{""dialogueText"":""She shares her energy."",""rewardType"":""E"",""rewardValue"":5}]}]},
+		{""owner"":0,""id"":101,""dialogueText"":""My partner is late again."",""choices"":[{""optionText"":""<Wait for him>""}],
+		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Wait for him.""},{""dialogueText"":""He came, we nailed it!""},{""dialogueText"":""Your advice won you fans."",""rewardType"":""F"",""rewardValue"":30}]}]}]}";
+
+	[Fact]
+	public void The_days_pro_dilemma_opens_from_the_map_a_choice_gets_the_pros_reply_and_its_reward()
+	{
+		using var env = new GameEnvironment();
+		File.WriteAllText(Path.Combine(env.DataDir, "ProDilemmas.json"), ProDilemmasJson);
+		env.Play(ToTheMap);
+		env.Play("frames 5", "tap ProDilemmaButton.OnPress", "tap ProDilemmaManager.OpenDilemma", "tap ProDilemmaManager.SetupDilemmas");
+		Assert.Equal("Marisol", TextAt("MapScene/ProDilemmas/DilemmaPopup/ProName"));
+		Assert.Equal("Wait for him", TextAt("MapScene/ProDilemmas/DilemmaPopup/Choice0/Text"));
+
+		env.Play("tap ProDilemmaManager.SelectChoice 0", "frames 200", "tap ProDilemmaManager.ContinueToReward");
+		string[] chat = GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
+		Assert.Equal(new[] { "My partner is late again.", "Wait for him.", "He came, we nailed it!" }, chat);
+		Assert.Equal("Your advice won you fans.\n\nFANS IMAGE 30", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
+
+		GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/OK").GetComponent<Button>().onClick.Invoke();
+		env.Play("frames 30");
+		Assert.Null(GameObject.Find("MapScene/ProDilemmas/DilemmaPopup"));
+		Assert.Equal(GameManager.GetCurrentTime().DayOfYear, PlayerPrefs.GetInt("LastProDilemmaDate", -1));
+		lock (env.Server.Sync)
+			Assert.Equal(30, env.Server.Profiles.Values.Single().Fans);
 	}
 }

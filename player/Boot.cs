@@ -143,6 +143,7 @@ public static class Boot
 		Placeholders.Set(Placeholders.Child<ProDancers>(globalObjects, "ProDancers"), "m_proDancersArray", new[] {
 			new ProDancers.ProDancer { m_id = "ALONZO", m_inventoryId = "ALONZO", m_proType = ProDancers.ProDancerType.alonzo },
 			new ProDancers.ProDancer { m_id = "ALIANA", m_inventoryId = "ALIANA", m_proType = ProDancers.ProDancerType.aliana } });
+		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
 
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");
 		GameObject loadingCanvas = Placeholders.Child(loadingScreen.gameObject, "LoadingCanvas");

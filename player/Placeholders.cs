@@ -17,11 +17,13 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("SplashScreenScene", SplashScreenSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
-		SceneManager.RegisterSceneBuilder("Match3Scene", Match3SceneBuilder.Build);
-		SceneManager.RegisterSceneBuilder("Match3SceneTraining", Match3SceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("Match3Scene", scene => Match3SceneBuilder.Build(scene));
+		SceneManager.RegisterSceneBuilder("Match3SceneTraining", scene => Match3SceneBuilder.Build(scene));
 		foreach (string dance in DanceSceneBuilder.Names)
 			SceneManager.RegisterSceneBuilder(dance, DanceSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("DilemmaChoosingScene", DilemmaChoosingSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("DilemmaScene", DilemmaSceneBuilder.Build);
 	}
 
 	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>

@@ -10,6 +10,7 @@ public static class MapSceneBuilder
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
 		OptionsMenuBuilder.Build(package.gameObject);
 		OptionsMenuBuilder.BuildPlayerName(package.gameObject);
+		ProDilemmaMap.Add(package.gameObject);
 		Placeholders.Finish(scene);
 	}
 }

@@ -8,14 +8,18 @@ using UnityEngine.UI;
 
 public static class Match3SceneBuilder
 {
-	public static void Build(Scene scene)
+	/// <summary>The round's scene; tutorial adds what a scene's tutorial holds, else an FtueScene with no states.</summary>
+	public static void Build(Scene scene, System.Action<GameObject> tutorial = null)
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		GameObject root = package.gameObject;
 		Placeholders.Child<SwitchManagedScene>(root, "SceneSwitcher");
 		BuildLevelTables(root);
 		Placeholders.Child<ObjectiveFunctions>(root, "ObjectiveFunctions");
-		Placeholders.Child<FtueScene>(root, "FtueScene").m_StateNodeList = new FtueScene.StateNode[0];
+		if (tutorial != null)
+			tutorial(root);
+		else
+			Placeholders.Child<FtueScene>(root, "FtueScene").m_StateNodeList = new FtueScene.StateNode[0];
 		// The dancers' scene of the round's dance is pulled in with the round.
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "<DANCE_ANIMS_SCENE>", m_priority = ScenePackage.PriorityType.RequiredByCurrent,
 			m_neededInTraining = true, m_neededInRehearsal = true, m_neededInLiveShow = true } };

@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class DilemmaTests
+{
+	static readonly string[] ToTheMap = { "scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene" };
+
+	static string TextAt(string path)
+	{
+		return GameObject.Find(path).GetComponent<Text>().text;
+	}
+
+	[Fact]
+	public void The_days_dilemma_opens_from_the_map_and_a_choice_shows_its_result_and_adds_its_fans()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+
+		env.Play("tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene DilemmaScene");
+		Assert.Equal("A rival spills her drink on your dress just before the rehearsal.", TextAt("DilemmaScene/DilemmaScreen/DilemmaText"));
+		Assert.Equal("Demand an apology", TextAt("DilemmaScene/DilemmaScreen/ChoiceB/Label"));
+		Assert.Null(GameObject.Find("DilemmaScene/DilemmaScreen/Result"));
+
+		env.Play("tap DilemmaScreenScript.OnChoiceAClicked", "frames 30");
+		Assert.Equal("The crowd loves your good humour.", TextAt("DilemmaScene/DilemmaScreen/Result/ResultText"));
+		Assert.Equal("+50 fans", TextAt("DilemmaScene/DilemmaScreen/Result/Rewards/RewardRow(Clone)"));
+		Assert.Equal(DilemmaInstance.GameDilemmaStateEnum.Complete, DilemmaManager.Instance.ActiveDilemma.GameDilemmaState);
+		lock (env.Server.Sync)
+			Assert.Equal(50, env.Server.Profiles.Values.Single().Fans);
+
+		env.Play("tap DilemmaScreenScript.OkPressed", "tap SwitchManagedScene.SwitchToNextScene", "scene MapScene",
+			"tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene MapScene");
+		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+	}
+
+	[Fact]
+	public void The_live_rounds_conversation_shows_its_lines_and_an_option_moves_it_on_then_closes_it()
+	{
+		using var env = new GameEnvironment();
+		const string Popup = "Match3SceneLive/RoundConversation/Popup";
+		env.Play("scene Match3SceneLive", "frames 60");
+		Assert.Equal("Welcome to your first show! The judges are watching.", TextAt(Popup + "/Top/RoundConversationTopPanel(Clone)/Body/BodyText"));
+		Assert.Equal("How do I dance?", TextAt(Popup + "/Options/RoundConversationOptionPanel(Clone)/Text"));
+
+		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 60");
+		Assert.StartsWith("Match three tiles", TextAt(Popup + "/Top/RoundConversationTopPanel(Clone)/Body/BodyText"));
+		Assert.Equal("Let's dance!", TextAt(Popup + "/Options/RoundConversationOptionPanel(Clone)/Text"));
+		Assert.Single(GameObject.Find(Popup + "/Options").transform.Cast<Transform>());
+
+		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 2");
+		Assert.Null(GameObject.Find(Popup));
+		Assert.Equal(FtueStoreState.FTUEState.Match3Intro, FtueStoreState.GetSuperState());
+	}
+
+	[Fact]
+	public void The_tutorial_moves_past_the_live_round_saves_its_state_and_a_restart_resumes_there()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap ConversationOptionPanel.OnClickListener", "tap ConversationOptionPanel.OnClickListener",
+			"tap FtueScene.TriggerIncrementSubState", "scene MapScene", "frames 5");
+		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
+		lock (env.Server.Sync)
+			Assert.Equal("BloggerIntro", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
+
+		env.Restart();
+		env.Play("scene MapScene");
+		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
+		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+	}
+
+	// The pro dilemmas as the "ProDilemmas" engagement's source serves them, kept by an earlier download.
+	const string ProDilemmasJson = @"{""dilemmas"":[
+		{""owner"":0,""id"":100,""dialogueText"":""I have two shows tonight. Which one should I dance in?"",""choices"":[{""optionText"":""<The big one>""},{""optionText"":""<The small one>""}],
+		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Go for the big show!""},{""dialogueText"":""You're right, thank you!""},{""dialogueText"":""The crowd loved her."",""rewardType"":""F"",""rewardValue"":40}]},
+			{""dialogue"":[{""dialogueText"":""The small one.""},{""dialogueText"":""I'll rest then.""},{""dialogueText"":""She shares her energy."",""rewardType"":""E"",""rewardValue"":5}]}]},
+		{""owner"":0,""id"":101,""dialogueText"":""My partner is late again."",""choices"":[{""optionText"":""<Wait for him>""}],
+		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Wait for him.""},{""dialogueText"":""He came, we nailed it!""},{""dialogueText"":""Your advice won you fans."",""rewardType"":""F"",""rewardValue"":30}]}]}]}";
+
+	[Fact]
+	public void The_days_pro_dilemma_opens_from_the_map_a_choice_gets_the_pros_reply_and_its_reward()
+	{
+		using var env = new GameEnvironment();
+		File.WriteAllText(Path.Combine(env.DataDir, "ProDilemmas.json"), ProDilemmasJson);
+		env.Play(ToTheMap);
+		env.Play("frames 5", "tap ProDilemmaButton.OnPress", "tap ProDilemmaManager.OpenDilemma", "tap ProDilemmaManager.SetupDilemmas");
+		Assert.Equal("Marisol", TextAt("MapScene/ProDilemmas/DilemmaPopup/ProName"));
+		Assert.Equal("Wait for him", TextAt("MapScene/ProDilemmas/DilemmaPopup/Choice0/Text"));
+
+		env.Play("tap ProDilemmaManager.SelectChoice 0", "frames 200", "tap ProDilemmaManager.ContinueToReward");
+		string[] chat = GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
+		Assert.Equal(new[] { "My partner is late again.", "Wait for him.", "He came, we nailed it!" }, chat);
+		Assert.Equal("Your advice won you fans.\n\nFANS IMAGE 30", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
+
+		GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/OK").GetComponent<Button>().onClick.Invoke();
+		env.Play("frames 30");
+		Assert.Null(GameObject.Find("MapScene/ProDilemmas/DilemmaPopup"));
+		Assert.Equal(GameManager.GetCurrentTime().DayOfYear, PlayerPrefs.GetInt("LastProDilemmaDate", -1));
+		lock (env.Server.Sync)
+			Assert.Equal(30, env.Server.Profiles.Values.Single().Fans);
+	}
+}

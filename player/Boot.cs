@@ -146,6 +146,7 @@ public static class Boot
 		loadingScreen.m_preloadDemandCanvasObj = preloadCanvas;
 		Placeholders.Set(loadingScreen, "m_scenesRequiringSpinner", new HashSet<string> { "MapScene", "Match3Scene", "Match3SceneLive",
 			"Match3SceneTraining", "WardrobeScene", "LeaderboardsScene", "DilemmaScene", "DilemmaChoosingScene", "DanceShopScene" });
+		LeaderboardsSceneBuilder.AddGlobalObjects(globalObjects);
 		return globalObjects;
 	}
 

@@ -233,8 +233,11 @@ public partial class Server
 		});
 		Add("GET", "/profiles/{u}/statistics", true, r =>
 		{
-			if (!Profiles.TryGetValue(r["u"], out Profile t)) return Fail(404, "no such profile");
 			var none = new JObject { ["training"] = 0, ["rehearsal"] = 0, ["show"] = 0 };
+			// The other players of LeaderboardPlayers.json have no profile: their stats are empty.
+			if (Config.LeaderboardPlayers.Any(o => Str(o["id"]) == r["u"]))
+				return Ok(new JObject { ["data"] = new JObject { ["creationTime"] = 0, ["dev"] = false, ["favouriteItems"] = new JArray(), ["moveCards"] = new JArray(), ["sessions"] = none, ["maxFansFrom"] = none } });
+			if (!Profiles.TryGetValue(r["u"], out Profile t)) return Fail(404, "no such profile");
 			return Ok(new JObject { ["data"] = new JObject
 			{
 				["creationTime"] = t.Int("creationTime"), ["dev"] = t.Info["dev"], ["favouriteItems"] = new JArray(), ["moveCards"] = new JArray(),
@@ -346,9 +349,35 @@ public partial class Server
 		DateTime today = DateTime.UtcNow.Date;
 		int end = (int)new DateTimeOffset(today.AddDays(((int)DayOfWeek.Monday - (int)today.DayOfWeek + 7) % 7), TimeSpan.Zero).ToUnixTimeSeconds() - minTz * 3600;
 		while (end <= Now()) end += 7 * 86400;
+		// A week ended early by EndWeek keeps its bucket; the rest of that week goes to a fresh one.
 		string id = "w" + end + "b" + pair;
-		if (!Buckets.TryGetValue(id, out Bucket b)) Buckets[id] = b = new Bucket { Id = id, EndTime = end };
+		Bucket b;
+		for (int n = 1; Buckets.TryGetValue(id, out b) && b.EndTime <= Now(); n++) id = "w" + end + "b" + pair + "n" + n;
+		if (b == null)
+		{
+			Buckets[id] = b = new Bucket { Id = id, EndTime = end };
+			foreach (JToken o in Config.LeaderboardPlayers)
+			{
+				b.Scores[Str(o["id"])] = (double?)o["score"] ?? 0;
+				b.Metadata[Str(o["id"])] = new JObject
+				{
+					["name"] = o["name"], ["partnerID"] = o["partnerID"],
+					["character"] = new JObject { ["coupleFormat"] = true, ["proIsMale"] = true }, ["misc"] = new JArray()
+				};
+			}
+		}
 		return b;
+	}
+
+	// The end-of-week setting: every running week ends now, as Monday's reset would end it, so the
+	// players' next visit harvests it.
+	public void EndWeek()
+	{
+		int now = Now();
+		foreach (Bucket b in Buckets.Values.Where(b => b.EndTime > now)) b.EndTime = now - 1;
+		foreach (Profile p in Profiles.Values)
+			foreach (JToken x in (JArray)p.Info["pendingBuckets2"])
+				if (Buckets.TryGetValue(Str(x["v2id"]) ?? "", out Bucket b)) x["endTime"] = b.EndTime;
 	}
 
 	JObject LbParams() => new JObject

@@ -1,4 +1,4 @@
-// Stand-in of the game's server: the console start (--port N | --prefix URL, --content DIR, --state FILE).
+// Stand-in of the game's server: the console start (--port N | --prefix URL, --content DIR, --state FILE; GAME_SERVER_END_WEEK=1).
 using System;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -23,6 +23,8 @@ public static class Program
 		var server = new Server { ContentDir = content, StateFile = state, Log = Console.WriteLine };
 		try { server.Start(prefix); }
 		catch (HttpListenerException e) { Console.Error.WriteLine("cannot listen on " + prefix + ": " + e.Message); return 1; }
+		// GAME_SERVER_END_WEEK=1 ends the running weeks of the kept state at start (see Server.EndWeek).
+		if (Environment.GetEnvironmentVariable("GAME_SERVER_END_WEEK") == "1") lock (server.Sync) server.EndWeek();
 		Console.WriteLine("Game server stand-in listening on " + prefix + (content != null ? " (content: " + content + ")" : ""));
 		var done = new ManualResetEventSlim();
 		using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; done.Set(); });

@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the in-memory state (profiles, weekly buckets, SDK users) and the settings it answers from.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -72,6 +73,9 @@ public class ServerConfig
 	public Dictionary<string, JArray> RedeemCodes = new Dictionary<string, JArray>();
 	// League tiers of GET /weeklyleaderboards/league (playerInfo is filled in per profile).
 	public JObject League = MakeLeague();
+	// Other players ({id, name, partnerID, score}) placed in each new weekly bucket, from LeaderboardPlayers.json beside the server.
+	public JArray LeaderboardPlayers = File.Exists(Path.Combine(AppContext.BaseDirectory, "LeaderboardPlayers.json"))
+		? JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LeaderboardPlayers.json"))) : new JArray();
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
 

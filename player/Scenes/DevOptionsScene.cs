@@ -29,6 +29,7 @@ public static class DevOptionsSceneBuilder
 		Item(root, "Skip Tutorial", functions, "callFtueStoreStateDisable");
 		Item(root, "Restart Tutorial", functions, "callFtueStoreStateEnable");
 		Item(root, "Add 10 Energy", functions, "AddEnergy", 10);
+		Item(root, "Add 1000 Fans", functions, "AddFans", 1000);
 		Item(root, "Skip Days", menu, "PushDevMenu", days);
 		Item(root, "Scenes", menu, "PushDevMenu", scenes);
 		Item(root, "Close", menu, "CloseDevMenu");

@@ -34,4 +34,23 @@ public class LeaderboardTests
 		Assert.Equal("Lucas", Shown("LeaderboardsScene/LeaderboardCanvas/PreviousSlot/playerName"));
 		Assert.Equal("Amelie", Shown("LeaderboardsScene/LeaderboardCanvas/NextSlot/playerName"));
 	}
+
+	[Fact]
+	public void Fans_added_are_posted_as_the_weeks_score_and_the_rank_moves_up()
+	{
+		using var env = new GameEnvironment();
+		env.Play(SkipTutorial);
+		env.Play("tap DevDebugFunctions.AddFans 4000", "frames 60");
+		Assert.Equal("5th", Shown("MapScene/LeaderboardButtonUpdater/LeaderboardButton/Position"));
+
+		env.Play("tap DevDebugFunctions.AddFans 4000", "frames 60");
+
+		Assert.Equal("3rd", Shown("MapScene/LeaderboardButtonUpdater/LeaderboardButton/Position"));
+		lock (env.Server.Sync)
+			Assert.Equal(8000, env.Server.Buckets.Values.Single().Scores[env.Server.Profiles.Keys.Single()]);
+		env.Play("tap SwitchManagedScene.SetLeaderboard true", "scene LeaderboardsScene", "frames 5");
+		Assert.Equal("3rd", Shown("LeaderboardsScene/LeaderboardCanvas/ActiveSlot/position"));
+		Assert.Equal("8000", Shown("LeaderboardsScene/LeaderboardCanvas/ActiveSlot/playerScore"));
+		Assert.Equal("Marco", Shown("LeaderboardsScene/LeaderboardCanvas/PreviousSlot/playerName"));
+	}
 }

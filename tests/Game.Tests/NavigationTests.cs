@@ -27,7 +27,7 @@ public class NavigationTests
 
 		env.Play("scene Match3SceneLive", "key BackQuote");
 		Assert.True(GameObject.Find("DevOptionsScene/RootMenu/Canvas").activeInHierarchy);
-		Assert.Equal(6, GameObject.Find("DevOptionsScene/RootMenu/Canvas/Content").transform.childCount);
+		Assert.Equal(7, GameObject.Find("DevOptionsScene/RootMenu/Canvas/Content").transform.childCount);
 		env.Play("tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene");
 
 		Assert.Equal(FtueStoreState.FTUEState.End, FtueStoreState.GetSuperState());

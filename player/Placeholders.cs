@@ -24,6 +24,7 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DilemmaChoosingScene", DilemmaChoosingSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DilemmaScene", DilemmaSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("LeaderboardsScene", LeaderboardsSceneBuilder.Build);
 	}
 
 	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>

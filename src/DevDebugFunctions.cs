@@ -71,7 +71,10 @@ public class DevDebugFunctions : MonoBehaviour
 	// Methods to do things to the save game
 
 	public void SkipToDay(DayOfWeek day)
-	{}
+	{
+		// On to the next such day: one to seven days ahead.
+		GalvodorApiGeneral.ms_developerTimeOffset += (((int)day - (int)GameManager.GetCurrentTime().DayOfWeek + 6) % 7 + 1) * 24 * 60 * 60;
+	}
 
 	//////////////////////////////////////////////////
 
@@ -99,6 +102,7 @@ public class DevDebugFunctions : MonoBehaviour
 
 	public void AddEnergy(int amount)
 	{
+		m_playerProfile.AddEnergyBegin(amount);
 	}
 
 	

@@ -81,6 +81,8 @@ public class GalvodorApiGeneral : MonoBehaviour
     public ServerInformation ServerInfo { get; private set; }
 
     static int ms_timeDiff;
+    // The developer's skip ahead in time (dev menu), on top of the server's time.
+    public static int ms_developerTimeOffset;
 
     public static int GetServerTimestampNow()
     {
@@ -99,7 +101,7 @@ public class GalvodorApiGeneral : MonoBehaviour
 
     public static DateTime GetDeveloperServerTimeNow()
     {
-        return GetServerTimeNow();
+        return GetServerTimeNow().AddSeconds(ms_developerTimeOffset);
     }
 
     public static int GetServerTimeOffsetSec()

@@ -1,7 +1,13 @@
 // Stand-in for the DeltaDNA analytics SDK (namespace DeltaDNA): DDNA and its Singleton base.
-// Plain: events are kept in a list, not sent; engagements answer at once with an empty parameter set.
+// Plain: events are kept in a list, not sent; engagements are recorded and answer at once with the
+// parameters that the engage service's data file (Engage/engage.json beside the binaries) gives the
+// decision point, none for one it doesn't list. A parameter value "file:NAME" names a file of that
+// folder (the content the engage service points at) and is answered as its file:// URL.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace DeltaDNA
@@ -53,19 +59,36 @@ namespace DeltaDNA
             if (gameEvent != null) RecordedEvents.Add(gameEvent);
         }
 
-        static Dictionary<string, object> EmptyResponse()
+        /// <summary>Every engagement requested, in order.</summary>
+        public readonly List<Engagement> RequestedEngagements = new List<Engagement>();
+
+        static readonly string s_engageFolder = Path.Combine(AppContext.BaseDirectory, "Engage");
+
+        Dictionary<string, object> Respond(Engagement engagement)
         {
-            return new Dictionary<string, object> { { "parameters", new Dictionary<string, object>() } };
+            RequestedEngagements.Add(engagement);
+            string file = Path.Combine(s_engageFolder, "engage.json");
+            JObject points = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+            var parameters = (points[engagement.DecisionPoint] as JObject ?? new JObject()).Properties().ToDictionary(p => p.Name, p => Value(p.Value));
+            return new Dictionary<string, object> { { "parameters", parameters } };
+        }
+
+        static object Value(JToken token)
+        {
+            object value = ((JValue)token).Value;
+            string text = value as string;
+            return text != null && text.StartsWith("file:") ? new Uri(Path.Combine(s_engageFolder, text.Substring(5))).AbsoluteUri : value;
         }
 
         public void RequestEngagement(Engagement engagement, Action<Dictionary<string, object>> callback)
         {
-            if (callback != null) callback(EmptyResponse());
+            Dictionary<string, object> response = Respond(engagement);
+            if (callback != null) callback(response);
         }
 
         public void RequestEngagement(Engagement engagement, Action<Engagement> onCompleted, Action<Exception> onError)
         {
-            engagement.JSON = EmptyResponse();
+            engagement.JSON = Respond(engagement);
             if (onCompleted != null) onCompleted(engagement);
         }
     }

@@ -33,6 +33,7 @@ public sealed class GameEnvironment : IDisposable
 	{
 		EngineLoop.Quit();
 		Zenject.GlobalCompositionRoot.Reset();
+		GalvodorApiGeneral.ms_developerTimeOffset = 0;
 		EngineLoop.Reset();
 		// The SDK keeps its engine, rules and user sign-in for the whole process, as a fresh start
 		// of the game would not: each test starts them anew.

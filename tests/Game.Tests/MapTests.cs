@@ -1,0 +1,34 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The map's daily features, played from the map that the dev menu's tutorial skip lands on.
+public class MapTests
+{
+	static readonly string[] ToTheMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 30" };
+	// Away to another scene and back, so that the map starts anew.
+	static readonly string[] AwayAndBack = { "tap SwitchManagedScene.PushNextScene MapScene", "tap SwitchManagedScene.SwitchTo Match3SceneLive",
+		"scene Match3SceneLive", "tap SwitchManagedScene.SwitchToNextScene", "scene MapScene", "frames 30" };
+
+	static int Gems(GameEnvironment env)
+	{
+		lock (env.Server.Sync)
+			return env.Server.Profiles.Values.Single().HardCurrency;
+	}
+
+	[Fact]
+	public void Daily_reward_is_collected_once_a_day_and_the_next_day_gives_the_next_one()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		int start = Gems(env);
+		Assert.Equal("5", GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/Days/Day0/Value").GetComponent<UnityEngine.UI.Text>().text);
+
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 100", "tap DailyRewardsManager.CollectReward", "frames 100");
+		Assert.Equal(start + 5, Gems(env));
+		Assert.Contains("DailyRewardsData", DeltaDNA.DDNA.Instance.RequestedEngagements.Select(e => e.DecisionPoint));
+
+		env.Play(new[] { "tap DevDebugFunctions.SkipToMonday" }.Concat(AwayAndBack).Concat(new[] { "tap DailyRewardsManager.CollectReward", "frames 100" }).ToArray());
+		Assert.Equal(start + 15, Gems(env));
+	}
+}

@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards ----
+	// ---- The map's daily features: daily login and rewards, daily challenges ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -26,6 +26,86 @@ public static class MapSceneBuilder
 
 		Placeholders.Child<DailyLoginManager>(map, "DailyLogin").m_pointers = Placeholders.Child(map, "Pointers");
 		DailyRewards(map);
+		DailyChallenges(map, topBar);
+	}
+
+	static DailyChallengeEntries.DailyChallengeEntry Entry(DailyChallengeEntries.Challenge challenge, DailyChallengeEntries.ChallengeType type, string description, int reward, int easy = -1, int medium = -1, int hard = -1)
+	{
+		return new DailyChallengeEntries.DailyChallengeEntry { m_challenge = challenge, m_challengeType = type, m_description = description, m_reward = reward,
+			m_rewardType = DailyChallengeEntries.RewardType.Gems, m_easyThreshold = easy, m_mediumThreshold = medium, m_hardThreshold = hard };
+	}
+
+	// The challenge definitions, the challenges button with its badge, the popup with its reference cell, and the completion notification.
+	static void DailyChallenges(GameObject map, GameObject topBar)
+	{
+		DailyChallengeEntries entries = Placeholders.Child<DailyChallengeEntries>(map, "DailyChallengeEntries");
+		var standard = DailyChallengeEntries.ChallengeType.Standard;
+		entries.m_dailyChallenges = new System.Collections.Generic.List<DailyChallengeEntries.DailyChallengeEntry>
+		{
+			Entry(DailyChallengeEntries.Challenge.CompleteAllDailyChallenges, standard, "Complete all daily challenges", 20),
+			Entry(DailyChallengeEntries.Challenge.EarnStars, standard, "Earn stars", 5, 3, 6, 9),
+			Entry(DailyChallengeEntries.Challenge.CompleteDressRehearsals, standard, "Complete dress rehearsals", 5, 1, 2, 3),
+			Entry(DailyChallengeEntries.Challenge.PerformDanceSteps, standard, "Perform dance steps", 5, 10, 20, 30),
+			Entry(DailyChallengeEntries.Challenge.TakeSelfieInWardrobe, DailyChallengeEntries.ChallengeType.SomethingDifferent, "Take a selfie in the wardrobe", 5),
+		};
+
+		Camera camera = Placeholders.Child<Camera>(map, "GemParticleCamera");
+		DailyChallengePopupHelper helper = Placeholders.Child<DailyChallengePopupHelper>(map, "DailyChallenges");
+		Button open = Placeholders.Child<Button>(helper.gameObject, "OpenButton");
+		GameObject badge = Placeholders.Child(open.gameObject, "Badge");
+		GameObject panel = Placeholders.Child(helper.gameObject, "Panel");
+		DailyChallengePopupScript popup = Placeholders.Child<DailyChallengePopupScript>(panel, "Popup");
+		Placeholders.Set(popup, "m_allCompleted", Placeholders.Child(popup.gameObject, "AllCompleted"));
+		Placeholders.Set(popup, "m_allCompletedTimer", Placeholders.Child<Text>(popup.gameObject, "AllCompletedTimer").gameObject);
+		Placeholders.Set(popup, "m_allChallengesCellParent", Placeholders.Child(popup.gameObject, "AllChallenges"));
+		Placeholders.Set(popup, "m_cellsParent", Placeholders.Child(popup.gameObject, "Cells"));
+		Placeholders.Set(helper, "m_gemParticleCamera", camera);
+		Placeholders.Set(helper, "m_popupScript", popup);
+		Placeholders.Set(helper, "m_panel", panel);
+		Placeholders.Set(helper, "m_bringToAttention", Placeholders.Child(open.gameObject, "Attention"));
+		Placeholders.Set(helper, "m_bringToAttentionNumber", Placeholders.Child<Text>(badge, "Number"));
+		Placeholders.Set(helper, "m_openButton", open);
+		Placeholders.Set(helper, "m_closeButton", Placeholders.Child<Button>(panel, "CloseButton"));
+		Placeholders.Set(helper, "m_fromWhere", "MapScene");
+		Placeholders.Set(helper, "m_referenceDailyChallengeCell", ChallengeCell(panel, camera));
+
+		DailyChallengeNotificationPanel notification = Placeholders.Child<DailyChallengeNotificationPanel>(map, "ChallengeNotification");
+		notification.gameObject.AddComponent<Animator>();
+		Placeholders.Set(notification, "m_challengeText", Placeholders.Child<Text>(notification.gameObject, "Challenge"));
+		Placeholders.Set(notification, "m_rewardCount", Placeholders.Child<Text>(notification.gameObject, "Reward"));
+		Placeholders.Set(notification, "m_TopBar", topBar);
+		Placeholders.Set(notification, "m_blockerObject", Placeholders.Child(notification.gameObject, "Blocker"));
+	}
+
+	// The cell that the popup clones for each challenge: text, progress, reward, claim button and gem burst.
+	static GameObject ChallengeCell(GameObject parent, Camera camera)
+	{
+		GameObject go = Placeholders.Child(parent, "ReferenceCell");
+		Button button = Placeholders.Child<Button>(go, "ClaimButton");
+		DailyChallengeCellScript cell = go.AddComponent<DailyChallengeCellScript>();
+		Placeholders.Set(cell, "m_challengeText", Placeholders.Child<Text>(go, "Challenge"));
+		Placeholders.Set(cell, "m_timer", Placeholders.Child<Text>(go, "Timer").gameObject);
+		Slider slider = Placeholders.Child<Slider>(go, "Progress");
+		Placeholders.Set(cell, "m_progressSlider", slider);
+		Placeholders.Set(cell, "m_progressSliderText", Placeholders.Child<Text>(slider.gameObject, "Text"));
+		Placeholders.Set(cell, "m_rewardCount", Placeholders.Child<Text>(go, "Reward"));
+		Placeholders.Set(cell, "m_buttonContainer", button.gameObject);
+		Placeholders.Set(cell, "m_collectedContainer", Placeholders.Child(go, "Collected"));
+		Placeholders.Set(cell, "m_button", button);
+		Placeholders.Set(cell, "m_backgoundImage", Placeholders.Child<Image>(go, "Background"));
+		Placeholders.Set(cell, "m_gem", Placeholders.Child(go, "Gem"));
+		Placeholders.Set(cell, "m_defaultImage", Placeholders.Child(go, "DefaultImage"));
+		Placeholders.Set(cell, "m_gamParticleCamera", camera);
+		GemFlyerBurst burst = Placeholders.Child<GemFlyerBurst>(go, "GemBurst");
+		burst.m_particleObject = Placeholders.Child(burst.gameObject, "GemParticle");
+		burst.m_particleObject.SetActive(false);
+		burst.m_burstTime = 0.1f;
+		burst.m_flyTime = 0.5f;
+		burst.m_burstProgressCurve = burst.m_travelProgressCurve = burst.m_midOffsetCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Placeholders.Set(cell, "m_gemBurst", burst);
+		foreach (string inactive in new[] { "Collected", "DefaultImage" })
+			go.transform.Find(inactive).gameObject.SetActive(false);
+		return go;
 	}
 
 	// The reward calendar: five day slots around today's, the collect and close buttons, and the map's button that opens it.

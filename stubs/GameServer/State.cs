@@ -72,6 +72,11 @@ public class ServerConfig
 	public Dictionary<string, JArray> RedeemCodes = new Dictionary<string, JArray>();
 	// League tiers of GET /weeklyleaderboards/league (playerInfo is filled in per profile).
 	public JObject League = MakeLeague();
+	// Gems paid for a finished challenge, by the challenge's name as the client sends it (lower case); a challenge pays once.
+	public Dictionary<string, int> ChallengeRewards = new Dictionary<string, int>
+	{
+		["completealldailychallenges"] = 20, ["earnstars"] = 5, ["completedressrehearsals"] = 5, ["performdancesteps"] = 5, ["takeselfieinwardrobe"] = 5
+	};
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
 

@@ -33,7 +33,11 @@ public sealed class GameEnvironment : IDisposable
 	{
 		EngineLoop.Quit();
 		Zenject.GlobalCompositionRoot.Reset();
+		// The game's statics start anew too: the dev menu's time skip and the daily challenges.
 		GalvodorApiGeneral.ms_developerTimeOffset = 0;
+		DailyChallengeManager.Reset();
+		foreach (string field in new[] { "ms_updateEndUtcFromServerBusy", "ms_delayBeforeNextUpdateEndUtcFromServerCall" })
+			typeof(ActiveChallenges).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field.EndsWith("Busy") ? (object)false : 0);
 		EngineLoop.Reset();
 		// The SDK keeps its engine, rules and user sign-in for the whole process, as a fresh start
 		// of the game would not: each test starts them anew.

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The map's daily features, played from the map that the dev menu's tutorial skip lands on.
@@ -30,5 +31,33 @@ public class MapTests
 
 		env.Play(new[] { "tap DevDebugFunctions.SkipToMonday" }.Concat(AwayAndBack).Concat(new[] { "tap DailyRewardsManager.CollectReward", "frames 100" }).ToArray());
 		Assert.Equal(start + 15, Gems(env));
+	}
+
+	[Fact]
+	public void Daily_challenges_are_listed_progress_and_pay_their_reward_once_claimed()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap DailyChallengePopupHelper.Open", "frames 5" }).ToArray());
+		string[] listed = Object.FindObjectsOfType<DailyChallengeCellScript>().Where(c => c.gameObject.activeInHierarchy)
+			.Select(c => c.transform.Find("Challenge").GetComponent<Text>().text).ToArray();
+		Assert.Contains("Earn stars", listed);
+		Assert.Contains("Complete all daily challenges", listed);
+		int start = Gems(env);
+
+		// The stars of a round played (the round's scene is not the map's).
+		DailyChallengeManager.Progress(DailyChallengeEntries.Challenge.EarnStars, 9);
+		env.Play("frames 5");
+		Assert.Equal("Earn stars", GameObject.Find("MapScene/ChallengeNotification/Challenge").GetComponent<Text>().text);
+		Button claim = Object.FindObjectsOfType<DailyChallengeCellScript>().Single(c => c.transform.Find("Challenge").GetComponent<Text>().text == "Earn stars")
+			.transform.Find("ClaimButton").GetComponent<Button>();
+		claim.Press();
+		env.Play("frames 100");
+		claim.onClick.Invoke();
+		env.Play("frames 100");
+
+		Assert.Equal(start + 5, Gems(env));
+		Assert.True(DailyChallengeManager.FindActiveChallenge(DailyChallengeEntries.Challenge.EarnStars).GetRewardTaken());
+		lock (env.Server.Sync)
+			Assert.Contains("daily/earnstars", env.Server.Profiles.Values.Single().FinishedChallenges);
 	}
 }

@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges ----
+	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -27,6 +27,18 @@ public static class MapSceneBuilder
 		Placeholders.Child<DailyLoginManager>(map, "DailyLogin").m_pointers = Placeholders.Child(map, "Pointers");
 		DailyRewards(map);
 		DailyChallenges(map, topBar);
+		MidWeek(map);
+	}
+
+	// The mid-week event's schedule, and its popup: the intro while the event is open, the cooldown after taking part.
+	static void MidWeek(GameObject map)
+	{
+		Placeholders.Child<MidWeekScheduleManager>(map, "MidWeekSchedule");
+		MidWeekEventScript popup = Placeholders.Child<MidWeekEventScript>(map, "MidWeekEvent");
+		Placeholders.Set(popup, "m_IntroPopup", Placeholders.Child(popup.gameObject, "IntroPopup"));
+		Placeholders.Set(popup, "m_CoolDownPopup", Placeholders.Child(popup.gameObject, "CoolDownPopup"));
+		popup.gameObject.SetActive(false);
+		Placeholders.Wire(Placeholders.Child<Button>(map, "MidWeekButton").onClick, popup.gameObject, "SetActive", true);
 	}
 
 	static DailyChallengeEntries.DailyChallengeEntry Entry(DailyChallengeEntries.Challenge challenge, DailyChallengeEntries.ChallengeType type, string description, int reward, int easy = -1, int medium = -1, int hard = -1)

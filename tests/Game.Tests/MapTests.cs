@@ -60,4 +60,26 @@ public class MapTests
 		lock (env.Server.Sync)
 			Assert.Contains("daily/earnstars", env.Server.Profiles.Values.Single().FinishedChallenges);
 	}
+
+	[Fact]
+	public void Mid_week_schedule_is_fetched_and_saved_and_the_event_is_open_until_taken_part_in()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(env.DataDir, "MidWeekSchedule.json")));
+		Assert.True(MidWeekScheduleManager.Instance.IsEventCurrentlyAvailable());
+		Assert.Equal("Studio", MidWeekScheduleManager.Instance.GetCurrentEventLocation());
+		GameObject.Find("MapScene/MidWeekButton").GetComponent<Button>().Press();
+		Assert.True(GameObject.Find("MapScene/MidWeekEvent/IntroPopup") != null);
+
+		// The emoji screen marks the event taken part in as it starts.
+		MidWeekScheduleManager.Instance.TriggerNewMidweekEvent();
+		env.Play(AwayAndBack);
+		GameObject.Find("MapScene/MidWeekButton").GetComponent<Button>().Press();
+		Assert.True(GameObject.Find("MapScene/MidWeekEvent/CoolDownPopup") != null);
+		Assert.InRange(MidWeekScheduleManager.Instance.GetSecondsLeftOnCoolDown(), 3500, 3600);
+		lock (env.Server.Sync)
+			Assert.True((int)env.Server.Profiles.Values.Single().Kv["LastMidweekTimeStamp"] > 0);
+	}
 }

@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event ----
+	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -28,6 +28,20 @@ public static class MapSceneBuilder
 		DailyRewards(map);
 		DailyChallenges(map, topBar);
 		MidWeek(map);
+		WhatsNew(map);
+	}
+
+	// The popup of a new version, with its button that collects the version's gems.
+	static void WhatsNew(GameObject map)
+	{
+		WhatsNewPopup whatsNew = Placeholders.Child<WhatsNewPopup>(map, "WhatsNew");
+		GameObject popup = Placeholders.Child(whatsNew.gameObject, "WhatsNewPopup");
+		popup.SetActive(false);
+		Placeholders.Set(whatsNew, "m_whatsNewPopup", popup);
+		Placeholders.Set(whatsNew, "m_whatsNewButton", Placeholders.Child<Button>(popup, "CollectButton"));
+		Placeholders.Set(whatsNew, "m_gemBurst", GemBurst(popup));
+		Placeholders.Set(whatsNew, "m_gem", Placeholders.Child(popup, "Gem"));
+		Placeholders.Set(whatsNew, "m_gamParticleCamera", map.transform.Find("GemParticleCamera").GetComponent<Camera>());
 	}
 
 	// The mid-week event's schedule, and its popup: the intro while the event is open, the cooldown after taking part.
@@ -89,6 +103,18 @@ public static class MapSceneBuilder
 		Placeholders.Set(notification, "m_blockerObject", Placeholders.Child(notification.gameObject, "Blocker"));
 	}
 
+	// Gems flying to the gems bar: the burst with its blank particle.
+	static GemFlyerBurst GemBurst(GameObject parent)
+	{
+		GemFlyerBurst burst = Placeholders.Child<GemFlyerBurst>(parent, "GemBurst");
+		burst.m_particleObject = Placeholders.Child(burst.gameObject, "GemParticle");
+		burst.m_particleObject.SetActive(false);
+		burst.m_burstTime = 0.1f;
+		burst.m_flyTime = 0.5f;
+		burst.m_burstProgressCurve = burst.m_travelProgressCurve = burst.m_midOffsetCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		return burst;
+	}
+
 	// The cell that the popup clones for each challenge: text, progress, reward, claim button and gem burst.
 	static GameObject ChallengeCell(GameObject parent, Camera camera)
 	{
@@ -108,13 +134,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(cell, "m_gem", Placeholders.Child(go, "Gem"));
 		Placeholders.Set(cell, "m_defaultImage", Placeholders.Child(go, "DefaultImage"));
 		Placeholders.Set(cell, "m_gamParticleCamera", camera);
-		GemFlyerBurst burst = Placeholders.Child<GemFlyerBurst>(go, "GemBurst");
-		burst.m_particleObject = Placeholders.Child(burst.gameObject, "GemParticle");
-		burst.m_particleObject.SetActive(false);
-		burst.m_burstTime = 0.1f;
-		burst.m_flyTime = 0.5f;
-		burst.m_burstProgressCurve = burst.m_travelProgressCurve = burst.m_midOffsetCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-		Placeholders.Set(cell, "m_gemBurst", burst);
+		Placeholders.Set(cell, "m_gemBurst", GemBurst(go));
 		foreach (string inactive in new[] { "Collected", "DefaultImage" })
 			go.transform.Find(inactive).gameObject.SetActive(false);
 		return go;

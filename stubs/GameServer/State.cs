@@ -57,7 +57,7 @@ public class ServerConfig
   ""extraDanceMoveCost1"": 50, ""extraDanceMoveCost2"": 100, ""extraDanceMoveCost3"": 200, ""extraDanceMoveCost4"": 400,
   ""autoPaymentThreshold"": 200, ""renameCost"": 200,
   ""respinCost1"": 5, ""respinCost2"": 10, ""respinCost3"": 20, ""respinCost4"": 40, ""VIPCost"": 300,
-  ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
+  ""versionUpdateRewards"": [ { ""Version"": ""2.2.0"", ""Reward"": 25 } ], ""cdn"": """", ""clientMetrics"": 1 }");
 	public int StartingHardCurrency = 100;
 	// Items ({id, quantity}) a new profile receives from /startinginventory.
 	public JArray StartingInventory = new JArray();

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using GameServer;
 using Xunit;
 
 // The map's daily features, played from the map that the dev menu's tutorial skip lands on.
@@ -81,5 +82,24 @@ public class MapTests
 		Assert.InRange(MidWeekScheduleManager.Instance.GetSecondsLeftOnCoolDown(), 3500, 3600);
 		lock (env.Server.Sync)
 			Assert.True((int)env.Server.Profiles.Values.Single().Kv["LastMidweekTimeStamp"] > 0);
+	}
+
+	[Fact]
+	public void Whats_new_popup_claims_the_versions_gems_through_the_server_once()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "frames 60" }).ToArray());
+
+		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
+		lock (env.Server.Sync)
+		{
+			Profile profile = env.Server.Profiles.Values.Single();
+			Assert.Equal(env.Server.Config.StartingHardCurrency + 25, profile.HardCurrency);
+			Assert.Contains("lifetime/versionupdate2.2.0", profile.FinishedChallenges);
+			Assert.Equal("2.2.0;", (string)profile.Kv["VersionsWhereReceivedDiamonds"]);
+		}
+
+		env.Play(AwayAndBack);
+		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
 	}
 }

@@ -58,7 +58,7 @@ public class ServerConfig
   ""extraDanceMoveCost1"": 50, ""extraDanceMoveCost2"": 100, ""extraDanceMoveCost3"": 200, ""extraDanceMoveCost4"": 400,
   ""autoPaymentThreshold"": 200, ""renameCost"": 200,
   ""respinCost1"": 5, ""respinCost2"": 10, ""respinCost3"": 20, ""respinCost4"": 40, ""VIPCost"": 300,
-  ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
+  ""versionUpdateRewards"": [ { ""Version"": ""2.2.0"", ""Reward"": 25 } ], ""cdn"": """", ""clientMetrics"": 1 }");
 	public int StartingHardCurrency = 100;
 	// Items ({id, quantity}) a new profile receives from /startinginventory.
 	public JArray StartingInventory = new JArray();
@@ -79,6 +79,11 @@ public class ServerConfig
 	// Other players ({id, name, partnerID, score}) placed in each new weekly bucket, from LeaderboardPlayers.json beside the server.
 	public JArray LeaderboardPlayers = File.Exists(Path.Combine(AppContext.BaseDirectory, "LeaderboardPlayers.json"))
 		? JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LeaderboardPlayers.json"))) : new JArray();
+	// Gems paid for a finished challenge, by the challenge's name as the client sends it (lower case); a challenge pays once.
+	public Dictionary<string, int> ChallengeRewards = new Dictionary<string, int>
+	{
+		["completealldailychallenges"] = 20, ["earnstars"] = 5, ["completedressrehearsals"] = 5, ["performdancesteps"] = 5, ["takeselfieinwardrobe"] = 5
+	};
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
 

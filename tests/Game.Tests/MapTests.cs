@@ -1,0 +1,105 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using GameServer;
+using Xunit;
+
+// The map's daily features, played from the map that the dev menu's tutorial skip lands on.
+public class MapTests
+{
+	static readonly string[] ToTheMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 30" };
+	// Away to another scene and back, so that the map starts anew.
+	static readonly string[] AwayAndBack = { "tap SwitchManagedScene.PushNextScene MapScene", "tap SwitchManagedScene.SwitchTo Match3SceneLive",
+		"scene Match3SceneLive", "tap SwitchManagedScene.SwitchToNextScene", "scene MapScene", "frames 30" };
+
+	static int Gems(GameEnvironment env)
+	{
+		lock (env.Server.Sync)
+			return env.Server.Profiles.Values.Single().HardCurrency;
+	}
+
+	[Fact]
+	public void Daily_reward_is_collected_once_a_day_and_the_next_day_gives_the_next_one()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		int start = Gems(env);
+		Assert.Equal("5", GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/Days/Day0/Value").GetComponent<UnityEngine.UI.Text>().text);
+
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 100", "tap DailyRewardsManager.CollectReward", "frames 100");
+		Assert.Equal(start + 5, Gems(env));
+		Assert.Contains("DailyRewardsData", DeltaDNA.DDNA.Instance.RequestedEngagements.Select(e => e.DecisionPoint));
+
+		env.Play(new[] { "tap DevDebugFunctions.SkipToMonday" }.Concat(AwayAndBack).Concat(new[] { "tap DailyRewardsManager.CollectReward", "frames 100" }).ToArray());
+		Assert.Equal(start + 15, Gems(env));
+	}
+
+	[Fact]
+	public void Daily_challenges_are_listed_progress_and_pay_their_reward_once_claimed()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap DailyChallengePopupHelper.Open", "frames 5" }).ToArray());
+		string[] listed = Object.FindObjectsOfType<DailyChallengeCellScript>().Where(c => c.gameObject.activeInHierarchy)
+			.Select(c => c.transform.Find("Challenge").GetComponent<Text>().text).ToArray();
+		Assert.Contains("Earn stars", listed);
+		Assert.Contains("Complete all daily challenges", listed);
+		int start = Gems(env);
+
+		// The stars of a round played (the round's scene is not the map's).
+		DailyChallengeManager.Progress(DailyChallengeEntries.Challenge.EarnStars, 9);
+		env.Play("frames 5");
+		Assert.Equal("Earn stars", GameObject.Find("MapScene/ChallengeNotification/Challenge").GetComponent<Text>().text);
+		Button claim = Object.FindObjectsOfType<DailyChallengeCellScript>().Single(c => c.transform.Find("Challenge").GetComponent<Text>().text == "Earn stars")
+			.transform.Find("ClaimButton").GetComponent<Button>();
+		claim.Press();
+		env.Play("frames 100");
+		claim.onClick.Invoke();
+		env.Play("frames 100");
+
+		Assert.Equal(start + 5, Gems(env));
+		Assert.True(DailyChallengeManager.FindActiveChallenge(DailyChallengeEntries.Challenge.EarnStars).GetRewardTaken());
+		lock (env.Server.Sync)
+			Assert.Contains("daily/earnstars", env.Server.Profiles.Values.Single().FinishedChallenges);
+	}
+
+	[Fact]
+	public void Mid_week_schedule_is_fetched_and_saved_and_the_event_is_open_until_taken_part_in()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(env.DataDir, "MidWeekSchedule.json")));
+		Assert.True(MidWeekScheduleManager.Instance.IsEventCurrentlyAvailable());
+		Assert.Equal("Studio", MidWeekScheduleManager.Instance.GetCurrentEventLocation());
+		GameObject.Find("MapScene/MidWeekButton").GetComponent<Button>().Press();
+		Assert.True(GameObject.Find("MapScene/MidWeekEvent/IntroPopup") != null);
+
+		// The emoji screen marks the event taken part in as it starts.
+		MidWeekScheduleManager.Instance.TriggerNewMidweekEvent();
+		env.Play(AwayAndBack);
+		GameObject.Find("MapScene/MidWeekButton").GetComponent<Button>().Press();
+		Assert.True(GameObject.Find("MapScene/MidWeekEvent/CoolDownPopup") != null);
+		Assert.InRange(MidWeekScheduleManager.Instance.GetSecondsLeftOnCoolDown(), 3500, 3600);
+		lock (env.Server.Sync)
+			Assert.True((int)env.Server.Profiles.Values.Single().Kv["LastMidweekTimeStamp"] > 0);
+	}
+
+	[Fact]
+	public void Whats_new_popup_claims_the_versions_gems_through_the_server_once()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "frames 60" }).ToArray());
+
+		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
+		lock (env.Server.Sync)
+		{
+			Profile profile = env.Server.Profiles.Values.Single();
+			Assert.Equal(env.Server.Config.StartingHardCurrency + 25, profile.HardCurrency);
+			Assert.Contains("lifetime/versionupdate2.2.0", profile.FinishedChallenges);
+			Assert.Equal("2.2.0;", (string)profile.Kv["VersionsWhereReceivedDiamonds"]);
+		}
+
+		env.Play(AwayAndBack);
+		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
+	}
+}

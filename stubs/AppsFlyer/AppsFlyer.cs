@@ -1,4 +1,4 @@
-// Stand-in for the AppsFlyer attribution SDK (static AppsFlyer class): plain; tracked events are kept, no attribution ever arrives.
+// Stand-in for the AppsFlyer attribution SDK (static AppsFlyer class): plain; tracked events are kept and logged, no attribution ever arrives.
 using System.Collections.Generic;
 
 public static class AppsFlyer
@@ -19,5 +19,6 @@ public static class AppsFlyer
     public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues)
     {
         TrackedEvents.Add(new KeyValuePair<string, Dictionary<string, string>>(eventName, eventValues));
+        UnityEngine.Debug.Log("AppsFlyer event tracked: " + eventName);
     }
 }

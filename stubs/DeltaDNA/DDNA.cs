@@ -1,5 +1,5 @@
 // Stand-in for the DeltaDNA analytics SDK (namespace DeltaDNA): DDNA and its Singleton base.
-// Plain: events are kept in a list, not sent; engagements answer at once with an empty parameter set.
+// Plain: events are kept in a list and logged, not sent; engagements answer at once with an empty parameter set.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,7 +50,9 @@ namespace DeltaDNA
 
         public void RecordEvent(GameEvent gameEvent)
         {
-            if (gameEvent != null) RecordedEvents.Add(gameEvent);
+            if (gameEvent == null) return;
+            RecordedEvents.Add(gameEvent);
+            Debug.Log("DeltaDNA event recorded: " + gameEvent.Name + " " + MiniJSON.Json.Serialize(gameEvent.Parameters));
         }
 
         static Dictionary<string, object> EmptyResponse()

@@ -76,11 +76,13 @@ namespace Facebook.Unity
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
             LoggedAppEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(logEvent, parameters));
+            Debug.Log("Facebook app event logged: " + logEvent);
         }
 
         public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
         {
             LoggedPurchases.Add(new KeyValuePair<float, string>(logPurchase, currency));
+            Debug.Log("Facebook purchase logged: " + logPurchase + " " + currency);
         }
     }
 }

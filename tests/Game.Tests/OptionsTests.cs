@@ -35,7 +35,10 @@ public class OptionsTests
 		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/NotAllowedError").activeSelf);
 
 		env.Play("tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
-		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Bella"; }, 300));
+		Assert.True(EngineLoop.RunUntil(() => DeltaDNA.DDNA.Instance.RecordedEvents.Any(e => e.Name == "nameCharacter"), 300));
+		Assert.Equal("Bella", DeltaDNA.DDNA.Instance.RecordedEvents.Single(e => e.Name == "nameCharacter").Parameters["name"]);
+		lock (env.Server.Sync)
+			Assert.Equal("Bella", (string)env.Server.Profiles.Values.Single().Info["playerName"]);
 		Assert.Equal("Bella", GameObject.Find("MapScene/PlayerNameCanvas/PlayerName").GetComponent<Text>().text);
 		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay"));
 	}
@@ -59,5 +62,6 @@ public class OptionsTests
 		env.Play("tap InputField.set_text WELCOME50", "tap RedeemCode.StartRedeemCode");
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemUsed") != null, 300));
 		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
+		Assert.Equal(3, DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => e.Name == "redeemCode").Parameters["reason"]);
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the DeltaDNA analytics SDK (namespace DeltaDNA): DDNA and its Singleton base.
-// Plain: events are kept in a list, not sent; engagements are recorded and answer at once with the
+// Plain: events are kept in a list and logged, not sent; engagements are recorded and answer at once with the
 // parameters that the engage service's data file (Engage/engage.json beside the binaries) gives the
 // decision point, none for one it doesn't list. A parameter value "file:NAME" names a file of that
 // folder (the content the engage service points at) and is answered as its file:// URL.
@@ -56,7 +56,9 @@ namespace DeltaDNA
 
         public void RecordEvent(GameEvent gameEvent)
         {
-            if (gameEvent != null) RecordedEvents.Add(gameEvent);
+            if (gameEvent == null) return;
+            RecordedEvents.Add(gameEvent);
+            Debug.Log("DeltaDNA event recorded: " + gameEvent.Name + " " + MiniJSON.Json.Serialize(gameEvent.Parameters));
         }
 
         /// <summary>Every engagement requested, in order.</summary>

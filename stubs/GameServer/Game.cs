@@ -12,6 +12,8 @@ public partial class Server
 {
 	// Exclusive offers sold, by offer id.
 	public readonly Dictionary<string, int> ExclusiveSales = new Dictionary<string, int>();
+	// Store transactions paid for; only a test's own call adds one, so every other receipt stays unverified.
+	public readonly HashSet<string> PaidTransactions = new HashSet<string>();
 	readonly Random m_random = new Random();
 
 	JObject Energy => (JObject)Config.General["energyData"];
@@ -253,10 +255,17 @@ public partial class Server
 			var given = new JArray(rewards.Select(i => Grant(r.Me, i)));
 			return Ok(new JObject { ["accepted"] = true, ["rewards"] = Rewards(given), ["needsProfileUpdate"] = true, ["profile"] = r.Me.Info.DeepClone() });
 		});
-		// Store receipts cannot be checked here, so no purchase is ever credited.
-		Add("POST", "/profiles/{p}/purchase/{store}", true, r => Fail(200, "receipt not verified"));
+		// Store receipts cannot be checked here: only a transaction a test has marked paid is credited with its product's items.
+		Add("POST", "/profiles/{p}/purchase/{store}", true, r =>
+		{
+			JObject product = Config.Iaps.OfType<JObject>().FirstOrDefault(i => Str(i["id"]) == r.S("id"));
+			if (product == null || !PaidTransactions.Remove(r.S("transactionId") ?? "")) return Fail(200, "receipt not verified");
+			foreach (JToken i in product["items"] as JArray ?? new JArray())
+				if (Str(i["type"]) == "hardcurrency") r.Me.HardCurrency += (int?)i["quantity"] ?? 0; else AddItem(r.Me, Str(i["type"]), (int?)i["quantity"] ?? 1);
+			return Blob(r.Me, new JObject { ["gacha"] = new JArray() });
+		});
 
-		// ---- gacha: a bag of General.gachaData (type as the client sends it); currency entries are paid out ----
+		// ---- gacha: a bag of General.gachaData (type as the client sends it); each prize draws one entry, an item of its kind and rarity from Config.GachaItems ----
 		Add("POST", "/profiles/{p}/gacha", true, r =>
 		{
 			JObject bag = (Config.General["gachaData"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(g => Str(g["type"]) == Str(r.J("gachaType")));
@@ -273,6 +282,8 @@ public partial class Server
 				double roll = m_random.NextDouble() * entries.Sum(e => (double?)e["chance"] ?? 0);
 				JToken pick = entries.FirstOrDefault(e => (roll -= (double?)e["chance"] ?? 0) < 0);
 				if (pick != null && TypeName(pick["type"]) == "Currency") given.Add(Grant(p, new JObject { ["id"] = "HardCurrency", ["type"] = "Currency", ["quantity"] = pick["quantity"] }));
+				else if (pick != null && Config.GachaItems[TypeName(pick["type"]) ?? ""]?[Str(pick["rarity"]) ?? ""] is JArray ids && ids.Count > 0)
+					given.Add(Grant(p, new JObject { ["id"] = ids[m_random.Next(ids.Count)], ["type"] = pick["type"], ["quantity"] = pick["quantity"] }));
 			}
 			return Ok(new JObject { ["gachaData"] = new JObject { ["rewards"] = Rewards(given), ["needsProfileUpdate"] = true, ["profile"] = p.Info.DeepClone() } });
 		});

@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the in-memory state (profiles, weekly buckets, SDK users) and the settings it answers from.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -74,6 +75,18 @@ public class ServerConfig
 	public JObject League = MakeLeague();
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
+	// Item ids a gacha entry draws from, by ItemType name and rarity name.
+	public JObject GachaItems = new JObject();
+
+	// The shop's catalogue (Catalogue.json beside the server): item costs, products and gacha bags.
+	public ServerConfig()
+	{
+		JObject c = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Catalogue.json")));
+		ItemCosts = c["itemCosts"].ToObject<Dictionary<string, int>>();
+		Iaps = (JArray)c["iaps"];
+		General["gachaData"] = c["gachaData"];
+		GachaItems = (JObject)c["items"];
+	}
 
 	static JObject MakeLeague()
 	{

@@ -1,0 +1,47 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ShopTests
+{
+	static readonly string[] s_toMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 60" };
+
+	static int ServerGems(GameEnvironment env)
+	{
+		lock (env.Server.Sync)
+			return env.Server.Profiles.Values.Single().HardCurrency;
+	}
+
+	[Fact]
+	public void Energy_refill_is_paid_in_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
+
+		Assert.Equal(80, ServerGems(env));
+		Assert.Equal(80, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+		Assert.Equal("80", GameObject.Find("MapScene/Shop/GemsBar").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void Too_few_gems_open_the_not_enough_currency_panel_whose_gem_pack_billing_refuses()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(s_toMap);
+
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 5");
+		Assert.True(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton").activeInHierarchy);
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+		env.Play("tap PurchasePanelsHelper.GetNow", "frames 30");
+
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed");
+		Assert.Null(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
+		Assert.False(ShopManager.GetInstance().IsSpinnerActive());
+		Assert.Equal(10, ServerGems(env));
+		Assert.Equal(10, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+	}
+}

@@ -69,6 +69,122 @@ public static class MapSceneBuilder
 		Placeholders.Wire(energy.m_EnoughCurrency, energy, "ConfirmPurchase", panels);
 		Placeholders.Wire(energy.m_noEnoughCurrency, energy, "ConfirmPurchase", panels);
 		Placeholders.Wire(energy.m_makePurchase, finder, "BuyNormalEnergy");
+
+		BuildGacha(package, panels);
+	}
+
+	// The gacha: the free bag with its timer, the paid bag's button (through the purchase panels), the box and the reveal.
+	static void BuildGacha(GameObject package, GameObject panels)
+	{
+		GameObject gacha = Placeholders.Child(package, "Gacha");
+		GameObject pick = Placeholders.Child(gacha, "GachaPick");
+		GachaTrigger free = Placeholders.Child<GachaTrigger>(pick, "FreeBag");
+		free.m_gachaType = GachaType.Free;
+		GachaTrigger premium = Placeholders.Child<GachaTrigger>(pick, "PremiumBag");
+		premium.m_gachaType = GachaType.Premium1;
+		Placeholders.Wire(premium.gameObject.AddComponent<Button>().onClick, premium, "ConfirmPurchase", panels);
+		// (The play taps the paid bag's button and the free bag's trigger: the one button and the one trigger found first.)
+		Button freeButton = Placeholders.Child<Button>(free.gameObject, "Button");
+		Placeholders.Wire(freeButton.onClick, free, "Trigger");
+		GachaTimer timer = free.gameObject.AddComponent<GachaTimer>();
+		Placeholders.Set(timer, "m_freeGachaButton", freeButton);
+		Placeholders.Set(timer, "m_timerText", Placeholders.Child<Text>(free.gameObject, "Timer"));
+
+		// The characters' customisation data that the reveal reads the prizes' recipes from: the amulets the bags hold.
+		// It starts before the gacha, which reads it on its own start.
+		CharacterCustomisationGlobal characters = Placeholders.Child<CharacterCustomisationGlobal>(package, "CharacterCustomisationGlobal");
+		CharacterCustomisationData female = ScriptableObject.CreateInstance<CharacterCustomisationData>();
+		var amulets = new List<AmuletDataOp.Item>();
+		foreach (string id in new[] { "AMULET3", "AMULET4", "AMULET7", "AMULET9" })
+			amulets.Add(new AmuletDataOp.Item { m_id = id, m_data = new AccessoryRecipe { m_name = id, m_thumbnail = "" } });
+		female.m_amulets = new AmuletDataOp { m_items = amulets.ToArray() };
+		Placeholders.Set(characters, "m_femaleCharCustomisation", Link(characters.gameObject, "Female", female));
+		Placeholders.Set(characters, "m_maleCharCustomisation", Link(characters.gameObject, "Male", ScriptableObject.CreateInstance<CharacterCustomisationData>()));
+
+		GalvodorApiGacha api = gacha.AddComponent<GalvodorApiGacha>();
+		UIManager ui = Placeholders.Child<UIManager>(gacha, "UIManager");
+		ui.m_gachaPickPanel = pick.AddComponent<Animator>();
+		ui.m_gachaBG = Placeholders.Child(gacha, "GachaBackground");
+		ui.m_gachaBG.AddComponent<Animator>();
+		ui.m_gachaBG.SetActive(false);
+		ui.m_openTheBox = Placeholders.Child(gacha, "OpenTheBox");
+		ui.m_openTheBox.SetActive(false);
+		ui.m_gachaBox = Placeholders.Child<Animator>(ui.m_openTheBox, "Box");
+		ui.m_newGachabox = Present(ui.m_openTheBox, "Present");
+		ui.m_newSmallGachabox = Present(ui.m_openTheBox, "SmallPresent");
+		Placeholders.Set(api, "m_uiManager", ui);
+		Placeholders.Set(api, "m_selectionCanvasGroup", pick.AddComponent<CanvasGroup>());
+		PrizeIconLookup icons = Placeholders.Child<PrizeIconLookup>(gacha, "PrizeIcons");
+		Placeholders.Set(icons, "m_bagIcons", new Dictionary<GachaType, Sprite>());
+		Placeholders.Set(icons, "m_prizeIcons", new Dictionary<ItemType, Sprite>());
+		Placeholders.Set(api, "m_priceIconLookup", icons);
+		Placeholders.Set(api, "m_bagImage", Placeholders.Child<Image>(ui.m_openTheBox, "BagImage"));
+		Placeholders.Set(api, "m_smallbagImage", Placeholders.Child<Image>(ui.m_openTheBox, "SmallBagImage"));
+		Placeholders.Set(api, "m_newBagImage", ui.m_newGachabox);
+		Placeholders.Set(api, "m_newSmallBagImage", ui.m_newSmallGachabox);
+
+		// The reveal: reference icons and blobs per rarity and per item kind, the reward texts and panels.
+		GameObject results = Placeholders.Child(ui.m_openTheBox, "Results");
+		GachaRewardUIAdapter reveal = results.AddComponent<GachaRewardUIAdapter>();
+		reveal.m_referenceDressIcons = new[] { new GachaRewardUIAdapter.DressRarityObject { m_object = Icon(results, "DressIcon") } };
+		reveal.m_referenceDressBlobs = new[] { new GachaRewardUIAdapter.DressRarityObject { m_object = Icon(results, "DressBlob") } };
+		var itemIcons = new GachaRewardUIAdapter.ItemObject[8];
+		var itemBlobs = new GachaRewardUIAdapter.ItemObject[8];
+		for (int i = 0; i < 8; i++)
+		{
+			itemIcons[i] = new GachaRewardUIAdapter.ItemObject { m_object = Icon(results, "ItemIcon" + i) };
+			itemBlobs[i] = new GachaRewardUIAdapter.ItemObject { m_object = Icon(results, "ItemBlob" + i) };
+		}
+		reveal.m_referenceItemIcons = itemIcons;
+		reveal.m_referenceItemBlobs = itemBlobs;
+		GameObject popup = Placeholders.Child(results, "Popup");
+		popup.SetActive(false);
+		reveal.m_popupHandler = popup.AddComponent<PopupHandler>();
+		reveal.m_cardsRemainingImage = Placeholders.Child<Image>(results, "CardsRemaining");
+		reveal.m_cardsCounterText = Placeholders.Child<Text>(results, "CardsCounter");
+		reveal.m_rewardImage = Placeholders.Child<Image>(results, "RewardImage");
+		reveal.m_oldQuantityText = Placeholders.Child<Text>(results, "OldQuantity");
+		reveal.m_addedQuantityText = Placeholders.Child<Text>(results, "AddedQuantity");
+		reveal.m_totalQuantityText = Placeholders.Child<Text>(results, "TotalQuantity");
+		reveal.m_hintFingerBox = Placeholders.Child(results, "HintFingerBox");
+		reveal.m_hintFingerNext = Placeholders.Child(results, "HintFingerNext");
+		reveal.m_nextButton = Placeholders.Child<Button>(results, "NextButton");
+		reveal.m_quitButton = Placeholders.Child<Button>(results, "QuitButton");
+		reveal.m_retryButton = Placeholders.Child<Button>(results, "RetryButton");
+		reveal.m_dressCamera = Placeholders.Child<Camera>(results, "DressCamera");
+		reveal.m_dressObject = Placeholders.Child(results, "Dress");
+		reveal.m_dressInfoPanel = Placeholders.Child(results, "DressInfoPanel");
+		reveal.m_danceCardPanel = Placeholders.Child(results, "DanceCardPanel");
+		reveal.m_itemPanel = Placeholders.Child(results, "ItemPanel");
+		GachaItemPanel item = reveal.m_itemPanel.AddComponent<GachaItemPanel>();
+		item.m_itemImage = Placeholders.Child<Image>(reveal.m_itemPanel, "ItemImage");
+		item.m_itemName = Placeholders.Child<Text>(reveal.m_itemPanel, "ItemName");
+		Placeholders.Set(api, "m_gachaRewardAdapter", reveal);
+		Placeholders.Set(api, "m_gachaItemPanel", item);
+
+	}
+
+	static CharacterCustomisationLink Link(GameObject parent, string name, CharacterCustomisationData data)
+	{
+		CharacterCustomisationLink link = Placeholders.Child<CharacterCustomisationLink>(parent, name);
+		Placeholders.Set(link, "m_data", data);
+		return link;
+	}
+
+	// A reference icon, hidden; the reveal copies it and plays its animator's triggers.
+	static GameObject Icon(GameObject parent, string name)
+	{
+		GameObject icon = Placeholders.Child(parent, name);
+		icon.AddComponent<Animator>();
+		return icon;
+	}
+
+	static GachaPresentSwapper Present(GameObject parent, string name)
+	{
+		GachaPresentSwapper present = Placeholders.Child<GachaPresentSwapper>(parent, name);
+		present.gameObject.AddComponent<Animator>();
+		Placeholders.Set(present, "m_spriteRenderers", new[] { present.gameObject.AddComponent<SpriteRenderer>(), Placeholders.Child<SpriteRenderer>(present.gameObject, "Front"), Placeholders.Child<SpriteRenderer>(present.gameObject, "Lid") });
+		return present;
 	}
 
 	static void ProductCard(GameObject card)

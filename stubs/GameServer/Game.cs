@@ -272,7 +272,7 @@ public partial class Server
 			Profile p = r.Me;
 			bool timed = (bool?)bag?["usesTimer"] == true, free = timed && p.Int("gachaTime") + Cost("gachaTimer") <= Now();
 			int cost = free ? 0 : (int?)bag?["cost"] ?? 0;
-			if (bag == null || p.HardCurrency < cost) return Fail(200, "no such bag or not enough currency");
+			if (bag == null || p.HardCurrency < cost || timed && !free) return Fail(200, "no such bag, not enough currency or not yet free");
 			p.HardCurrency -= cost;
 			if (free) p.Info["gachaTime"] = Now();
 			var given = new JArray();

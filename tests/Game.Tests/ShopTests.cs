@@ -44,4 +44,37 @@ public class ShopTests
 		Assert.Equal(10, ServerGems(env));
 		Assert.Equal(10, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
 	}
+
+	[Fact]
+	public void A_paid_bag_is_bought_through_the_server_and_its_amulet_revealed_and_owned()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap Button.Press", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5");
+
+		string amulet;
+		lock (env.Server.Sync)
+			amulet = env.Server.Profiles.Values.Single().Inventory.Keys.Single(id => id.StartsWith("AMULET"));
+		Assert.Equal(100 - 60 + 10, ServerGems(env));
+		Assert.Equal(1, Object.FindObjectOfType<PlayerInventory>().GetQuantityOf(amulet));
+		Assert.Equal("=1", GameObject.Find("MapScene/Gacha/OpenTheBox/Results/TotalQuantity").GetComponent<Text>().text);
+		Assert.True(GameObject.Find("MapScene/Gacha/OpenTheBox/Results/ItemPanel").activeInHierarchy);
+	}
+
+	[Fact]
+	public void The_free_bag_starts_its_timer_and_locks_its_button()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		Assert.True(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Button").GetComponent<Button>().interactable);
+
+		env.Play("tap GachaTrigger.Trigger", "frames 100");
+
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.Profiles.Values.Single().Inventory.Keys, id => id.StartsWith("AMULET"));
+		Assert.Equal(100, ServerGems(env));
+		Assert.StartsWith("03:59:", GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Timer").GetComponent<Text>().text);
+		Assert.False(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Button").GetComponent<Button>().interactable);
+	}
 }

@@ -10,6 +10,8 @@ public static class MapSceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
+		// The dance shop's scene loads beside the map (issue 16).
+		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
 		Placeholders.Finish(scene);
 	}
@@ -46,7 +48,8 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_productUISetup", new BRIBERO.XDictionary<string, ShopManager.ProductUISetup> { { "gems_pack_1", new ShopManager.ProductUISetup { m_button = pack } } });
 		Placeholders.Set(manager, "m_defaultProducts", new List<ShopManager.IapProduct>
 		{
-			new ShopManager.IapProduct { id = "gems_pack_1", buttonTag = "gems_pack_1", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 500 } } }
+			new ShopManager.IapProduct { id = "gems_pack_1", buttonTag = "gems_pack_1", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 500 } } },
+			new ShopManager.IapProduct { id = "dance_charleston", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 1, type = "MOVECARDCH1" } } }
 		});
 		ProductCard(pack);
 		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
@@ -205,6 +208,10 @@ public static class MapSceneBuilder
 		text.AddComponent<Text>();
 		text.AddComponent<I2.Loc.Localize>();
 		Placeholders.Set(helper, "m_localiseTextId", text);
+		// Its buy button starts the purchase, which closes the panel.
+		var started = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(started, helper, "ClosePanel");
+		Placeholders.Set(helper, "m_onPurchaseStarted", started);
 		panels.AddComponent<T>().m_panelObject = panel;
 		return helper;
 	}

@@ -77,4 +77,29 @@ public class ShopTests
 		Assert.StartsWith("03:59:", GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Timer").GetComponent<Text>().text);
 		Assert.False(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Button").GetComponent<Button>().interactable);
 	}
+
+	[Fact]
+	public void A_dance_is_refused_by_billing_then_bought_with_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		// The first opening starts the shop's tutorial; its last tap ends it.
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+		env.Play("tap DanceShopManager.Iap", "frames 10");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "dance_charleston");
+		Assert.False(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
+
+		env.Play("tap DanceShopManager.DiamondPurchase 50", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(50, ServerGems(env));
+		lock (env.Server.Sync)
+		{
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["MOVECARDCH1"]);
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["CLOTHES60"]);
+		}
+		Assert.True(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
+		Assert.Equal("1", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/Level").GetComponent<Text>().text);
+	}
 }

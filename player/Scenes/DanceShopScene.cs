@@ -1,0 +1,134 @@
+// The dance shop's scene, loaded beside the map: the shop popup with its dance cards, the purchase
+// panel (diamonds or the store), the purchase panels' data and the shop's settings asset.
+using System.Collections.Generic;
+using UI.Sources;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class DanceShopSceneBuilder
+{
+	public static void Build(Scene scene)
+	{
+		ScenePackage package = Placeholders.Package(scene);
+		GameObject root = package.gameObject;
+		// The pro dancers the purchase analytics ask the partner's sex of.
+		ProDancers pros = Placeholders.Child<ProDancers>(root, "ProDancers");
+		Placeholders.Set(pros, "m_proDancersArray", new[] { new ProDancers.ProDancer { m_id = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo } });
+		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
+
+		// The fan level tables that a dance's level is read from (their own defaults).
+		GameObject fanLevels = Placeholders.Child(root, "FanLevelParameters");
+		fanLevels.AddComponent<FanLevelParameters>();
+		fanLevels.AddComponent<DanceCardUnlockParameters>();
+
+		DanceShopManager manager = Placeholders.Child<DanceShopManager>(root, "DanceShopManager");
+		GameObject popup = Placeholders.Child(root, "DanceShopPopup");
+		Placeholders.Set(manager, "m_danceShopPopup", popup);
+		Placeholders.Set(manager, "m_popupTitle", Placeholders.Child<Text>(popup, "Title"));
+		GameObject heading = Placeholders.Child(popup, "Heading");
+		DynamicLocalize headingLocalize = heading.AddComponent<DynamicLocalize>();
+		headingLocalize.m_text = heading.AddComponent<Text>();
+		headingLocalize.m_justI2Tags = false;
+		Placeholders.Set(manager, "m_headingTextLocalize", headingLocalize);
+		Placeholders.Set(manager, "m_headingTags", heading.AddComponent<I2Tags>());
+		Placeholders.Set(manager, "m_headingTextTeletype", heading.AddComponent<TeleTypeText>());
+		Placeholders.Set(manager, "m_uiCamera", Placeholders.Child<Camera>(root, "UICamera"));
+		ScrollRect scroll = Placeholders.Child<ScrollRect>(popup, "Scroll");
+		Placeholders.Set(manager, "m_scrollRect", scroll);
+		Placeholders.Set(manager, "m_danceSelectContainer", Placeholders.Child(scroll.gameObject, "Dances").transform);
+		Placeholders.Set(manager, "m_closeButton", Placeholders.Child<Button>(popup, "CloseButton"));
+		Placeholders.Set(manager, "m_dimmer", Placeholders.Child(popup, "Dimmer"));
+		Placeholders.Set(manager, "m_danceInfoPanel", InfoPanel(popup, "DanceInfoPanel"));
+		Placeholders.Set(manager, "m_danceSelectPrefab", DanceCard());
+		Placeholders.Set(manager, "m_purchasePanel", PurchasePanel(popup, manager));
+		Placeholders.Set(manager, "m_eventRaiser", Placeholders.Child<GameEventRaiser>(root, "EventRaiser"));
+		Placeholders.Set(manager, "m_danceShopFtue", Placeholders.Child<FtueScene>(root, "DanceShopFtue"));
+		// The dances' logos (blank), keyed by dance with Quickstep as the fallback; the moves' images and colours (none).
+		DanceCardImages logos = Placeholders.Child<DanceCardImages>(root, "DanceCardImages");
+		Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		logos.m_logoImages = new Dictionary<DanceScript.DanceType, Sprite> { { DanceScript.DanceType.Quickstep, blank }, { DanceScript.DanceType.Charleston, blank } };
+		Placeholders.Set(manager, "m_referenceCardImages", logos);
+		Placeholders.Set(manager, "m_danceMoveImages", Placeholders.Child<DanceMoveImages>(root, "DanceMoveImages"));
+		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
+		colours.DanceColours = new List<DanceColourData.DanceColour>();
+		Placeholders.Set(manager, "m_danceColourData", colours);
+		// The settings asset: the dances the shop sells, each with its move card, dress and store product.
+		DanceShopSettings settings = ScriptableObject.CreateInstance<DanceShopSettings>();
+		settings.Elements = new List<DanceShopSettings.DanceSetting>
+		{
+			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Charleston, RewardCardId = "MOVECARDCH1", RewardDressId = "CLOTHES60", IapId = "dance_charleston" }
+		};
+		Placeholders.Set(manager, "m_settings", settings);
+		Placeholders.Finish(scene);
+	}
+
+	static DanceInfoPanel InfoPanel(GameObject parent, string name)
+	{
+		DanceInfoPanel info = Placeholders.Child<DanceInfoPanel>(parent, name);
+		Placeholders.Set(info, "m_titleText", Placeholders.Child<Text>(info.gameObject, "Title"));
+		// No move cards on the panel: an empty list of its private card type.
+		Placeholders.Set(info, "m_danceMoves", System.Array.CreateInstance(typeof(DanceInfoPanel).GetNestedType("DanceCardPanel", System.Reflection.BindingFlags.NonPublic), 0));
+		Placeholders.Set(info, "m_unlockLevelText", Placeholders.Child<Text>(info.gameObject, "UnlockLevel"));
+		Placeholders.Set(info, "m_unlockTag", info.gameObject.AddComponent<I2Tags>());
+		return info;
+	}
+
+	// The dance card prefab: its panels and buttons; the shop copies it once per dance.
+	static DanceShopSelect DanceCard()
+	{
+		GameObject card = Placeholders.Prefab("DanceShopSelect");
+		DanceShopSelect select = card.AddComponent<DanceShopSelect>();
+		foreach (string image in new[] { "m_outerGlow", "m_logo", "m_dress", "m_levelBackground", "m_panelBackground" })
+			Placeholders.Set(select, image, Placeholders.Child<Image>(card, image.Substring(2)));
+		Placeholders.Set(select, "m_animatingBackground", new Image[0]);
+		Placeholders.Set(select, "m_unlockButton", Placeholders.Child<Button>(card, "UnlockButton"));
+		Placeholders.Set(select, "m_unlockPanel", Placeholders.Child<Button>(card, "UnlockPanel"));
+		foreach (string panel in new[] { "m_lockedPanel", "m_particles", "m_newDanceSticker", "m_exclamation", "m_unlockOnFameMapPanel" })
+			Placeholders.Set(select, panel, Placeholders.Child(card, panel.Substring(2)));
+		Placeholders.Set(select, "m_leveltext", Placeholders.Child<Text>(card, "Level"));
+		Placeholders.Set(select, "m_unlockText", Placeholders.Child<Text>(card, "UnlockText"));
+		Placeholders.Set(select, "m_unlockI2Tags", card.AddComponent<I2Tags>());
+		Placeholders.Set(select, "m_animation", card.AddComponent<Animation>());
+		Placeholders.Set(select, "m_backgroundAnimator", card.AddComponent<Animator>());
+		return select;
+	}
+
+	// The purchase panel: price in diamonds, the store's price, and the panel data of the purchase panels it opens.
+	static DanceShopPurchasePanel PurchasePanel(GameObject parent, DanceShopManager manager)
+	{
+		GameObject go = Placeholders.Child(parent, "PurchasePanel");
+		DanceShopPurchasePanel panel = go.AddComponent<DanceShopPurchasePanel>();
+		Placeholders.Set(panel, "m_danceInfoDisplayer", InfoPanel(go, "DanceInfo"));
+		Placeholders.Set(panel, "m_diamondPriceText", Placeholders.Child<TextWithIcon>(go, "DiamondPrice"));
+		Placeholders.Set(panel, "m_buyWithDiamondsButton", Placeholders.Child<Button>(go, "BuyWithDiamonds"));
+		Button store = Placeholders.Child<Button>(go, "BuyInStore");
+		Placeholders.Set(panel, "m_iapButton", store);
+		Placeholders.Set(panel, "m_danceShopManager", manager);
+		Placeholders.Set(panel, "m_logo", Placeholders.Child<Image>(go, "Logo"));
+		panel.m_productText = Placeholders.Child<Text>(store.gameObject, "Quantity");
+		panel.m_priceText = Placeholders.Child<Text>(store.gameObject, "Price");
+		panel.m_priceTextOld = Placeholders.Child<Text>(store.gameObject, "OldPrice");
+
+		// The buy confirmation, not-enough-currency and failure panels, each with its helper.
+		foreach (string name in new[] { "BuyConfirmationPanel", "NotEnoughCurrencyPanel", "PurchaseFailedPanel" })
+		{
+			GameObject sub = Placeholders.Child(go, name);
+			sub.SetActive(false);
+			PurchasePanelsHelper helper = sub.AddComponent<PurchasePanelsHelper>();
+			GameObject text = Placeholders.Child(sub, "Text");
+			text.AddComponent<Text>();
+			text.AddComponent<I2.Loc.Localize>();
+			Placeholders.Set(helper, "m_localiseTextId", text);
+			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
+			// Its buy button starts the purchase, which closes the panel.
+			var started = new UnityEngine.Events.UnityEvent();
+			Placeholders.Wire(started, helper, "ClosePanel");
+			Placeholders.Set(helper, "m_onPurchaseStarted", started);
+			PanelData data = name == "BuyConfirmationPanel" ? go.AddComponent<PanelDataBuyConfirmation>()
+				: name == "NotEnoughCurrencyPanel" ? go.AddComponent<PanelDataNotEnoughCurrency>() : (PanelData)go.AddComponent<PanelDataPurchaseFailed>();
+			data.m_panelObject = sub;
+		}
+		return panel;
+	}
+}

@@ -74,6 +74,33 @@ public static class MapSceneBuilder
 		Placeholders.Wire(energy.m_makePurchase, finder, "BuyNormalEnergy");
 
 		BuildGacha(package, panels);
+		BuildAdverts(package);
+	}
+
+	// The advert manager with its provider, placements and limits; the offer wall; the terms' flow that starts the adverts.
+	static void BuildAdverts(GameObject package)
+	{
+		GameObject adverts = Placeholders.Child(package, "Adverts");
+		TapDaqAdvertProvider provider = adverts.AddComponent<TapDaqAdvertProvider>();
+		GalvodorAdvertManager manager = adverts.AddComponent<GalvodorAdvertManager>();
+		Placeholders.Set(manager, "m_advertProvider", provider);
+		Placeholders.Set(manager, "m_advertSettings", new List<AdvertConfig>
+		{
+			new AdvertConfig { GamePlacement = GalvodorAdvertManagerPlacement.Gacha.ToString(), ProviderPlacement = "gacha_video", Type = AdvertProvider.AdvertType.RewardVideo,
+				OnStart = new UnityEngine.Events.UnityEvent(), OnFinished = new UnityEngine.Events.UnityEvent(), OnCanceled = new UnityEngine.Events.UnityEvent() }
+		});
+		Placeholders.Set(manager, "m_defaultLimitSettings", new AdvertLimitSettings
+		{
+			globalCounters = new List<AdvertTimeWindowCounter>(),
+			adLimits = new List<AdvertLimit> { new AdvertLimit { placement = GalvodorAdvertManagerPlacement.Gacha.ToString(), counters = new List<string>(), actions = new List<AdvertLimitAction>() } }
+		});
+		Placeholders.Child<OfferWall>(package, "OfferWall");
+		OfferWallRewardsManager offers = Placeholders.Child<OfferWallRewardsManager>(package, "OfferWallRewards");
+		Placeholders.Set(offers, "m_offerWallButton", Placeholders.Child<Button>(offers.gameObject, "OfferWallButton"));
+		GameObject offerPopup = Placeholders.Child(offers.gameObject, "OfferWallPopup");
+		offerPopup.SetActive(false);
+		Placeholders.Set(offers, "m_offerWallPopup", offerPopup);
+		Placeholders.Child<GDPRFlow>(package, "GDPRFlow");
 	}
 
 	// The gacha: the free bag with its timer, the paid bag's button (through the purchase panels), the box and the reveal.
@@ -92,6 +119,19 @@ public static class MapSceneBuilder
 		GachaTimer timer = free.gameObject.AddComponent<GachaTimer>();
 		Placeholders.Set(timer, "m_freeGachaButton", freeButton);
 		Placeholders.Set(timer, "m_timerText", Placeholders.Child<Text>(free.gameObject, "Timer"));
+		// The advert bag: the watch-ad option shown only while an advert is ready, the advert's end opening the bag.
+		GachaTrigger advertBag = Placeholders.Child<GachaTrigger>(pick, "AdvertBag");
+		advertBag.m_gachaType = GachaType.Advert;
+		GameObject watchAd = Placeholders.Child(advertBag.gameObject, "WatchAd");
+		GalvodorAdvertManagerCaller caller = watchAd.AddComponent<GalvodorAdvertManagerCaller>();
+		var finished = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(finished, advertBag, "Trigger");
+		Placeholders.Set(caller, "m_onFinishAd", finished);
+		AdvertRenderer renderer = advertBag.gameObject.AddComponent<AdvertRenderer>();
+		renderer.adGamePlacement = GalvodorAdvertManagerPlacement.Gacha;
+		Placeholders.Wire(renderer.RemoveAdvertOption, watchAd, "SetActive", false);
+		Placeholders.Wire(renderer.ShowAdvertOption, watchAd, "SetActive", true);
+		Placeholders.Set(timer, "m_advertRenderer", renderer);
 
 		// The characters' customisation data that the reveal reads the prizes' recipes from: the amulets the bags hold.
 		// It starts before the gacha, which reads it on its own start.

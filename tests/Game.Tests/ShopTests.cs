@@ -102,4 +102,24 @@ public class ShopTests
 		Assert.True(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
 		Assert.Equal("1", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/Level").GetComponent<Text>().text);
 	}
+
+	[Fact]
+	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		// The terms' popup accepted: its continue starts the adverts.
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap GDPRFlow.GDPRAcceptCurrentTOS", "tap GDPRFlow.GDPRInvokeContinueEvents", "frames 10");
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+
+		env.Play("tap GalvodorAdvertManagerCaller.ShowAd", "frames 10", "tap AdvertRenderer.CheckRenderer");
+
+		Assert.DoesNotContain(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name.StartsWith("advert"));
+		lock (env.Server.Sync)
+			Assert.Empty(env.Server.Profiles.Values.Single().Inventory.Keys.Where(id => id.StartsWith("AMULET")));
+		Assert.IsType<GalvodorAdvertManager>(AdvertManager<GalvodorAdvertManagerContext>.Instance);
+		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/AdvertBag/WatchAd"));
+		Assert.False(OfferWall.Instance.IsOfferWallReady());
+		Assert.Null(GameObject.Find("MapScene/OfferWallRewards/OfferWallButton"));
+	}
 }

@@ -91,9 +91,9 @@ public class ShopTests
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "dance_charleston");
 		Assert.False(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
 
-		env.Play("tap DanceShopManager.DiamondPurchase 50", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
 
-		Assert.Equal(50, ServerGems(env));
+		Assert.Equal(70, ServerGems(env));
 		lock (env.Server.Sync)
 		{
 			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["MOVECARDCH1"]);
@@ -121,5 +121,23 @@ public class ShopTests
 		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/AdvertBag/WatchAd"));
 		Assert.False(OfferWall.Instance.IsOfferWallReady());
 		Assert.Null(GameObject.Find("MapScene/OfferWallRewards/OfferWallButton"));
+	}
+
+	[Fact]
+	public void A_gem_pack_the_test_paid_for_is_credited_by_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(s_toMap);
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 5");
+
+		UnityEngine.Purchasing.StandInStore.CompleteNextPurchaseForTest("{\"Payload\":\"{\\\"json\\\":\\\"{}\\\",\\\"signature\\\":\\\"s\\\"}\"}", "t1");
+		lock (env.Server.Sync)
+			env.Server.PaidTransactions.Add("t1");
+		env.Play("tap PurchasePanelsHelper.GetNow", "frames 60");
+
+		Assert.Equal(510, ServerGems(env));
+		Assert.Equal(510, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+		Assert.Contains("gems_pack_1", UnityEngine.Purchasing.StandInStore.Confirmed);
 	}
 }

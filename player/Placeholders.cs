@@ -25,6 +25,7 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("DilemmaChoosingScene", DilemmaChoosingSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DilemmaScene", DilemmaSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("LeaderboardsScene", LeaderboardsSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("DanceShopScene", DanceShopSceneBuilder.Build);
 	}
 
 	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>

@@ -1,0 +1,143 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ShopTests
+{
+	static readonly string[] s_toMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 60" };
+
+	static int ServerGems(GameEnvironment env)
+	{
+		lock (env.Server.Sync)
+			return env.Server.Profiles.Values.Single().HardCurrency;
+	}
+
+	[Fact]
+	public void Energy_refill_is_paid_in_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
+
+		Assert.Equal(80, ServerGems(env));
+		Assert.Equal(80, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+		Assert.Equal("80", GameObject.Find("MapScene/Shop/GemsBar").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void Too_few_gems_open_the_not_enough_currency_panel_whose_gem_pack_billing_refuses()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(s_toMap);
+
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 5");
+		Assert.True(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton").activeInHierarchy);
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+		env.Play("tap PurchasePanelsHelper.GetNow", "frames 30");
+
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed");
+		Assert.Null(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
+		Assert.False(ShopManager.GetInstance().IsSpinnerActive());
+		Assert.Equal(10, ServerGems(env));
+		Assert.Equal(10, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+	}
+
+	[Fact]
+	public void A_paid_bag_is_bought_through_the_server_and_its_amulet_revealed_and_owned()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap Button.Press", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5");
+
+		string amulet;
+		lock (env.Server.Sync)
+			amulet = env.Server.Profiles.Values.Single().Inventory.Keys.Single(id => id.StartsWith("AMULET"));
+		Assert.Equal(100 - 60 + 10, ServerGems(env));
+		Assert.Equal(1, Object.FindObjectOfType<PlayerInventory>().GetQuantityOf(amulet));
+		Assert.Equal("=1", GameObject.Find("MapScene/Gacha/OpenTheBox/Results/TotalQuantity").GetComponent<Text>().text);
+		Assert.True(GameObject.Find("MapScene/Gacha/OpenTheBox/Results/ItemPanel").activeInHierarchy);
+	}
+
+	[Fact]
+	public void The_free_bag_starts_its_timer_and_locks_its_button()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		Assert.True(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Button").GetComponent<Button>().interactable);
+
+		env.Play("tap GachaTrigger.Trigger", "frames 100");
+
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.Profiles.Values.Single().Inventory.Keys, id => id.StartsWith("AMULET"));
+		Assert.Equal(100, ServerGems(env));
+		Assert.StartsWith("03:59:", GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Timer").GetComponent<Text>().text);
+		Assert.False(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag/Button").GetComponent<Button>().interactable);
+	}
+
+	[Fact]
+	public void A_dance_is_refused_by_billing_then_bought_with_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		// The first opening starts the shop's tutorial; its last tap ends it.
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+		env.Play("tap DanceShopManager.Iap", "frames 10");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "dance_charleston");
+		Assert.False(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
+
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(70, ServerGems(env));
+		lock (env.Server.Sync)
+		{
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["MOVECARDCH1"]);
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["CLOTHES60"]);
+		}
+		Assert.True(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
+		Assert.Equal("1", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/Level").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		// The terms' popup accepted: its continue starts the adverts.
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap GDPRFlow.GDPRAcceptCurrentTOS", "tap GDPRFlow.GDPRInvokeContinueEvents", "frames 10");
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+
+		env.Play("tap GalvodorAdvertManagerCaller.ShowAd", "frames 10", "tap AdvertRenderer.CheckRenderer");
+
+		Assert.DoesNotContain(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name.StartsWith("advert"));
+		lock (env.Server.Sync)
+			Assert.Empty(env.Server.Profiles.Values.Single().Inventory.Keys.Where(id => id.StartsWith("AMULET")));
+		Assert.IsType<GalvodorAdvertManager>(AdvertManager<GalvodorAdvertManagerContext>.Instance);
+		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/AdvertBag/WatchAd"));
+		Assert.False(OfferWall.Instance.IsOfferWallReady());
+		Assert.Null(GameObject.Find("MapScene/OfferWallRewards/OfferWallButton"));
+	}
+
+	[Fact]
+	public void A_gem_pack_the_test_paid_for_is_credited_by_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(s_toMap);
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 5");
+
+		UnityEngine.Purchasing.StandInStore.CompleteNextPurchaseForTest("{\"Payload\":\"{\\\"json\\\":\\\"{}\\\",\\\"signature\\\":\\\"s\\\"}\"}", "t1");
+		lock (env.Server.Sync)
+			env.Server.PaidTransactions.Add("t1");
+		env.Play("tap PurchasePanelsHelper.GetNow", "frames 60");
+
+		Assert.Equal(510, ServerGems(env));
+		Assert.Equal(510, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
+		Assert.Contains("gems_pack_1", UnityEngine.Purchasing.StandInStore.Confirmed);
+	}
+}

@@ -1,7 +1,8 @@
 // The map's pro dilemmas: ProDilemmaManager with its chat popup (the pro's name, the chat panel, the
 // choice buttons, continue and OK, the reward text), its tutorial windows, the chat bubble prefabs,
 // and the map's pro dilemma button. The dilemmas themselves are downloaded (the "ProDilemmas"
-// engagement names their source) and kept as ProDilemmas.json in the data folder.
+// engagement names their source: stubs/DeltaDNA/Engage/ProDilemmas.json) and kept as
+// ProDilemmas.json in the data folder.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

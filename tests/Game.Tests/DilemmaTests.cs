@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -71,13 +72,8 @@ public class DilemmaTests
 		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
 	}
 
-	// The pro dilemmas as the "ProDilemmas" engagement's source serves them, kept by an earlier download.
-	const string ProDilemmasJson = @"{""dilemmas"":[
-		{""owner"":0,""id"":100,""dialogueText"":""I have two shows tonight. Which one should I dance in?"",""choices"":[{""optionText"":""<The big one>""},{""optionText"":""<The small one>""}],
-		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Go for the big show!""},{""dialogueText"":""You're right, thank you!""},{""dialogueText"":""The crowd loved her."",""rewardType"":""F"",""rewardValue"":40}]},
-			{""dialogue"":[{""dialogueText"":""The small one.""},{""dialogueText"":""I'll rest then.""},{""dialogueText"":""She shares her energy."",""rewardType"":""E"",""rewardValue"":5}]}]},
-		{""owner"":0,""id"":101,""dialogueText"":""My partner is late again."",""choices"":[{""optionText"":""<Wait for him>""}],
-		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Wait for him.""},{""dialogueText"":""He came, we nailed it!""},{""dialogueText"":""Your advice won you fans."",""rewardType"":""F"",""rewardValue"":30}]}]}]}";
+	// The pro dilemmas that the "ProDilemmas" engagement's source serves, kept by an earlier download.
+	static readonly string ProDilemmasJson = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/DeltaDNA/Engage/ProDilemmas.json"));
 
 	[Fact]
 	public void The_days_pro_dilemma_opens_from_the_map_a_choice_gets_the_pros_reply_and_its_reward()
@@ -91,7 +87,7 @@ public class DilemmaTests
 
 		env.Play("tap ProDilemmaManager.SelectChoice 0", "frames 200", "tap ProDilemmaManager.ContinueToReward");
 		string[] chat = GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
-		Assert.Equal(new[] { "My partner is late again.", "Wait for him.", "He came, we nailed it!" }, chat);
+		Assert.Equal(new[] { "My partner is late again. Should I wait or rehearse alone?", "Wait for him, he'll come.", "He came, we nailed it!" }, chat);
 		Assert.Equal("Your advice won you fans.\n\nFANS IMAGE 30", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
 
 		GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/OK").GetComponent<Button>().onClick.Invoke();

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 using Zenject;
 
 /// <summary>
-/// Picks a dilemma in Awake, then sets up buttons in Start based on whether the player already
-/// chose.
+/// Picks a dilemma in Awake unless the player already chose, then sets up buttons in Start based
+/// on whether the player already chose.
 /// </summary>
 public class DilemmaScreenScript : MonoBehaviour 
 {
@@ -40,6 +40,12 @@ public class DilemmaScreenScript : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
+		// A choice already made keeps its dilemma, so that Start shows its delayed result.
+		if(DilemmaManager.Instance.ActiveDilemma.PlayerDilemmaChoiceMade != DilemmaInstance.PlayerDilemmaChoice.NotChosenYet)
+		{
+			return;
+		}
+
 		if(DilemmaManager.Instance.ActiveDilemma.m_source == Dilemma.DilemmaSource.CoreLoop)
 		{
 			ChooseDilemma(m_coreLoopDilemmaData);

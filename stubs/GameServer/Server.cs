@@ -92,7 +92,9 @@ public partial class Server
 	void Add(string method, string pattern, bool auth, Func<Req, Reply> handle) =>
 		m_routes.Add(new Route { Method = method, Parts = pattern.Split('/', StringSplitOptions.RemoveEmptyEntries), Auth = auth, Handle = handle });
 
-	public static int Now() => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+	/// <summary>Seconds that the server's clock is ahead of the machine's: a test moves it to a later day.</summary>
+	public static int ClockOffset;
+	public static int Now() => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset;
 	static Reply Ok(JObject more = null) { var o = new JObject { ["success"] = true }; if (more != null) o.Merge(more); return Reply.Of(o); }
 	static Reply Fail(int status = 200, string why = null) => Reply.Of(new JObject { ["success"] = false, ["error"] = why }, status);
 

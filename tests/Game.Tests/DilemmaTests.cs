@@ -38,6 +38,36 @@ public class DilemmaTests
 	}
 
 	[Fact]
+	public void A_delayed_choice_shows_its_result_the_next_day()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		env.Play("tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene DilemmaScene",
+			"tap DilemmaScreenScript.OnChoiceBClicked", "frames 30");
+		Assert.NotNull(GameObject.Find("DilemmaScene/DilemmaScreen/ComebackLater"));
+		Assert.Null(GameObject.Find("DilemmaScene/DilemmaScreen/Result"));
+		env.Play("tap SwitchManagedScene.SwitchToNextScene", "scene MapScene");
+
+		// The next day: the game comes back from the background to a server a day later.
+		try
+		{
+			GameServer.Server.ClockOffset = 24 * 60 * 60;
+			EngineLoop.SetPause(true);
+			EngineLoop.SetPause(false);
+			env.Play("frames 60");
+		}
+		finally
+		{
+			GameServer.Server.ClockOffset = 0;
+		}
+		Assert.Equal(DilemmaInstance.GameDilemmaStateEnum.PlayerChosenResultToday, DilemmaManager.Instance.m_activeDilemmas[Dilemma.DilemmaSource.CoreLoop].GameDilemmaState);
+		env.Play("tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene DilemmaScene", "frames 30");
+		Assert.Contains(TextAt("DilemmaScene/DilemmaScreen/Result/ResultText"), new[] { "She apologises in front of everyone.", "She ignores you, and you rest instead." });
+		Assert.NotNull(GameObject.Find("DilemmaScene/DilemmaScreen/Okay"));
+		Assert.Equal(DilemmaInstance.GameDilemmaStateEnum.Complete, DilemmaManager.Instance.ActiveDilemma.GameDilemmaState);
+	}
+
+	[Fact]
 	public void The_live_rounds_conversation_shows_its_lines_and_an_option_moves_it_on_then_closes_it()
 	{
 		using var env = new GameEnvironment();

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -37,6 +38,36 @@ public class DilemmaTests
 	}
 
 	[Fact]
+	public void A_delayed_choice_shows_its_result_the_next_day()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		env.Play("tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene DilemmaScene",
+			"tap DilemmaScreenScript.OnChoiceBClicked", "frames 30");
+		Assert.NotNull(GameObject.Find("DilemmaScene/DilemmaScreen/ComebackLater"));
+		Assert.Null(GameObject.Find("DilemmaScene/DilemmaScreen/Result"));
+		env.Play("tap SwitchManagedScene.SwitchToNextScene", "scene MapScene");
+
+		// The next day: the game comes back from the background to a server a day later.
+		try
+		{
+			GameServer.Server.ClockOffset = 24 * 60 * 60;
+			EngineLoop.SetPause(true);
+			EngineLoop.SetPause(false);
+			env.Play("frames 60");
+		}
+		finally
+		{
+			GameServer.Server.ClockOffset = 0;
+		}
+		Assert.Equal(DilemmaInstance.GameDilemmaStateEnum.PlayerChosenResultToday, DilemmaManager.Instance.m_activeDilemmas[Dilemma.DilemmaSource.CoreLoop].GameDilemmaState);
+		env.Play("tap SwitchManagedScene.PushDilemmaSceneIfRequired", "tap SwitchManagedScene.SwitchToNextScene", "scene DilemmaScene", "frames 30");
+		Assert.Contains(TextAt("DilemmaScene/DilemmaScreen/Result/ResultText"), new[] { "She apologises in front of everyone.", "She ignores you, and you rest instead." });
+		Assert.NotNull(GameObject.Find("DilemmaScene/DilemmaScreen/Okay"));
+		Assert.Equal(DilemmaInstance.GameDilemmaStateEnum.Complete, DilemmaManager.Instance.ActiveDilemma.GameDilemmaState);
+	}
+
+	[Fact]
 	public void The_live_rounds_conversation_shows_its_lines_and_an_option_moves_it_on_then_closes_it()
 	{
 		using var env = new GameEnvironment();
@@ -71,13 +102,8 @@ public class DilemmaTests
 		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
 	}
 
-	// The pro dilemmas as the "ProDilemmas" engagement's source serves them, kept by an earlier download.
-	const string ProDilemmasJson = @"{""dilemmas"":[
-		{""owner"":0,""id"":100,""dialogueText"":""I have two shows tonight. Which one should I dance in?"",""choices"":[{""optionText"":""<The big one>""},{""optionText"":""<The small one>""}],
-		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Go for the big show!""},{""dialogueText"":""You're right, thank you!""},{""dialogueText"":""The crowd loved her."",""rewardType"":""F"",""rewardValue"":40}]},
-			{""dialogue"":[{""dialogueText"":""The small one.""},{""dialogueText"":""I'll rest then.""},{""dialogueText"":""She shares her energy."",""rewardType"":""E"",""rewardValue"":5}]}]},
-		{""owner"":0,""id"":101,""dialogueText"":""My partner is late again."",""choices"":[{""optionText"":""<Wait for him>""}],
-		 ""outcomes"":[{""dialogue"":[{""dialogueText"":""Wait for him.""},{""dialogueText"":""He came, we nailed it!""},{""dialogueText"":""Your advice won you fans."",""rewardType"":""F"",""rewardValue"":30}]}]}]}";
+	// The pro dilemmas that the "ProDilemmas" engagement's source serves, kept by an earlier download.
+	static readonly string ProDilemmasJson = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/DeltaDNA/Engage/ProDilemmas.json"));
 
 	[Fact]
 	public void The_days_pro_dilemma_opens_from_the_map_a_choice_gets_the_pros_reply_and_its_reward()
@@ -91,7 +117,7 @@ public class DilemmaTests
 
 		env.Play("tap ProDilemmaManager.SelectChoice 0", "frames 200", "tap ProDilemmaManager.ContinueToReward");
 		string[] chat = GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
-		Assert.Equal(new[] { "My partner is late again.", "Wait for him.", "He came, we nailed it!" }, chat);
+		Assert.Equal(new[] { "My partner is late again. Should I wait or rehearse alone?", "Wait for him, he'll come.", "He came, we nailed it!" }, chat);
 		Assert.Equal("Your advice won you fans.\n\nFANS IMAGE 30", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
 
 		GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/OK").GetComponent<Button>().onClick.Invoke();

@@ -108,7 +108,55 @@ public static class LeaderboardsSceneBuilder
 		Placeholders.Wire(showGacha, ok, "HandleOpenGachaBagEvent");
 		Placeholders.Set(ok, "m_showGachaEvent", showGacha);
 
+		// The end of the week: from the last couple the camera steps to the winner, then the OK button shows.
+		LeaderboardEndOfWeek endOfWeek = Placeholders.Child<LeaderboardEndOfWeek>(root, "LeaderboardEndOfWeek");
+		Placeholders.Set(endOfWeek, "m_leaderboardCharacterManager", characters);
+		var endOfWeekStart = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(endOfWeekStart, endOfWeek, "StartCameraSequence");
+		Placeholders.Set(endOfWeek, "m_endOfWeekStart", endOfWeekStart);
+		var endOfWeekEnd = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(endOfWeekEnd, characters, "SetInput", true);
+		Placeholders.Set(endOfWeek, "m_endOfWeekEnd", endOfWeekEnd);
+
+		// The prize marks over the couples (1st, 2nd-3rd, the rest) and the prizes panel's tiers and rewards.
+		LeaderboardPrizes prizes = Placeholders.Child<LeaderboardPrizes>(root, "LeaderboardPrizes");
+		Placeholders.Set(prizes, "m_leaderboardCharacterManager", characters);
+		Placeholders.Set(prizes, "m_prizes", new List<GameObject> { Placeholders.Child(canvas, "FirstPrize"), Placeholders.Child(canvas, "SecondPrize"), Placeholders.Child(canvas, "ThirdPrize") });
+		LeaderboardsRewardsPanel rewards = Placeholders.Child<LeaderboardsRewardsPanel>(prizePanel, "RewardsPanel");
+		Placeholders.Set(rewards, "m_tiersContainer", Placeholders.Child(rewards.gameObject, "Tiers"));
+		Placeholders.Set(rewards, "m_rewardsContainer", Placeholders.Child(rewards.gameObject, "Rewards"));
+		Placeholders.Set(rewards, "m_leaderboardCanvas", canvas);
+		Placeholders.Set(rewards, "m_showGachaEvent", new UnityEngine.Events.UnityEvent());
+		GameObject tierPrefab = Placeholders.Prefab("LeaderboardTier");
+		LeaderboardsTier tier = tierPrefab.AddComponent<LeaderboardsTier>();
+		Placeholders.Set(tier, "m_button", tierPrefab.AddComponent<Button>());
+		Placeholders.Set(tier, "m_nameLocalization", TierName(tierPrefab, tier, "I2WeekName"));
+		Placeholders.Set(rewards, "m_tierPrefab", tierPrefab);
+		GameObject rewardPrefab = Placeholders.Child(rewards.gameObject, "RewardTemplate");
+		LeaderboardsReward reward = rewardPrefab.AddComponent<LeaderboardsReward>();
+		Placeholders.Set(reward, "m_positionSetPrefixText", Placeholders.Child<Text>(rewardPrefab, "PositionPrefix"));
+		Placeholders.Set(reward, "m_positionSetText", Placeholders.Child<Text>(rewardPrefab, "Position"));
+		Placeholders.Set(reward, "m_positionSetSuffixText", Placeholders.Child<Text>(rewardPrefab, "PositionSuffix"));
+		Placeholders.Set(reward, "m_quantityText", Placeholders.Child<Text>(rewardPrefab, "Quantity"));
+		Placeholders.Set(rewards, "m_rewardPrefab", rewardPrefab);
+		Placeholders.Set(rewards, "m_activeRewardBadges", new ActiveRewardBadge[0]);
+		Placeholders.Set(rewards, "m_rewardElements", new LeaderboardRewardElement[0]);
+
 		Placeholders.Finish(scene);
+	}
+
+	/// <summary>A tier name's text: the tag WEEKNAME, filled by the owner's I2 callback.</summary>
+	public static DynamicLocalize TierName(GameObject parent, UnityEngine.Object owner, string callback)
+	{
+		Text text = Placeholders.Child<Text>(parent, "TierName");
+		DynamicLocalize localize = text.gameObject.AddComponent<DynamicLocalize>();
+		localize.m_text = text;
+		localize.m_term = "<WEEKNAME>";
+		var value = new LocalizationVariableEvent();
+		Placeholders.Wire(value, owner, callback);
+		localize.m_i2Tags = text.gameObject.AddComponent<I2Tags>();
+		Placeholders.Set(localize.m_i2Tags, "m_variableArray", new[] { new I2Variable { m_tag = "WEEKNAME", m_context = new VariableContext(value) } });
+		return localize;
 	}
 
 	/// <summary>

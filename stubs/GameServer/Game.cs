@@ -398,7 +398,11 @@ public partial class Server
 		}))
 	};
 
-	Reply League(Profile p) => Ok(new JObject { ["data"] = Merge((JObject)Config.League.DeepClone(), new JObject { ["playerInfo"] = new JObject { ["tierId"] = p.Int("leagueTierId") } }) });
+	// The league with the player's tier: the current one, or the one the player had in the given week's bucket.
+	Reply League(Profile p, Bucket b = null) => Ok(new JObject { ["data"] = Merge((JObject)Config.League.DeepClone(), new JObject
+	{
+		["playerInfo"] = new JObject { ["tierId"] = b != null && b.Tiers.TryGetValue(p.ProfileId, out int tier) ? tier : p.Int("leagueTierId") }
+	}) });
 
 	void AddLeaderboardRoutes()
 	{
@@ -411,6 +415,7 @@ public partial class Server
 			meta["initialFame"] = b.Metadata.GetValueOrDefault(p.ProfileId)?["initialFame"] ?? p.Fans;
 			meta["misc"] = new JArray(new JObject { ["id"] = "fame", ["quantity"] = r.I("fame") });
 			b.Metadata[p.ProfileId] = meta;
+			b.Tiers[p.ProfileId] = p.Int("leagueTierId");
 			var pending = (JArray)p.Info["pendingBuckets2"];
 			if (!pending.Any(x => Str(x["v2id"]) == b.Id)) pending.Add(new JObject { ["pendingBucket"] = b.Id, ["endTime"] = b.EndTime, ["v2id"] = b.Id });
 			return Reply.Of(BucketJson(b, p));
@@ -422,7 +427,7 @@ public partial class Server
 			return Ok(new JObject { ["currentParams"] = LbParams(), ["nextParams"] = LbParams() });
 		});
 		Add("GET", "/weeklyleaderboards/league", true, r => League(r.Me));
-		Add("GET", "/weeklyleaderboards/league/{b}", true, r => League(r.Me));
+		Add("GET", "/weeklyleaderboards/league/{b}", true, r => League(r.Me, Buckets.GetValueOrDefault(r["b"])));
 		// Harvest of an ended bucket: the position's league rewards, and the next tier on tierUp.
 		Add("POST", "/weeklyleaderboards/{b}/harvest", true, r =>
 		{

@@ -34,6 +34,8 @@ public class Bucket
 	public Dictionary<string, double> Scores = new Dictionary<string, double>();
 	public Dictionary<string, JObject> Metadata = new Dictionary<string, JObject>();
 	public HashSet<string> Harvested = new HashSet<string>();
+	// Each player's league tier during this week.
+	public Dictionary<string, int> Tiers = new Dictionary<string, int>();
 }
 
 // A user of the SDK's remote service.
@@ -79,14 +81,23 @@ public class ServerConfig
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
 
+	// Three tiers of ten positions: 1st moves up a tier with 50 gems, 2nd and 3rd with 20 gems, the
+	// rest stay; the top tier moves no one up.
 	static JObject MakeLeague()
 	{
-		var positions = new JArray();
-		for (int i = 0; i < 10; i++) positions.Add(new JObject { ["tierUp"] = false, ["rewards"] = new JArray() });
-		return new JObject
+		var tiers = new JArray();
+		string[] names = { "Bronze League", "Silver League", "Gold League" };
+		for (int t = 0; t < names.Length; t++)
 		{
-			["leagueVersion"] = 1, ["id"] = "league1",
-			["tiers"] = new JArray { new JObject { ["id"] = 1, ["name"] = "League 1", ["positions"] = positions } }
-		};
+			var positions = new JArray();
+			for (int i = 0; i < 10; i++)
+			{
+				var rewards = new JArray();
+				if (i < 3) rewards.Add(new JObject { ["type"] = "Currency", ["id"] = "HardCurrency", ["quantity"] = i == 0 ? 50 : 20 });
+				positions.Add(new JObject { ["tierUp"] = i < 3 && t + 1 < names.Length, ["rewards"] = rewards });
+			}
+			tiers.Add(new JObject { ["id"] = t + 1, ["name"] = names[t], ["positions"] = positions });
+		}
+		return new JObject { ["leagueVersion"] = 1, ["id"] = "league1", ["tiers"] = tiers };
 	}
 }

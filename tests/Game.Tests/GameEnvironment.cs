@@ -41,6 +41,9 @@ public sealed class GameEnvironment : IDisposable
 			FieldInfo f = typeof(SeldeVik.BratazoEngine).GetField(field, BindingFlags.Static | BindingFlags.NonPublic);
 			f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
 		}
+		// So do the leaderboard's results state and harvest flag.
+		GalvodorApiLeaderboard.LeaderboardsResultState = LeaderboardsResultManager.LeaderboardDisplayState.InProgress;
+		typeof(GalvodorApiLeaderboard).GetProperty("AttemptingHarvest").SetValue(null, false);
 	}
 
 	/// <summary>Boots, then runs the play lines; fails the test with the player's reason if either stops.</summary>

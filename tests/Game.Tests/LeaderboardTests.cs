@@ -53,4 +53,47 @@ public class LeaderboardTests
 		Assert.Equal("8000", Shown("LeaderboardsScene/LeaderboardCanvas/ActiveSlot/playerScore"));
 		Assert.Equal("Marco", Shown("LeaderboardsScene/LeaderboardCanvas/PreviousSlot/playerName"));
 	}
+
+	[Fact]
+	public void At_the_end_of_the_week_the_next_visit_harvests_the_result_shows_the_tier_up_and_the_prize_is_granted_once()
+	{
+		using var env = new GameEnvironment();
+		env.Play(SkipTutorial);
+		env.Play("tap DevDebugFunctions.AddFans 8000", "frames 60");
+		GameServer.Profile me;
+		int gems;
+		lock (env.Server.Sync)
+		{
+			me = env.Server.Profiles.Values.Single();
+			gems = me.HardCurrency;
+			env.Server.EndWeek();
+		}
+
+		// The tutorial's state comes back short of its end after a restart (see the report), so the dev menu skips it again.
+		string[] visit = { "scene MapScene", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap SwitchManagedScene.SetLeaderboard true", "scene LeaderboardsScene", "tap LeaderboardsOKButton.TriggerLeaderboardExit", "scene MapScene", "frames 30" };
+		env.Restart();
+		env.Play(visit);
+
+		const string popup = "MapScene/LeaderboardsResultManager/ResultCanvas/WeeklyResults/ResultPopup";
+		Assert.Equal("3", Shown(popup + "/Result/Position"));
+		Assert.Equal("Bronze League", Shown(popup + "/Result/TierName"));
+		Assert.Equal("Silver League", Shown(popup + "/TierUp/TierName"));
+		lock (env.Server.Sync)
+		{
+			Assert.Equal(2, me.Int("leagueTierId"));
+			Assert.Equal(gems + 20, me.HardCurrency);
+		}
+		env.Play("tap LeaderboardsResultManager.OnClickListenerOpenLeaderboard", "scene LeaderboardsScene", "frames 300");
+		Assert.Equal("Valentina", Shown("LeaderboardsScene/LeaderboardCanvas/ActiveSlot/playerName"));
+		Assert.True(GameObject.Find("LeaderboardsScene/LeaderboardCanvas/SecondPrize") == null);
+
+		env.Restart();
+		env.Play(visit);
+		lock (env.Server.Sync)
+		{
+			Assert.Equal(gems + 20, me.HardCurrency);
+			Assert.Single(env.Server.RequestLog, l => l.StartsWith("POST /weeklyleaderboards/") && l.EndsWith("/harvest 200"));
+		}
+	}
 }

@@ -102,6 +102,7 @@ public static class LeaderboardsSceneBuilder
 		buttons.m_nextButton = Placeholders.Child(buttons.gameObject, "NextButton");
 
 		LeaderboardsOKButton ok = Placeholders.Child<LeaderboardsOKButton>(canvas, "OKButton");
+		Placeholders.Wire(ok.gameObject.AddComponent<Button>().onClick, ok, "TriggerLeaderboardRewardsOrExit");
 		Placeholders.Set(ok, "m_switchManagedScene", switcher);
 		Placeholders.Set(ok, "m_leaderboardCanvas", canvas);
 		var showGacha = new UnityEngine.Events.UnityEvent();

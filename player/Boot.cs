@@ -113,8 +113,8 @@ public static class Boot
 
 	/// <summary>
 	/// The one-off global objects that GlobalObjectLoader instantiates: the SDK's embedding object
-	/// with the game's bridge to it, the tutorial's state with its super state sequence, and the
-	/// loading screen that covers each scene switch.
+	/// with the game's bridge to it, the pro dancers, the loading screen that covers each scene
+	/// switch, and what the dilemmas and leaderboards read.
 	/// </summary>
 	static GameObject BuildGlobalObjects()
 	{
@@ -128,21 +128,15 @@ public static class Boot
 		sdk.Portrait = true;
 		bratazo.AddComponent<BratazoManagerScript>();
 
-		// Entry i describes state i; each state leads to the next one of the tutorial, and End
-		// stays. The live tutorial round is not a checkpoint: quitting it starts it again.
-		FtueStoreState ftue = Placeholders.Child<FtueStoreState>(globalObjects, "FtueStoreState");
-		var states = (FtueStoreState.FTUEState[])Enum.GetValues(typeof(FtueStoreState.FTUEState));
-		ftue.SuperStateSequence = states.Select(state => new FtueStoreState.SuperState
+		// The pro dancers: the two partners, and the pro whose dilemmas are owner 0 ("PRO1").
+		ProDancers pros = Placeholders.Child<ProDancers>(globalObjects, "ProDancers");
+		Placeholders.Set(pros, "m_proDancersArray", new[]
 		{
-			m_state = state,
-			m_nextState = state >= FtueStoreState.FTUEState.End ? FtueStoreState.FTUEState.End : state + 1,
-			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
-		}).ToArray();
-
-		// The pro dancers' table, read by the rounds for the current pro's abilities.
-		Placeholders.Set(Placeholders.Child<ProDancers>(globalObjects, "ProDancers"), "m_proDancersArray", new[] {
-			new ProDancers.ProDancer { m_id = "ALONZO", m_inventoryId = "ALONZO", m_proType = ProDancers.ProDancerType.alonzo },
-			new ProDancers.ProDancer { m_id = "ALIANA", m_inventoryId = "ALIANA", m_proType = ProDancers.ProDancerType.aliana } });
+			new ProDancers.ProDancer { m_id = "ALONZO", m_inventoryId = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo },
+			new ProDancers.ProDancer { m_id = "ALIANA", m_inventoryId = "ALIANA", m_name = "Aliana", m_proType = ProDancers.ProDancerType.aliana },
+			new ProDancers.ProDancer { m_id = "PRO1", m_name = "Marisol", m_proType = ProDancers.ProDancerType.femalePro },
+		});
+		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
 		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
 
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");

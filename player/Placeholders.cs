@@ -15,6 +15,7 @@ public static class Placeholders
 	{
 		SceneManager.RegisterSceneBuilder(Boot.BootstrapScene, Boot.BuildBootstrapScene);
 		SceneManager.RegisterSceneBuilder("SplashScreenScene", SplashScreenSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder(TutorialStateSceneBuilder.Name, TutorialStateSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3Scene", scene => Match3SceneBuilder.Build(scene));

@@ -42,8 +42,8 @@ public static class DilemmaSceneBuilder
 	/// <summary>
 	/// The global objects that the dilemmas read: their days and counters (a core loop dilemma every
 	/// day from the first visit to the map, a red room one on the show day after two rounds, then
-	/// two to three days apart), the fans' ranks E to A that pick the dilemmas of a rank, and the
-	/// pro dancers whose dilemmas the map offers.
+	/// two to three days apart). The fans' ranks and the pro dancers are the leaderboards' and
+	/// the boot's.
 	/// </summary>
 	public static void AddGlobalObjects(GameObject globalObjects)
 	{
@@ -54,22 +54,6 @@ public static class DilemmaSceneBuilder
 		parameters.m_minCoreLoopsBeforeRedDilemma = parameters.m_maxCoreLoopsBeforeRedDilemma = 2;
 		parameters.m_minDaysBeftweenRedDilemmas = 2;
 		parameters.m_maxDaysBeftweenRedDilemmas = 3;
-
-		FansManager fans = Placeholders.Child<FansManager>(globalObjects, "FansManager");
-		fans.m_upToTransitionList = fans.m_aboveTransitionList = fans.gameObject.AddComponent<StatGradientsBehaviour>();
-		fans.m_aboveTransitionList.m_gradients = new List<StatGradients.GradientElement>();
-		foreach (float fansTillNextRank in new[] { 100f, 500f, 2000f, 10000f, 50000f })
-			fans.m_aboveTransitionList.m_gradients.Add(new StatGradients.GradientElement { NewSubPointsForNextPoint = fansTillNextRank });
-
-		// The pro dancers: the two partners, and the pro whose dilemmas are owner 0 ("PRO1").
-		ProDancers pros = Placeholders.Child<ProDancers>(globalObjects, "ProDancers");
-		Placeholders.Set(pros, "m_proDancersArray", new[]
-		{
-			new ProDancers.ProDancer { m_id = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo },
-			new ProDancers.ProDancer { m_id = "ALIANA", m_name = "Aliana", m_proType = ProDancers.ProDancerType.aliana },
-			new ProDancers.ProDancer { m_id = "PRO1", m_name = "Marisol", m_proType = ProDancers.ProDancerType.femalePro },
-		});
-		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
 	}
 
 	/// <summary>A text that DilemmaText fills from the active dilemma when it is shown.</summary>

@@ -162,7 +162,7 @@ public static class LeaderboardsSceneBuilder
 
 	/// <summary>
 	/// The global objects the leaderboard reads, in the global objects prefab: the fan ranks, the
-	/// pro dancers, the character customisation data, the image sets, the league configuration and the league type.
+	/// character customisation data, the image sets, the league configuration and the league type.
 	/// </summary>
 	public static void AddGlobalObjects(GameObject globalObjects)
 	{
@@ -174,14 +174,6 @@ public static class LeaderboardsSceneBuilder
 		fans.m_upToTransitionList.m_gradients = gradients;
 		fans.m_aboveTransitionList = Placeholders.Child<StatGradientsBehaviour>(fans.gameObject, "AboveTransition");
 		fans.m_aboveTransitionList.m_gradients = gradients;
-
-		ProDancers pros = Placeholders.Child<ProDancers>(globalObjects, "ProDancers");
-		Placeholders.Set(pros, "m_proDancersArray", new[]
-		{
-			new ProDancers.ProDancer { m_id = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo },
-			new ProDancers.ProDancer { m_id = "ALIANA", m_name = "Aliana", m_proType = ProDancers.ProDancerType.aliana },
-		});
-		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
 
 		CharacterCustomisationGlobal customisation = Placeholders.Child<CharacterCustomisationGlobal>(globalObjects, "CharacterCustomisationGlobal");
 		foreach (string link in new[] { "m_femaleCharCustomisation", "m_maleCharCustomisation" })

@@ -51,5 +51,6 @@ public class NavigationTests
 
 		Assert.DoesNotContain("Match3SceneLive", loaded);
 		Assert.Equal("MapScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+		Assert.Equal(FtueStoreState.FTUEState.End, FtueStoreState.GetSuperState());
 	}
 }

@@ -122,7 +122,7 @@ public static class Boot
 		GameObject bratazo = Placeholders.Child(globalObjects, "Bratazo");
 		bratazo.AddComponent<Canvas>();
 		bratazo.AddComponent<GraphicRaycaster>();
-		bratazo.AddComponent<SeldeVik.BratazoMonoBehaviour>();
+		bratazo.AddComponent<BratazoUIScript>();
 		bratazo.AddComponent<BratazoManagerScript>();
 
 		// Entry i describes state i; each state leads to the next one of the tutorial, and End

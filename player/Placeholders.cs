@@ -18,6 +18,8 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("WardrobeScene", WardrobeSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder(CharacterCustomisationSceneBuilder.Name, CharacterCustomisationSceneBuilder.Build);
 	}
 
 	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>

@@ -6,6 +6,7 @@
 //                            component of TYPE, with ARG (int, float, bool or string); then one frame
 //   swipe X1 Y1 X2 Y2        one finger from screen point to screen point over a few frames
 //   key NAME                 a KeyCode held down for one frame
+//   click PATH               a finger on the button at PATH (a list's item, whatever it is wired to)
 //   show [PATH]              the active objects below PATH (every loaded scene without it)
 using System;
 using System.Collections.Generic;
@@ -78,6 +79,9 @@ public static class Play
 			case "show":
 				Show(arg);
 				break;
+			case "click":
+				Click(Need(arg, "a path"));
+				break;
 			default:
 				throw new PlayException("no such line kind: " + words[0]);
 		}
@@ -135,6 +139,16 @@ public static class Play
 		{
 			Debug.LogException(e.InnerException ?? e);
 		}
+		EngineLoop.Step();
+	}
+
+	static void Click(string path)
+	{
+		GameObject found = GameObject.Find(path);
+		Button button = found == null ? null : found.GetComponent<Button>();
+		if (button == null || !button.isActiveAndEnabled)
+			throw new PlayException("no active button at " + path);
+		button.Press();
 		EngineLoop.Step();
 	}
 

@@ -1569,6 +1569,9 @@ public partial class CharacterCustomisation : MonoBehaviour
 		ms_activeStreamingCharacters--;
 		m_pendingActiveStreaming--;
 		ms_currentlyStreaming.Remove( this );
+
+		// The swap is over, so the next gated swap may start.
+		CanSwap = true;
 	}
 
 	IEnumerator SwapPartAsync(Part part, string id, bool fullSwap)
@@ -1702,8 +1705,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Waits until no other gated swap holds CanSwap, then takes it. CompleteSwap never sets
-	/// CanSwap back to true, so a second call waits until something else sets it.
+	/// Waits until no other gated swap holds CanSwap, then takes it; CompleteSwap gives it back.
 	/// </summary>
 	public IEnumerator SwapPartAndCompleteAsync(Part part, string id)
 	{

@@ -7,6 +7,7 @@ public static class MapSceneBuilder
 	public static void Build(Scene scene)
 	{
 		ScenePackage package = Placeholders.Package(scene);
+		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = CharacterCustomisationSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent } };
 		Placeholders.Child<SwitchManagedScene>(package.gameObject, "SceneSwitcher");
 		Placeholders.Finish(scene);
 	}

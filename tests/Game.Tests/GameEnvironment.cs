@@ -41,6 +41,9 @@ public sealed class GameEnvironment : IDisposable
 			FieldInfo f = typeof(SeldeVik.BratazoEngine).GetField(field, BindingFlags.Static | BindingFlags.NonPublic);
 			f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
 		}
+		// So do the dancers still being dressed when the last run stopped.
+		CharacterCustomisation.CurrentlyStreaming.Clear();
+		typeof(CharacterCustomisation).GetField("ms_activeStreamingCharacters", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 	}
 
 	/// <summary>Boots, then runs the play lines; fails the test with the player's reason if either stops.</summary>

@@ -168,6 +168,14 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
                     Type ft = f.FieldType;
+                    if (IsSerialized(f) && ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && ft.Assembly != Stubs && ft.IsDefined(typeof(SerializableAttribute), false))
+                    {
+                        // A serializable struct's own fields are filled the same way.
+                        object s = f.GetValue(o);
+                        FillSerialized(s, depth + 1);
+                        f.SetValue(o, s);
+                        continue;
+                    }
                     if (!IsSerialized(f) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || f.GetValue(o) != null) continue;
                     if (ft == typeof(string)) f.SetValue(o, "");
                     else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));

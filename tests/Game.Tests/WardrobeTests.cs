@@ -1,0 +1,65 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WardrobeTests
+{
+	const string Lists = "WardrobeScene/WardrobeUI/Wardrobe/";
+
+	// The dancers are dressed from the profile over the first frames; the play waits for that.
+	static readonly string[] ToWardrobe = { "scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+		"tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 30" };
+
+	static CharacterCustomisation Female => GameObject.Find("WardrobeScene/Couple/Female").GetComponent<CharacterCustomisation>();
+
+	static string[] Shown(string list) => GameObject.Find(Lists + list).GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId).ToArray();
+
+	// The item of the list at its place on the screen, as the list ordered it.
+	static string Item(string list, string itemId) =>
+		Lists + list + "/" + GameObject.Find(Lists + list).GetComponentsInChildren<ThumbnailItem>(true).Single(i => i.m_itemId == itemId).name;
+
+	[Fact]
+	public void The_wardrobe_lists_the_clothes_filters_them_by_dance_and_dresses_the_player_in_the_chosen_items()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+
+		Assert.Empty(Shown("ClothingPanel/List"));
+		env.Play("tap WardrobeContentPopulator.FilterItems " + (int)DanceScript.DanceType.Jive);
+		Assert.Equal(new[] { "CLOTHES2", "CLOTHES3" }, Shown("ClothingPanel/List").OrderBy(id => id));
+		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		Assert.Equal(4, Shown("ClothingPanel/List").Length);
+
+		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
+		Assert.Equal(new[] { "HAIR1", "HAIR2" }, Shown("HairPanel/List").OrderBy(id => id));
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+
+		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
+		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
+		Assert.Equal("CLOTHES9", GameObject.Find("WardrobeScene/WardrobeUI/DressName").GetComponent<UnityEngine.UI.Text>().text);
+	}
+
+	[Fact]
+	public void The_outfit_is_saved_to_the_profile_when_leaving_and_comes_back_after_a_restart()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene");
+		lock (env.Server.Sync)
+		{
+			JObject character = (JObject)env.Server.Profiles.Values.Single().Info["character"];
+			Assert.Equal("CLOTHES9", (string)character["clothingId"]);
+			Assert.Equal("HAIR2", (string)character["hairId"]);
+		}
+
+		env.Restart();
+		env.Play("scene MapScene", "tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 5");
+
+		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
+		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
+	}
+}

@@ -24,9 +24,13 @@ public abstract class SwapOperation : System.Collections.IEnumerator
 	// Its second phase: true while the operation must wait another frame to complete.
 	public bool PerformSynchronous	(int renderQueue, string[] renderLayers) { return !IsDone(); }
 
+	// Set once Complete has run; LocalRenderQueueController frees the operation's layer then.
+	public bool IsCompleted { get; private set; }
+
 	public void Complete(int renderQueue, string[] renderLayers)
 	{
 		DoSwap();
+		IsCompleted = true;
 		foreach (UnityEngine.Renderer renderer in SwappedRenderers()) {
 			foreach (UnityEngine.Material mat in renderer.sharedMaterials) {
 				if (mat == null)
@@ -176,6 +180,7 @@ public class ClothParametersSwapOperation : SwapOperation
 		m_loadOperationMesh = new GameObjectAsset(assetDefinitionMesh);
 		m_targetRenderer = targetRenderer;
 	}
+	protected override UnityEngine.Renderer[] SwappedRenderers() { return new UnityEngine.Renderer[] { m_targetRenderer }; }
 	
 	/// <summary>
 	/// Plain average of the two loads, so each counts for half.
@@ -215,6 +220,7 @@ public class AccessorySwapOperation : SwapOperation
 	private UnityEngine.GameObject m_targetJoint;
 	private GameObjectAsset m_accessoryOperation;
 	private List<MaterialAsset> m_materialOperations = new List<MaterialAsset>();
+	private UnityEngine.Renderer m_accessoryRenderer;
 	
 	public AccessorySwapOperation(UnityEngine.GameObject targetJoint, List<string> materialDefinitions, string meshDefinition, int layer, string accessoryId, AccessoryPlacement placement, UnityEngine.GameObject prevAccessory)
 	{
@@ -227,6 +233,8 @@ public class AccessorySwapOperation : SwapOperation
 		foreach (string materialDefinition in materialDefinitions)
 			m_materialOperations.Add(new MaterialAsset(materialDefinition));
 	}
+	// The new accessory's renderer, once DoSwap has put it on the joint.
+	protected override UnityEngine.Renderer[] SwappedRenderers() { return m_accessoryRenderer == null ? new UnityEngine.Renderer[0] : new UnityEngine.Renderer[] { m_accessoryRenderer }; }
 
 	/// <summary>
 	/// Mean over the mesh load and every material load. Example: mesh 1.0 and two materials at 0.5
@@ -279,6 +287,7 @@ public class AccessorySwapOperation : SwapOperation
 				mats.Add(materialOperation.GetAsset());
 			}
 			accessoryRenderer.materials = mats.ToArray();
+			m_accessoryRenderer = accessoryRenderer;
 			
 			{	// store id and placement for this accessory
 				AccessoryIdHolder holder = newAccessory.AddComponent<AccessoryIdHolder>();

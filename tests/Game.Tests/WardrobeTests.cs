@@ -62,4 +62,43 @@ public class WardrobeTests
 		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
 		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
 	}
+
+	[Fact]
+	public void An_accessory_that_does_not_go_with_the_hair_is_left_out_of_the_accessory_list()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.ShowAccessories " + (int)AccessoryPlacement.Head);
+		Assert.Equal(new[] { "ACCESSORY1" }, Shown("AccessoryPanel/List"));
+
+		env.Play("tap WardrobeContentPopulator.ShowHairStyles");
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5", "tap WardrobeContentPopulator.ShowAccessories " + (int)AccessoryPlacement.Head);
+
+		Assert.True(Female.IsAccessoryExcluded("ACCESSORY1"));
+		Assert.Empty(Shown("AccessoryPanel/List"));
+	}
+
+	[Fact]
+	public void A_swap_waits_for_its_layer_while_another_swap_of_its_kind_holds_it_and_each_kind_draws_at_its_own_queue()
+	{
+		using var env = new GameEnvironment();
+		LocalRenderQueueController controller = LocalRenderQueueController.Instance;
+		controller.m_links.Add(new CharacterLayerLink { m_operationType = "ColourSwapOperation", m_renderQueueInc = 2, m_layerMaskAndKeywords = "MASK_SKIN" });
+		var renderer = new GameObject("Top").AddComponent<SkinnedMeshRenderer>();
+		renderer.sharedMaterials = new[] { new Material(Shader.Find("Standard")) };
+		var first = new ColourSwapOperation(new Renderer[] { renderer }, Color.red, "_Color");
+		var second = new ColourSwapOperation(new Renderer[] { renderer }, Color.blue, "_Color");
+		var cloth = new ClothParametersSwapOperation(renderer.gameObject, "cloth/params", renderer, "cloth/mesh");
+		CharacterLayerLink link;
+
+		Assert.True(controller.GetLayerMask(null, first, out link));
+		Assert.False(controller.GetLayerMask(null, second, out link));
+		first.Complete(3000 + link.m_renderQueueInc, null);
+		Assert.True(controller.GetLayerMask(null, second, out link));
+		Assert.True(controller.GetLayerMask(null, cloth, out link));
+		Assert.Equal(3, link.m_renderQueueInc);
+		cloth.Complete(3000 + link.m_renderQueueInc, null);
+
+		Assert.Equal(3003, renderer.sharedMaterials[0].renderQueue);
+	}
 }

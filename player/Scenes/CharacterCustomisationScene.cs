@@ -20,9 +20,9 @@ public static class CharacterCustomisationSceneBuilder
 		ProDancers pros = Placeholders.Child<ProDancers>(package.gameObject, "ProDancers");
 		Placeholders.Set(pros, "m_proDancersArray", new[]
 		{
-			Pro(pros, "ALONZO", "Alonzo", ProDancers.ProDancerType.alonzo, "PRO_ALONZO", "HAIRM1", "HEADM1"),
-			Pro(pros, "MARCO", "Marco", ProDancers.ProDancerType.malePro, "PRO_MARCO", "HAIRM2", "HEADM2"),
-			Pro(pros, "ALIANA", "Aliana", ProDancers.ProDancerType.aliana, "PRO_ALIANA", "HAIR1", "HEAD1"),
+			Pro(pros, "ALONZO", "Alonzo", ProDancers.ProDancerType.alonzo, "PRODANCER_ALONZO", "HAIRM1", "HEADM1"),
+			Pro(pros, "MARCO", "Marco", ProDancers.ProDancerType.malePro, "PRODANCER_MARCO", "HAIRM2", "HEADM2"),
+			Pro(pros, "ALIANA", "Aliana", ProDancers.ProDancerType.aliana, "PRODANCER_ALIANA", "HAIR1", "HEAD1"),
 		});
 
 		// The dress levels by copies owned: one gradient of three levels for every rarity.

@@ -165,8 +165,53 @@ public static class WardrobeSceneBuilder
 		Placeholders.Set(pros, "m_ftueButton", Placeholders.Child(panel, "FtueButton"));
 		Placeholders.Set(pros, "m_actualButton", Placeholders.Child(panel, "ProButton"));
 		Placeholders.Set(pros, "m_wardrobePurchases", purchases);
-		ProDancerInfoCanvas info = Placeholders.Child<ProDancerInfoCanvas>(pros.gameObject, "ProInfo");
-		Placeholders.Set(pros, "m_infoCanvas", info);
+		Placeholders.Set(pros, "m_infoCanvas", InfoCanvas(pros.gameObject));
 		return pros;
+	}
+
+	/// <summary>A pro's info panel: the text, the free and paid buttons with the cost, and the purchase panels.</summary>
+	static ProDancerInfoCanvas InfoCanvas(GameObject parent)
+	{
+		ProDancerInfoCanvas info = Placeholders.Child<ProDancerInfoCanvas>(parent, "ProInfo");
+		GameObject root = Placeholders.Child(info.gameObject, "Root");
+		root.SetActive(false);
+		GameObject ui = Placeholders.Child(root, "UI");
+		Placeholders.Set(info, "m_rootObject", root);
+		Placeholders.Set(info, "m_uiObject", ui);
+		Placeholders.Set(info, "m_canvasGroup", root.AddComponent<CanvasGroup>());
+		Placeholders.Set(info, "m_proInfoText", Placeholders.Child<Text>(ui, "Info"));
+		GameObject free = Placeholders.Child(ui, "Free"), paid = Placeholders.Child(ui, "Paid");
+		Placeholders.Set(info, "m_freeObject", free);
+		Placeholders.Set(info, "m_paidObject", paid);
+		Placeholders.Set(info, "m_freeButton", Placeholders.Child<Button>(free, "FreeButton"));
+		Placeholders.Set(info, "m_paidButton", Placeholders.Child<Button>(paid, "PaidButton"));
+		Placeholders.Set(info, "m_paidCostText", Placeholders.Child<Text>(paid, "Cost"));
+		Placeholders.Set(info, "m_panelDataObject", PurchasePanels(parent));
+		return info;
+	}
+
+	/// <summary>
+	/// The purchase panels that PurchasePanelsHelper opens (buy confirmation, not enough gems,
+	/// purchase failed), hidden, and the object holding their panel data.
+	/// </summary>
+	public static GameObject PurchasePanels(GameObject parent)
+	{
+		GameObject holder = Placeholders.Child(parent, "PurchasePanels");
+		foreach (string name in new[] { "BuyConfirmation", "NotEnoughCurrency", "PurchaseFailed" })
+		{
+			GameObject panel = Placeholders.Child(holder, name + "Panel");
+			PurchasePanelsHelper helper = panel.AddComponent<PurchasePanelsHelper>();
+			GameObject text = Placeholders.Child(panel, "Text");
+			text.AddComponent<Text>();
+			Placeholders.Set(helper, "m_localiseTextId", text);
+			GameObject confirm = Placeholders.Child(panel, "ConfirmButton");
+			Placeholders.Wire(confirm.AddComponent<Button>().onClick, helper, "MakePurchase");
+			Placeholders.Wire(Placeholders.Child<Button>(panel, "CloseButton").onClick, helper, "ClosePanel");
+			panel.SetActive(false);
+			PanelData data = name == "BuyConfirmation" ? holder.AddComponent<PanelDataBuyConfirmation>()
+				: name == "NotEnoughCurrency" ? (PanelData)holder.AddComponent<PanelDataNotEnoughCurrency>() : holder.AddComponent<PanelDataPurchaseFailed>();
+			data.m_panelObject = panel;
+		}
+		return holder;
 	}
 }

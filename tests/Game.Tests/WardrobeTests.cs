@@ -101,4 +101,34 @@ public class WardrobeTests
 
 		Assert.Equal(3003, renderer.sharedMaterials[0].renderQueue);
 	}
+
+	[Fact]
+	public void The_pro_dancer_panel_upgrades_the_partner_and_buys_another_with_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 200;
+		const string Pros = "WardrobeScene/WardrobeUI/ProDancers/";
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeProDancerPopulator.Populate");
+		Assert.Equal(new[] { "ALONZO", "MARCO" }, GameObject.Find(Pros + "ProPanel/List").GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId));
+		Assert.Equal(0, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
+
+		// Alonzo's upgrade button fills his chemistry meter for 30 gems, which brings his second ability.
+		env.Play("click " + Pros + "ProPanel/List/ProItem_0/UpgradeButton", "frames 20");
+		Assert.Equal(2, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
+
+		// A first tap on Marco shows him, a second opens his info with the price, the paid button buys him.
+		env.Play("click " + Pros + "ProPanel/List/ProItem_1", "frames 10", "click " + Pros + "ProPanel/List/ProItem_1", "frames 2");
+		Assert.Equal("80", GameObject.Find(Pros + "ProInfo/Root/UI/Paid/Cost").GetComponent<UnityEngine.UI.Text>().text);
+		env.Play("click " + Pros + "ProInfo/Root/UI/Paid/PaidButton", "frames 20");
+
+		Assert.Equal("Marco", GameObject.Find(Pros + "ProPanel/ProName").GetComponent<UnityEngine.UI.Text>().text);
+		lock (env.Server.Sync)
+		{
+			GameServer.Profile profile = env.Server.Profiles.Values.Single();
+			Assert.Equal(200 - 30 - 80, profile.HardCurrency);
+			Assert.Equal("MARCO", (string)profile.Kv["ProDancerID"]);
+			Assert.Equal(1, profile.Inventory["PRODANCER_MARCO"]);
+		}
+	}
 }

@@ -79,7 +79,9 @@ public static class MapSceneBuilder
 		// ---- end of leaderboard ----
 
 		// The dance shop's scene loads beside the map (issue 16).
-		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
+		// The item data of the wardrobe stays loaded from the map on (issue 17).
+		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent },
+			new ScenePackage.CacheScene { m_identifier = CharacterCustomisationSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent } };
 		BuildShop(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);

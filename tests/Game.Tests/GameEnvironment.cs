@@ -48,6 +48,9 @@ public sealed class GameEnvironment : IDisposable
 		// So do the leaderboard's results state and harvest flag.
 		GalvodorApiLeaderboard.LeaderboardsResultState = LeaderboardsResultManager.LeaderboardDisplayState.InProgress;
 		typeof(GalvodorApiLeaderboard).GetProperty("AttemptingHarvest").SetValue(null, false);
+		// So do the dancers still being dressed when the last run stopped.
+		CharacterCustomisation.CurrentlyStreaming.Clear();
+		typeof(CharacterCustomisation).GetField("ms_activeStreamingCharacters", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 	}
 
 	/// <summary>Boots, then runs the play lines; fails the test with the player's reason if either stops.</summary>

@@ -1,0 +1,134 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WardrobeTests
+{
+	const string Lists = "WardrobeScene/WardrobeUI/Wardrobe/";
+
+	// The dancers are dressed from the profile over the first frames; the play waits for that.
+	static readonly string[] ToWardrobe = { "scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+		"tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 30" };
+
+	static CharacterCustomisation Female => GameObject.Find("WardrobeScene/Couple/Female").GetComponent<CharacterCustomisation>();
+
+	static string[] Shown(string list) => GameObject.Find(Lists + list).GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId).ToArray();
+
+	// The item of the list at its place on the screen, as the list ordered it.
+	static string Item(string list, string itemId) =>
+		Lists + list + "/" + GameObject.Find(Lists + list).GetComponentsInChildren<ThumbnailItem>(true).Single(i => i.m_itemId == itemId).name;
+
+	[Fact]
+	public void The_wardrobe_lists_the_clothes_filters_them_by_dance_and_dresses_the_player_in_the_chosen_items()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+
+		Assert.Empty(Shown("ClothingPanel/List"));
+		env.Play("tap WardrobeContentPopulator.FilterItems " + (int)DanceScript.DanceType.Jive);
+		Assert.Equal(new[] { "CLOTHES2", "CLOTHES3" }, Shown("ClothingPanel/List").OrderBy(id => id));
+		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		Assert.Equal(4, Shown("ClothingPanel/List").Length);
+
+		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
+		Assert.Equal(new[] { "HAIR1", "HAIR2" }, Shown("HairPanel/List").OrderBy(id => id));
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+
+		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
+		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
+		Assert.Equal("CLOTHES9", GameObject.Find("WardrobeScene/WardrobeUI/DressName").GetComponent<UnityEngine.UI.Text>().text);
+	}
+
+	[Fact]
+	public void The_outfit_is_saved_to_the_profile_when_leaving_and_comes_back_after_a_restart()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene");
+		lock (env.Server.Sync)
+		{
+			JObject character = (JObject)env.Server.Profiles.Values.Single().Info["character"];
+			Assert.Equal("CLOTHES9", (string)character["clothingId"]);
+			Assert.Equal("HAIR2", (string)character["hairId"]);
+		}
+
+		env.Restart();
+		env.Play("scene MapScene", "tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 5");
+
+		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
+		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
+	}
+
+	[Fact]
+	public void An_accessory_that_does_not_go_with_the_hair_is_left_out_of_the_accessory_list()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.ShowAccessories " + (int)AccessoryPlacement.Head);
+		Assert.Equal(new[] { "ACCESSORY1" }, Shown("AccessoryPanel/List"));
+
+		env.Play("tap WardrobeContentPopulator.ShowHairStyles");
+		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5", "tap WardrobeContentPopulator.ShowAccessories " + (int)AccessoryPlacement.Head);
+
+		Assert.True(Female.IsAccessoryExcluded("ACCESSORY1"));
+		Assert.Empty(Shown("AccessoryPanel/List"));
+	}
+
+	[Fact]
+	public void A_swap_waits_for_its_layer_while_another_swap_of_its_kind_holds_it_and_each_kind_draws_at_its_own_queue()
+	{
+		using var env = new GameEnvironment();
+		LocalRenderQueueController controller = LocalRenderQueueController.Instance;
+		controller.m_links.Add(new CharacterLayerLink { m_operationType = "ColourSwapOperation", m_renderQueueInc = 2, m_layerMaskAndKeywords = "MASK_SKIN" });
+		var renderer = new GameObject("Top").AddComponent<SkinnedMeshRenderer>();
+		renderer.sharedMaterials = new[] { new Material(Shader.Find("Standard")) };
+		var first = new ColourSwapOperation(new Renderer[] { renderer }, Color.red, "_Color");
+		var second = new ColourSwapOperation(new Renderer[] { renderer }, Color.blue, "_Color");
+		var cloth = new ClothParametersSwapOperation(renderer.gameObject, "cloth/params", renderer, "cloth/mesh");
+		CharacterLayerLink link;
+
+		Assert.True(controller.GetLayerMask(null, first, out link));
+		Assert.False(controller.GetLayerMask(null, second, out link));
+		first.Complete(3000 + link.m_renderQueueInc, null);
+		Assert.True(controller.GetLayerMask(null, second, out link));
+		Assert.True(controller.GetLayerMask(null, cloth, out link));
+		Assert.Equal(3, link.m_renderQueueInc);
+		cloth.Complete(3000 + link.m_renderQueueInc, null);
+
+		Assert.Equal(3003, renderer.sharedMaterials[0].renderQueue);
+	}
+
+	[Fact]
+	public void The_pro_dancer_panel_upgrades_the_partner_and_buys_another_with_gems_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 200;
+		const string Pros = "WardrobeScene/WardrobeUI/ProDancers/";
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeProDancerPopulator.Populate");
+		Assert.Equal(new[] { "ALONZO", "MARCO" }, GameObject.Find(Pros + "ProPanel/List").GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId));
+		Assert.Equal(0, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
+
+		// Alonzo's upgrade button fills his chemistry meter for 30 gems, which brings his second ability.
+		env.Play("click " + Pros + "ProPanel/List/ProItem_0/UpgradeButton", "frames 20");
+		Assert.Equal(2, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
+
+		// A first tap on Marco shows him, a second opens his info with the price, the paid button buys him.
+		env.Play("click " + Pros + "ProPanel/List/ProItem_1", "frames 10", "click " + Pros + "ProPanel/List/ProItem_1", "frames 2");
+		Assert.Equal("80", GameObject.Find(Pros + "ProInfo/Root/UI/Paid/Cost").GetComponent<UnityEngine.UI.Text>().text);
+		env.Play("click " + Pros + "ProInfo/Root/UI/Paid/PaidButton", "frames 20");
+
+		Assert.Equal("Marco", GameObject.Find(Pros + "ProPanel/ProName").GetComponent<UnityEngine.UI.Text>().text);
+		lock (env.Server.Sync)
+		{
+			GameServer.Profile profile = env.Server.Profiles.Values.Single();
+			Assert.Equal(200 - 30 - 80, profile.HardCurrency);
+			Assert.Equal("MARCO", (string)profile.Kv["ProDancerID"]);
+			Assert.Equal(1, profile.Inventory["PRODANCER_MARCO"]);
+		}
+	}
+}

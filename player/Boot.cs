@@ -128,15 +128,7 @@ public static class Boot
 		sdk.Portrait = true;
 		bratazo.AddComponent<BratazoManagerScript>();
 
-		// The pro dancers: the two partners, and the pro whose dilemmas are owner 0 ("PRO1").
-		ProDancers pros = Placeholders.Child<ProDancers>(globalObjects, "ProDancers");
-		Placeholders.Set(pros, "m_proDancersArray", new[]
-		{
-			new ProDancers.ProDancer { m_id = "ALONZO", m_inventoryId = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo },
-			new ProDancers.ProDancer { m_id = "ALIANA", m_inventoryId = "ALIANA", m_name = "Aliana", m_proType = ProDancers.ProDancerType.aliana },
-			new ProDancers.ProDancer { m_id = "PRO1", m_name = "Marisol", m_proType = ProDancers.ProDancerType.femalePro },
-		});
-		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
+		CharacterObjects.AddGlobalObjects(globalObjects);
 		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
 
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");

@@ -12,11 +12,6 @@ public static class DanceShopSceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		GameObject root = package.gameObject;
-		// The pro dancers the purchase analytics ask the partner's sex of.
-		ProDancers pros = Placeholders.Child<ProDancers>(root, "ProDancers");
-		Placeholders.Set(pros, "m_proDancersArray", new[] { new ProDancers.ProDancer { m_id = "ALONZO", m_name = "Alonzo", m_proType = ProDancers.ProDancerType.alonzo } });
-		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
-
 		// The fan level tables that a dance's level is read from (their own defaults).
 		GameObject fanLevels = Placeholders.Child(root, "FanLevelParameters");
 		fanLevels.AddComponent<FanLevelParameters>();

@@ -162,7 +162,7 @@ public static class LeaderboardsSceneBuilder
 
 	/// <summary>
 	/// The global objects the leaderboard reads, in the global objects prefab: the fan ranks, the
-	/// character customisation data, the image sets, the league configuration and the league type.
+	/// image sets, the league configuration and the league type.
 	/// </summary>
 	public static void AddGlobalObjects(GameObject globalObjects)
 	{
@@ -174,14 +174,6 @@ public static class LeaderboardsSceneBuilder
 		fans.m_upToTransitionList.m_gradients = gradients;
 		fans.m_aboveTransitionList = Placeholders.Child<StatGradientsBehaviour>(fans.gameObject, "AboveTransition");
 		fans.m_aboveTransitionList.m_gradients = gradients;
-
-		CharacterCustomisationGlobal customisation = Placeholders.Child<CharacterCustomisationGlobal>(globalObjects, "CharacterCustomisationGlobal");
-		foreach (string link in new[] { "m_femaleCharCustomisation", "m_maleCharCustomisation" })
-		{
-			CharacterCustomisationLink l = Placeholders.Child<CharacterCustomisationLink>(customisation.gameObject, link.Substring(2));
-			Placeholders.Set(l, "m_data", ScriptableObject.CreateInstance<CharacterCustomisationData>());
-			Placeholders.Set(customisation, link, l);
-		}
 
 		Placeholders.Set(Placeholders.Child<ImageResources>(globalObjects, "ImageResources"), "m_ResourceSets", new List<ImageResourceSet>());
 		Placeholders.Child<LeaderboardsLeagueManager>(globalObjects, "LeaderboardsLeagueManager");

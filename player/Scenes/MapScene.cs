@@ -79,9 +79,7 @@ public static class MapSceneBuilder
 		// ---- end of leaderboard ----
 
 		// The dance shop's scene loads beside the map (issue 16).
-		// The item data of the wardrobe stays loaded from the map on (issue 17).
-		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent },
-			new ScenePackage.CacheScene { m_identifier = CharacterCustomisationSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent } };
+		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);
@@ -341,7 +339,6 @@ public static class MapSceneBuilder
 		GachaTrigger premium = Placeholders.Child<GachaTrigger>(pick, "PremiumBag");
 		premium.m_gachaType = GachaType.Premium1;
 		Placeholders.Wire(premium.gameObject.AddComponent<Button>().onClick, premium, "ConfirmPurchase", panels);
-		// (The play taps the paid bag's button and the free bag's trigger: the one button and the one trigger found first.)
 		Button freeButton = Placeholders.Child<Button>(free.gameObject, "Button");
 		Placeholders.Wire(freeButton.onClick, free, "Trigger");
 		GachaTimer timer = free.gameObject.AddComponent<GachaTimer>();
@@ -360,17 +357,6 @@ public static class MapSceneBuilder
 		Placeholders.Wire(renderer.RemoveAdvertOption, watchAd, "SetActive", false);
 		Placeholders.Wire(renderer.ShowAdvertOption, watchAd, "SetActive", true);
 		Placeholders.Set(timer, "m_advertRenderer", renderer);
-
-		// The characters' customisation data that the reveal reads the prizes' recipes from: the amulets the bags hold.
-		// It starts before the gacha, which reads it on its own start.
-		CharacterCustomisationGlobal characters = Placeholders.Child<CharacterCustomisationGlobal>(package, "CharacterCustomisationGlobal");
-		CharacterCustomisationData female = ScriptableObject.CreateInstance<CharacterCustomisationData>();
-		var amulets = new List<AmuletDataOp.Item>();
-		foreach (string id in new[] { "AMULET3", "AMULET4", "AMULET7", "AMULET9" })
-			amulets.Add(new AmuletDataOp.Item { m_id = id, m_data = new AccessoryRecipe { m_name = id, m_thumbnail = "" } });
-		female.m_amulets = new AmuletDataOp { m_items = amulets.ToArray() };
-		Placeholders.Set(characters, "m_femaleCharCustomisation", Link(characters.gameObject, "Female", female));
-		Placeholders.Set(characters, "m_maleCharCustomisation", Link(characters.gameObject, "Male", ScriptableObject.CreateInstance<CharacterCustomisationData>()));
 
 		GalvodorApiGacha api = gacha.AddComponent<GalvodorApiGacha>();
 		UIManager ui = Placeholders.Child<UIManager>(gacha, "UIManager");
@@ -432,14 +418,6 @@ public static class MapSceneBuilder
 		item.m_itemName = Placeholders.Child<Text>(reveal.m_itemPanel, "ItemName");
 		Placeholders.Set(api, "m_gachaRewardAdapter", reveal);
 		Placeholders.Set(api, "m_gachaItemPanel", item);
-
-	}
-
-	static CharacterCustomisationLink Link(GameObject parent, string name, CharacterCustomisationData data)
-	{
-		CharacterCustomisationLink link = Placeholders.Child<CharacterCustomisationLink>(parent, name);
-		Placeholders.Set(link, "m_data", data);
-		return link;
 	}
 
 	// A reference icon, hidden; the reveal copies it and plays its animator's triggers.

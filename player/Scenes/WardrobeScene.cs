@@ -13,7 +13,6 @@ public static class WardrobeSceneBuilder
 	public static void Build(Scene scene)
 	{
 		ScenePackage package = Placeholders.Package(scene);
-		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = CharacterCustomisationSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent } };
 		GameObject root = package.gameObject;
 		SwitchManagedScene switcher = Placeholders.Child<SwitchManagedScene>(root, "SceneSwitcher");
 
@@ -88,7 +87,7 @@ public static class WardrobeSceneBuilder
 		c.m_bottomRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Bottom");
 		c.m_shoesRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Shoes");
 		c.m_amuletRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Amulet");
-		CharacterCustomisationSceneBuilder.Joints(go);
+		CharacterObjects.Joints(go);
 		return c;
 	}
 

@@ -62,7 +62,7 @@ public class ServerConfig
   ""respinCost1"": 5, ""respinCost2"": 10, ""respinCost3"": 20, ""respinCost4"": 40, ""VIPCost"": 300,
   ""proDancerCosts"": [ { ""m_proID"": ""DEFAULT"", ""m_buyCost"": 80, ""m_swapCost"": 20,
 ""m_strengths"": [ { ""m_chemistry"": 5, ""m_fullCost"": 30 }, { ""m_chemistry"": 20, ""m_fullCost"": 60 } ] } ],
-  ""versionUpdateRewards"": [ { ""Version"": ""2.2.0"", ""Reward"": 25 } ], ""cdn"": """", ""clientMetrics"": 1 }");
+  ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
 	public int StartingHardCurrency = 100;
 	// Items ({id, quantity}) a new profile receives from /startinginventory.
 	public JArray StartingInventory = new JArray();

@@ -69,9 +69,7 @@ public class LeaderboardTests
 			env.Server.EndWeek();
 		}
 
-		// The tutorial's state comes back short of its end after a restart (see the report), so the dev menu skips it again.
-		string[] visit = { "scene MapScene", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-			"tap SwitchManagedScene.SetLeaderboard true", "scene LeaderboardsScene", "tap LeaderboardsOKButton.TriggerLeaderboardRewardsOrExit", "scene MapScene", "frames 30" };
+		string[] visit = { "scene MapScene", "frames 30" };
 		env.Restart();
 		env.Play(visit);
 
@@ -89,7 +87,7 @@ public class LeaderboardTests
 		Assert.True(GameObject.Find("LeaderboardsScene/LeaderboardCanvas/SecondPrize") == null);
 
 		env.Restart();
-		env.Play(visit.Take(4).Append("frames 30").ToArray());
+		env.Play(visit);
 		lock (env.Server.Sync)
 		{
 			Assert.Equal(gems + 20, me.HardCurrency);

@@ -88,6 +88,7 @@ public class MapTests
 	public void Whats_new_popup_claims_the_versions_gems_through_the_server_once()
 	{
 		using var env = new GameEnvironment();
+		env.Server.Config.General["versionUpdateRewards"] = Newtonsoft.Json.Linq.JArray.Parse("[{ \"Version\": \"2.2.0\", \"Reward\": 25 }]");
 		env.Play(ToTheMap.Concat(new[] { "frames 60" }).ToArray());
 
 		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);

@@ -51,7 +51,7 @@ public class ShopTests
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
 
-		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap Button.Press", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5");
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Gacha/GachaPick/PremiumBag", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5");
 
 		string amulet;
 		lock (env.Server.Sync)

@@ -1,40 +1,38 @@
-// The character customisation scene, kept loaded from the map on (the map and the wardrobe list it as
-// permanent): CharacterCustomisationGlobal with the female and male CharacterCustomisationData
-// assets (a few items of each kind; meshes, materials and thumbnails are blank asset names), and the
-// pro dancers.
+// The global objects of the characters, in the global objects prefab: CharacterCustomisationGlobal with
+// the female and male CharacterCustomisationData assets (a few items of each kind, the amulets the
+// gacha bags hold; meshes, materials and thumbnails are blank asset names), the pro dancers (the two
+// partners, a pro to buy, and the pro whose dilemmas are owner 0, "PRO1"), the dress levels and the
+// rarities' colours.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
-public static class CharacterCustomisationSceneBuilder
+public static class CharacterObjects
 {
-	public const string Name = "CharacterCustomisationScene";
-
-	public static void Build(Scene scene)
+	public static void AddGlobalObjects(GameObject globalObjects)
 	{
-		ScenePackage package = Placeholders.Package(scene);
-		CharacterCustomisationGlobal global = Placeholders.Child<CharacterCustomisationGlobal>(package.gameObject, "CharacterCustomisationGlobal");
+		CharacterCustomisationGlobal global = Placeholders.Child<CharacterCustomisationGlobal>(globalObjects, "CharacterCustomisationGlobal");
 		Placeholders.Set(global, "m_femaleCharCustomisation", Link(global.gameObject, "Female", FemaleData()));
 		Placeholders.Set(global, "m_maleCharCustomisation", Link(global.gameObject, "Male", MaleData()));
 
-		ProDancers pros = Placeholders.Child<ProDancers>(package.gameObject, "ProDancers");
+		ProDancers pros = Placeholders.Child<ProDancers>(globalObjects, "ProDancers");
 		Placeholders.Set(pros, "m_proDancersArray", new[]
 		{
 			Pro(pros, "ALONZO", "Alonzo", ProDancers.ProDancerType.alonzo, "PRODANCER_ALONZO", "HAIRM1", "HEADM1"),
 			Pro(pros, "MARCO", "Marco", ProDancers.ProDancerType.malePro, "PRODANCER_MARCO", "HAIRM2", "HEADM2"),
 			Pro(pros, "ALIANA", "Aliana", ProDancers.ProDancerType.aliana, "PRODANCER_ALIANA", "HAIR1", "HEAD1"),
+			Pro(pros, "PRO1", "Marisol", ProDancers.ProDancerType.femalePro, "PRODANCER_PRO1", "HAIR2", "HEAD2"),
 		});
+		Placeholders.Set(pros, "m_fakeProDancersArray", new ProDancers.ProDancer[0]);
 
 		// The dress levels by copies owned: one gradient of three levels for every rarity.
-		DressLevelParameters levels = Placeholders.Child<DressLevelParameters>(package.gameObject, "DressLevelParameters");
+		DressLevelParameters levels = Placeholders.Child<DressLevelParameters>(globalObjects, "DressLevelParameters");
 		levels.m_dressLevelGradients = levels.m_dressLevelGradientsRare = levels.m_dressLevelGradientsLegendary = levels.gameObject.AddComponent<StatGradientsBehaviour>();
 		levels.m_dressLevelGradients.m_gradients = new List<StatGradients.GradientElement> { new StatGradients.GradientElement { m_c = 1 }, new StatGradients.GradientElement { m_c = 2 }, new StatGradients.GradientElement { m_c = 3 } };
 		StatGradients.CalculatePoints(levels.m_dressLevelGradients.m_gradients);
-		RarityDataContainer rarities = Placeholders.Child<RarityDataContainer>(package.gameObject, "RarityData");
+		RarityDataContainer rarities = Placeholders.Child<RarityDataContainer>(globalObjects, "RarityData");
 		rarities.m_rarityData = new BRIBERO.XDictionary<ItemRarity, RarityDataContainer.RarityData>();
 		foreach (ItemRarity rarity in System.Enum.GetValues(typeof(ItemRarity)))
 			rarities.m_rarityData[rarity] = new RarityDataContainer.RarityData { m_color = Color.white };
-		Placeholders.Finish(scene);
 	}
 
 	static CharacterCustomisationLink Link(GameObject parent, string name, CharacterCustomisationData data)
@@ -98,7 +96,7 @@ public static class CharacterCustomisationSceneBuilder
 		data.m_head = Head("HEAD1", "HEAD2", "SKINCLR3", "SKINCLR1", "EYECLR1", "EYECLR2");
 		data.m_eyes = new EyesDataOp { m_items = new[] { new EyesDataOp.Item { m_id = "EYES1", m_data = Item<EyesRecipe>(q) } } };
 		data.m_makeup = Makeup("MAKEUP1", "MAKEUP2");
-		data.m_amulets = new AmuletDataOp { m_items = new[] { Amulet("AMULET10"), Amulet("AMULET1") } };
+		data.m_amulets = new AmuletDataOp { m_items = new[] { Amulet("AMULET10"), Amulet("AMULET1"), Amulet("AMULET3"), Amulet("AMULET4"), Amulet("AMULET7"), Amulet("AMULET9") } };
 		// ACCESSORY1, a tiara, does not go with the bun.
 		data.m_accessories = new AccessoryDataOp
 		{

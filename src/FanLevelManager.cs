@@ -97,6 +97,7 @@ public class FanLevelManager: BRIBERO.Singleton<FanLevelManager>
 
     public int GetDanceMoveQuantity(DanceScript.MoveType moveType)
     {
+        EnsureDanceCardParameters();
         string uniqueKey = DanceScript.GenerateUniqueID(moveType);
         return m_fanLevelParameters.PlayerInventory.GetQuantityOf(uniqueKey);
     }

@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new ----
+	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -29,6 +29,38 @@ public static class MapSceneBuilder
 		DailyChallenges(map, topBar);
 		MidWeek(map);
 		WhatsNew(map);
+		Stats(map);
+	}
+
+	// The stats screen of dance cards: one card per public dance (shown with no moves yet too), the card template, and the fan level tables it reads.
+	static void Stats(GameObject map)
+	{
+		GameObject parameters = Placeholders.Child(map, "FanLevelParameters");
+		parameters.AddComponent<FanLevelParameters>();
+		parameters.AddComponent<DanceCardUnlockParameters>();
+
+		StatsScreenScript stats = Placeholders.Child<StatsScreenScript>(map, "StatsScreen");
+		stats.m_danceImages = stats.gameObject.AddComponent<DanceCardImages>();
+		stats.m_danceImages.m_logoImagesUnlocked = new System.Collections.Generic.Dictionary<DanceScript.DanceType, Sprite> { [DanceScript.DanceType.Quickstep] = null };
+		stats.m_showEmptyDances = true;
+		stats.m_title = Placeholders.Child<Text>(stats.gameObject, "Title").gameObject;
+		stats.m_scrollWindow = Placeholders.Child(stats.gameObject, "Cards");
+		stats.m_backToDancesButton = Placeholders.Child<Button>(stats.gameObject, "BackToDances").gameObject;
+		stats.m_backToRedroomButton = Placeholders.Child<Button>(stats.gameObject, "BackToRedroom").gameObject;
+		stats.m_movePrefab = Placeholders.Child(stats.m_scrollWindow, "MoveCard");
+
+		DanceInformationPanel card = Placeholders.Child<DanceInformationPanel>(stats.m_scrollWindow, "DanceCard");
+		stats.m_dancePrefab = card.gameObject;
+		Placeholders.Set(card, "m_levelText", Placeholders.Child<Text>(card.gameObject, "Level"));
+		Placeholders.Set(card, "m_danceText", Placeholders.Child<Text>(card.gameObject, "Dance"));
+		Placeholders.Set(card, "m_danceImage", Placeholders.Child<Image>(card.gameObject, "Logo"));
+		Placeholders.Set(card, "m_button", card.gameObject.AddComponent<Button>());
+		Placeholders.Set(card, "m_background", Placeholders.Child<Image>(card.gameObject, "Background"));
+		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
+		colours.DanceColours = new System.Collections.Generic.List<DanceColourData.DanceColour>();
+		Placeholders.Set(card, "m_danceColours", colours);
+		Placeholders.Set(card, "m_lockedObjects", new[] { Placeholders.Child(card.gameObject, "Locked") });
+		Placeholders.Set(card, "m_unlockedObjects", new[] { Placeholders.Child(card.gameObject, "Unlocked") });
 	}
 
 	// The popup of a new version, with its button that collects the version's gems.

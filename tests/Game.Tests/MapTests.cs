@@ -102,4 +102,18 @@ public class MapTests
 		env.Play(AwayAndBack);
 		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
 	}
+
+	[Fact]
+	public void Stats_screen_shows_a_card_per_dance_with_its_level()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap StatsScreenScript.PopulateDances" }).ToArray());
+
+		DanceInformationPanel[] cards = Object.FindObjectsOfType<DanceInformationPanel>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(DanceScript.m_dancesForPublic.Length, cards.Length);
+		DanceInformationPanel quickstep = cards.Single(c => c.DanceType == DanceScript.DanceType.Quickstep);
+		Assert.Equal("LEVEL 1", quickstep.transform.Find("Level").GetComponent<Text>().text);
+		Assert.False(quickstep.IsLocked);
+		Assert.True(cards.Single(c => c.DanceType == DanceScript.DanceType.Jive).IsLocked);
+	}
 }

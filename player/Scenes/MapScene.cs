@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats ----
+	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats, fame map ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -30,6 +30,71 @@ public static class MapSceneBuilder
 		MidWeek(map);
 		WhatsNew(map);
 		Stats(map);
+		FameMap(map);
+	}
+
+	// The fame map popup: the ranks' fan steps (FansManager), one section per rank with its path, the rank backgrounds,
+	// the friends part (the sign-in button while not signed in), and the rank, step and person prefabs.
+	static void FameMap(GameObject map)
+	{
+		FansManager fans = Placeholders.Child<FansManager>(map, "FansManager");
+		var steps = new System.Collections.Generic.List<StatGradients.GradientElement>();
+		foreach (float fansTillNextRank in new[] { 1000f, 2000f, 4000f })
+			steps.Add(new StatGradients.GradientElement { NewSubPointsForNextPoint = fansTillNextRank });
+		fans.m_upToTransitionList = fans.m_aboveTransitionList = fans.gameObject.AddComponent<StatGradientsBehaviour>();
+		fans.m_upToTransitionList.m_gradients = steps;
+
+		CharacterCustomisationGlobal customisation = Placeholders.Child<CharacterCustomisationGlobal>(map, "CharacterCustomisation");
+		CharacterCustomisationLink female = customisation.gameObject.AddComponent<CharacterCustomisationLink>();
+		Placeholders.Set(female, "m_data", ScriptableObject.CreateInstance<CharacterCustomisationData>());
+		Placeholders.Set(customisation, "m_femaleCharCustomisation", female);
+
+		GameObject popup = Placeholders.Child(map, "FameMapPopup");
+		Animator animator = popup.AddComponent<Animator>();
+		ScrollRect scroll = Placeholders.Child<ScrollRect>(popup, "Scroll");
+		scroll.content = Placeholders.Child(scroll.gameObject, "Content").AddComponent<RectTransform>();
+		scroll.content.sizeDelta = new Vector2(0f, 300f);
+		FameMap fameMap = scroll.content.gameObject.AddComponent<FameMap>();
+		fameMap.m_scrollBar = Placeholders.Child<Scrollbar>(popup, "Scrollbar");
+		Placeholders.Set(fameMap, "m_popupAnimator", animator);
+		for (int i = 0; i < steps.Count; i++)
+		{
+			GameObject section = Placeholders.Child(scroll.content.gameObject, "Section" + i);
+			section.AddComponent<RectTransform>();
+			SplinePath path = Placeholders.Child<SplinePath>(section, "Path");
+			path.Waypoints = new[] { Placeholders.Child(path.gameObject, "Start").transform, Placeholders.Child(path.gameObject, "End").transform };
+			path.Waypoints[1].localPosition = new Vector3(0f, 100f, 0f);
+			fameMap.m_mapSections.Add(section);
+			fameMap.m_rankBackgrounds.Add(Placeholders.Child<Image>(popup, "RankBackground" + i).gameObject);
+			fameMap.m_rankBackgrounds[i].SetActive(false);
+		}
+		fameMap.m_facebookButton = Placeholders.Child<Button>(popup, "FacebookButton").gameObject;
+		fameMap.m_facebookLeaderboard = Placeholders.Child(popup, "FacebookLeaderboard");
+		fameMap.m_facebookLeaderboardContent = Placeholders.Child(fameMap.m_facebookLeaderboard, "Content");
+		fameMap.m_facebookPermissionPopup = Placeholders.Child(popup, "FacebookPermissionPopup");
+		fameMap.m_facebookPermissionPopup.SetActive(false);
+		fameMap.m_gemBurst = GemBurst(popup);
+		fameMap.m_particleCamera = map.transform.Find("GemParticleCamera").GetComponent<Camera>();
+
+		fameMap.m_rankPrefab = Placeholders.Prefab("FameMapRank").AddComponent<Image>().gameObject.AddComponent<FameMapRank>();
+		GameObject step = Placeholders.Prefab("FameMapStep");
+		step.AddComponent<Image>();
+		fameMap.m_stepPrefab = step.AddComponent<FameMapStep>();
+		Placeholders.Set(fameMap.m_stepPrefab, "m_logoImage", Placeholders.Child<Image>(step, "Logo"));
+		GameObject person = Placeholders.Prefab("FameMapPerson");
+		fameMap.m_personPrefab = person.AddComponent<FameMapPerson>();
+		fameMap.m_personPrefab.m_border = Placeholders.Child<Image>(person, "Border");
+		FameMapPersonInfo info = Placeholders.Child<FameMapPersonInfo>(person, "Info");
+		Placeholders.Set(info, "m_nameText", Placeholders.Child<Text>(info.gameObject, "Name"));
+		Placeholders.Set(info, "m_fansText", Placeholders.Child<Text>(info.gameObject, "Fans"));
+		Placeholders.Set(info, "m_starImage", Placeholders.Child<Image>(info.gameObject, "Star"));
+		Placeholders.Set(info, "m_fansDisplayFormat", "{0}");
+		Placeholders.Set(info, "m_displayDuration", 3f);
+		Placeholders.Set(info, "m_FansDisplayMultiplyer", 1f);
+		info.gameObject.SetActive(false);
+		Placeholders.Set(fameMap.m_personPrefab, "m_infoDisplay", info);
+		popup.SetActive(false);
+		Placeholders.Wire(Placeholders.Child<Button>(map, "FameMapButton").onClick, popup, "SetActive", true);
 	}
 
 	// The stats screen of dance cards: one card per public dance (shown with no moves yet too), the card template, and the fan level tables it reads.

@@ -62,7 +62,10 @@ public class ServerConfig
 	// Items ({id, quantity}) a new profile receives from /startinginventory.
 	public JArray StartingInventory = new JArray();
 	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
-	public JArray FameRewards = new JArray();
+	public JArray FameRewards = JArray.Parse(@"[
+  { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 500 },
+  { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 20, ""requiredFame"": 1500 },
+  { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 3000 } ]");
 	// Hard-currency prices by item id (/purchasableitems, /purchaseforhardcurrency).
 	public Dictionary<string, int> ItemCosts = new Dictionary<string, int>();
 	public JArray Iaps = new JArray(), OfferTriggers = new JArray();

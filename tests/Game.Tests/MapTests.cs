@@ -116,4 +116,22 @@ public class MapTests
 		Assert.False(quickstep.IsLocked);
 		Assert.True(cards.Single(c => c.DanceType == DanceScript.DanceType.Jive).IsLocked);
 	}
+
+	[Fact]
+	public void Fame_map_shows_the_ranks_and_reward_steps_and_asks_to_sign_in()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		GameObject.Find("MapScene/FameMapButton").GetComponent<Button>().Press();
+		env.Play("frames 30");
+
+		FameMap fameMap = Object.FindObjectOfType<FameMap>();
+		Assert.Equal(3, fameMap.GetComponentsInChildren<FameMapRank>().Length);
+		// The steps inside the ranks: the rewards at 500 and 1500 fans (3000 starts a rank).
+		Assert.Equal(new long[] { 500, 1500 }, fameMap.GetComponentsInChildren<FameMapStep>().Where(s => s.Rewards.Count > 0 && s.transform.parent == fameMap.transform)
+			.Select(s => s.Rewards[0].requiredFame).ToArray());
+		Assert.Equal(0, fameMap.CurrentRank.m_index);
+		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);
+		Assert.Null(GameObject.Find("MapScene/FameMapPopup/FacebookLeaderboard"));
+	}
 }

@@ -133,5 +133,17 @@ public class MapTests
 		Assert.Equal(0, fameMap.CurrentRank.m_index);
 		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);
 		Assert.Null(GameObject.Find("MapScene/FameMapPopup/FacebookLeaderboard"));
+		GameObject.Find("MapScene/FameMapPopup").SetActive(false);
+
+		// Fans won (as a round or the mid-week event awards them): the marker moves past the 500 fans step and its gems fly in.
+		int gems = Gems(env);
+		Object.FindObjectOfType<GalvodorApiLeaderboard>().AddFansBegin(600, "test", false);
+		env.Play("frames 60");
+		GameObject.Find("MapScene/FameMapButton").GetComponent<Button>().Press();
+		env.Play("frames 300");
+		Assert.Equal(600, fameMap.GetDisplayFans());
+		Assert.True(fameMap.GetComponentsInChildren<FameMapStep>().Single(s => s.Rewards.Count > 0 && s.Rewards[0].requiredFame == 500).IsPassed);
+		Assert.Equal(gems + 10, Gems(env));
+		Assert.Equal((gems + 10).ToString("N0"), GameObject.Find("MapScene/TopBar/Gems").GetComponent<Text>().text);
 	}
 }

@@ -14,7 +14,7 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats, fame map ----
+	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats, fame map, notifications ----
 	static void MapFeatures(GameObject map)
 	{
 		GameObject topBar = Placeholders.Child(map, "TopBar");
@@ -31,6 +31,23 @@ public static class MapSceneBuilder
 		WhatsNew(map);
 		Stats(map);
 		FameMap(map);
+		Notifications(map);
+	}
+
+	// The local notifications scheduled as the player leaves the game: one message (its localisation term) of each kind.
+	static void Notifications(GameObject map)
+	{
+		NotificationManager notifications = Placeholders.Child<NotificationManager>(map, "Notifications");
+		notifications.m_EnergyFull = new[] { "NOTIFICATION_ENERGY_FULL" };
+		notifications.m_GatchaReady = new[] { "NOTIFICATION_GACHA_READY" };
+		notifications.m_LiveShowAboutToStart = new[] { "NOTIFICATION_LIVESHOW_SOON" };
+		notifications.m_LiveShowReady = new[] { "NOTIFICATION_LIVESHOW_READY" };
+		notifications.m_LiveShowAlmostEnd = new[] { "NOTIFICATION_LIVESHOW_ENDING" };
+		notifications.m_MondayResultReady = new[] { "NOTIFICATION_RESULTS_READY" };
+		notifications.m_dailyChallengesCollectRewards = new[] { "NOTIFICATION_CHALLENGES_COLLECT" };
+		notifications.m_dailyChallengesNewChallenges = new[] { "NOTIFICATION_CHALLENGES_NEW" };
+		notifications.m_dailyChallengesIncompleteChallenges = new[] { "NOTIFICATION_CHALLENGES_INCOMPLETE" };
+		notifications.m_dailyReward = new[] { "NOTIFICATION_DAILY_REWARD" };
 	}
 
 	// The fame map popup: the ranks' fan steps (FansManager), one section per rank with its path, the rank backgrounds,

@@ -1,6 +1,8 @@
 // Stand-in for the Android device plugins (AndroidPermissionsManager, AndroidPermissionCallback, GooglePlayDownloader,
-// LocalNotification). The platform here is not Android: calls do nothing and answer null/0/false.
+// LocalNotification). The platform here is not Android: calls do nothing and answer null/0/false; local
+// notifications are recorded as scheduled until cancelled.
 using System;
+using System.Collections.Generic;
 
 public class AndroidPermissionCallback
 {
@@ -28,7 +30,12 @@ public static class GooglePlayDownloader
 
 public static class LocalNotification
 {
-    public static void SendNotification(int id, long delay, string title, string message) { }
-    public static void CancelNotification(int id) { }
-    public static void CancelAllNotifications() { }
+    public class Notification { public int Id; public long Delay; public string Title, Message; }
+
+    /// <summary>The notifications scheduled and not cancelled, by id.</summary>
+    public static readonly Dictionary<int, Notification> Scheduled = new Dictionary<int, Notification>();
+
+    public static void SendNotification(int id, long delay, string title, string message) { Scheduled[id] = new Notification { Id = id, Delay = delay, Title = title, Message = message }; }
+    public static void CancelNotification(int id) { Scheduled.Remove(id); }
+    public static void CancelAllNotifications() { Scheduled.Clear(); }
 }

@@ -146,4 +146,21 @@ public class MapTests
 		Assert.Equal(gems + 10, Gems(env));
 		Assert.Equal((gems + 10).ToString("N0"), GameObject.Find("MapScene/TopBar/Gems").GetComponent<Text>().text);
 	}
+
+	[Fact]
+	public void Leaving_the_game_schedules_the_local_notifications_and_coming_back_clears_them()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+
+		EngineLoop.SetFocus(false);
+		var scheduled = LocalNotification.Scheduled.Values.GroupBy(n => n.Message).ToDictionary(g => g.Key, g => g.First().Delay);
+		System.DateTime now = GameManager.GetCurrentTime();
+		Assert.InRange(scheduled["NOTIFICATION_DAILY_REWARD"], (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds - 5, (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds);
+		Assert.Equal(DailyChallengeManager.GetRemainingTime() + 8 * 3600, scheduled["NOTIFICATION_CHALLENGES_NEW"], 5.0);
+		Assert.Contains("NOTIFICATION_LIVESHOW_READY", scheduled.Keys);
+
+		EngineLoop.SetFocus(true);
+		Assert.Empty(LocalNotification.Scheduled);
+	}
 }

@@ -17,6 +17,8 @@ public static class MapSceneBuilder
 	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats, fame map, notifications ----
 	static void MapFeatures(GameObject map)
 	{
+		// One popup at a time: the higher priority shows, the others wait.
+		Placeholders.Child<PopupManager>(map, "PopupManager");
 		GameObject topBar = Placeholders.Child(map, "TopBar");
 		Placeholders.Child<Text>(topBar, "Gems").gameObject.AddComponent<CashTextUpdater>();
 		ShopScreenManager shop = Placeholders.Child<ShopScreenManager>(map, "Shop");
@@ -152,6 +154,7 @@ public static class MapSceneBuilder
 		GameObject popup = Placeholders.Child(whatsNew.gameObject, "WhatsNewPopup");
 		popup.SetActive(false);
 		Placeholders.Set(whatsNew, "m_whatsNewPopup", popup);
+		Placeholders.Set(popup.AddComponent<PopupHandler>(), "m_priority", 1);
 		Placeholders.Set(whatsNew, "m_whatsNewButton", Placeholders.Child<Button>(popup, "CollectButton"));
 		Placeholders.Set(whatsNew, "m_gemBurst", GemBurst(popup));
 		Placeholders.Set(whatsNew, "m_gem", Placeholders.Child(popup, "Gem"));
@@ -282,6 +285,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_dailyRewards", days);
 		Placeholders.Set(manager, "m_dailyRewardsButton", button);
 		Placeholders.Set(manager, "m_dailyRewardsPopup", popup);
+		Placeholders.Set(popup.AddComponent<PopupHandler>(), "m_priority", 2);
 		Placeholders.Set(manager, "m_gameEventRaiser", popup.AddComponent<GameEventRaiser>());
 		Placeholders.Set(manager, "m_collectButton", collect);
 		Placeholders.Set(manager, "m_closeButton", close);

@@ -89,6 +89,8 @@ public class MapTests
 	{
 		using var env = new GameEnvironment();
 		env.Play(ToTheMap.Concat(new[] { "frames 60" }).ToArray());
+		GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup").SetActive(false);
+		env.Play("frames 2");
 
 		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
 		lock (env.Server.Sync)
@@ -162,5 +164,23 @@ public class MapTests
 
 		EngineLoop.SetFocus(true);
 		Assert.Empty(LocalNotification.Scheduled);
+	}
+
+	[Fact]
+	public void Popups_show_one_at_a_time_the_highest_priority_first()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		Assert.True(GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup") != null);
+		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
+		Assert.Equal(2, PopupManager.Instance.GetPopupsCount());
+
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 2");
+		GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/CloseButton").GetComponent<Button>().Press();
+		env.Play("frames 2");
+
+		Assert.Null(GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup"));
+		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
+		Assert.Equal("WhatsNewPopup", PopupManager.Instance.GetCurrentlyActive().name);
 	}
 }

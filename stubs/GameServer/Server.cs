@@ -92,7 +92,9 @@ public partial class Server
 	void Add(string method, string pattern, bool auth, Func<Req, Reply> handle) =>
 		m_routes.Add(new Route { Method = method, Parts = pattern.Split('/', StringSplitOptions.RemoveEmptyEntries), Auth = auth, Handle = handle });
 
-	public static int Now() => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+	// The server's clock; a test may move it on (seconds) to reach another day.
+	public static int TimeOffset;
+	public static int Now() => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + TimeOffset;
 	static Reply Ok(JObject more = null) { var o = new JObject { ["success"] = true }; if (more != null) o.Merge(more); return Reply.Of(o); }
 	static Reply Fail(int status = 200, string why = null) => Reply.Of(new JObject { ["success"] = false, ["error"] = why }, status);
 

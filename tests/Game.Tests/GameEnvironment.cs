@@ -35,6 +35,7 @@ public sealed class GameEnvironment : IDisposable
 		Zenject.GlobalCompositionRoot.Reset();
 		// The game's statics start anew too: the dev menu's time skip and the daily challenges.
 		GalvodorApiGeneral.ms_developerTimeOffset = 0;
+		GameServer.Server.TimeOffset = 0;
 		DailyChallengeManager.Reset();
 		foreach (string field in new[] { "ms_updateEndUtcFromServerBusy", "ms_delayBeforeNextUpdateEndUtcFromServerCall" })
 			typeof(ActiveChallenges).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field.EndsWith("Busy") ? (object)false : 0);

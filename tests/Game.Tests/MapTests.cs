@@ -183,4 +183,24 @@ public class MapTests
 		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
 		Assert.Equal("WhatsNewPopup", PopupManager.Instance.GetCurrentlyActive().name);
 	}
+
+	[Fact]
+	public void The_servers_next_day_brings_the_next_reward_and_new_challenges_after_a_return_to_the_game()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap DailyRewardsManager.CollectReward", "frames 60" }).ToArray());
+		int gems = Gems(env), challenges = DailyChallengeManager.GetActiveChallenges().GetId(), end = DailyChallengeManager.GetActiveChallenges().GetEndUtc();
+
+		GameServer.Server.TimeOffset = 24 * 60 * 60;
+		EngineLoop.SetPause(true);
+		EngineLoop.SetFocus(false);
+		EngineLoop.SetPause(false);
+		env.Play("frames 30");
+		EngineLoop.SetFocus(true);
+		env.Play("frames 60", "tap DailyRewardsManager.CollectReward", "frames 60");
+
+		Assert.Equal(gems + 10, Gems(env));
+		Assert.NotEqual(challenges, DailyChallengeManager.GetActiveChallenges().GetId());
+		Assert.True(DailyChallengeManager.GetActiveChallenges().GetEndUtc() > end);
+	}
 }

@@ -7,7 +7,7 @@ using Facebook.Unity;
 /// <summary>
 /// The game's side of the Facebook SDK: login, the player's friends and their pictures, the
 /// permissions granted, and the app events sent. fbFriends stays null until a friends list
-/// arrives.
+/// is asked for.
 /// </summary>
 public class FacebookManager : MonoBehaviour {
 
@@ -57,27 +57,29 @@ public class FacebookManager : MonoBehaviour {
         return AccessToken.CurrentAccessToken != null ? AccessToken.CurrentAccessToken.UserId : null;
     }
 
+    /// <summary>
+    /// Replaces the friends list with the graph answer (empty when the request failed), keeping the
+    /// fans already looked up for a friend, with the most fans first as the fame map reads it.
+    /// </summary>
     public void GetFriends(IGraphResult result)
     {
-        if (!string.IsNullOrEmpty(result.Error) || result.ResultDictionary == null)
+        List<FacebookFriends> known = fbFriends ?? new List<FacebookFriends>();
+        fbFriends = new List<FacebookFriends>();
+        m_friendsLoaded = false;
+        object data = null;
+        if (!string.IsNullOrEmpty(result.Error) || result.ResultDictionary == null || !result.ResultDictionary.TryGetValue("data", out data))
         {
             Debug.Log("Facebook friends request failed: " + result.Error);
             return;
         }
 
-        object data;
-        if (!result.ResultDictionary.TryGetValue("data", out data))
-        {
-            return;
-        }
-
-        fbFriends = new List<FacebookFriends>();
         foreach (object entry in (List<object>)data)
         {
             var friend = (Dictionary<string, object>)entry;
-            fbFriends.Add(new FacebookFriends { m_id = (string)friend["id"], m_name = (string)friend["name"] });
+            FacebookFriends before = known.Find(f => f.m_id == (string)friend["id"]);
+            fbFriends.Add(new FacebookFriends { m_id = (string)friend["id"], m_name = (string)friend["name"], m_fans = before != null ? before.m_fans : 0 });
         }
-        m_friendsLoaded = false;
+        fbFriends.Sort((x, y) => y.m_fans.CompareTo(x.m_fans));
     }
 
     /// <summary>

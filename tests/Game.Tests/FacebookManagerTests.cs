@@ -25,7 +25,7 @@ public class FacebookManagerTests
 		Assert.False(facebook.CheckForPermission("user_friends"));
 
 		facebook.GetFriends(new GraphResult { Error = "expired" });
-		Assert.Null(facebook.fbFriends);
+		Assert.Empty(facebook.fbFriends);
 
 		var friends = new List<object>
 		{
@@ -34,6 +34,11 @@ public class FacebookManagerTests
 		};
 		facebook.GetFriends(new GraphResult { ResultDictionary = new Dictionary<string, object> { { "data", friends } } });
 		Assert.Equal(new[] { "Ann", "Bo" }, facebook.fbFriends.ConvertAll(f => f.m_name));
+		// Fans looked up for a friend stay with a new answer, the most fans first.
+		facebook.fbFriends[1].m_fans = 40;
+		facebook.GetFriends(new GraphResult { ResultDictionary = new Dictionary<string, object> { { "data", friends } } });
+		Assert.Equal(new[] { "Bo", "Ann" }, facebook.fbFriends.ConvertAll(f => f.m_name));
+		Assert.Equal(40, facebook.fbFriends[0].m_fans);
 
 		facebook.DestroyFriends();
 		Assert.Null(facebook.fbFriends);

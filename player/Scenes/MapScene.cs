@@ -19,6 +19,14 @@ public static class MapSceneBuilder
 	{
 		// One popup at a time: the higher priority shows, the others wait.
 		Placeholders.Child<PopupManager>(map, "PopupManager");
+		// A request that got no answer: the error popup, whose button tries again.
+		InternetErrorPopupManager internetError = Placeholders.Child<InternetErrorPopupManager>(map, "InternetError");
+		GameObject errorCanvas = Placeholders.Child(internetError.gameObject, "ErrorCanvas");
+		Button retry = Placeholders.Child<Button>(errorCanvas, "RetryButton");
+		Placeholders.Wire(retry.onClick, internetError, "Retry");
+		Placeholders.Wire(retry.onClick, errorCanvas, "SetActive", false);
+		errorCanvas.SetActive(false);
+		Placeholders.Set(internetError, "m_errorCanvas", errorCanvas);
 		GameObject topBar = Placeholders.Child(map, "TopBar");
 		Placeholders.Child<Text>(topBar, "Gems").gameObject.AddComponent<CashTextUpdater>();
 		ShopScreenManager shop = Placeholders.Child<ShopScreenManager>(map, "Shop");

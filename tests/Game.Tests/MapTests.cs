@@ -203,4 +203,22 @@ public class MapTests
 		Assert.NotEqual(challenges, DailyChallengeManager.GetActiveChallenges().GetId());
 		Assert.True(DailyChallengeManager.GetActiveChallenges().GetEndUtc() > end);
 	}
+
+	[Fact]
+	public void A_request_with_no_answer_shows_the_error_popup_and_its_retry_goes_through()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		int gems = Gems(env);
+
+		env.Server.Stop();
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 60");
+		Assert.True(GameObject.Find("MapScene/InternetError/ErrorCanvas") != null);
+
+		env.Server.Start(env.Server.BaseUrl);
+		GameObject.Find("MapScene/InternetError/ErrorCanvas/RetryButton").GetComponent<Button>().Press();
+		env.Play("frames 60");
+		Assert.Null(GameObject.Find("MapScene/InternetError/ErrorCanvas"));
+		Assert.Equal(gems + 5, Gems(env));
+	}
 }

@@ -29,6 +29,10 @@ public static class MapSceneBuilder
 		Placeholders.Set(internetError, "m_errorCanvas", errorCanvas);
 		GameObject topBar = Placeholders.Child(map, "TopBar");
 		Placeholders.Child<Text>(topBar, "Gems").gameObject.AddComponent<CashTextUpdater>();
+		EnergyRenderer energy = Placeholders.Child<EnergyRenderer>(topBar, "Energy");
+		energy.m_energyText = Placeholders.Child<Text>(energy.gameObject, "Value");
+		energy.m_energyTotalMeter = Placeholders.Child<Image>(energy.gameObject, "Meter");
+		energy.m_disabledWhenFull = Placeholders.Child(energy.gameObject, "Refilling");
 		ShopScreenManager shop = Placeholders.Child<ShopScreenManager>(map, "Shop");
 		Placeholders.Set(shop, "m_shopObj", Placeholders.Child(shop.gameObject, "ShopScreen"));
 		Placeholders.Set(shop, "m_gemsBarIcon", Placeholders.Child<Image>(topBar, "GemsIcon").gameObject);

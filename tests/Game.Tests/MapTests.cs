@@ -221,4 +221,18 @@ public class MapTests
 		Assert.Null(GameObject.Find("MapScene/InternetError/ErrorCanvas"));
 		Assert.Equal(gems + 5, Gems(env));
 	}
+
+	[Fact]
+	public void Energy_bar_shows_the_energy_and_the_dev_menus_added_energy()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.General["energyData"]["startingEnergy"] = 20;
+		env.Play(ToTheMap);
+		Assert.Equal("20", GameObject.Find("MapScene/TopBar/Energy/Value").GetComponent<Text>().text);
+
+		env.Play("tap DevDebugFunctions.AddEnergy 10", "frames 30");
+		Assert.Equal("30", GameObject.Find("MapScene/TopBar/Energy/Value").GetComponent<Text>().text);
+		lock (env.Server.Sync)
+			Assert.Equal(30, env.Server.EnergyNow(env.Server.Profiles.Values.Single()), 0);
+	}
 }

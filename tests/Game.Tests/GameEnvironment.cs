@@ -33,8 +33,9 @@ public sealed class GameEnvironment : IDisposable
 	{
 		EngineLoop.Quit();
 		Zenject.GlobalCompositionRoot.Reset();
-		// The game's statics start anew too: the dev menu's time skip and the daily challenges.
+		// The game's statics start anew too: the dev menu's time skip, the energy shown, the daily challenges.
 		GalvodorApiGeneral.ms_developerTimeOffset = 0;
+		EnergyRenderer.FakeEnergy = false;
 		GameServer.Server.TimeOffset = 0;
 		DailyChallengeManager.Reset();
 		foreach (string field in new[] { "ms_updateEndUtcFromServerBusy", "ms_delayBeforeNextUpdateEndUtcFromServerCall" })

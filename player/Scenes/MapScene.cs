@@ -1,4 +1,5 @@
-// The map scene: its package and the scene switcher that its buttons call.
+// The map scene: its package and the scene switcher that its buttons call, and the map's daily
+// features (MapFeatures and the helpers after it, to the end of the file).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -14,7 +15,8 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new, stats, fame map, notifications ----
+	// ---- The map's daily features: popup queue, network error popup, top bar (gems, energy), daily login and rewards,
+	// daily challenges, the mid-week event, what's new, stats, fame map, local notifications ----
 	static void MapFeatures(GameObject map)
 	{
 		// One popup at a time: the higher priority shows, the others wait.

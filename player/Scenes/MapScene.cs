@@ -1,4 +1,5 @@
-// The map scene: its package and the scene switcher that its buttons call.
+// The map scene: its package and the scene switcher that its buttons call, and the map's features:
+// the leaderboard button and results, the shop, the gacha, the daily features (MapFeatures).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -86,17 +87,146 @@ public static class MapSceneBuilder
 		Placeholders.Finish(scene);
 	}
 
-	// ---- The map's daily features: daily login and rewards, daily challenges, the mid-week event, what's new ----
+	// ---- The map's daily features: popup queue, network error popup, top bar (gems, energy), daily login and rewards,
+	// daily challenges, the mid-week event, what's new, stats, fame map, local notifications ----
 	static void MapFeatures(GameObject map)
 	{
+		// One popup at a time: the higher priority shows, the others wait.
+		Placeholders.Child<PopupManager>(map, "PopupManager");
+		// A request that got no answer: the error popup, whose button tries again.
+		InternetErrorPopupManager internetError = Placeholders.Child<InternetErrorPopupManager>(map, "InternetError");
+		GameObject errorCanvas = Placeholders.Child(internetError.gameObject, "ErrorCanvas");
+		Button retry = Placeholders.Child<Button>(errorCanvas, "RetryButton");
+		Placeholders.Wire(retry.onClick, internetError, "Retry");
+		Placeholders.Wire(retry.onClick, errorCanvas, "SetActive", false);
+		errorCanvas.SetActive(false);
+		Placeholders.Set(internetError, "m_errorCanvas", errorCanvas);
 		GameObject topBar = Placeholders.Child(map, "TopBar");
 		Placeholders.Child<Text>(topBar, "Gems").gameObject.AddComponent<CashTextUpdater>();
+		EnergyRenderer energy = Placeholders.Child<EnergyRenderer>(topBar, "Energy");
+		energy.m_energyText = Placeholders.Child<Text>(energy.gameObject, "Value");
+		energy.m_energyTotalMeter = Placeholders.Child<Image>(energy.gameObject, "Meter");
+		energy.m_disabledWhenFull = Placeholders.Child(energy.gameObject, "Refilling");
 
 		Placeholders.Child<DailyLoginManager>(map, "DailyLogin").m_pointers = Placeholders.Child(map, "Pointers");
 		DailyRewards(map);
 		DailyChallenges(map, topBar);
 		MidWeek(map);
 		WhatsNew(map);
+		Stats(map);
+		FameMap(map);
+		Notifications(map);
+	}
+
+	// The local notifications scheduled as the player leaves the game: one message (its localisation term) of each kind.
+	static void Notifications(GameObject map)
+	{
+		NotificationManager notifications = Placeholders.Child<NotificationManager>(map, "Notifications");
+		notifications.m_EnergyFull = new[] { "NOTIFICATION_ENERGY_FULL" };
+		notifications.m_GatchaReady = new[] { "NOTIFICATION_GACHA_READY" };
+		notifications.m_LiveShowAboutToStart = new[] { "NOTIFICATION_LIVESHOW_SOON" };
+		notifications.m_LiveShowReady = new[] { "NOTIFICATION_LIVESHOW_READY" };
+		notifications.m_LiveShowAlmostEnd = new[] { "NOTIFICATION_LIVESHOW_ENDING" };
+		notifications.m_MondayResultReady = new[] { "NOTIFICATION_RESULTS_READY" };
+		notifications.m_dailyChallengesCollectRewards = new[] { "NOTIFICATION_CHALLENGES_COLLECT" };
+		notifications.m_dailyChallengesNewChallenges = new[] { "NOTIFICATION_CHALLENGES_NEW" };
+		notifications.m_dailyChallengesIncompleteChallenges = new[] { "NOTIFICATION_CHALLENGES_INCOMPLETE" };
+		notifications.m_dailyReward = new[] { "NOTIFICATION_DAILY_REWARD" };
+	}
+
+	// The fame map popup: the ranks' fan steps (FansManager), one section per rank with its path, the rank backgrounds,
+	// the friends part (the sign-in button while not signed in), and the rank, step and person prefabs.
+	static void FameMap(GameObject map)
+	{
+		FansManager fans = Placeholders.Child<FansManager>(map, "FansManager");
+		var steps = new System.Collections.Generic.List<StatGradients.GradientElement>();
+		foreach (float fansTillNextRank in new[] { 1000f, 2000f, 4000f })
+			steps.Add(new StatGradients.GradientElement { NewSubPointsForNextPoint = fansTillNextRank });
+		fans.m_upToTransitionList = fans.m_aboveTransitionList = fans.gameObject.AddComponent<StatGradientsBehaviour>();
+		fans.m_upToTransitionList.m_gradients = steps;
+
+		CharacterCustomisationGlobal customisation = Placeholders.Child<CharacterCustomisationGlobal>(map, "CharacterCustomisation");
+		CharacterCustomisationLink female = customisation.gameObject.AddComponent<CharacterCustomisationLink>();
+		Placeholders.Set(female, "m_data", ScriptableObject.CreateInstance<CharacterCustomisationData>());
+		Placeholders.Set(customisation, "m_femaleCharCustomisation", female);
+
+		GameObject popup = Placeholders.Child(map, "FameMapPopup");
+		Animator animator = popup.AddComponent<Animator>();
+		ScrollRect scroll = Placeholders.Child<ScrollRect>(popup, "Scroll");
+		scroll.content = Placeholders.Child(scroll.gameObject, "Content").AddComponent<RectTransform>();
+		scroll.content.sizeDelta = new Vector2(0f, 300f);
+		FameMap fameMap = scroll.content.gameObject.AddComponent<FameMap>();
+		fameMap.m_scrollBar = Placeholders.Child<Scrollbar>(popup, "Scrollbar");
+		Placeholders.Set(fameMap, "m_popupAnimator", animator);
+		for (int i = 0; i < steps.Count; i++)
+		{
+			GameObject section = Placeholders.Child(scroll.content.gameObject, "Section" + i);
+			section.AddComponent<RectTransform>();
+			SplinePath path = Placeholders.Child<SplinePath>(section, "Path");
+			path.Waypoints = new[] { Placeholders.Child(path.gameObject, "Start").transform, Placeholders.Child(path.gameObject, "End").transform };
+			path.Waypoints[1].localPosition = new Vector3(0f, 100f, 0f);
+			fameMap.m_mapSections.Add(section);
+			fameMap.m_rankBackgrounds.Add(Placeholders.Child<Image>(popup, "RankBackground" + i).gameObject);
+			fameMap.m_rankBackgrounds[i].SetActive(false);
+		}
+		fameMap.m_facebookButton = Placeholders.Child<Button>(popup, "FacebookButton").gameObject;
+		fameMap.m_facebookLeaderboard = Placeholders.Child(popup, "FacebookLeaderboard");
+		fameMap.m_facebookLeaderboardContent = Placeholders.Child(fameMap.m_facebookLeaderboard, "Content");
+		fameMap.m_facebookPermissionPopup = Placeholders.Child(popup, "FacebookPermissionPopup");
+		fameMap.m_facebookPermissionPopup.SetActive(false);
+		fameMap.m_gemBurst = GemBurst(popup);
+		fameMap.m_particleCamera = map.transform.Find("GemParticleCamera").GetComponent<Camera>();
+
+		fameMap.m_rankPrefab = Placeholders.Prefab("FameMapRank").AddComponent<Image>().gameObject.AddComponent<FameMapRank>();
+		GameObject step = Placeholders.Prefab("FameMapStep");
+		step.AddComponent<Image>();
+		fameMap.m_stepPrefab = step.AddComponent<FameMapStep>();
+		Placeholders.Set(fameMap.m_stepPrefab, "m_logoImage", Placeholders.Child<Image>(step, "Logo"));
+		GameObject person = Placeholders.Prefab("FameMapPerson");
+		fameMap.m_personPrefab = person.AddComponent<FameMapPerson>();
+		fameMap.m_personPrefab.m_border = Placeholders.Child<Image>(person, "Border");
+		FameMapPersonInfo info = Placeholders.Child<FameMapPersonInfo>(person, "Info");
+		Placeholders.Set(info, "m_nameText", Placeholders.Child<Text>(info.gameObject, "Name"));
+		Placeholders.Set(info, "m_fansText", Placeholders.Child<Text>(info.gameObject, "Fans"));
+		Placeholders.Set(info, "m_starImage", Placeholders.Child<Image>(info.gameObject, "Star"));
+		Placeholders.Set(info, "m_fansDisplayFormat", "{0}");
+		Placeholders.Set(info, "m_displayDuration", 3f);
+		Placeholders.Set(info, "m_FansDisplayMultiplyer", 1f);
+		info.gameObject.SetActive(false);
+		Placeholders.Set(fameMap.m_personPrefab, "m_infoDisplay", info);
+		popup.SetActive(false);
+		Placeholders.Wire(Placeholders.Child<Button>(map, "FameMapButton").onClick, popup, "SetActive", true);
+	}
+
+	// The stats screen of dance cards: one card per public dance (shown with no moves yet too), the card template, and the fan level tables it reads.
+	static void Stats(GameObject map)
+	{
+		GameObject parameters = Placeholders.Child(map, "FanLevelParameters");
+		parameters.AddComponent<FanLevelParameters>();
+		parameters.AddComponent<DanceCardUnlockParameters>();
+
+		StatsScreenScript stats = Placeholders.Child<StatsScreenScript>(map, "StatsScreen");
+		stats.m_danceImages = stats.gameObject.AddComponent<DanceCardImages>();
+		stats.m_danceImages.m_logoImagesUnlocked = new System.Collections.Generic.Dictionary<DanceScript.DanceType, Sprite> { [DanceScript.DanceType.Quickstep] = null };
+		stats.m_showEmptyDances = true;
+		stats.m_title = Placeholders.Child<Text>(stats.gameObject, "Title").gameObject;
+		stats.m_scrollWindow = Placeholders.Child(stats.gameObject, "Cards");
+		stats.m_backToDancesButton = Placeholders.Child<Button>(stats.gameObject, "BackToDances").gameObject;
+		stats.m_backToRedroomButton = Placeholders.Child<Button>(stats.gameObject, "BackToRedroom").gameObject;
+		stats.m_movePrefab = Placeholders.Child(stats.m_scrollWindow, "MoveCard");
+
+		DanceInformationPanel card = Placeholders.Child<DanceInformationPanel>(stats.m_scrollWindow, "DanceCard");
+		stats.m_dancePrefab = card.gameObject;
+		Placeholders.Set(card, "m_levelText", Placeholders.Child<Text>(card.gameObject, "Level"));
+		Placeholders.Set(card, "m_danceText", Placeholders.Child<Text>(card.gameObject, "Dance"));
+		Placeholders.Set(card, "m_danceImage", Placeholders.Child<Image>(card.gameObject, "Logo"));
+		Placeholders.Set(card, "m_button", card.gameObject.AddComponent<Button>());
+		Placeholders.Set(card, "m_background", Placeholders.Child<Image>(card.gameObject, "Background"));
+		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
+		colours.DanceColours = new System.Collections.Generic.List<DanceColourData.DanceColour>();
+		Placeholders.Set(card, "m_danceColours", colours);
+		Placeholders.Set(card, "m_lockedObjects", new[] { Placeholders.Child(card.gameObject, "Locked") });
+		Placeholders.Set(card, "m_unlockedObjects", new[] { Placeholders.Child(card.gameObject, "Unlocked") });
 	}
 
 	// The popup of a new version, with its button that collects the version's gems.
@@ -106,6 +236,7 @@ public static class MapSceneBuilder
 		GameObject popup = Placeholders.Child(whatsNew.gameObject, "WhatsNewPopup");
 		popup.SetActive(false);
 		Placeholders.Set(whatsNew, "m_whatsNewPopup", popup);
+		Placeholders.Set(popup.AddComponent<PopupHandler>(), "m_priority", 1);
 		Placeholders.Set(whatsNew, "m_whatsNewButton", Placeholders.Child<Button>(popup, "CollectButton"));
 		Placeholders.Set(whatsNew, "m_gemBurst", GemBurst(popup));
 		Placeholders.Set(whatsNew, "m_gem", Placeholders.Child(popup, "Gem"));
@@ -236,6 +367,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_dailyRewards", days);
 		Placeholders.Set(manager, "m_dailyRewardsButton", button);
 		Placeholders.Set(manager, "m_dailyRewardsPopup", popup);
+		Placeholders.Set(popup.AddComponent<PopupHandler>(), "m_priority", 2);
 		Placeholders.Set(manager, "m_gameEventRaiser", popup.AddComponent<GameEventRaiser>());
 		Placeholders.Set(manager, "m_collectButton", collect);
 		Placeholders.Set(manager, "m_closeButton", close);

@@ -134,21 +134,12 @@ public static class MapSceneBuilder
 		notifications.m_dailyReward = new[] { "NOTIFICATION_DAILY_REWARD" };
 	}
 
-	// The fame map popup: the ranks' fan steps (FansManager), one section per rank with its path, the rank backgrounds,
+	// The fame map popup: one section per rank of the fans' ranks (the global FansManager) with its path, the rank backgrounds,
 	// the friends part (the sign-in button while not signed in), and the rank, step and person prefabs.
 	static void FameMap(GameObject map)
 	{
-		FansManager fans = Placeholders.Child<FansManager>(map, "FansManager");
-		var steps = new System.Collections.Generic.List<StatGradients.GradientElement>();
-		foreach (float fansTillNextRank in new[] { 1000f, 2000f, 4000f })
-			steps.Add(new StatGradients.GradientElement { NewSubPointsForNextPoint = fansTillNextRank });
-		fans.m_upToTransitionList = fans.m_aboveTransitionList = fans.gameObject.AddComponent<StatGradientsBehaviour>();
-		fans.m_upToTransitionList.m_gradients = steps;
-
-		CharacterCustomisationGlobal customisation = Placeholders.Child<CharacterCustomisationGlobal>(map, "CharacterCustomisation");
-		CharacterCustomisationLink female = customisation.gameObject.AddComponent<CharacterCustomisationLink>();
-		Placeholders.Set(female, "m_data", ScriptableObject.CreateInstance<CharacterCustomisationData>());
-		Placeholders.Set(customisation, "m_femaleCharCustomisation", female);
+		// One section per rank of the global FansManager.
+		List<StatGradients.GradientElement> steps = Object.FindObjectOfType<FansManager>().m_aboveTransitionList.m_gradients;
 
 		GameObject popup = Placeholders.Child(map, "FameMapPopup");
 		Animator animator = popup.AddComponent<Animator>();

@@ -129,7 +129,7 @@ public class MapTests
 		env.Play("frames 30");
 
 		FameMap fameMap = Object.FindObjectOfType<FameMap>();
-		Assert.Equal(3, fameMap.GetComponentsInChildren<FameMapRank>().Length);
+		Assert.Equal(10, fameMap.GetComponentsInChildren<FameMapRank>().Length);
 		// The steps inside the ranks: the rewards at 500 and 1500 fans (3000 starts a rank).
 		Assert.Equal(new long[] { 500, 1500 }, fameMap.GetComponentsInChildren<FameMapStep>().Where(s => s.Rewards.Count > 0 && s.transform.parent == fameMap.transform)
 			.Select(s => s.Rewards[0].requiredFame).ToArray());

@@ -130,6 +130,7 @@ public static class Boot
 
 		CharacterObjects.AddGlobalObjects(globalObjects);
 		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
+		Match3SceneBuilder.AddGlobalObjects(globalObjects);
 
 		LoadingScreenManager loadingScreen = Placeholders.Child<LoadingScreenManager>(globalObjects, "LoadingScreenManager");
 		GameObject loadingCanvas = Placeholders.Child(loadingScreen.gameObject, "LoadingCanvas");

@@ -232,16 +232,23 @@ public static class Match3SceneBuilder
 	}
 
 	/// <summary>
-	/// The tables the objectives are chosen from: tile limits, dance difficulties with one order
-	/// list and one level, the fan level tables and the show's scoring.
+	/// The tile limits, a global object: the global GameManager and Match3Objectives find it by name,
+	/// also outside a round (a dance bought on the map regenerates the objectives).
 	/// </summary>
-	static void BuildLevelTables(GameObject root)
+	public static void AddGlobalObjects(GameObject globalObjects)
 	{
-		TrainingScoreParameters score = Placeholders.Child<TrainingScoreParameters>(root, "TrainingScoreParameters");
+		TrainingScoreParameters score = Placeholders.Child<TrainingScoreParameters>(globalObjects, "TrainingScoreParameters");
 		score.m_trainingTileLimits = score.gameObject.AddComponent<TileLimitBehaviour>();
 		score.m_trainingTileLimits.m_limits = new List<TilePopulationLimits> { new TilePopulationLimits { m_objInc = 1, m_minColours = 1 } };
 		score.m_rehearsalTileLimits = score.m_trainingTileLimits;
+	}
 
+	/// <summary>
+	/// The tables the objectives are chosen from: dance difficulties with one order
+	/// list and one level, the fan level tables and the show's scoring.
+	/// </summary>
+	public static void BuildLevelTables(GameObject root)
+	{
 		GameObject fanLevels = Placeholders.Child(root, "FanLevelParameters");
 		fanLevels.AddComponent<FanLevelParameters>();
 		fanLevels.AddComponent<DanceCardUnlockParameters>();

@@ -104,6 +104,19 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void A_dance_bought_with_gems_sets_its_training_objectives_and_frees_the_profile_for_the_next_purchase()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(DanceScript.DanceType.Charleston, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
+		Assert.Equal(50, ServerGems(env));
+	}
+
+	[Fact]
 	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
 	{
 		using var env = new GameEnvironment();

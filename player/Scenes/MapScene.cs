@@ -260,7 +260,7 @@ public static class MapSceneBuilder
 		GameObject gemPanel = Placeholders.Child(canvas, "GemShopPanel");
 		Placeholders.Set(manager, "m_shopPanel", gemPanel);
 		Placeholders.Set(manager, "m_bundlePanel", Placeholders.Child(canvas, "BundleShopPanel"));
-		Placeholders.Set(manager, "m_offerPanel", Placeholders.Child(canvas, "OfferShopPanel"));
+		Placeholders.Set(manager, "m_offerPanel", ShopOffers.Panel(canvas));
 		Placeholders.Set(manager, "m_shopBundleManager", Placeholders.Child<ShopBundleManager>(shop, "ShopBundleManager"));
 		Placeholders.Set(manager, "m_bundlePopupCloseButton", Placeholders.Child<Button>(canvas, "BundleCloseButton"));
 		SpinnerManager spinner = Placeholders.Child<SpinnerManager>(shop, "SpinnerManager");
@@ -418,6 +418,7 @@ public static class MapSceneBuilder
 		item.m_itemName = Placeholders.Child<Text>(reveal.m_itemPanel, "ItemName");
 		Placeholders.Set(api, "m_gachaRewardAdapter", reveal);
 		Placeholders.Set(api, "m_gachaItemPanel", item);
+		ShopOffers.AddToMap(package, ui, reveal);
 	}
 
 	// A reference icon, hidden; the reveal copies it and plays its animator's triggers.

@@ -99,6 +99,7 @@ public class ServerConfig
 		JObject c = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Catalogue.json")));
 		ItemCosts = c["itemCosts"].ToObject<Dictionary<string, int>>();
 		Iaps = (JArray)c["iaps"];
+		OfferTriggers = (JArray)c["offerTriggers"];
 		General["gachaData"] = c["gachaData"];
 		GachaItems = (JObject)c["items"];
 	}

@@ -117,6 +117,31 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void The_charleston_unlock_triggers_its_offer_which_the_shop_shows_and_billing_refuses()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		Assert.Null(GameObject.Find("MapScene/OfferButton"));
+		// The free bag opened and closed: the close checks the unlock rewards.
+		env.Play("tap GachaTrigger.Trigger", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5", "tap GalvodorApiGacha.OnClickNext", "frames 30", "click MapScene/Gacha/OpenTheBox/Results/RetryButton", "frames 5");
+
+		lock (env.Server.Sync)
+			Assert.Equal("charleston_unlock", (string)env.Server.Profiles.Values.Single().Kv["TriggeredOffers"][0]["TriggerId"]);
+		env.Play("click MapScene/OfferButton", "frames 5");
+		Assert.Equal("Charleston offer", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
+		Assert.Equal("x2", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/SecondRow/OfferItemIcon(Clone)/Multiplier").GetComponent<Text>().text);
+		Assert.StartsWith("1d", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+
+		env.Play("click MapScene/Shop/ShopCanvas/OfferShopPanel/BuyButton", "frames 30");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "offer_charleston");
+		Assert.Equal(70, ServerGems(env));
+		Assert.Single(OfferTriggerManager.Instance.GetActiveTriggers());
+	}
+
+	[Fact]
 	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
 	{
 		using var env = new GameEnvironment();

@@ -73,7 +73,7 @@ public static class WardrobeSceneBuilder
 	}
 
 	/// <summary>A dancer: the animator, the customisation with its blank part renderers, and the accessory joints.</summary>
-	static CharacterCustomisation Character(GameObject parent, string name, bool male)
+	public static CharacterCustomisation Character(GameObject parent, string name, bool male)
 	{
 		GameObject go = Placeholders.Child(parent, name);
 		go.AddComponent<Animator>();

@@ -100,6 +100,7 @@ public class ServerConfig
 		ItemCosts = c["itemCosts"].ToObject<Dictionary<string, int>>();
 		Iaps = (JArray)c["iaps"];
 		OfferTriggers = (JArray)c["offerTriggers"];
+		Exclusives = (JArray)c["exclusives"];
 		General["gachaData"] = c["gachaData"];
 		GachaItems = (JObject)c["items"];
 	}

@@ -142,6 +142,24 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void The_exclusive_is_bought_with_gems_revealed_and_worn_by_the_player()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		Assert.Equal("50", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(60, ServerGems(env));
+		lock (env.Server.Sync)
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["AMULET9"]);
+		Assert.Equal(1, Object.FindObjectOfType<PlayerInventory>().GetQuantityOf("AMULET9"));
+		Assert.Equal("AMULET9", GameObject.Find("MapScene/Couple/Female").GetComponent<CharacterCustomisation>().m_currentCharacterInfo.amuletId);
+		Assert.Equal("AMULET9", Object.FindObjectOfType<PlayerProfile>().FemaleCharacter.amuletId);
+		Assert.Equal("49", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
+	}
+
+	[Fact]
 	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
 	{
 		using var env = new GameEnvironment();

@@ -302,6 +302,7 @@ public static class MapSceneBuilder
 		BuildGacha(package, panels);
 		BuildAdverts(package);
 		ShopExclusives.Add(package, panels);
+		ShopVip.Add(package, panels);
 	}
 
 	// The advert manager with its provider, placements and limits; the offer wall; the terms' flow that starts the adverts.

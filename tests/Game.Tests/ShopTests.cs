@@ -160,6 +160,27 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void The_vip_trial_is_free_and_swaps_the_free_bag_then_vip_costs_more_gems_than_the_player_has()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/VIP/VIPBar/NotVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 30");
+
+		lock (env.Server.Sync)
+			Assert.Equal(1, (int)env.Server.Profiles.Values.Single().Kv["VIPPurchased"]);
+		Assert.Equal(100, ServerGems(env));
+		Assert.Matches("^(2d 23h|3d 00h)$", GameObject.Find("MapScene/VIP/VIPBar/IsVIP/TimeLeft").GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag"));
+		Assert.NotNull(GameObject.Find("MapScene/Gacha/GachaPick/VIPBag"));
+
+		env.Play("click MapScene/VIP/VIPBar/IsVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 5");
+		Assert.Equal("300", GameObject.Find("MapScene/VIP/VIPPanel/Cost").GetComponent<Text>().text);
+		Assert.NotNull(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
+		Assert.Equal(100, ServerGems(env));
+	}
+
+	[Fact]
 	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
 	{
 		using var env = new GameEnvironment();

@@ -104,6 +104,83 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void A_dance_bought_with_gems_sets_its_training_objectives_and_frees_the_profile_for_the_next_purchase()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(DanceScript.DanceType.Charleston, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
+		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
+		Assert.Equal(50, ServerGems(env));
+	}
+
+	[Fact]
+	public void The_charleston_unlock_triggers_its_offer_which_the_shop_shows_and_billing_refuses()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		Assert.Null(GameObject.Find("MapScene/OfferButton"));
+		// The free bag opened and closed: the close checks the unlock rewards.
+		env.Play("tap GachaTrigger.Trigger", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5", "tap GalvodorApiGacha.OnClickNext", "frames 30", "click MapScene/Gacha/OpenTheBox/Results/RetryButton", "frames 5");
+
+		lock (env.Server.Sync)
+			Assert.Equal("charleston_unlock", (string)env.Server.Profiles.Values.Single().Kv["TriggeredOffers"][0]["TriggerId"]);
+		env.Play("click MapScene/OfferButton", "frames 5");
+		Assert.Equal("Charleston offer", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
+		Assert.Equal("x2", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/SecondRow/OfferItemIcon(Clone)/Multiplier").GetComponent<Text>().text);
+		Assert.StartsWith("1d", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
+		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
+
+		env.Play("click MapScene/Shop/ShopCanvas/OfferShopPanel/BuyButton", "frames 30");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "offer_charleston");
+		Assert.Equal(70, ServerGems(env));
+		Assert.Single(OfferTriggerManager.Instance.GetActiveTriggers());
+	}
+
+	[Fact]
+	public void The_exclusive_is_bought_with_gems_revealed_and_worn_by_the_player()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		Assert.Equal("50", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+
+		Assert.Equal(60, ServerGems(env));
+		lock (env.Server.Sync)
+			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["AMULET9"]);
+		Assert.Equal(1, Object.FindObjectOfType<PlayerInventory>().GetQuantityOf("AMULET9"));
+		Assert.Equal("AMULET9", GameObject.Find("MapScene/Couple/Female").GetComponent<CharacterCustomisation>().m_currentCharacterInfo.amuletId);
+		Assert.Equal("AMULET9", Object.FindObjectOfType<PlayerProfile>().FemaleCharacter.amuletId);
+		Assert.Equal("49", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void The_vip_trial_is_free_and_swaps_the_free_bag_then_vip_costs_more_gems_than_the_player_has()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/VIP/VIPBar/NotVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 30");
+
+		lock (env.Server.Sync)
+			Assert.Equal(1, (int)env.Server.Profiles.Values.Single().Kv["VIPPurchased"]);
+		Assert.Equal(100, ServerGems(env));
+		Assert.Matches("^(2d 23h|3d 00h)$", GameObject.Find("MapScene/VIP/VIPBar/IsVIP/TimeLeft").GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag"));
+		Assert.NotNull(GameObject.Find("MapScene/Gacha/GachaPick/VIPBag"));
+
+		env.Play("click MapScene/VIP/VIPBar/IsVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 5");
+		Assert.Equal("300", GameObject.Find("MapScene/VIP/VIPPanel/Cost").GetComponent<Text>().text);
+		Assert.NotNull(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
+		Assert.Equal(100, ServerGems(env));
+	}
+
+	[Fact]
 	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
 	{
 		using var env = new GameEnvironment();

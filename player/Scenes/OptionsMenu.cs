@@ -1,4 +1,4 @@
-// The map's options sidebar: the button that opens it, and the sidebar (OptionsMenuScript) with
+// The map's options sidebar: the button that opens it (and sends its analytics event), and the sidebar (OptionsMenuScript) with
 // the version, its labels (I2 Localize terms), the language, redeem code and close buttons; and the
 // player's name panel (PlayerNameScript) with its input overlay and errors.
 using UnityEngine;
@@ -13,7 +13,11 @@ public static class OptionsMenuBuilder
 		GameObject canvas = Placeholders.Child(parent, "OptionsCanvas");
 		canvas.AddComponent<Canvas>();
 		GameObject open = Label(canvas, "OptionsButton", "OPTIONS");
-		Placeholders.Wire(open.AddComponent<Button>().onClick, open.AddComponent<OpenOptionsWindow>(), "OpenOptionsWindowAction");
+		Button openButton = open.AddComponent<Button>();
+		Placeholders.Wire(openButton.onClick, open.AddComponent<OpenOptionsWindow>(), "OpenOptionsWindowAction");
+		AnalyticsOnClick openAnalytics = open.AddComponent<AnalyticsOnClick>();
+		openAnalytics.analyticsData = new System.Collections.Generic.List<AnalyticsOnClick.AnalyticsData> { new AnalyticsOnClick.AnalyticsData { keys = "screen", values = "MapScene" } };
+		Placeholders.Wire(openButton.onClick, openAnalytics, "SendAnalytics", "openOptions");
 
 		GameObject menu = Placeholders.Child(canvas, "OptionsMenu");
 		OptionsMenuScript options = menu.AddComponent<OptionsMenuScript>();

@@ -3,6 +3,7 @@ using System.Linq;
 using Nebula;
 using Nebula.Values;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 public class AnalyticsTests
@@ -77,5 +78,27 @@ public class AnalyticsTests
 			Assert.Equal("n", (string)start["u_typ"]);
 			Assert.Equal(5, start["cur_dol"].Count());
 		}
+	}
+
+	[Fact]
+	public void The_games_events_reach_deltadna_with_their_parameters_and_the_attribution_on_the_next_start()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "tap DevDebugFunctions.SetAppsFlyerData false",
+			"scene MapScene", "frames 30", "click MapScene/OptionsCanvas/OptionsButton", "tap BuyEnergyRenderer.checkCurrency");
+		List<DeltaDNA.GameEvent> events = DeltaDNA.DDNA.Instance.RecordedEvents;
+		Assert.True(EngineLoop.RunUntil(() => events.Any(e => e.Name == "purchaseEnergy"), 300));
+		env.Play("tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene");
+
+		Assert.Equal("MapScene", events.Single(e => e.Name == "openOptions").Parameters["screen"]);
+		Assert.Equal(20, events.Single(e => e.Name == "purchaseEnergy").Parameters["gems_out"]);
+		Assert.Equal("MapScene", events.Single(e => e.Name == "enterWardrobe").Parameters["current_screen"]);
+		Assert.DoesNotContain(events, e => e.Name == "appsFlyer");
+
+		env.Restart();
+		env.Play("scene MapScene");
+		var attribution = DeltaDNA.DDNA.Instance.RecordedEvents.Single(e => e.Name == "appsFlyer").Parameters;
+		Assert.Equal("Non-organic", attribution["af_status"]);
+		Assert.Equal("Facebook Ads", attribution["media_source"]);
 	}
 }

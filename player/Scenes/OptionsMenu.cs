@@ -77,6 +77,13 @@ public static class OptionsMenuBuilder
 			go.SetActive(false);
 			Placeholders.Set(script, "m_" + char.ToLowerInvariant(error[0]) + error.Substring(1), go);
 		}
+		// The rename's cost: its term's COST tag filled by the name script's I2 variable callback.
+		GameObject cost = Label(overlay, "Cost", "NAME_COST");
+		I2Tags costTags = cost.AddComponent<I2Tags>();
+		var renameCost = new LocalizationVariableEvent();
+		Placeholders.Wire(renameCost, script, "SetTextCost");
+		Placeholders.Set(costTags, "m_variableArray", new[] { new I2Variable { m_tag = "COST", m_context = new VariableContext(renameCost) } });
+		cost.GetComponent<Localize>().LocalizeCallBack = new EventCallback { Target = costTags, MethodName = "OnModifyLocalization" };
 		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
 		var confirmed = new UnityEvent();
 		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));

@@ -64,4 +64,24 @@ public class OptionsTests
 		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
 		Assert.Equal(3, DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => e.Name == "redeemCode").Parameters["reason"]);
 	}
+
+	[Fact]
+	public void The_switched_language_fills_the_tagged_and_dynamic_texts()
+	{
+		using var env = new GameEnvironment();
+		try
+		{
+			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage",
+				"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+
+			// The I2 Localize term with its cost tag from the name script's callback, and the dance shop's DynamicLocalize heading.
+			Assert.Equal("Un nouveau nom coûte 200 gemmes", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/Cost").GetComponent<Text>().text);
+			Assert.Equal("Toutes les danses de la carte sont à toi !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
+		}
+		finally
+		{
+			LocalizationManager.ResetLanguage();
+		}
+	}
 }

@@ -86,6 +86,7 @@ public static class DanceShopSceneBuilder
 		Placeholders.Set(select, "m_unlockI2Tags", card.AddComponent<I2Tags>());
 		Placeholders.Set(select, "m_animation", card.AddComponent<Animation>());
 		Placeholders.Set(select, "m_backgroundAnimator", card.AddComponent<Animator>());
+		card.AddComponent<WwiseAudioEvent>();
 		return select;
 	}
 

@@ -31,7 +31,8 @@ public enum AkCallbackType
 }
 
 /// <summary>
-/// Plays no sound. Accepts every call; states, switches (per game object) and RTPC values are
+/// Plays no sound. Accepts every call and logs the events posted and states set; posted events, states,
+/// switches (per game object) and RTPC values are
 /// kept and readable; PostEvent returns a new playing id (0 for an empty name, as a failed post).
 /// Every posted event ends at once: its AK_Duration (0 ms) and AK_EndOfEvent callbacks, when
 /// asked for, are delivered by AkCallbackManager.PostCallbacks().
@@ -47,6 +48,8 @@ public static class AkSoundEngine
 
     public static bool IsSuspended { get; private set; }
     public static string LastEvent { get; private set; }
+    /// <summary>Every event name posted, in order (nothing plays).</summary>
+    public static readonly List<string> PostedEvents = new List<string>();
 
     public static uint PostEvent(string in_pszEventName, GameObject in_gameObjectID)
     {
@@ -59,6 +62,8 @@ public static class AkSoundEngine
         if (string.IsNullOrEmpty(in_pszEventName)) return 0;
         uint playingId = ++s_lastPlayingId;
         LastEvent = in_pszEventName;
+        PostedEvents.Add(in_pszEventName);
+        Debug.Log("Wwise event posted: " + in_pszEventName);
         if (in_pfnCallback != null)
             AkCallbackManager.Queue(AkUtilities.ShortIDGenerator.Compute(in_pszEventName), playingId,
                 in_gameObjectID, in_uFlags, in_pfnCallback, in_pCookie);
@@ -68,6 +73,7 @@ public static class AkSoundEngine
     public static AKRESULT SetState(string in_pszStateGroup, string in_pszState)
     {
         s_states[in_pszStateGroup.ToLowerInvariant()] = in_pszState;
+        Debug.Log("Wwise state set: " + in_pszStateGroup + " " + in_pszState);
         return AKRESULT.AK_Success;
     }
 

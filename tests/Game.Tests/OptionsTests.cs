@@ -84,4 +84,16 @@ public class OptionsTests
 			LocalizationManager.ResetLanguage();
 		}
 	}
+
+	[Fact]
+	public void A_dance_card_click_posts_its_sound_to_the_audio_engine()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+		AkSoundEngine.PostedEvents.Clear();
+
+		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockPanel");
+		Assert.Equal("ui_ECL_button_generic", AkSoundEngine.PostedEvents.First());
+	}
 }

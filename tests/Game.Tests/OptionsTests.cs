@@ -96,4 +96,19 @@ public class OptionsTests
 		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockPanel");
 		Assert.Equal("ui_ECL_button_generic", AkSoundEngine.PostedEvents.First());
 	}
+
+	[Fact]
+	public void Leaving_the_splash_scene_sets_the_quality_of_the_devices_own_entry()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive");
+
+		// The server has no reports for this device, so its android.os.Build manufacturer's entry (medium) is taken.
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.RequestLog, line => line.StartsWith("GET /qualitysettings/"));
+		Assert.Equal("Medium", DeviceScaling.ms_qualityName);
+		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
+		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
+	}
 }

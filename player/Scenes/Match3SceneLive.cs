@@ -1,5 +1,5 @@
 // The live tutorial round's scene: the match-3 round's scene (Match3Scene.cs) with the tutorial's
-// part of it (TutorialLiveRound.cs).
+// part of it (TutorialLiveRound.cs) and the round's pause menu (PauseMenu.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -7,6 +7,6 @@ public static class Match3SceneLiveBuilder
 {
 	public static void Build(Scene scene)
 	{
-		Match3SceneBuilder.Build(scene, TutorialLiveRound.Add);
+		Match3SceneBuilder.Build(scene, root => { TutorialLiveRound.Add(root); PauseMenuBuilder.Add(root); });
 	}
 }

@@ -111,4 +111,21 @@ public class OptionsTests
 		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
 		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
 	}
+
+	[Fact]
+	public void The_rounds_pause_menu_stops_time_and_the_audio_and_its_resume_button_restores_them()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "frames 30");
+		float timeScale = Time.timeScale;
+		AkSoundEngine.PostedEvents.Clear();
+
+		env.Play("tap CoreTopPanelScript.PauseButtonPressed");
+		Assert.Equal("Paused", GameObject.Find("Match3SceneLive/PauseMenu/Title").GetComponent<Text>().text);
+		Assert.Equal(0f, Time.timeScale);
+		env.Play("click Match3SceneLive/PauseMenu/ResumeButton");
+		Assert.Null(GameObject.Find("Match3SceneLive/PauseMenu"));
+		Assert.Equal(timeScale, Time.timeScale);
+		Assert.Equal(new[] { "Pause_Audio", "UnPause_Audio" }, AkSoundEngine.PostedEvents.Where(e => e.Contains("Pause")));
+	}
 }

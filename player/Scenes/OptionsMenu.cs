@@ -1,6 +1,6 @@
 // The map's options sidebar: the button that opens it (and sends its analytics event), and the sidebar (OptionsMenuScript) with
 // the version, its labels (I2 Localize terms), the language, redeem code and close buttons; and the
-// player's name panel (PlayerNameScript) with its input overlay and errors.
+// player's name panel (PlayerNameScript) with its input overlay and errors, and the gender choice.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -84,10 +84,36 @@ public static class OptionsMenuBuilder
 		Placeholders.Wire(renameCost, script, "SetTextCost");
 		Placeholders.Set(costTags, "m_variableArray", new[] { new I2Variable { m_tag = "COST", m_context = new VariableContext(renameCost) } });
 		cost.GetComponent<Localize>().LocalizeCallBack = new EventCallback { Target = costTags, MethodName = "OnModifyLocalization" };
+		BuildGender(panel, overlay, script);
 		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
 		var confirmed = new UnityEvent();
 		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));
 		Placeholders.Set(script, "m_onConfirmActions", new[] { confirmed });
+	}
+
+	/// <summary>
+	/// The gender choice on the name panel: the overlay's male and female buttons (a pending change
+	/// that the paid rename applies), and the first choice's popup, whose buttons set the partner
+	/// and close it.
+	/// </summary>
+	static void BuildGender(GameObject panel, GameObject overlay, PlayerNameScript script)
+	{
+		PlayerGenderScript gender = panel.AddComponent<PlayerGenderScript>();
+		Placeholders.Set(script, "m_playerGenderScript", gender);
+		GameObject popup = Placeholders.Child(panel, "GenderPopup");
+		popup.SetActive(false);
+		Label(popup, "Prompt", "GENDER_PROMPT");
+		Placeholders.Set(gender, "m_NTUEPopup", popup);
+		foreach (bool male in new[] { true, false })
+		{
+			string name = male ? "MaleButton" : "FemaleButton", term = male ? "GENDER_MALE" : "GENDER_FEMALE";
+			Button change = Label(overlay, name, term).AddComponent<Button>();
+			Placeholders.Wire(change.onClick, gender, "SetChangeGender", male);
+			Placeholders.Set(gender, male ? "m_maleButton" : "m_femaleButton", change);
+			Button first = Label(popup, name, term).AddComponent<Button>();
+			Placeholders.Wire(first.onClick, gender, "SetMale", male);
+			Placeholders.Wire(first.onClick, popup, "SetActive", false);
+		}
 	}
 
 	/// <summary>A text with its Localize term.</summary>

@@ -128,4 +128,17 @@ public class OptionsTests
 		Assert.Equal(timeScale, Time.timeScale);
 		Assert.Equal(new[] { "Pause_Audio", "UnPause_Audio" }, AkSoundEngine.PostedEvents.Where(e => e.Contains("Pause")));
 	}
+
+	[Fact]
+	public void The_first_gender_choice_sets_the_partner_and_is_kept_on_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 30",
+			"click MapScene/PlayerNameCanvas/GenderPopup/MaleButton");
+
+		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/GenderPopup"));
+		Assert.Equal("ALIANA", PlayerProfile.Instance.PartnerCharacterID);
+		Assert.Equal("MALE", DeltaDNA.DDNA.Instance.RecordedEvents.Single(e => e.Name == "genderCharacter").Parameters["gender"]);
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (bool?)env.Server.Profiles.Values.Single().Kv["GenderSet"] == true; }, 300));
+	}
 }

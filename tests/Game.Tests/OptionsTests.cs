@@ -1,5 +1,6 @@
 using System.Linq;
 using I2.Loc;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -110,6 +111,19 @@ public class OptionsTests
 		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
 		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
+	}
+
+	[Fact]
+	public void The_servers_average_for_the_device_comes_before_its_own_entry()
+	{
+		using var env = new GameEnvironment();
+		lock (env.Server.Sync)
+			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 4, ["clothQuality"] = 6, ["reportCount"] = 2 };
+		env.Play("scene Match3SceneLive");
+
+		// An average of 2 is the table's third level (high); the cloth quality is the average too.
+		Assert.Equal("High", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+		Assert.Equal(3, PlayerPrefs.GetInt("ClothSimQuality"));
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using System.Linq;
 using I2.Loc;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -63,5 +64,95 @@ public class OptionsTests
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(panel + "RedeemUsed") != null, 300));
 		Assert.Equal(gems + 50, PlayerProfile.Instance.HardCurrency);
 		Assert.Equal(3, DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => e.Name == "redeemCode").Parameters["reason"]);
+	}
+
+	[Fact]
+	public void The_switched_language_fills_the_tagged_and_dynamic_texts()
+	{
+		using var env = new GameEnvironment();
+		try
+		{
+			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage",
+				"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+
+			// The I2 Localize term with its cost tag from the name script's callback, and the dance shop's DynamicLocalize heading.
+			Assert.Equal("Un nouveau nom coûte 200 gemmes", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/Cost").GetComponent<Text>().text);
+			Assert.Equal("Toutes les danses de la carte sont à toi !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
+		}
+		finally
+		{
+			LocalizationManager.ResetLanguage();
+		}
+	}
+
+	[Fact]
+	public void A_dance_card_click_posts_its_sound_to_the_audio_engine()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+		AkSoundEngine.PostedEvents.Clear();
+
+		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockPanel");
+		Assert.Equal("ui_ECL_button_generic", AkSoundEngine.PostedEvents.First());
+	}
+
+	[Fact]
+	public void Leaving_the_splash_scene_sets_the_quality_of_the_devices_own_entry()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive");
+
+		// The server has no reports for this device, so its android.os.Build manufacturer's entry (medium) is taken.
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.RequestLog, line => line.StartsWith("GET /qualitysettings/"));
+		Assert.Equal("Medium", DeviceScaling.ms_qualityName);
+		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
+		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
+	}
+
+	[Fact]
+	public void The_servers_average_for_the_device_comes_before_its_own_entry()
+	{
+		using var env = new GameEnvironment();
+		lock (env.Server.Sync)
+			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 4, ["clothQuality"] = 6, ["reportCount"] = 2 };
+		env.Play("scene Match3SceneLive");
+
+		// An average of 2 is the table's third level (high); the cloth quality is the average too.
+		Assert.Equal("High", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+		Assert.Equal(3, PlayerPrefs.GetInt("ClothSimQuality"));
+	}
+
+	[Fact]
+	public void The_rounds_pause_menu_stops_time_and_the_audio_and_its_resume_button_restores_them()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "frames 30");
+		float timeScale = Time.timeScale;
+		AkSoundEngine.PostedEvents.Clear();
+
+		env.Play("tap CoreTopPanelScript.PauseButtonPressed");
+		Assert.Equal("Paused", GameObject.Find("Match3SceneLive/PauseMenu/Title").GetComponent<Text>().text);
+		Assert.Equal(0f, Time.timeScale);
+		env.Play("click Match3SceneLive/PauseMenu/ResumeButton");
+		Assert.Null(GameObject.Find("Match3SceneLive/PauseMenu"));
+		Assert.Equal(timeScale, Time.timeScale);
+		Assert.Equal(new[] { "Pause_Audio", "UnPause_Audio" }, AkSoundEngine.PostedEvents.Where(e => e.Contains("Pause")));
+	}
+
+	[Fact]
+	public void The_first_gender_choice_sets_the_partner_and_is_kept_on_the_server()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 30",
+			"click MapScene/PlayerNameCanvas/GenderPopup/MaleButton");
+
+		Assert.Null(GameObject.Find("MapScene/PlayerNameCanvas/GenderPopup"));
+		Assert.Equal("ALIANA", PlayerProfile.Instance.PartnerCharacterID);
+		Assert.Equal("MALE", DeltaDNA.DDNA.Instance.RecordedEvents.Single(e => e.Name == "genderCharacter").Parameters["gender"]);
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (bool?)env.Server.Profiles.Values.Single().Kv["GenderSet"] == true; }, 300));
 	}
 }

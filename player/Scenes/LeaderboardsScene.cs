@@ -108,6 +108,8 @@ public static class LeaderboardsSceneBuilder
 		var showGacha = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(showGacha, ok, "HandleOpenGachaBagEvent");
 		Placeholders.Set(ok, "m_showGachaEvent", showGacha);
+		// The gacha's prefab, as on the map: the OK button reveals the week's prize with it (its Awake makes it GameManager's gacha).
+		MapSceneBuilder.BuildGacha(root, Placeholders.Child(root, "PurchasePanels"));
 
 		// The end of the week: from the last couple the camera steps to the winner, then the OK button shows.
 		LeaderboardEndOfWeek endOfWeek = Placeholders.Child<LeaderboardEndOfWeek>(root, "LeaderboardEndOfWeek");

@@ -330,7 +330,7 @@ public static class MapSceneBuilder
 	}
 
 	// The gacha: the free bag with its timer, the paid bag's button (through the purchase panels), the box and the reveal.
-	static void BuildGacha(GameObject package, GameObject panels)
+	internal static void BuildGacha(GameObject package, GameObject panels)
 	{
 		GameObject gacha = Placeholders.Child(package, "Gacha");
 		GameObject pick = Placeholders.Child(gacha, "GachaPick");
@@ -407,6 +407,8 @@ public static class MapSceneBuilder
 		reveal.m_hintFingerNext = Placeholders.Child(results, "HintFingerNext");
 		reveal.m_nextButton = Placeholders.Child<Button>(results, "NextButton");
 		reveal.m_quitButton = Placeholders.Child<Button>(results, "QuitButton");
+		// Quitting the leaderboard's prize shows the board's canvas again, whose OK button then closes the board.
+		Placeholders.Wire(reveal.m_quitButton.onClick, api, "ReshowLeaderboardCanvas");
 		reveal.m_retryButton = Placeholders.Child<Button>(results, "RetryButton");
 		reveal.m_dressCamera = Placeholders.Child<Camera>(results, "DressCamera");
 		reveal.m_dressObject = Placeholders.Child(results, "Dress");

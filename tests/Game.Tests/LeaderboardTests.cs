@@ -94,4 +94,27 @@ public class LeaderboardTests
 			Assert.Single(env.Server.RequestLog, l => l.StartsWith("POST /weeklyleaderboards/") && l.EndsWith("/harvest 200"));
 		}
 	}
+
+	[Fact]
+	public void At_the_end_of_the_week_the_boards_OK_reveals_the_prize_and_the_results_do_not_come_back()
+	{
+		using var env = new GameEnvironment();
+		env.Play(SkipTutorial);
+		env.Play("tap DevDebugFunctions.AddFans 8000", "frames 60");
+		lock (env.Server.Sync)
+			env.Server.EndWeek();
+		env.Restart();
+		env.Play("scene MapScene", "frames 30", "tap LeaderboardsResultManager.OnClickListenerOpenLeaderboard", "scene LeaderboardsScene", "frames 300",
+			"tap LeaderboardsOKButton.TriggerLeaderboardRewardsOrExit", "frames 60");
+
+		const string results = "LeaderboardsScene/Gacha/OpenTheBox/Results";
+		Assert.Equal("+20", Shown(results + "/AddedQuantity"));
+		Assert.Null(GalvodorApiLeaderboard.Instance.m_leaderboardResults);
+		env.Play("click " + results + "/QuitButton", "scene MapScene", "frames 30");
+		Assert.True(GameObject.Find("LeaderboardsScene") == null);
+
+		env.Restart();
+		env.Play("scene MapScene", "frames 30");
+		Assert.True(GameObject.Find("MapScene/LeaderboardsResultManager/ResultCanvas") == null);
+	}
 }

@@ -117,4 +117,22 @@ public class LeaderboardTests
 		env.Play("scene MapScene", "frames 30");
 		Assert.True(GameObject.Find("MapScene/LeaderboardsResultManager/ResultCanvas") == null);
 	}
+
+	[Fact]
+	public void A_start_at_the_tutorials_leaderboard_intro_goes_from_the_splash_to_the_board()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive");
+		// A player who left the tutorial at its leaderboard intro: the state is kept on the server and in the prefs.
+		lock (env.Server.Sync)
+			env.Server.Profiles.Values.Single().Info["ftue"] = "LeaderboardIntro";
+		PlayerPrefs.SetString("FtueState", "LeaderboardIntro");
+
+		env.Restart();
+		env.Play("scene LeaderboardsScene", "frames 5");
+
+		Assert.Equal("LeaderboardsScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+		Assert.Equal(FtueStoreState.FTUEState.LeaderboardIntro, FtueStoreState.GetSuperState());
+		Assert.Equal("SplashScreenScene", DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => e.Name == "enterLeaderboard").Parameters["current_screen"]);
+	}
 }

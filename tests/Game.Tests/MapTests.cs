@@ -90,6 +90,8 @@ public class MapTests
 		using var env = new GameEnvironment();
 		env.Server.Config.General["versionUpdateRewards"] = Newtonsoft.Json.Linq.JArray.Parse("[{ \"Version\": \"2.2.0\", \"Reward\": 25 }]");
 		env.Play(ToTheMap.Concat(new[] { "frames 60" }).ToArray());
+		GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup").SetActive(false);
+		env.Play("frames 2");
 
 		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
 		lock (env.Server.Sync)
@@ -102,5 +104,136 @@ public class MapTests
 
 		env.Play(AwayAndBack);
 		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
+	}
+
+	[Fact]
+	public void Stats_screen_shows_a_card_per_dance_with_its_level()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap StatsScreenScript.PopulateDances" }).ToArray());
+
+		DanceInformationPanel[] cards = Object.FindObjectsOfType<DanceInformationPanel>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(DanceScript.m_dancesForPublic.Length, cards.Length);
+		DanceInformationPanel quickstep = cards.Single(c => c.DanceType == DanceScript.DanceType.Quickstep);
+		Assert.Equal("LEVEL 1", quickstep.transform.Find("Level").GetComponent<Text>().text);
+		Assert.False(quickstep.IsLocked);
+		Assert.True(cards.Single(c => c.DanceType == DanceScript.DanceType.Jive).IsLocked);
+	}
+
+	[Fact]
+	public void Fame_map_shows_the_ranks_and_reward_steps_and_asks_to_sign_in()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		GameObject.Find("MapScene/FameMapButton").GetComponent<Button>().Press();
+		env.Play("frames 30");
+
+		FameMap fameMap = Object.FindObjectOfType<FameMap>();
+		Assert.Equal(3, fameMap.GetComponentsInChildren<FameMapRank>().Length);
+		// The steps inside the ranks: the rewards at 500 and 1500 fans (3000 starts a rank).
+		Assert.Equal(new long[] { 500, 1500 }, fameMap.GetComponentsInChildren<FameMapStep>().Where(s => s.Rewards.Count > 0 && s.transform.parent == fameMap.transform)
+			.Select(s => s.Rewards[0].requiredFame).ToArray());
+		Assert.Equal(0, fameMap.CurrentRank.m_index);
+		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);
+		Assert.Null(GameObject.Find("MapScene/FameMapPopup/FacebookLeaderboard"));
+		GameObject.Find("MapScene/FameMapPopup").SetActive(false);
+
+		// Fans won (as a round or the mid-week event awards them): the marker moves past the 500 fans step and its gems fly in.
+		int gems = Gems(env);
+		Object.FindObjectOfType<GalvodorApiLeaderboard>().AddFansBegin(600, "test", false);
+		env.Play("frames 60");
+		GameObject.Find("MapScene/FameMapButton").GetComponent<Button>().Press();
+		env.Play("frames 300");
+		Assert.Equal(600, fameMap.GetDisplayFans());
+		Assert.True(fameMap.GetComponentsInChildren<FameMapStep>().Single(s => s.Rewards.Count > 0 && s.Rewards[0].requiredFame == 500).IsPassed);
+		Assert.Equal(gems + 10, Gems(env));
+		Assert.Equal((gems + 10).ToString("N0"), GameObject.Find("MapScene/TopBar/Gems").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void Leaving_the_game_schedules_the_local_notifications_and_coming_back_clears_them()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+
+		EngineLoop.SetFocus(false);
+		var scheduled = LocalNotification.Scheduled.Values.GroupBy(n => n.Message).ToDictionary(g => g.Key, g => g.First().Delay);
+		System.DateTime now = GameManager.GetCurrentTime();
+		Assert.InRange(scheduled["NOTIFICATION_DAILY_REWARD"], (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds - 5, (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds);
+		Assert.Equal(DailyChallengeManager.GetRemainingTime() + 8 * 3600, scheduled["NOTIFICATION_CHALLENGES_NEW"], 5.0);
+		Assert.Contains("NOTIFICATION_LIVESHOW_READY", scheduled.Keys);
+
+		EngineLoop.SetFocus(true);
+		Assert.Empty(LocalNotification.Scheduled);
+	}
+
+	[Fact]
+	public void Popups_show_one_at_a_time_the_highest_priority_first()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		Assert.True(GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup") != null);
+		Assert.Null(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup"));
+		Assert.Equal(2, PopupManager.Instance.GetPopupsCount());
+
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 2");
+		GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/CloseButton").GetComponent<Button>().Press();
+		env.Play("frames 2");
+
+		Assert.Null(GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup"));
+		Assert.True(GameObject.Find("MapScene/WhatsNew/WhatsNewPopup") != null);
+		Assert.Equal("WhatsNewPopup", PopupManager.Instance.GetCurrentlyActive().name);
+	}
+
+	[Fact]
+	public void The_servers_next_day_brings_the_next_reward_and_new_challenges_after_a_return_to_the_game()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap.Concat(new[] { "tap DailyRewardsManager.CollectReward", "frames 60" }).ToArray());
+		int gems = Gems(env), challenges = DailyChallengeManager.GetActiveChallenges().GetId(), end = DailyChallengeManager.GetActiveChallenges().GetEndUtc();
+
+		GameServer.Server.ClockOffset = 24 * 60 * 60;
+		EngineLoop.SetPause(true);
+		EngineLoop.SetFocus(false);
+		EngineLoop.SetPause(false);
+		env.Play("frames 30");
+		EngineLoop.SetFocus(true);
+		env.Play("frames 60", "tap DailyRewardsManager.CollectReward", "frames 60");
+
+		Assert.Equal(gems + 10, Gems(env));
+		Assert.NotEqual(challenges, DailyChallengeManager.GetActiveChallenges().GetId());
+		Assert.True(DailyChallengeManager.GetActiveChallenges().GetEndUtc() > end);
+	}
+
+	[Fact]
+	public void A_request_with_no_answer_shows_the_error_popup_and_its_retry_goes_through()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		int gems = Gems(env);
+
+		env.Server.Stop();
+		env.Play("tap DailyRewardsManager.CollectReward", "frames 60");
+		Assert.True(GameObject.Find("MapScene/InternetError/ErrorCanvas") != null);
+
+		env.Server.Start(env.Server.BaseUrl);
+		GameObject.Find("MapScene/InternetError/ErrorCanvas/RetryButton").GetComponent<Button>().Press();
+		env.Play("frames 60");
+		Assert.Null(GameObject.Find("MapScene/InternetError/ErrorCanvas"));
+		Assert.Equal(gems + 5, Gems(env));
+	}
+
+	[Fact]
+	public void Energy_bar_shows_the_energy_and_the_dev_menus_added_energy()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.General["energyData"]["startingEnergy"] = 20;
+		env.Play(ToTheMap);
+		Assert.Equal("20", GameObject.Find("MapScene/TopBar/Energy/Value").GetComponent<Text>().text);
+
+		env.Play("tap DevDebugFunctions.AddEnergy 10", "frames 30");
+		Assert.Equal("30", GameObject.Find("MapScene/TopBar/Energy/Value").GetComponent<Text>().text);
+		lock (env.Server.Sync)
+			Assert.Equal(30, env.Server.EnergyNow(env.Server.Profiles.Values.Single()), 0);
 	}
 }

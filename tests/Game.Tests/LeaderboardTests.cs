@@ -94,4 +94,45 @@ public class LeaderboardTests
 			Assert.Single(env.Server.RequestLog, l => l.StartsWith("POST /weeklyleaderboards/") && l.EndsWith("/harvest 200"));
 		}
 	}
+
+	[Fact]
+	public void At_the_end_of_the_week_the_boards_OK_reveals_the_prize_and_the_results_do_not_come_back()
+	{
+		using var env = new GameEnvironment();
+		env.Play(SkipTutorial);
+		env.Play("tap DevDebugFunctions.AddFans 8000", "frames 60");
+		lock (env.Server.Sync)
+			env.Server.EndWeek();
+		env.Restart();
+		env.Play("scene MapScene", "frames 30", "tap LeaderboardsResultManager.OnClickListenerOpenLeaderboard", "scene LeaderboardsScene", "frames 300",
+			"tap LeaderboardsOKButton.TriggerLeaderboardRewardsOrExit", "frames 60");
+
+		const string results = "LeaderboardsScene/Gacha/OpenTheBox/Results";
+		Assert.Equal("+20", Shown(results + "/AddedQuantity"));
+		Assert.Null(GalvodorApiLeaderboard.Instance.m_leaderboardResults);
+		env.Play("click " + results + "/QuitButton", "scene MapScene", "frames 30");
+		Assert.True(GameObject.Find("LeaderboardsScene") == null);
+
+		env.Restart();
+		env.Play("scene MapScene", "frames 30");
+		Assert.True(GameObject.Find("MapScene/LeaderboardsResultManager/ResultCanvas") == null);
+	}
+
+	[Fact]
+	public void A_start_at_the_tutorials_leaderboard_intro_goes_from_the_splash_to_the_board()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive");
+		// A player who left the tutorial at its leaderboard intro: the state is kept on the server and in the prefs.
+		lock (env.Server.Sync)
+			env.Server.Profiles.Values.Single().Info["ftue"] = "LeaderboardIntro";
+		PlayerPrefs.SetString("FtueState", "LeaderboardIntro");
+
+		env.Restart();
+		env.Play("scene LeaderboardsScene", "frames 5");
+
+		Assert.Equal("LeaderboardsScene", BRIBERO.Singleton<ScenePackageManager>.Instance.GetCurrentSceneName());
+		Assert.Equal(FtueStoreState.FTUEState.LeaderboardIntro, FtueStoreState.GetSuperState());
+		Assert.Equal("SplashScreenScene", DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => e.Name == "enterLeaderboard").Parameters["current_screen"]);
+	}
 }

@@ -189,13 +189,9 @@ public static class MapSceneBuilder
 		Placeholders.Wire(Placeholders.Child<Button>(map, "FameMapButton").onClick, popup, "SetActive", true);
 	}
 
-	// The stats screen of dance cards: one card per public dance (shown with no moves yet too), the card template, and the fan level tables it reads.
+	// The stats screen of dance cards: one card per public dance (shown with no moves yet too) and the card template.
 	static void Stats(GameObject map)
 	{
-		GameObject parameters = Placeholders.Child(map, "FanLevelParameters");
-		parameters.AddComponent<FanLevelParameters>();
-		parameters.AddComponent<DanceCardUnlockParameters>();
-
 		StatsScreenScript stats = Placeholders.Child<StatsScreenScript>(map, "StatsScreen");
 		stats.m_danceImages = stats.gameObject.AddComponent<DanceCardImages>();
 		stats.m_danceImages.m_logoImagesUnlocked = new System.Collections.Generic.Dictionary<DanceScript.DanceType, Sprite> { [DanceScript.DanceType.Quickstep] = null };

@@ -241,18 +241,20 @@ public static class Match3SceneBuilder
 		score.m_trainingTileLimits = score.gameObject.AddComponent<TileLimitBehaviour>();
 		score.m_trainingTileLimits.m_limits = new List<TilePopulationLimits> { new TilePopulationLimits { m_objInc = 1, m_minColours = 1 } };
 		score.m_rehearsalTileLimits = score.m_trainingTileLimits;
+
+		// The fan level tables, found by name by every scene that reads a dance's level (their own defaults).
+		GameObject fanLevels = Placeholders.Child(globalObjects, "FanLevelParameters");
+		fanLevels.AddComponent<FanLevelParameters>();
+		fanLevels.AddComponent<DanceCardUnlockParameters>();
+		fanLevels.AddComponent<GemBucketScaling>();
 	}
 
 	/// <summary>
 	/// The tables the objectives are chosen from: dance difficulties with one order
-	/// list and one level, the fan level tables and the show's scoring.
+	/// list and one level, and the show's scoring (the fan level tables are global objects).
 	/// </summary>
 	public static void BuildLevelTables(GameObject root)
 	{
-		GameObject fanLevels = Placeholders.Child(root, "FanLevelParameters");
-		fanLevels.AddComponent<FanLevelParameters>();
-		fanLevels.AddComponent<DanceCardUnlockParameters>();
-		fanLevels.AddComponent<GemBucketScaling>();
 		Placeholders.Child<SundayShowParameters>(root, "SundayShowParameters");
 
 		DanceDifficulties difficulties = Placeholders.Child<DanceDifficulties>(root, "DanceDifficulties");

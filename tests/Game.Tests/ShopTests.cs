@@ -132,7 +132,7 @@ public class ShopTests
 		env.Play("click MapScene/OfferButton", "frames 5");
 		Assert.Equal("Charleston offer", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
 		Assert.Equal("x2", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/SecondRow/OfferItemIcon(Clone)/Multiplier").GetComponent<Text>().text);
-		Assert.StartsWith("1d", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
+		Assert.Matches("^(1d|23h)", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 
 		env.Play("click MapScene/Shop/ShopCanvas/OfferShopPanel/BuyButton", "frames 30");

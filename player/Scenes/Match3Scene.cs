@@ -12,10 +12,11 @@ public static class Match3SceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		GameObject root = package.gameObject;
-		Placeholders.Child<SwitchManagedScene>(root, "SceneSwitcher");
+		SwitchManagedScene switcher = Placeholders.Child<SwitchManagedScene>(root, "SceneSwitcher");
 		BuildLevelTables(root);
 		Placeholders.Child<ObjectiveFunctions>(root, "ObjectiveFunctions");
-		Placeholders.Child<FtueScene>(root, "FtueScene").m_StateNodeList = new FtueScene.StateNode[0];
+		FtueScene ftue = Placeholders.Child<FtueScene>(root, "FtueScene");
+		ftue.m_StateNodeList = new FtueScene.StateNode[0];
 		// The dancers' scene of the round's dance is pulled in with the round.
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "<DANCE_ANIMS_SCENE>", m_priority = ScenePackage.PriorityType.RequiredByCurrent,
 			m_neededInTraining = true, m_neededInRehearsal = true, m_neededInLiveShow = true } };
@@ -58,7 +59,109 @@ public static class Match3SceneBuilder
 		match3.m_particleEffectManager = particles;
 		BuildPanel(root, match3, particles);
 
+		// The swap from the board to the show's stage: the dancers' camera and the bloom camera.
+		SceneSwapScript swap = Placeholders.Child<SceneSwapScript>(root, "SceneSwap");
+		swap.m_match3Script = match3;
+		swap.m_topPanelScript = match3.m_topPanelScript;
+		swap.m_cameraWithDancers = Placeholders.Child<Camera>(swap.gameObject, "DancersCamera");
+		swap.m_cameraWithBloomObj = Placeholders.Child(swap.gameObject, "BloomCamera");
+		swap.m_cameraWithBloomObj.AddComponent<Camera>();
+		swap.m_cameraWithBloomObj.AddComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
+		swap.m_rehearsalTutorial = Placeholders.Child(swap.gameObject, "RehearsalTutorial");
+		swap.m_liveShowTutorial = Placeholders.Child(swap.gameObject, "LiveShowTutorial");
+		swap.m_rehearsalTutorial.SetActive(false);
+		swap.m_liveShowTutorial.SetActive(false);
+		swap.m_danceUnlockedPopup = new UnityEngine.Events.UnityEvent();
+		Placeholders.Set(swap, "m_toggleObjectsOnWin", new[] { match3.m_topPanelScript.gameObject });
+		Placeholders.Set(swap, "m_disableObjectsAfterSwitch", new GameObject[0]);
+		Placeholders.Set(swap, "m_disableObjectsAtJudges", new GameObject[0]);
+		match3.m_sceneSwapScriptObj = swap.gameObject;
+
+		GameObject results = BuildResults(root, switcher, ftue);
+		Placeholders.Wire(transitionIn, results, "SetActive", true);
+
 		Placeholders.Finish(scene);
+	}
+
+	/// <summary>
+	/// The round's results: the objectives' containers, the fans panel, and the listener that opens
+	/// them when the board turns off; its continue events go on to the next scene.
+	/// </summary>
+	static GameObject BuildResults(GameObject root, SwitchManagedScene switcher, FtueScene ftue)
+	{
+		GameObject canvas = Placeholders.Child(root, "Results");
+		canvas.SetActive(false);
+		ObjectiveSceneScript results = Placeholders.Child<ObjectiveSceneScript>(canvas, "Objectives");
+		GameObject go = results.gameObject;
+		Placeholders.Set(results, "m_canvas", canvas.AddComponent<Canvas>());
+		GameObject checker = Placeholders.Child(go, "FtueChecker");
+		checker.SetActive(false);
+		Placeholders.Set(results, "m_ftueChecker", checker);
+		ResultObjective step = Placeholders.Child<ResultObjective>(go, "ReferenceObjective");
+		step.m_danceName = Placeholders.Child<Text>(step.gameObject, "DanceName");
+		step.m_objectiveImage = Placeholders.Child<Image>(step.gameObject, "ObjectiveImage");
+		step.m_danceIcon = Placeholders.Child<Image>(step.gameObject, "DanceIcon");
+		step.m_backgroundImage = step.gameObject.AddComponent<Image>();
+		step.m_outerCardGlowImage = Placeholders.Child<Image>(step.gameObject, "Glow");
+		step.m_tick = Placeholders.Child(step.gameObject, "Tick");
+		step.m_cross = Placeholders.Child(step.gameObject, "Cross");
+		step.m_sceneScript = results;
+		Placeholders.Set(results, "m_referenceObjective", step.gameObject);
+		results.m_objectiveColours = go.AddComponent<ObjectiveColours>();
+		results.m_gemImages = Gems(go);
+		GameObject star = Placeholders.Child<Image>(go, "ReferenceStar").gameObject;
+		star.AddComponent<Animator>();
+		star.AddComponent<ActiveStarState>();
+		Placeholders.Set(results, "m_referenceStar", star);
+		Placeholders.Set(results, "m_referenceStarParticle", Placeholders.Child(go, "ReferenceStarParticle"));
+		Placeholders.Set(results, "m_referenceFansX", Placeholders.Child<Text>(go, "ReferenceFansX").gameObject);
+		Placeholders.Set(results, "m_rewardsObjList", new GameObject[0]);
+		GameObject objectives = Placeholders.Child(go, "ObjectiveContainer");
+		Placeholders.Set(results, "m_objectiveContainer", objectives);
+		var containers = new ObjectiveSceneScript.ObjectiveContainer[3];
+		for (int i = 0; i < containers.Length; i++)
+		{
+			GameObject container = Placeholders.Child(objectives, "Objective" + i);
+			containers[i] = new ObjectiveSceneScript.ObjectiveContainer { m_container = container, m_objectiveParent = Placeholders.Child(container, "Steps"), m_starParent = Placeholders.Child(container, "Stars") };
+		}
+		Placeholders.Set(results, "m_objectiveContainers", containers);
+		GameObject rehearsal = Placeholders.Child(go, "DressRehearsal");
+		Placeholders.Set(results, "m_dressRehearsalContainer", rehearsal);
+		Placeholders.Set(results, "m_dressRehearsalStarsParent", Placeholders.Child(rehearsal, "Stars"));
+		Placeholders.Set(results, "m_dressRehearsalLockRoot", Placeholders.Child(rehearsal, "Lock"));
+		Placeholders.Set(results, "m_rewardsContainer", Placeholders.Child(go, "Rewards"));
+		results.m_stackPosition = Placeholders.Child(go, "Stack");
+		results.m_successObjects = new GameObject[0];
+		results.m_failObjects = new GameObject[0];
+		results.m_fansPanel = Placeholders.Child(go, "FansPanel");
+		results.m_fansPanel.SetActive(false);
+		results.m_newFansText = Placeholders.Child<Text>(results.m_fansPanel, "NewFans");
+		Placeholders.Set(results, "m_animateFansPanel", results.m_fansPanel.AddComponent<Animator>());
+		results.m_dressFanBoosterPanel = Placeholders.Child(results.m_fansPanel, "DressFanBooster");
+		results.m_dressFanBoosterPanel.SetActive(false);
+		results.m_dressFanBoosterText = Placeholders.Child<Text>(results.m_dressFanBoosterPanel, "Text");
+		Placeholders.Set(results, "m_particleTransitionSetup", new ParticleTransitionHelper());
+
+		// Past the results: the tutorial's round goes on with the tutorial, other rounds to the scene pushed for them.
+		foreach (string field in new[] { "m_trainingFailContinueEvents", "m_rehearsalFailContinueEvents", "m_trainingSuccessContinueEvents", "m_rehearsalSuccessContinueEvents", "m_ftueRehearsal", "m_ftueTraining", "m_ftueSecondRehearsal", "m_ftuePassLevelUp", "m_ftuePassUnlockDance" })
+			Placeholders.Set(results, field, new UnityEngine.Events.UnityEvent());
+		Placeholders.Wire(results.m_rehearsalSuccessContinueEvents, switcher, "SwitchToNextScene");
+		Placeholders.Wire(results.m_rehearsalFailContinueEvents, switcher, "SwitchTo", "MapScene");
+		Placeholders.Wire(results.m_trainingSuccessContinueEvents, switcher, "SwitchTo", "MapScene");
+		Placeholders.Wire(results.m_trainingFailContinueEvents, switcher, "SwitchTo", "MapScene");
+		foreach (UnityEngine.Events.UnityEvent ftueEvent in new[] { results.m_ftueRehearsal, results.m_ftueTraining, results.m_ftueSecondRehearsal })
+		{
+			Placeholders.Wire(ftueEvent, ftue, "IncrementSuperState");
+			Placeholders.Wire(ftueEvent, switcher, "SwitchTo", "MapScene");
+		}
+		Placeholders.Wire(results.m_ftuePassLevelUp, results, "FtuePassLevelUp");
+		Placeholders.Wire(results.m_ftuePassUnlockDance, results, "FtuePassDanceUnlock");
+
+		GameEventListener listener = Placeholders.Child<GameEventListener>(canvas, "OpenObjectives");
+		var open = new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenMatch3Objectives", m_actionsOnEvent = new UnityEngine.Events.UnityEvent() };
+		Placeholders.Wire(open.m_actionsOnEvent, results, "ObjectivesStart");
+		listener.m_eventsToListenFor = new[] { open };
+		return canvas;
 	}
 
 	/// <summary>
@@ -69,13 +172,14 @@ public static class Match3SceneBuilder
 	static void BuildPanel(GameObject root, Match3Script match3, ParticleEffectManager particles)
 	{
 		GameObject canvas = Placeholders.Child(root, "Canvas");
-		canvas.AddComponent<Canvas>();
 		CoreTopPanelScript panel = Placeholders.Child<CoreTopPanelScript>(canvas, "TopPanel");
 		GameObject top = panel.gameObject;
 		panel.m_match3 = match3;
 		panel.m_particleEffectManager = particles;
 		panel.m_cardBackgroundColours = new List<Color> { Color.red, Color.yellow, Color.green, Color.blue, Color.magenta };
-		Placeholders.Set(panel, "m_uiCamera", Placeholders.Child<Camera>(top, "UICamera"));
+		Camera uiCamera = Placeholders.Child<Camera>(top, "UICamera");
+		canvas.AddComponent<Canvas>().worldCamera = uiCamera;
+		Placeholders.Set(panel, "m_uiCamera", uiCamera);
 		Placeholders.Set(panel, "m_spinnyDressCamera", Placeholders.Child<Camera>(top, "DressCamera"));
 		Placeholders.Set(panel, "m_fansBucket", Placeholders.Child(top, "FansBucket"));
 		Placeholders.Set(panel, "m_showExtraMovesContainer", Placeholders.Child(top, "ExtraMoves"));
@@ -146,17 +250,21 @@ public static class Match3SceneBuilder
 		StepTilesObjective card = Placeholders.Child<StepTilesObjective>(parent, "TileObjective");
 		GameObject go = card.gameObject;
 		card.m_Match3Script = match3;
-		card.m_images = go.AddComponent<ObjectiveImages>();
-		card.m_images.m_objectiveImages = new Dictionary<GameManager.CoreLoopObjectiveType, Sprite>();
-		foreach (GameManager.CoreLoopObjectiveType type in System.Enum.GetValues(typeof(GameManager.CoreLoopObjectiveType)))
-			card.m_images.m_objectiveImages[type] = Placeholders.Sprite();
+		card.m_images = Gems(go);
+		card.m_danceImages = go.AddComponent<DanceMoveImages>();
+		card.m_danceImages.m_defaultImage = Placeholders.Sprite("DanceMove");
+		card.m_flareImage = Placeholders.Child<Image>(go, "Flare");
+		card.m_flareText = Placeholders.Child<Text>(card.m_flareImage.gameObject, "Text");
 		card.m_visibleObject = Placeholders.Child<Image>(go, "Visible").gameObject;
 		card.m_descriptionText = Placeholders.Child<Text>(go, "Description");
 		card.m_countText = Placeholders.Child<Text>(go, "Count");
 		card.m_objectiveImage = Placeholders.Child<Image>(go, "Image");
+		card.m_objectiveDanceImage = Placeholders.Child<Image>(go, "DanceImage");
+		card.m_cardBackImage = go.AddComponent<Image>();
 		card.m_completeTick = Placeholders.Child<Image>(go, "Tick");
 		card.m_boosterFlareImage = Placeholders.Child<Image>(go, "BoosterFlare");
 		card.m_button = go.AddComponent<Button>();
+		Placeholders.Wire(card.m_button.onClick, card, "Activate");
 		card.m_sparkleOverlay = Placeholders.Child(go, "Sparkle");
 		card.m_ftueFinger = Placeholders.Child(go, "FtueFinger");
 		card.m_ftueFinger.SetActive(false);
@@ -164,6 +272,16 @@ public static class Match3SceneBuilder
 		card.m_normalFinger.SetActive(false);
 		Placeholders.Set(card, "m_objectiveReadyAnim", go.AddComponent<Animator>());
 		return card;
+	}
+
+	/// <summary>The objectives' gem images.</summary>
+	static ObjectiveImages Gems(GameObject go)
+	{
+		ObjectiveImages images = go.AddComponent<ObjectiveImages>();
+		images.m_objectiveImages = new Dictionary<GameManager.CoreLoopObjectiveType, Sprite>();
+		foreach (GameManager.CoreLoopObjectiveType type in System.Enum.GetValues(typeof(GameManager.CoreLoopObjectiveType)))
+			images.m_objectiveImages[type] = Placeholders.Sprite("Gem" + type);
+		return images;
 	}
 
 	/// <summary>A star objective of the dance, with its step objective and star templates.</summary>

@@ -27,6 +27,22 @@ public class Match3Tests
 		Assert.DoesNotContain(-1, Colours());
 	}
 
+	[Fact]
+	public void The_tutorial_round_played_to_its_last_move_shows_its_results_and_goes_on_with_the_tutorial()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "frames 200");
+		for (int i = 0; i < 40 && Match3Script.Instance.m_topPanelScript.GetMovesRemaining() > 0; i++)
+			env.Play(Swipe(true), "frames 100");
+		Assert.Equal(0, Match3Script.Instance.m_topPanelScript.GetMovesRemaining());
+
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Match3SceneLive/Results/Objectives/FansPanel/NewFans") != null, 300));
+		env.Play("scene MapScene");
+		Assert.Equal(FtueStoreState.FTUEState.BloggerIntro, FtueStoreState.GetSuperState());
+		lock (env.Server.Sync)
+			Assert.Equal("BloggerIntro", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
+	}
+
 	static int[] Colours()
 	{
 		return (int[])((int[])typeof(Match3Script).GetField("m_tileColours", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Match3Script.Instance)).Clone();

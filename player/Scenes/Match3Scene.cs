@@ -235,6 +235,20 @@ public static class Match3SceneBuilder
 		Placeholders.Set(swoosh, "m_swooshDelay", 0.5f);
 		Placeholders.Set(swoosh, "m_swooshObjectivesDelay", 0.5f);
 
+		// The dance cards that an activated objective turns into: the card prefab and its holder.
+		DanceShowScript show = Placeholders.Child<DanceShowScript>(canvas, "DanceShow");
+		show.m_coreTopPanelScript = panel;
+		show.m_gemImages = Gems(show.gameObject);
+		show.m_objectiveColours = show.gameObject.AddComponent<ObjectiveColours>();
+		show.m_cardParent = Placeholders.Child(show.gameObject, "Cards").AddComponent<RectTransform>();
+		Placeholders.Set(show, "m_uiCamera", uiCamera);
+		ResultCard danceCard = Placeholders.Prefab("DanceCard").AddComponent<ResultCard>();
+		danceCard.m_danceName = Placeholders.Child<Text>(danceCard.gameObject, "DanceName");
+		danceCard.m_danceIcon = Placeholders.Child<Image>(danceCard.gameObject, "DanceIcon");
+		danceCard.m_objectiveImage = Placeholders.Child<Image>(danceCard.gameObject, "ObjectiveImage");
+		danceCard.m_backgroundImage = danceCard.gameObject.AddComponent<Image>();
+		show.m_referenceResultCard = danceCard;
+
 		Match3DressBoosts boosts = Placeholders.Child<Match3DressBoosts>(canvas, "DressBoosts");
 		boosts.m_match3Script = match3;
 		Match3EndGame endGame = Placeholders.Child<Match3EndGame>(canvas, "EndGame");

@@ -79,6 +79,7 @@ public static class Match3SceneBuilder
 
 		GameObject results = BuildResults(root, switcher, ftue);
 		Placeholders.Wire(transitionIn, results, "SetActive", true);
+		Placeholders.Wire(transitionIn, root.transform.Find("Canvas/DanceShow").gameObject, "SetActive", true);
 
 		Placeholders.Finish(scene);
 	}
@@ -237,6 +238,7 @@ public static class Match3SceneBuilder
 
 		// The dance cards that an activated objective turns into: the card prefab and its holder.
 		DanceShowScript show = Placeholders.Child<DanceShowScript>(canvas, "DanceShow");
+		show.gameObject.SetActive(false);
 		show.m_coreTopPanelScript = panel;
 		show.m_gemImages = Gems(show.gameObject);
 		show.m_objectiveColours = show.gameObject.AddComponent<ObjectiveColours>();
@@ -306,15 +308,21 @@ public static class Match3SceneBuilder
 		star.m_referenceStar = Placeholders.Child<Image>(go, "Star");
 		star.m_text = Placeholders.Child<Text>(go, "Multiplier");
 		star.m_tick = Placeholders.Child<Image>(go, "Tick");
-		DanceStepObjective step = Placeholders.Child<DanceStepObjective>(go, "StepObjective");
+		star.m_referenceStepObjective = StepObjective(go, "StepObjective");
+		star.m_referenceJudgeObjective = StepObjective(go, "JudgeObjective");
+		return star;
+	}
+
+	static DanceStepObjective StepObjective(GameObject parent, string name)
+	{
+		DanceStepObjective step = Placeholders.Child<DanceStepObjective>(parent, name);
 		step.m_visibleObject = Placeholders.Child<Image>(step.gameObject, "Visible").gameObject;
 		step.m_descriptionText = Placeholders.Child<Text>(step.gameObject, "Description");
 		step.m_countText = Placeholders.Child<Text>(step.gameObject, "Count");
 		step.m_objectiveImage = Placeholders.Child<Image>(step.gameObject, "Image");
 		step.m_completeTick = Placeholders.Child<Image>(step.gameObject, "Tick");
 		step.m_disableInReplay = new List<GameObject>();
-		star.m_referenceStepObjective = step;
-		return star;
+		return step;
 	}
 
 	/// <summary>An effect's prefab: blank, made once.</summary>

@@ -189,6 +189,11 @@ public static class Match3SceneBuilder
 		panel.m_dressFansMultiplierUI = Placeholders.Child(top, "DressFansMultiplier");
 		panel.m_dressFansMultiplierText = Placeholders.Child<Text>(panel.m_dressFansMultiplierUI, "Text");
 
+		// The boosters an activated dance step fires: none, at every level.
+		DanceStepBoosters stepBoosters = top.AddComponent<DanceStepBoosters>();
+		Placeholders.Set(stepBoosters, "m_boosters", new[] { new DanceStepBoosters.DanceStepBooster { m_levels = new[] { new DanceStepBoosters.DanceStepBoosterLevels { m_boosters = new List<Booster>() } } } });
+		Placeholders.Set(panel, "m_defaultDanceStepBoosters", stepBoosters);
+
 		Match3MovesScript moves = Placeholders.Child<Match3MovesScript>(top, "Moves");
 		panel.m_movesScript = moves;
 		Placeholders.Set(moves, "m_movesUI", moves.gameObject);

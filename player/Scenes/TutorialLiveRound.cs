@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public static class TutorialLiveRound
 {
-	public static void Add(GameObject root)
+	public static FtueScene Add(GameObject root)
 	{
 		SwitchManagedScene switcher = root.GetComponentInChildren<SwitchManagedScene>(true);
 		FtueScene ftue = Placeholders.Child<FtueScene>(root, "FtueSceneManager");
@@ -34,6 +34,7 @@ public static class TutorialLiveRound
 				},
 			},
 		};
+		return ftue;
 	}
 
 	static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)

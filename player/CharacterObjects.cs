@@ -66,9 +66,10 @@ public static class CharacterObjects
 		return new T { m_dance = dance, m_rarity = rarity, m_sku = SKUMode.GLOBAL, m_thumbnail = "thumbnails/blank" };
 	}
 
-	static ClothingDataOp.Item Clothes(string id, DanceScript.DanceType dance, ItemRarity rarity)
+	static ClothingDataOp.Item Clothes(string id, DanceScript.DanceType dance, ItemRarity rarity, string tags = "")
 	{
 		ClothingRecipe r = Item<ClothingRecipe>(dance, rarity);
+		r.m_outfitTags = tags;
 		r.m_name = id; r.m_topMesh = "clothes/" + id + "_top"; r.m_topMaterial = "clothes/" + id + "_mat"; r.m_bodyMesh = "clothes/body";
 		return new ClothingDataOp.Item { m_id = id, m_data = r };
 	}
@@ -85,7 +86,7 @@ public static class CharacterObjects
 	{
 		var q = DanceScript.DanceType.Quickstep;
 		CharacterCustomisationData data = ScriptableObject.CreateInstance<CharacterCustomisationData>();
-		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", q, ItemRarity.Common), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
+		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", q, ItemRarity.Common, "red"), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
 			Clothes("CLOTHES3", DanceScript.DanceType.Jive, ItemRarity.Common), Clothes("CLOTHES9", q, ItemRarity.Common) } };
 		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOES1", q), Shoes("SHOES2", DanceScript.DanceType.Jive) } };
 		data.m_hair = new HairDataOp

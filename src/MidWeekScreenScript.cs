@@ -616,7 +616,7 @@ public class MidWeekScreenScript : BaseBehavior
             newEmoji.GetComponent<Image>().sprite = m_emojiSprites[iEmojiType];
             // Assumes the prefab has at least three Text children in the order count, per-item
             // score, line total.
-            newEmoji.GetComponentsInChildren<Text>()[1].text = "x" + m_customParams.emojiScoreByType[iEmojiType].ToString();
+            newEmoji.GetComponentsInChildren<Text>(true)[1].text = "x" + m_customParams.emojiScoreByType[iEmojiType].ToString();
 
             // now that it's ready, set it as active
             newEmoji.SetActive(true);
@@ -637,16 +637,16 @@ public class MidWeekScreenScript : BaseBehavior
 
         yield return new WaitForSeconds(m_ResultTimingTotal);
         // assign to the total score line and count up.
-        m_TotalScore.GetComponentsInChildren<Text>()[1].text = (fTotalScore).ToString();
+        m_TotalScore.GetComponentsInChildren<Text>(true)[1].text = (fTotalScore).ToString();
         m_TotalScore.SetActive(true);
 
         yield return new WaitForSeconds(m_ResultTimingRank);
-        m_Rank.GetComponentInChildren<Text>().text = "x " + rankMultiplier.ToString();
+        m_Rank.GetComponentInChildren<Text>(true).text = "x " + rankMultiplier.ToString();
         m_Rank.SetActive(true);
 
         yield return new WaitForSeconds(m_ResultTimingFans);
         // compute and count up fan award using source multiplier and multiply relevant to total net score
-        m_Fans.GetComponentInChildren<Text>().text = (fTotalScore * rankMultiplier).ToString();
+        m_Fans.GetComponentInChildren<Text>(true).text = (fTotalScore * rankMultiplier).ToString();
         m_Fans.SetActive(true);
 
 		// send analytics

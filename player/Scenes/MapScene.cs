@@ -243,6 +243,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(popup, "m_CoolDownPopup", Placeholders.Child(popup.gameObject, "CoolDownPopup"));
 		popup.gameObject.SetActive(false);
 		Placeholders.Wire(Placeholders.Child<Button>(map, "MidWeekButton").onClick, popup.gameObject, "SetActive", true);
+		MidWeekEmojiBuilder.Add(map, popup.transform.Find("IntroPopup").gameObject);
 	}
 
 	static DailyChallengeEntries.DailyChallengeEntry Entry(DailyChallengeEntries.Challenge challenge, DailyChallengeEntries.ChallengeType type, string description, int reward, int easy = -1, int medium = -1, int hard = -1)

@@ -2,11 +2,13 @@
 // Plain: events are kept in a list and logged, not sent; engagements are recorded and answer at once with the
 // parameters that the engage service's data file (Engage/engage.json beside the binaries) gives the
 // decision point, none for one it doesn't list. A parameter value "file:NAME" names a file of that
-// folder (the content the engage service points at) and is answered as its file:// URL.
+// folder (the content the engage service points at) and is answered as its file:// URL; a file that itself
+// names others so (a schedule naming its parameters) is answered as a copy with their file:// URLs in place.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -79,7 +81,19 @@ namespace DeltaDNA
         {
             object value = ((JValue)token).Value;
             string text = value as string;
-            return text != null && text.StartsWith("file:") ? new Uri(Path.Combine(s_engageFolder, text.Substring(5))).AbsoluteUri : value;
+            return text != null && text.StartsWith("file:") ? FileUrl(text.Substring(5)) : value;
+        }
+
+        static string FileUrl(string name)
+        {
+            string path = Path.Combine(s_engageFolder, name);
+            string content = File.Exists(path) ? File.ReadAllText(path) : "";
+            if (content.Contains("\"file:"))
+            {
+                path = Path.Combine(Path.GetTempPath(), "engage-" + Environment.ProcessId + "-" + name);
+                File.WriteAllText(path, Regex.Replace(content, "\"file:([^\"]+)\"", m => "\"" + FileUrl(m.Groups[1].Value) + "\""));
+            }
+            return new Uri(path).AbsoluteUri;
         }
 
         public void RequestEngagement(Engagement engagement, Action<Dictionary<string, object>> callback)

@@ -85,6 +85,26 @@ public class MapTests
 	}
 
 	[Fact]
+	public void Emoji_game_counts_the_taps_and_awards_the_fans_through_the_server()
+	{
+		using var env = new GameEnvironment();
+		const string emoji = "click MapScene/EmojiGame/PlayArea/EmojiButton(Clone)";
+		env.Play(ToTheMap.Concat(new[] { "click MapScene/MidWeekButton", "click MapScene/MidWeekEvent/IntroPopup/PlayButton", "frames 180",
+			emoji, "frames 20", emoji, "frames 20", emoji, "frames 400" }).ToArray());
+		GameObject results = GameObject.Find("MapScene/EmojiGame/PlayArea/Results");
+		Assert.Equal(3, results.GetComponentsInChildren<Text>().Where(t => t.name == "Count").Sum(t => int.Parse(t.text)));
+		long fans = long.Parse(GameObject.Find("MapScene/EmojiGame/PlayArea/Results/Fans/Value").GetComponent<Text>().text);
+		Assert.InRange(fans, 30, 150);
+		double before;
+		lock (env.Server.Sync)
+			before = env.Server.Profiles.Values.Single().Fans;
+
+		env.Play("click MapScene/EmojiGame/PlayArea/Results/CollectButton", "frames 60");
+		lock (env.Server.Sync)
+			Assert.Equal(before + fans, env.Server.Profiles.Values.Single().Fans);
+	}
+
+	[Fact]
 	public void Whats_new_popup_claims_the_versions_gems_through_the_server_once()
 	{
 		using var env = new GameEnvironment();

@@ -82,6 +82,8 @@ public static class MapSceneBuilder
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
+		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
+		MapRedRoomBuilder.Build(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);
 		Placeholders.Finish(scene);
@@ -195,6 +197,8 @@ public static class MapSceneBuilder
 		GameObject parameters = Placeholders.Child(map, "FanLevelParameters");
 		parameters.AddComponent<FanLevelParameters>();
 		parameters.AddComponent<DanceCardUnlockParameters>();
+		// The objectives' move scaling, read from the first object of this name (a respin on the map regenerates them).
+		parameters.AddComponent<GemBucketScaling>();
 
 		StatsScreenScript stats = Placeholders.Child<StatsScreenScript>(map, "StatsScreen");
 		stats.m_danceImages = stats.gameObject.AddComponent<DanceCardImages>();

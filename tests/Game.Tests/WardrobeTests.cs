@@ -131,4 +131,25 @@ public class WardrobeTests
 			Assert.Equal(1, profile.Inventory["PRODANCER_MARCO"]);
 		}
 	}
+
+	[Fact]
+	public void A_paid_respin_costs_gems_on_the_server_and_the_chosen_dance_becomes_the_weeks_training()
+	{
+		using var env = new GameEnvironment();
+		// Two dances with a move each: a respin needs another dance to choose.
+		env.Server.Config.StartingInventory = JArray.Parse(@"[ { ""id"": ""MOVECARDQS1"", ""quantity"": 1 }, { ""id"": ""MOVECARDJV1"", ""quantity"": 1 } ]");
+		const string Room = "MapScene/RedRoom/";
+		env.Play(ToWardrobe.Take(3).Concat(new[] { "frames 30" }).ToArray());
+
+		env.Play("click " + Room + "ProDancerButton", "frames 2", "click " + Room + "ProDancerPopup/Respin/RespinTrainingButton", "frames 30");
+		lock (env.Server.Sync)
+			Assert.Equal(100 - 5, env.Server.Profiles.Values.Single().HardCurrency);
+
+		// The respin opens the dance select with a card per dance with a move; Jive's card re-rolls the week's training.
+		DanceInformationPanel[] cards = GameObject.Find(Room + "DanceSelect/Dances").GetComponentsInChildren<DanceInformationPanel>();
+		Assert.Equal(new[] { DanceScript.DanceType.Quickstep, DanceScript.DanceType.Jive }, cards.Select(c => c.DanceType));
+		cards[1].GetButton().onClick.Invoke();
+		env.Play("frames 30");
+		Assert.Equal(DanceScript.DanceType.Jive, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
+	}
 }

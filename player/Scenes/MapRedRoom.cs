@@ -34,6 +34,7 @@ public static class MapRedRoomBuilder
 		}
 
 		DanceSelect(room);
+		CostumeDesigner(room);
 	}
 
 	// The dance select popup: a paid respin's event fills it with a card per dance, a card's tap
@@ -89,5 +90,66 @@ public static class MapRedRoomBuilder
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinTraining", m_actionsOnEvent = training },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinRehearsal", m_actionsOnEvent = rehearsal },
 		};
+	}
+
+	// The costume designer: its button opens the popup, which recommends dresses for the week's dance
+	// and then accessories for the chosen dress; Done saves the costume to the profile and closes it.
+	static void CostumeDesigner(GameObject room)
+	{
+		Placeholders.Child<RecommendsScript>(room, "Recommends").m_recommendsParameters = new RecommendsParameters
+		{
+			m_tileBonusParameters = new RecommendTileParameters(), m_multiplierBonusParameters = new RecommendTileParameters(), m_recommendBoosts = new RecommendBoostParameters(),
+			m_defaultShoes = "SHOES2", m_defaultAmulet = "AMULET1", m_defaultAccessory = "ACCESSORY2", m_defaultMakeup = "MAKEUP2", m_defaultFemaleHair = "HAIR2", m_defaultMaleHair = "HAIRM2",
+		};
+		CostumeDesignerPopup designer = Placeholders.Child<CostumeDesignerPopup>(room, "CostumeDesignerPopup");
+		GameObject go = designer.gameObject;
+		Button open = Placeholders.Child<Button>(room, "CostumeDesignerButton");
+		Placeholders.Wire(open.onClick, go, "SetActive", true);
+		Placeholders.Wire(open.onClick, designer, "OpenSelectionWindow");
+		designer.m_choicePanel = Placeholders.Child<Animator>(go, "ChoicePanel");
+		designer.m_canvasGroup = go.AddComponent<CanvasGroup>();
+		designer.m_dressPanel = Placeholders.Child(go, "Dresses");
+		designer.m_dressText = Placeholders.Child<Text>(designer.m_dressPanel, "DressText").gameObject;
+		designer.m_mostRecentPanel = Placeholders.Child(designer.m_dressPanel, "MostRecent");
+		designer.m_optimalPanel = Placeholders.Child(designer.m_dressPanel, "Optimal");
+		designer.m_optimalPanel2 = Placeholders.Child(designer.m_dressPanel, "Optimal2");
+		designer.m_recommendedAccessoryPanel = Placeholders.Child(go, "Accessories");
+		designer.m_recommendedAccessoryText = Placeholders.Child<Text>(designer.m_recommendedAccessoryPanel, "AccessoryText").gameObject;
+		designer.m_accessoryPanel = Placeholders.Child(designer.m_recommendedAccessoryPanel, "List");
+		designer.m_recommendedAccessoryPanel.SetActive(false);
+		designer.m_doneButton = Placeholders.Child(go, "DoneButton");
+		Placeholders.Wire(designer.m_doneButton.AddComponent<Button>().onClick, designer, "DoneButtonPressed");
+		designer.m_doneButton.SetActive(false);
+		designer.m_referenceThumbnailItem = Item("DesignerDressItem");
+		designer.m_referenceAccessoryThumbnailItem = Item("DesignerAccessoryItem");
+		designer.m_referenceShoesThumbnailItem = Item("DesignerShoesItem");
+		designer.m_referenceMakeupThumbnailItem = Item("DesignerMakeupItem");
+		designer.m_referenceHairThumbnailItem = Item("DesignerHairItem");
+
+		// The mannequin the thumbnails are made from; it is dressed only by the thumbnail requests.
+		CharacterCustomisation reference = Placeholders.Child(go, "Mannequin").AddComponent<CharacterCustomisation>();
+		reference.m_initialiseOnStart = false;
+		Placeholders.Set(designer, "m_referenceCharacter", reference);
+		Placeholders.Set(designer, "m_thumbnailGenerator", WardrobeSceneBuilder.Thumbnails(go));
+		Placeholders.Set(designer, "m_wardrobePurchases", Placeholders.Child<WardrobePurchases>(go, "Purchases"));
+
+		// Done saves the costume, then closes the designer; leaving for the wardrobe saves it too.
+		foreach (string quit in new[] { "m_quitToMatch3Script", "m_quitToWardrobeScript" })
+		{
+			WardrobeQuitScript script = Placeholders.Child<WardrobeQuitScript>(go, quit.Substring(2));
+			Placeholders.Set(script, "m_scriptLocation", WardrobeQuitScript.ScriptLocation.CostumeDesigner);
+			var afterSave = new UnityEvent();
+			Placeholders.Wire(afterSave, go, "SetActive", false);
+			Placeholders.Set(script, "m_eventsAfterCostumeSave", afterSave);
+			Placeholders.Set(designer, quit, script);
+		}
+		go.SetActive(false);
+	}
+
+	static GameObject Item(string name)
+	{
+		GameObject prefab = WardrobeSceneBuilder.ItemPrefab(name);
+		prefab.AddComponent<WardrobeClickScript>();
+		return prefab;
 	}
 }

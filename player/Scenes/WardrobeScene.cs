@@ -108,7 +108,7 @@ public static class WardrobeSceneBuilder
 	}
 
 	/// <summary>The list item prefab: its button, panels and texts, as ThumbnailItem reads them.</summary>
-	static GameObject ItemPrefab(string name)
+	public static GameObject ItemPrefab(string name)
 	{
 		GameObject prefab = Placeholders.Prefab(name);
 		prefab.AddComponent<CanvasRenderer>();
@@ -129,7 +129,7 @@ public static class WardrobeSceneBuilder
 	}
 
 	/// <summary>The thumbnail generator and the one setup it clones: a camera and a mannequin that is never initialised on start.</summary>
-	static ThumbnailGenerator Thumbnails(GameObject parent)
+	public static ThumbnailGenerator Thumbnails(GameObject parent)
 	{
 		ThumbnailGenerator generator = Placeholders.Child<ThumbnailGenerator>(parent, "ThumbnailGenerator");
 		GameObject setup = Placeholders.Child(generator.gameObject, "ThumbnailSetup");

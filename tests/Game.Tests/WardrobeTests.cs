@@ -152,4 +152,26 @@ public class WardrobeTests
 		env.Play("frames 30");
 		Assert.Equal(DanceScript.DanceType.Jive, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
 	}
+
+	[Fact]
+	public void The_costume_designer_recommends_a_dress_for_the_weeks_dance_and_its_accessories_and_saves_the_costume()
+	{
+		using var env = new GameEnvironment();
+		const string Designer = "MapScene/RedRoom/CostumeDesignerPopup/";
+		env.Play(ToWardrobe.Take(3).Concat(new[] { "frames 30", "click MapScene/RedRoom/CostumeDesignerButton", "frames 5" }).ToArray());
+		// The dress worn, and the player's other Quickstep dress as the optimal one.
+		Assert.Equal(new[] { "CLOTHES1", "CLOTHES9", "CLOTHES1" }, GameObject.Find(Designer + "Dresses").GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId));
+		env.Play("click " + Designer + "Dresses/Optimal/" + GameObject.Find(Designer + "Dresses/Optimal").GetComponentInChildren<ThumbnailItem>().name, "frames 5");
+		ThumbnailItem[] accessories = GameObject.Find(Designer + "Accessories/List").GetComponentsInChildren<ThumbnailItem>();
+		Assert.Equal(new[] { "HAIR2", "SHOES2", "MAKEUP2" }, accessories.Select(i => i.m_itemId));
+		env.Play("click " + Designer + "Accessories/List/" + accessories[0].name, "frames 5", "click " + Designer + "DoneButton", "frames 20");
+
+		Assert.False(GameObject.Find("MapScene/RedRoom").transform.Find("CostumeDesignerPopup").gameObject.activeSelf);
+		lock (env.Server.Sync)
+		{
+			JObject character = (JObject)env.Server.Profiles.Values.Single().Info["character"];
+			Assert.Equal("CLOTHES9", (string)character["clothingId"]);
+			Assert.Equal("HAIR2", (string)character["hairId"]);
+		}
+	}
 }

@@ -79,11 +79,14 @@ public static class MapRedRoomBuilder
 		Placeholders.Set(info, "m_unlockedObjects", new GameObject[0]);
 		Placeholders.Set(select, "m_dancePrefab", card);
 
-		// The respin's events open the popup for the mode that was paid for.
-		GameEventListener listener = go.AddComponent<GameEventListener>();
+		// The respin's events open the popup (hidden till then) for the mode that was paid for.
+		go.SetActive(false);
+		GameEventListener listener = room.AddComponent<GameEventListener>();
 		var training = new UnityEvent();
+		Placeholders.Wire(training, go, "SetActive", true);
 		Placeholders.Wire(training, select, "PopulateForTrainingRespin");
 		var rehearsal = new UnityEvent();
+		Placeholders.Wire(rehearsal, go, "SetActive", true);
 		Placeholders.Wire(rehearsal, select, "PopulateForRehearsalRespin");
 		listener.m_eventsToListenFor = new[]
 		{

@@ -82,6 +82,8 @@ public static class MapSceneBuilder
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
+		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
+		MapRedRoomBuilder.Build(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);
 		Placeholders.Finish(scene);

@@ -1,0 +1,158 @@
+// The map's red room, as far as the respin of the week's dance and the costume designer need it:
+// the pro dancer popup with the respin buttons (paid through the map's purchase panels), the dance
+// select popup that the respin's events open, whose cards re-roll the week's objectives, and the
+// costume designer popup with its dress and accessory panels and the quit script that saves the costume.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+public static class MapRedRoomBuilder
+{
+	public static void Build(GameObject map)
+	{
+		GameObject room = Placeholders.Child(map, "RedRoom");
+		GameObject panels = map.transform.Find("Shop/PurchasePanels").gameObject;
+
+		// The pro dancer: her button asks the map's popup manager to open her popup, which holds the respin.
+		GameObject popup = Placeholders.Child(room, "ProDancerPopup");
+		popup.SetActive(false);
+		PopupHandler handler = popup.AddComponent<PopupHandler>();
+		Placeholders.Set(handler, "m_enableThroughRequest", true);
+		Placeholders.Set(handler, "m_priority", 3);
+		Placeholders.Set(handler, "m_popupContainer", popup);
+		Placeholders.Wire(Placeholders.Child<Button>(room, "ProDancerButton").onClick, handler, "OpenIfHighEnoughPriorityOtherwiseDont");
+		RespinDance respin = Placeholders.Child<RespinDance>(popup, "Respin");
+		Placeholders.Set(respin, "m_proDancerPopupHandler", handler);
+		Placeholders.Set(respin, "m_panelDataObject", panels);
+		foreach (string mode in new[] { "Training", "Rehearsal" })
+		{
+			Button button = Placeholders.Child<Button>(respin.gameObject, "Respin" + mode + "Button");
+			Placeholders.Wire(button.onClick, respin, "Set" + mode);
+			Placeholders.Wire(button.onClick, respin, "PaidRespin");
+			Placeholders.Set(respin, "m_respin" + mode + "Button", button.gameObject);
+		}
+
+		DanceSelect(room);
+		CostumeDesigner(room);
+	}
+
+	// The dance select popup: a paid respin's event fills it with a card per dance, a card's tap
+	// generates the week's objectives again for that dance.
+	static void DanceSelect(GameObject room)
+	{
+		DanceSelectPopup select = Placeholders.Child<DanceSelectPopup>(room, "DanceSelect");
+		GameObject go = select.gameObject;
+		DanceCardImages images = Placeholders.Child<DanceCardImages>(go, "DanceCardImages");
+		images.m_logoImagesUnlocked = new Dictionary<DanceScript.DanceType, Sprite>();
+		images.m_trainingLogoImages = new Dictionary<DanceScript.DanceType, Sprite>();
+		foreach (DanceScript.DanceType dance in DanceScript.m_dancesForPublic)
+			images.m_logoImagesUnlocked[dance] = images.m_trainingLogoImages[dance] = Placeholders.Sprite(dance.ToString());
+		Placeholders.Set(select, "m_danceImages", images);
+		Placeholders.Set(select, "m_scrollWindow", Placeholders.Child<ScrollRect>(go, "Dances").gameObject);
+		Placeholders.Set(select, "m_backToRedroomButton", Placeholders.Child<Button>(go, "BackToRedroom").gameObject);
+		Placeholders.Set(select, "m_respinHeading", Placeholders.Child(go, "RespinHeading"));
+		Placeholders.Set(select, "m_liveShowHeading", Placeholders.Child(go, "LiveShowHeading"));
+		Placeholders.Set(select, "m_backButtonRoot", Placeholders.Child(go, "BackButtonRoot"));
+		DanceSelectLockedPopup locked = Placeholders.Child<DanceSelectLockedPopup>(go, "LockedPopup");
+		Placeholders.Set(locked, "m_popupObject", Placeholders.Child(locked.gameObject, "Popup"));
+		Placeholders.Set(select, "m_lockedPopup", locked);
+		foreach (string events in new[] { "m_danceChosenEvents", "m_respinChosenEventsTrainingOK", "m_respinChosenEventsTrainingFail", "m_respinChosenEventsRehearsalOK", "m_respinChosenEventsRehearsalFail" })
+		{
+			EventsCollection collection = Placeholders.Child<EventsCollection>(go, events.Substring(2));
+			collection.m_eventsCollection = new UnityEvent();
+			Placeholders.Set(select, events, collection);
+		}
+
+		// The dance card prefab: its texts, logo, background and button.
+		GameObject card = Placeholders.Prefab("DanceCard");
+		DanceInformationPanel info = card.AddComponent<DanceInformationPanel>();
+		Placeholders.Set(info, "m_levelText", Placeholders.Child<Text>(card, "Level"));
+		Placeholders.Set(info, "m_danceText", Placeholders.Child<Text>(card, "Dance"));
+		Placeholders.Set(info, "m_danceImage", Placeholders.Child<Image>(card, "Logo"));
+		Placeholders.Set(info, "m_background", Placeholders.Child<Image>(card, "Background"));
+		Placeholders.Set(info, "m_button", card.AddComponent<Button>());
+		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
+		colours.DanceColours = new List<DanceColourData.DanceColour>();
+		Placeholders.Set(info, "m_danceColours", colours);
+		Placeholders.Set(info, "m_lockedObjects", new GameObject[0]);
+		Placeholders.Set(info, "m_unlockedObjects", new GameObject[0]);
+		Placeholders.Set(select, "m_dancePrefab", card);
+
+		// The respin's events open the popup (hidden till then) for the mode that was paid for.
+		go.SetActive(false);
+		GameEventListener listener = room.AddComponent<GameEventListener>();
+		var training = new UnityEvent();
+		Placeholders.Wire(training, go, "SetActive", true);
+		Placeholders.Wire(training, select, "PopulateForTrainingRespin");
+		var rehearsal = new UnityEvent();
+		Placeholders.Wire(rehearsal, go, "SetActive", true);
+		Placeholders.Wire(rehearsal, select, "PopulateForRehearsalRespin");
+		listener.m_eventsToListenFor = new[]
+		{
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinTraining", m_actionsOnEvent = training },
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinRehearsal", m_actionsOnEvent = rehearsal },
+		};
+	}
+
+	// The costume designer: its button opens the popup, which recommends dresses for the week's dance
+	// and then accessories for the chosen dress; Done saves the costume to the profile and closes it.
+	static void CostumeDesigner(GameObject room)
+	{
+		Placeholders.Child<RecommendsScript>(room, "Recommends").m_recommendsParameters = new RecommendsParameters
+		{
+			m_tileBonusParameters = new RecommendTileParameters(), m_multiplierBonusParameters = new RecommendTileParameters(), m_recommendBoosts = new RecommendBoostParameters(),
+			m_defaultShoes = "SHOES2", m_defaultAmulet = "AMULET1", m_defaultAccessory = "ACCESSORY2", m_defaultMakeup = "MAKEUP2", m_defaultFemaleHair = "HAIR2", m_defaultMaleHair = "HAIRM2",
+		};
+		CostumeDesignerPopup designer = Placeholders.Child<CostumeDesignerPopup>(room, "CostumeDesignerPopup");
+		GameObject go = designer.gameObject;
+		Button open = Placeholders.Child<Button>(room, "CostumeDesignerButton");
+		Placeholders.Wire(open.onClick, go, "SetActive", true);
+		Placeholders.Wire(open.onClick, designer, "OpenSelectionWindow");
+		designer.m_choicePanel = Placeholders.Child<Animator>(go, "ChoicePanel");
+		designer.m_canvasGroup = go.AddComponent<CanvasGroup>();
+		designer.m_dressPanel = Placeholders.Child(go, "Dresses");
+		designer.m_dressText = Placeholders.Child<Text>(designer.m_dressPanel, "DressText").gameObject;
+		designer.m_mostRecentPanel = Placeholders.Child(designer.m_dressPanel, "MostRecent");
+		designer.m_optimalPanel = Placeholders.Child(designer.m_dressPanel, "Optimal");
+		designer.m_optimalPanel2 = Placeholders.Child(designer.m_dressPanel, "Optimal2");
+		designer.m_recommendedAccessoryPanel = Placeholders.Child(go, "Accessories");
+		designer.m_recommendedAccessoryText = Placeholders.Child<Text>(designer.m_recommendedAccessoryPanel, "AccessoryText").gameObject;
+		designer.m_accessoryPanel = Placeholders.Child(designer.m_recommendedAccessoryPanel, "List");
+		designer.m_recommendedAccessoryPanel.SetActive(false);
+		designer.m_doneButton = Placeholders.Child(go, "DoneButton");
+		Placeholders.Wire(designer.m_doneButton.AddComponent<Button>().onClick, designer, "DoneButtonPressed");
+		designer.m_doneButton.SetActive(false);
+		designer.m_referenceThumbnailItem = Item("DesignerDressItem");
+		designer.m_referenceAccessoryThumbnailItem = Item("DesignerAccessoryItem");
+		designer.m_referenceShoesThumbnailItem = Item("DesignerShoesItem");
+		designer.m_referenceMakeupThumbnailItem = Item("DesignerMakeupItem");
+		designer.m_referenceHairThumbnailItem = Item("DesignerHairItem");
+
+		// The mannequin the thumbnails are made from; it is dressed only by the thumbnail requests.
+		CharacterCustomisation reference = Placeholders.Child(go, "Mannequin").AddComponent<CharacterCustomisation>();
+		reference.m_initialiseOnStart = false;
+		Placeholders.Set(designer, "m_referenceCharacter", reference);
+		Placeholders.Set(designer, "m_thumbnailGenerator", WardrobeSceneBuilder.Thumbnails(go));
+		Placeholders.Set(designer, "m_wardrobePurchases", Placeholders.Child<WardrobePurchases>(go, "Purchases"));
+
+		// Done saves the costume, then closes the designer; leaving for the wardrobe saves it too.
+		foreach (string quit in new[] { "m_quitToMatch3Script", "m_quitToWardrobeScript" })
+		{
+			WardrobeQuitScript script = Placeholders.Child<WardrobeQuitScript>(go, quit.Substring(2));
+			Placeholders.Set(script, "m_scriptLocation", WardrobeQuitScript.ScriptLocation.CostumeDesigner);
+			var afterSave = new UnityEvent();
+			Placeholders.Wire(afterSave, go, "SetActive", false);
+			Placeholders.Set(script, "m_eventsAfterCostumeSave", afterSave);
+			Placeholders.Set(designer, quit, script);
+		}
+		go.SetActive(false);
+	}
+
+	static GameObject Item(string name)
+	{
+		GameObject prefab = WardrobeSceneBuilder.ItemPrefab(name);
+		prefab.AddComponent<WardrobeClickScript>();
+		return prefab;
+	}
+}

@@ -90,7 +90,8 @@ public class MapTests
 		using var env = new GameEnvironment();
 		const string emoji = "click MapScene/EmojiGame/PlayArea/EmojiButton(Clone)";
 		env.Play(ToTheMap.Concat(new[] { "click MapScene/MidWeekButton", "click MapScene/MidWeekEvent/IntroPopup/PlayButton", "frames 180",
-			emoji, "frames 20", emoji, "frames 20", emoji, "frames 400" }).ToArray());
+			emoji, "frames 20", emoji, "frames 20", emoji }).ToArray());
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/EmojiGame/PlayArea/Results/Fans/Value") != null, 900));
 		GameObject results = GameObject.Find("MapScene/EmojiGame/PlayArea/Results");
 		Assert.Equal(3, results.GetComponentsInChildren<Text>().Where(t => t.name == "Count").Sum(t => int.Parse(t.text)));
 		long fans = long.Parse(GameObject.Find("MapScene/EmojiGame/PlayArea/Results/Fans/Value").GetComponent<Text>().text);

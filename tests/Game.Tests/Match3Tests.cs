@@ -19,11 +19,12 @@ public class Match3Tests
 		Assert.Equal(before, Colours());
 		Assert.Equal(moves, match3.m_topPanelScript.GetMovesRemaining());
 
-		env.Play(Swipe(true), "frames 200");
+		env.Play(Swipe(true), "frames 60");
+		// The cleared tiles fall and refill, and any cascade clears in turn, until the board is still.
+		Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
 		Assert.Equal(moves - 1, match3.m_topPanelScript.GetMovesRemaining());
 		Assert.Equal((moves - 1).ToString(), GameObject.Find("Match3SceneLive/Canvas/TopPanel/Moves/MovesText").GetComponent<Text>().text);
 		Assert.True(Colours().Where((c, i) => c != before[i]).Count() >= 3);
-		Assert.Equal(Match3Script.GridState.Idle, match3.m_gridState);
 		Assert.DoesNotContain(-1, Colours());
 	}
 

@@ -105,25 +105,10 @@ public static class DanceShopSceneBuilder
 		panel.m_priceText = Placeholders.Child<Text>(store.gameObject, "Price");
 		panel.m_priceTextOld = Placeholders.Child<Text>(store.gameObject, "OldPrice");
 
-		// The buy confirmation, not-enough-currency and failure panels, each with its helper.
-		foreach (string name in new[] { "BuyConfirmationPanel", "NotEnoughCurrencyPanel", "PurchaseFailedPanel" })
-		{
-			GameObject sub = Placeholders.Child(go, name);
-			sub.SetActive(false);
-			PurchasePanelsHelper helper = sub.AddComponent<PurchasePanelsHelper>();
-			GameObject text = Placeholders.Child(sub, "Text");
-			text.AddComponent<Text>();
-			text.AddComponent<I2.Loc.Localize>();
-			Placeholders.Set(helper, "m_localiseTextId", text);
+		// The buy confirmation, not-enough-currency and failure panels, each with its helper (as the map's).
+		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(go, "BuyConfirmationPanel"),
+			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(go, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(go, "PurchaseFailedPanel") })
 			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
-			// Its buy button starts the purchase, which closes the panel.
-			var started = new UnityEngine.Events.UnityEvent();
-			Placeholders.Wire(started, helper, "ClosePanel");
-			Placeholders.Set(helper, "m_onPurchaseStarted", started);
-			PanelData data = name == "BuyConfirmationPanel" ? go.AddComponent<PanelDataBuyConfirmation>()
-				: name == "NotEnoughCurrencyPanel" ? go.AddComponent<PanelDataNotEnoughCurrency>() : (PanelData)go.AddComponent<PanelDataPurchaseFailed>();
-			data.m_panelObject = sub;
-		}
 		return panel;
 	}
 }

@@ -572,7 +572,7 @@ public static class MapSceneBuilder
 	}
 
 	// A panel, hidden until the purchase helper opens it, and the data naming it on the panels' holder.
-	static PurchasePanelsHelper Panel<T>(GameObject panels, string name) where T : PanelData
+	internal static PurchasePanelsHelper Panel<T>(GameObject panels, string name) where T : PanelData
 	{
 		GameObject panel = Placeholders.Child(panels, name);
 		panel.SetActive(false);

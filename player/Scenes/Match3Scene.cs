@@ -120,11 +120,29 @@ public static class Match3SceneBuilder
 		results.m_gemImages = Gems(go);
 		GameObject star = Placeholders.Child<Image>(go, "ReferenceStar").gameObject;
 		star.AddComponent<Animator>();
-		star.AddComponent<ActiveStarState>();
+		ActiveStarState starState = star.AddComponent<ActiveStarState>();
+		starState.m_activeInnerGlow = Placeholders.Child(star, "InnerGlow");
+		starState.m_activeInnerGlow.SetActive(false);
 		Placeholders.Set(results, "m_referenceStar", star);
 		Placeholders.Set(results, "m_referenceStarParticle", Placeholders.Child(go, "ReferenceStarParticle"));
 		Placeholders.Set(results, "m_referenceFansX", Placeholders.Child<Text>(go, "ReferenceFansX").gameObject);
-		Placeholders.Set(results, "m_rewardsObjList", new GameObject[0]);
+		// The reward cards, one per move of a dance.
+		var rewards = new GameObject[5];
+		for (int i = 0; i < rewards.Length; i++)
+		{
+			ResultCard card = Placeholders.Child<ResultCard>(go, "RewardCard" + i);
+			card.m_danceName = Placeholders.Child<Text>(card.gameObject, "DanceName");
+			card.m_danceIcon = Placeholders.Child<Image>(card.gameObject, "DanceIcon");
+			card.m_objectiveImage = Placeholders.Child<Image>(card.gameObject, "ObjectiveImage");
+			card.m_backgroundImage = card.gameObject.AddComponent<Image>();
+			card.m_nameBackground = Placeholders.Child<Image>(card.gameObject, "NameBackground");
+			card.m_lockIcon = Placeholders.Child(card.gameObject, "Lock");
+			card.gameObject.AddComponent<Animator>();
+			card.m_sceneScript = results;
+			card.gameObject.SetActive(false);
+			rewards[i] = card.gameObject;
+		}
+		Placeholders.Set(results, "m_rewardsObjList", rewards);
 		GameObject objectives = Placeholders.Child(go, "ObjectiveContainer");
 		Placeholders.Set(results, "m_objectiveContainer", objectives);
 		var containers = new ObjectiveSceneScript.ObjectiveContainer[3];
@@ -140,6 +158,7 @@ public static class Match3SceneBuilder
 		Placeholders.Set(results, "m_dressRehearsalLockRoot", Placeholders.Child(rehearsal, "Lock"));
 		Placeholders.Set(results, "m_rewardsContainer", Placeholders.Child(go, "Rewards"));
 		results.m_stackPosition = Placeholders.Child(go, "Stack");
+		results.m_stackPosition.AddComponent<RectTransform>();
 		results.m_successObjects = new GameObject[0];
 		results.m_failObjects = new GameObject[0];
 		results.m_fansPanel = Placeholders.Child(go, "FansPanel");
@@ -321,6 +340,10 @@ public static class Match3SceneBuilder
 		star.m_referenceStar = Placeholders.Child<Image>(go, "Star");
 		star.m_text = Placeholders.Child<Text>(go, "Multiplier");
 		star.m_tick = Placeholders.Child<Image>(go, "Tick");
+		star.m_starParticles = Placeholders.Child(go, "StarParticles");
+		star.m_starInnerGlow = Placeholders.Child(go, "StarInnerGlow");
+		star.m_starParticles.SetActive(false);
+		star.m_starInnerGlow.SetActive(false);
 		star.m_referenceStepObjective = StepObjective(go, "StepObjective");
 		star.m_referenceJudgeObjective = StepObjective(go, "JudgeObjective");
 		return star;
@@ -394,7 +417,11 @@ public static class Match3SceneBuilder
 		// The fan level tables, found by name by every scene that reads a dance's level (their own defaults).
 		GameObject fanLevels = Placeholders.Child(globalObjects, "FanLevelParameters");
 		fanLevels.AddComponent<FanLevelParameters>();
-		fanLevels.AddComponent<DanceCardUnlockParameters>();
+		// A dance's cards: the first comes with the game's progression, each later one at the next dance level.
+		var unlocks = new DanceCardUnlockParameters.DanceCardUnlock[5];
+		for (int i = 1; i < unlocks.Length; i++)
+			unlocks[i] = new DanceCardUnlockParameters.DanceCardUnlock { m_unlockType = DanceCardUnlockParameters.UnlockType.ByDanceLevel, m_level = i };
+		Placeholders.Set(fanLevels.AddComponent<DanceCardUnlockParameters>(), "m_unlocks", unlocks);
 		fanLevels.AddComponent<GemBucketScaling>();
 	}
 

@@ -143,6 +143,15 @@ public static class Boot
 		Placeholders.Set(loadingScreen, "m_scenesRequiringSpinner", new HashSet<string> { "MapScene", "Match3Scene", "Match3SceneLive",
 			"Match3SceneTraining", "WardrobeScene", "LeaderboardsScene", "DilemmaScene", "DilemmaChoosingScene", "DanceShopScene" });
 		LeaderboardsSceneBuilder.AddGlobalObjects(globalObjects);
+
+		// The popup windows' manager: its canvas and the panel that each request copies.
+		PopupWindowManager popups = Placeholders.Child<PopupWindowManager>(globalObjects, "PopupWindowManager");
+		popups.m_canvas = Placeholders.Child<Canvas>(popups.gameObject, "PopupCanvas");
+		popups.m_reference = Placeholders.Child<PopupPanelScript>(popups.m_canvas.gameObject, "PopupPanel");
+		popups.m_reference.m_panelTextHeading = Placeholders.Child<Text>(popups.m_reference.gameObject, "Heading");
+		popups.m_reference.m_panelTextBody = Placeholders.Child<Text>(popups.m_reference.gameObject, "Body");
+		popups.m_reference.m_canvasGroup = popups.m_reference.gameObject.AddComponent<CanvasGroup>();
+		popups.m_reference.m_buttons = new PopupPanelScript.ButtonReference[0];
 		return globalObjects;
 	}
 

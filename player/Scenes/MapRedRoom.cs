@@ -33,8 +33,87 @@ public static class MapRedRoomBuilder
 			Placeholders.Set(respin, "m_respin" + mode + "Button", button.gameObject);
 		}
 
+		Choice(popup, handler);
 		DanceSelect(room);
 		CostumeDesigner(room);
+	}
+
+	// The pro dancer's choice of training, rehearsal or show: the popup opens it when it opens, and its
+	// buttons go through the trainer's energy check to the round.
+	static void Choice(GameObject popup, PopupHandler handler)
+	{
+		ProDancerPopup choice = popup.AddComponent<ProDancerPopup>();
+		choice.m_popupHandler = handler;
+		var open = new UnityEvent();
+		Placeholders.Wire(open, popup, "SetActive", true);
+		Placeholders.Wire(open, choice, "OnPopupEnabled");
+		Placeholders.Set(handler, "m_openAction", open);
+		var close = new UnityEvent();
+		Placeholders.Wire(close, choice, "OnPopupDisabled");
+		Placeholders.Wire(close, popup, "SetActive", false);
+		Placeholders.Set(handler, "m_closeAction", close);
+		choice.m_choicePanel = Placeholders.Child<Animator>(popup, "ChoicePanel");
+		GameObject panel = choice.m_choicePanel.gameObject;
+		choice.m_trainingPanel = Placeholders.Child(panel, "TrainingPanel");
+		choice.m_dressRehearsalPanel = Placeholders.Child(panel, "DressRehearsalPanel");
+		choice.m_noDressRehearsalPanel = Placeholders.Child(panel, "NoDressRehearsalPanel");
+		choice.m_rehearsalAvailable = Placeholders.Child(panel, "RehearsalAvailable");
+		choice.m_rehearsalAvailable.SetActive(false);
+		choice.m_liveShowAvailable = Placeholders.Child(panel, "LiveShowAvailable");
+		choice.m_liveShowNotAvailable = Placeholders.Child(panel, "LiveShowNotAvailable");
+		choice.m_trainingOverlay = Placeholders.Child(choice.m_trainingPanel, "Overlay");
+		choice.m_dressRehearsalOverlay = Placeholders.Child(choice.m_dressRehearsalPanel, "Overlay");
+		choice.m_liveShowOverlay = Placeholders.Child(choice.m_liveShowAvailable, "Overlay");
+		choice.m_finger = Placeholders.Child(panel, "Finger");
+		choice.m_danceImages = Placeholders.Child<DanceCardImages>(panel, "DanceCardImages");
+		choice.m_danceImages.m_logoImages = new Dictionary<DanceScript.DanceType, Sprite>();
+		choice.m_danceImages.m_logoImagesUnlocked = new Dictionary<DanceScript.DanceType, Sprite>();
+		choice.m_danceImages.m_trainingLogoImages = new Dictionary<DanceScript.DanceType, Sprite>();
+		foreach (DanceScript.DanceType dance in DanceScript.m_dancesForPublic)
+			choice.m_danceImages.m_logoImages[dance] = choice.m_danceImages.m_logoImagesUnlocked[dance] = choice.m_danceImages.m_trainingLogoImages[dance] = Placeholders.Sprite(dance.ToString());
+		choice.m_trainingDanceImage = Placeholders.Child<Image>(choice.m_trainingPanel, "DanceImage");
+		choice.m_trainingDanceText = Placeholders.Child<Text>(choice.m_trainingPanel, "DanceName");
+		choice.m_rehearsalDanceImage = Placeholders.Child<Image>(choice.m_dressRehearsalPanel, "DanceImage");
+		choice.m_rehearsalDanceText = Placeholders.Child<Text>(choice.m_dressRehearsalPanel, "DanceName");
+		choice.m_noRehearsalDanceImage = Placeholders.Child<Image>(choice.m_noDressRehearsalPanel, "DanceImage");
+		choice.m_noRehearsalDanceText = Placeholders.Child<Text>(choice.m_noDressRehearsalPanel, "DanceName");
+		choice.m_trainingDanceLogoImage = new Image[0];
+		choice.m_rehearsalDanceLogoImage = new Image[0];
+		Placeholders.Set(choice, "m_rehersalUnlockedVFX", Placeholders.Child<ParticleSystem>(choice.m_dressRehearsalPanel, "UnlockedVFX"));
+		choice.m_fillStars = new Animator[5];
+		for (int i = 0; i < choice.m_fillStars.Length; i++)
+			choice.m_fillStars[i] = Placeholders.Child<Animator>(choice.m_noDressRehearsalPanel, "Star" + i);
+		choice.m_buttonGlows = new[] { Placeholders.Child(choice.m_trainingPanel, "Glow"), Placeholders.Child(choice.m_dressRehearsalPanel, "Glow"), Placeholders.Child(choice.m_liveShowAvailable, "Glow") };
+		choice.m_rehearsalSlider = Placeholders.Child<Slider>(choice.m_noDressRehearsalPanel, "Slider");
+		choice.m_padlockAnimator = Placeholders.Child<Animator>(choice.m_noDressRehearsalPanel, "Padlock");
+
+		// The trainer: enough energy starts the round, else an advert (never ready) or the energy offer.
+		TrainerConversationScript trainer = Placeholders.Child<TrainerConversationScript>(panel, "Trainer");
+		trainer.m_i2Tags = trainer.gameObject.AddComponent<I2Tags>();
+		trainer.m_adRenderer = trainer.m_adRendererRehearsal = trainer.gameObject.AddComponent<AdvertRenderer>();
+		StartCoreLoop coreLoop = trainer.gameObject.AddComponent<StartCoreLoop>();
+		trainer.gameObject.AddComponent<SwitchManagedScene>();
+		foreach (string field in new[] { "m_enoughEnergy", "m_adAvailable", "m_notEnoughEnergy", "m_enoughEnergyRehearsal", "m_adAvailableRehearsal", "m_notEnoughEnergyRehearsal", "m_commonClose", "m_commonGoToTraining", "m_commonGoToRehearsal" })
+			Placeholders.Set(trainer, field, new UnityEvent());
+		foreach (string field in new[] { "m_notEnoughEnergy", "m_beforeCoreLoopChecks", "m_cancelCoreLoop", "m_commonGoToCoreLoop" })
+			Placeholders.Set(coreLoop, field, new UnityEvent());
+		Placeholders.Wire(trainer.m_enoughEnergy, coreLoop, "BeginGoToTraining");
+		Placeholders.Wire(trainer.m_enoughEnergyRehearsal, coreLoop, "BeginGoToDressRehearsal");
+		Button training = Placeholders.Child<Button>(choice.m_trainingPanel, "TrainingButton");
+		Placeholders.Wire(training.onClick, choice, "SetCoreLoopSingleMoveTraining");
+		Placeholders.Wire(training.onClick, trainer, "BranchDependingOnEnergyForDance");
+		Button rehearsal = Placeholders.Child<Button>(choice.m_dressRehearsalPanel, "RehearsalButton");
+		Placeholders.Wire(rehearsal.onClick, choice, "SetCoreLoopFullDanceTraining");
+		Placeholders.Wire(rehearsal.onClick, trainer, "BranchDependingOnEnergyForRehearsal");
+		// The show, on its day: its own core loop start.
+		Button show = Placeholders.Child<Button>(choice.m_liveShowAvailable, "LiveShowButton");
+		StartCoreLoop showLoop = show.gameObject.AddComponent<StartCoreLoop>();
+		show.gameObject.AddComponent<SwitchManagedScene>();
+		showLoop.m_coreLoopType = GameManager.CoreLoopTypeEnum.FullDanceShow;
+		foreach (string field in new[] { "m_notEnoughEnergy", "m_beforeCoreLoopChecks", "m_cancelCoreLoop", "m_commonGoToCoreLoop" })
+			Placeholders.Set(showLoop, field, new UnityEvent());
+		Placeholders.Wire(show.onClick, choice, "SetCoreLoopFullDanceFinal");
+		Placeholders.Wire(show.onClick, showLoop, "BeginStartCoreLoop");
 	}
 
 	// The dance select popup: a paid respin's event fills it with a card per dance, a card's tap

@@ -66,6 +66,7 @@ public static class Match3SceneBuilder
 			particles.m_referenceParticles[type] = new ParticleEffectManager.EffectData { m_gameObject = Effect(type.ToString()) };
 		match3.m_particleEffectManager = particles;
 		BuildPanel(root, match3, particles);
+		Match3MovesOffer.Add(root, match3);
 
 		// The swap from the board to the show's stage: the dancers' camera and the bloom camera.
 		SceneSwapScript swap = Placeholders.Child<SceneSwapScript>(root, "SceneSwap");

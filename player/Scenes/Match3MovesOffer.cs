@@ -18,8 +18,10 @@ public static class Match3MovesOffer
 
 		BuyDanceMoveRenderer buy = popup.AddComponent<BuyDanceMoveRenderer>();
 		buy.ExtraDanceMoveCost = Placeholders.Child<Text>(popup, "Cost");
+		Placeholders.Child<Text>(popup, "Gems").gameObject.AddComponent<CashTextUpdater>();
 		GameObject panels = Placeholders.Child(popup, "PurchasePanels");
 		MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
+		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 		foreach (string field in new[] { "m_noEnoughCurrency", "m_EnoughCurrency", "m_makePurchase", "m_purchaseSucceeded", "m_purchasePanelCancelled" })
 			Placeholders.Set(buy, field, new UnityEvent());
 		Placeholders.Wire(buy.m_EnoughCurrency, buy, "ConfirmPurchase", panels);

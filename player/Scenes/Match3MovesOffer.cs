@@ -24,6 +24,7 @@ public static class Match3MovesOffer
 		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 		foreach (string field in new[] { "m_noEnoughCurrency", "m_EnoughCurrency", "m_makePurchase", "m_purchaseSucceeded", "m_purchasePanelCancelled" })
 			Placeholders.Set(buy, field, new UnityEvent());
+		// Short of gems the buy button does nothing: the gem shop that the not-enough panel opens is the map's.
 		Placeholders.Wire(buy.m_EnoughCurrency, buy, "ConfirmPurchase", panels);
 		Placeholders.Wire(buy.m_makePurchase, finder, "BuyExtraDanceMoves");
 		Placeholders.Wire(buy.m_purchaseSucceeded, match3, "AddMoveAndReplay", ExtraMoves);

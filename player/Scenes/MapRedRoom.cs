@@ -22,6 +22,10 @@ public static class MapRedRoomBuilder
 		Placeholders.Set(handler, "m_priority", 3);
 		Placeholders.Set(handler, "m_popupContainer", popup);
 		Placeholders.Wire(Placeholders.Child<Button>(room, "ProDancerButton").onClick, handler, "OpenIfHighEnoughPriorityOtherwiseDont");
+		// Back from a round, the red room's status touches the pro dancer, which opens her popup again.
+		InteractableObject proDancer = map.GetComponentInChildren<SetRedroomStatus>(true).m_proDancer.AddComponent<InteractableObject>();
+		proDancer.m_onTouchEvent = new UnityEvent();
+		Placeholders.Wire(proDancer.m_onTouchEvent, handler, "OpenIfHighEnoughPriorityOtherwiseDont");
 		RespinDance respin = Placeholders.Child<RespinDance>(popup, "Respin");
 		Placeholders.Set(respin, "m_proDancerPopupHandler", handler);
 		Placeholders.Set(respin, "m_panelDataObject", panels);

@@ -468,13 +468,13 @@ public partial class Match3Script : MonoBehaviour
         // Clear moving flag on tiles that spawn a bomb
         int m_cellCount = m_gridWidth * m_gridHeight;
 
-        // Clears Moving on every cell set to spawn a bomb, from either pass, so no spawn cell is
-        // left marked as moving.
+        // Clears Moving and Removed on every cell set to spawn a bomb, from either pass, so the
+        // bomb stays on the board instead of being removed with the rest of its line.
         for (int index = 0; index < m_cellCount; ++index)
         {
             if ((m_changes[index] & TileFlag.MakeAnyB) != 0)
             {
-                m_changes[index] &= ~TileFlag.Moving;
+                m_changes[index] &= ~(TileFlag.Moving | TileFlag.Removed);
             }
         }
         

@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The board's rules in a training round: bombs made from a line of four and set off, threats spawned and resolved.</summary>
+public class Match3BoardTests
+{
+	static readonly string[] Training = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+		"tap DevOptionsMenu.CloseDevMenu", "tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200" };
+
+	[Fact]
+	public void A_line_of_four_makes_a_bomb_that_a_match_sets_off()
+	{
+		using var env = new GameEnvironment();
+		env.Play(Training);
+		Match3Script match3 = Match3Script.Instance;
+		int bomb = -1;
+		// Swipes that make the longest line on the board, until a line of four leaves a bomb.
+		for (int i = 0; i < 8 && bomb < 0; i++)
+		{
+			env.Play(Swipe((s, k) => Longest(s) >= 4 ? 2 : Longest(s) >= 3 ? 1 : 0));
+			Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
+			env.Play("frames 10");
+			bomb = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0);
+		}
+		Assert.True(bomb >= 0, "no bomb made");
+		Assert.Matches("^[HV]Bomb", SpriteName(bomb));
+
+		// Swipes that line a bomb up with two of its colour (or else a line near it) until one goes off: its row or column is
+		// removed by the bomb (the board's RemovedByBomb flag, 0x100).
+		bool blast = false;
+		for (int i = 0; i < 6 && !blast; i++)
+		{
+			int at = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0), w = match3.m_gridWidth;
+			env.Play(Swipe((s, k) => Lines(s).Any(l => (s[l] & 0xF00) != 0) ? 100 : Longest(s) >= 3 ? 50 - Math.Abs(k % w - at % w) - Math.Abs(k / w - at / w) : 0));
+			Assert.True(EngineLoop.RunUntil(() => { blast |= Changes().Any(f => (f & 0x100) != 0); return match3.m_gridState == Match3Script.GridState.Idle; }, 600));
+		}
+		Assert.True(blast);
+	}
+
+	static string SpriteName(int index)
+	{
+		return Field<TileScript[]>("m_tileScripts")[index].GetComponent<SpriteRenderer>().sprite.name;
+	}
+
+	static T Field<T>(string name)
+	{
+		return (T)typeof(Match3Script).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Match3Script.Instance);
+	}
+
+	static int[] Colours() => (int[])Field<int[]>("m_tileColours").Clone();
+
+	static int[] Changes() => Field<Array>("m_changes").Cast<object>().Select(Convert.ToInt32).ToArray();
+
+	/// <summary>The swipe between neighbouring tiles whose swapped colours score best (0: none).</summary>
+	static string Swipe(Func<int[], int, int> score)
+	{
+		Match3Script match3 = Match3Script.Instance;
+		int w = match3.m_gridWidth, h = match3.m_gridHeight;
+		int[] colours = Colours();
+		int best = 0;
+		string swipe = null;
+		for (int i = 0; i < w * h; i++)
+			foreach (int j in new[] { i % w < w - 1 ? i + 1 : -1, i + w < w * h ? i + w : -1 })
+			{
+				if (j < 0)
+					continue;
+				int[] swapped = (int[])colours.Clone();
+				(swapped[i], swapped[j]) = (swapped[j], swapped[i]);
+				int s = score(swapped, i);
+				if (s <= best)
+					continue;
+				best = s;
+				Vector3 a = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(i % w, i / w));
+				Vector3 b = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(j % w, j / w));
+				swipe = string.Format("swipe {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y);
+			}
+		Assert.True(swipe != null, "no such swipe on the board");
+		return swipe;
+	}
+
+	/// <summary>The cells in lines of three or more.</summary>
+	static int[] Lines(int[] c)
+	{
+		int w = Match3Script.Instance.m_gridWidth, h = Match3Script.Instance.m_gridHeight;
+		var cells = new System.Collections.Generic.HashSet<int>();
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+				foreach ((int dx, int dy) in new[] { (1, 0), (0, 1) })
+				{
+					int n = 0;
+					while (x + n * dx < w && y + n * dy < h && (c[x + n * dx + (y + n * dy) * w] & 0xFF) == (c[x + y * w] & 0xFF))
+						n++;
+					if (n >= 3)
+						for (int k = 0; k < n; k++)
+							cells.Add(x + k * dx + (y + k * dy) * w);
+				}
+		return cells.ToArray();
+	}
+
+	static int Longest(int[] c)
+	{
+		int w = Match3Script.Instance.m_gridWidth, h = Match3Script.Instance.m_gridHeight, best = 0;
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+				foreach ((int dx, int dy) in new[] { (1, 0), (0, 1) })
+				{
+					int n = 0;
+					while (x + n * dx < w && y + n * dy < h && (c[x + n * dx + (y + n * dy) * w] & 0xFF) == (c[x + y * w] & 0xFF))
+						n++;
+					best = Math.Max(best, n);
+				}
+		return best;
+	}
+}

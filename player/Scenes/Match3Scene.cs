@@ -54,7 +54,7 @@ public static class Match3SceneBuilder
 		match3.m_referenceTile = Tile(board);
 		match3.m_spriteReference = Sprites(board);
 		match3.m_match3Threats = board.AddComponent<Match3Threats>();
-		match3.m_match3Threats.m_threats = new List<Threat>();
+		Match3ThreatsBuilder.Add(match3.m_match3Threats, root.transform.Find("DanceDifficulties").GetComponent<DanceOrderList>());
 
 		ParticleEffectManager particles = Placeholders.Child<ParticleEffectManager>(root, "ParticleEffectManager");
 		particles.m_boardLifeParameters = life;

@@ -20,7 +20,7 @@ public class Match3BoardTests
 		// Swipes that make the longest line on the board, until a line of four leaves a bomb.
 		for (int i = 0; i < 8 && bomb < 0; i++)
 		{
-			env.Play(Swipe((s, k) => Longest(s) >= 4 ? 2 : Longest(s) >= 3 ? 1 : 0));
+			env.Play(Swipe((s, i, j) => Longest(s) >= 4 ? 2 : Longest(s) >= 3 ? 1 : 0));
 			Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
 			env.Play("frames 10");
 			bomb = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0);
@@ -28,16 +28,40 @@ public class Match3BoardTests
 		Assert.True(bomb >= 0, "no bomb made");
 		Assert.Matches("^[HV]Bomb", SpriteName(bomb));
 
-		// Swipes that line a bomb up with two of its colour (or else a line near it) until one goes off: its row or column is
-		// removed by the bomb (the board's RemovedByBomb flag, 0x100).
+		// Swipes that line a bomb up with two of its colour, or else clear most tiles below and around it, until one goes off:
+		// its row or column is removed by the bomb (the board's RemovedByBomb flag, 0x100).
 		bool blast = false;
-		for (int i = 0; i < 6 && !blast; i++)
+		int w = match3.m_gridWidth;
+		while (!blast && match3.m_topPanelScript.GetMovesRemaining() > 0)
 		{
-			int at = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0), w = match3.m_gridWidth;
-			env.Play(Swipe((s, k) => Lines(s).Any(l => (s[l] & 0xF00) != 0) ? 100 : Longest(s) >= 3 ? 50 - Math.Abs(k % w - at % w) - Math.Abs(k / w - at / w) : 0));
+			int at = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0);
+			env.Play(Swipe((s, i, j) => Lines(s).Any(l => (s[l] & 0xF00) != 0) ? 100
+				: Lines(s).Length == 0 ? 0 : 1 + Lines(s).Count(k => Math.Abs(k % w - at % w) <= 1 && k / w <= at / w + 1)));
 			Assert.True(EngineLoop.RunUntil(() => { blast |= Changes().Any(f => (f & 0x100) != 0); return match3.m_gridState == Match3Script.GridState.Idle; }, 600));
 		}
 		Assert.True(blast);
+	}
+
+	[Fact]
+	public void A_threat_spawns_with_the_board_and_goes_when_matched()
+	{
+		using var env = new GameEnvironment();
+		env.Play(Training);
+		Match3Script match3 = Match3Script.Instance;
+		Assert.Equal("Move Bomb", match3.ThreatOnBoard());
+		TileScript threat = Field<TileScript[]>("m_tileScripts").First(t => t.IsThreat());
+		int w = match3.m_gridWidth;
+
+		// The threat has a colour: a swipe that lines it up with two of that colour clears it (else a line near it, until
+		// there is one; after five moves its countdown would take a move and clear it).
+		while (threat.IsThreat() && match3.m_topPanelScript.GetMovesRemaining() > 0)
+		{
+			int at = Array.IndexOf(Field<TileScript[]>("m_tileScripts"), threat);
+			env.Play(Swipe((s, i, j) => Lines(s).Contains(at == i ? j : at == j ? i : at) ? 100
+				: Lines(s).Length == 0 ? 0 : 50 - Lines(s).Min(k => Math.Abs(k % w - at % w) + Math.Abs(k / w - at / w))));
+			Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
+		}
+		Assert.False(threat.IsThreat());
 	}
 
 	static string SpriteName(int index)
@@ -55,7 +79,7 @@ public class Match3BoardTests
 	static int[] Changes() => Field<Array>("m_changes").Cast<object>().Select(Convert.ToInt32).ToArray();
 
 	/// <summary>The swipe between neighbouring tiles whose swapped colours score best (0: none).</summary>
-	static string Swipe(Func<int[], int, int> score)
+	static string Swipe(Func<int[], int, int, int> score)
 	{
 		Match3Script match3 = Match3Script.Instance;
 		int w = match3.m_gridWidth, h = match3.m_gridHeight;
@@ -69,7 +93,7 @@ public class Match3BoardTests
 					continue;
 				int[] swapped = (int[])colours.Clone();
 				(swapped[i], swapped[j]) = (swapped[j], swapped[i]);
-				int s = score(swapped, i);
+				int s = score(swapped, i, j);
 				if (s <= best)
 					continue;
 				best = s;

@@ -191,7 +191,7 @@ public partial class Match3Script : MonoBehaviour {
                int newColourGridValue = m_colourMappings[newColourIndex];
                m_tileColours[gridIndex] = newColourGridValue;
                Sprite newSprite = m_tileScripts[gridIndex].m_threat.m_sprites[newColourGridValue];
-               m_tileScripts[gridIndex].SetSprite(newSprite);
+               m_tileScripts[gridIndex].SetSprite(newSprite, true);
                m_gridState = GridState.Checking;
             } break;
          case ThreatEffectEnum.RemoveDanceStepCharge: {

@@ -712,7 +712,7 @@ public partial class Match3Script : MonoBehaviour
         // 255 marks a colourless threat; colour checks compare against it to know the tile should
         // use the colour from the match 3 settings.
         int colour = m_threatColourIndex;
-        m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[0]);
+        m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[0], true);
         if (m_threat.m_hasColour)
         {
             if (useTileColour)
@@ -729,7 +729,7 @@ public partial class Match3Script : MonoBehaviour
             //If the threat happens to have a list of sprites for colours use that number instead
             if (m_threat.m_sprites.Count >= m_colourMappings.Length)
             {
-                m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[colour]);
+                m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[colour], true);
             }
         }
         m_tileColours[tileIndex] = colour;
@@ -746,12 +746,12 @@ public partial class Match3Script : MonoBehaviour
                 {
                     // Note: this is different from the ThreatEffect frequency setter as the tile
                     // has only one state, while effects have multiple states (depending on turn count)
-                    m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[(colour + 1) * m_threat.m_health - 1]);
+                    m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[(colour + 1) * m_threat.m_health - 1], true);
                 }
             }
             else if (m_threat.m_sprites.Count == m_threat.m_health)
             {
-                m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[m_threat.m_health - 1]);
+                m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[m_threat.m_health - 1], true);
             }
         }
 
@@ -773,12 +773,12 @@ public partial class Match3Script : MonoBehaviour
                         {
                             // Same block layout keyed by the effect's k value: frequency 3, colour
                             // 1 gives sprite (1+1)*3-1 = 5, the full-count sprite for that colour.
-                            m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[(colour + 1) * frequency - 1]);
+                            m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[(colour + 1) * frequency - 1], true);
                         }
                     }
                     else if (m_threat.m_sprites.Count == frequency)
                     {
-                        m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[frequency - 1]);
+                        m_tileScripts[tileIndex].SetSprite(m_threat.m_sprites[frequency - 1], true);
                     }
                 }
                 if (effect.m_frequencyDeterminesNumber)
@@ -817,19 +817,19 @@ public partial class Match3Script : MonoBehaviour
             {
                 //Having to mutiply by max health because as there's colour there'll be (healths * colours) sprites
                 Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[colour * maxHealth + health - 1]; 
-                m_tileScripts[tileIndex].SetSprite(sprite);
+                m_tileScripts[tileIndex].SetSprite(sprite, true);
             }
             else
             {
                 if (health > 0)
                 {
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[health - 1];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
                 else if (m_tileScripts[tileIndex].m_threat.m_sprites.Count > 0)
                 {
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[0];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
             }
         }
@@ -845,12 +845,12 @@ public partial class Match3Script : MonoBehaviour
                     // With colour 2, frequency 3 and two moves left, the index is 2*3+2-1 = 7; the
                     // sprite list is assumed to hold frequency sprites per colour.
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[colour * frequency + movesTillActivation - 1];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
                 else
                 {
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[movesTillActivation - 1];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
             }
             else
@@ -860,12 +860,12 @@ public partial class Match3Script : MonoBehaviour
                     // At zero moves left the first sprite of the colour's block is shown, the same
                     // one used for one move left.
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[colour * frequency];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
                 else
                 {
                     Sprite sprite = m_tileScripts[tileIndex].m_threat.m_sprites[0];
-                    m_tileScripts[tileIndex].SetSprite(sprite);
+                    m_tileScripts[tileIndex].SetSprite(sprite, true);
                 }
             }
         }

@@ -50,6 +50,7 @@ public class Match3BoardTests
 		Match3Script match3 = Match3Script.Instance;
 		Assert.Equal("Move Bomb", match3.ThreatOnBoard());
 		TileScript threat = Field<TileScript[]>("m_tileScripts").First(t => t.IsThreat());
+		Assert.StartsWith("MoveBomb", threat.GetComponent<SpriteRenderer>().sprite.name);
 		int w = match3.m_gridWidth;
 
 		// The threat has a colour: a swipe that lines it up with two of that colour clears it (else a line near it, until

@@ -20,7 +20,7 @@ public class Match3BoardTests
 		// Swipes that make the longest line on the board, until a line of four leaves a bomb.
 		for (int i = 0; i < 8 && bomb < 0; i++)
 		{
-			env.Play(Swipe((s, i, j) => Longest(s) >= 4 ? 2 : Longest(s) >= 3 ? 1 : 0));
+			env.Play(Swipe((s, i, j) => Lines(s, 4).Length > 0 ? 2 : Lines(s).Length > 0 ? 1 : 0));
 			Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
 			env.Play("frames 10");
 			bomb = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0);
@@ -106,8 +106,8 @@ public class Match3BoardTests
 		return swipe;
 	}
 
-	/// <summary>The cells in lines of three or more.</summary>
-	static int[] Lines(int[] c)
+	/// <summary>The cells in lines of three (or length) or more.</summary>
+	static int[] Lines(int[] c, int length = 3)
 	{
 		int w = Match3Script.Instance.m_gridWidth, h = Match3Script.Instance.m_gridHeight;
 		var cells = new System.Collections.Generic.HashSet<int>();
@@ -118,25 +118,10 @@ public class Match3BoardTests
 					int n = 0;
 					while (x + n * dx < w && y + n * dy < h && (c[x + n * dx + (y + n * dy) * w] & 0xFF) == (c[x + y * w] & 0xFF))
 						n++;
-					if (n >= 3)
+					if (n >= length)
 						for (int k = 0; k < n; k++)
 							cells.Add(x + k * dx + (y + k * dy) * w);
 				}
 		return cells.ToArray();
-	}
-
-	static int Longest(int[] c)
-	{
-		int w = Match3Script.Instance.m_gridWidth, h = Match3Script.Instance.m_gridHeight, best = 0;
-		for (int y = 0; y < h; y++)
-			for (int x = 0; x < w; x++)
-				foreach ((int dx, int dy) in new[] { (1, 0), (0, 1) })
-				{
-					int n = 0;
-					while (x + n * dx < w && y + n * dy < h && (c[x + n * dx + (y + n * dy) * w] & 0xFF) == (c[x + y * w] & 0xFF))
-						n++;
-					best = Math.Max(best, n);
-				}
-		return best;
 	}
 }

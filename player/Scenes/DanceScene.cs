@@ -42,6 +42,7 @@ public static class DanceSceneBuilder
 		judges.m_judgeRenderCamera = Placeholders.Child<Camera>(judges.gameObject, "JudgeCamera");
 		judges.m_dancerRenderCamera = Placeholders.Child<Camera>(judges.gameObject, "DancerCamera");
 		dance.m_judgeActors = judges;
+		Match3LiveShow.AddToDanceScene(root, dance, judges);
 		Placeholders.Finish(scene);
 	}
 

@@ -84,6 +84,7 @@ public static class Match3SceneBuilder
 		Placeholders.Set(swap, "m_disableObjectsAfterSwitch", new GameObject[0]);
 		Placeholders.Set(swap, "m_disableObjectsAtJudges", new GameObject[0]);
 		match3.m_sceneSwapScriptObj = swap.gameObject;
+		Match3LiveShow.Add(root, match3, swap);
 
 		GameObject results = BuildResults(root, switcher, ftue);
 		Placeholders.Wire(transitionIn, results, "SetActive", true);

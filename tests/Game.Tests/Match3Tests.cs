@@ -50,7 +50,7 @@ public class Match3Tests
 	}
 
 	/// <summary>A swipe between two neighbouring tiles whose swap makes a line of three, or makes none.</summary>
-	static string Swipe(bool matching)
+	internal static string Swipe(bool matching)
 	{
 		Match3Script match3 = Match3Script.Instance;
 		int w = match3.m_gridWidth, h = match3.m_gridHeight;

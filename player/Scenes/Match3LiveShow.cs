@@ -38,6 +38,10 @@ public static class Match3LiveShow
 
 		DressBoosts(root.GetComponentInChildren<Match3DressBoosts>(true), match3);
 
+		// The show's judge meters (the star objectives' judge template): each matched move raises the judge's happiness.
+		DanceStepObjective judge = panel.m_danceObjective.m_referenceStarObjective.m_referenceJudgeObjective;
+		Placeholders.Set(judge, "m_happinessSlider", Placeholders.Child<Slider>(judge.gameObject, "Happiness"));
+
 		// Past the judges, the show goes on to the leaderboards, where its fans land.
 		DanceShowScript show = root.GetComponentInChildren<DanceShowScript>(true);
 		show.m_danceCompleteEvent = new UnityEvent();

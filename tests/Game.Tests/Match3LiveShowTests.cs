@@ -13,7 +13,7 @@ public class Match3LiveShowTests
 			"key BackQuote", "tap DevDebugFunctions.LoadLiveShow", "scene Match3Scene", "tap DevOptionsMenu.CloseDevMenu", "frames 30",
 			"tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 300");
 		SceneSwapScript swap = Object.FindObjectOfType<SceneSwapScript>();
-		for (int i = 0; i < 40 && swap.m_sceneState == SceneSwapScript.SceneState.Training; i++)
+		for (int i = 0; i < 40 && swap.m_sceneState == SceneSwapScript.SceneState.Training && Match3Script.Instance.m_topPanelScript.GetMovesRemaining() > 0; i++)
 		{
 			env.Play(Match3Tests.Swipe(true), "frames 100");
 			// A full move card is tapped: its move goes to the show's replay.
@@ -24,7 +24,8 @@ public class Match3LiveShowTests
 				env.Play("frames 100");
 			}
 		}
-		// The objectives met, the board flashes to the stage; the couple dances the moves, the judges score.
+		// Out of moves, the extra moves offer times out; the board flashes to the stage, the couple dances the moves, the judges score.
+		env.Play("frames 200", "tap Match3Script.BuyDanceMoveTimeout");
 		DanceControl dance = Object.FindObjectOfType<DanceControl>();
 		int danced = 0;
 		dance.OnShowMoveBegin += move => danced++;

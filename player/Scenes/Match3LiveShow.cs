@@ -36,7 +36,7 @@ public static class Match3LiveShow
 		onEnable.m_onEnableEvent = new UnityEvent();
 		Placeholders.Wire(onEnable.m_onEnableEvent, actions, "BeginConversation", conversation);
 
-		DressBoosts(root.GetComponentInChildren<Match3DressBoosts>(true), match3);
+		DressBoosts(root.GetComponentInChildren<Match3DressBoosts>(true));
 
 		// The show's judge meters (the star objectives' judge template): each matched move raises the judge's happiness.
 		DanceStepObjective judge = panel.m_danceObjective.m_referenceStarObjective.m_referenceJudgeObjective;
@@ -49,7 +49,7 @@ public static class Match3LiveShow
 	}
 
 	/// <summary>The dress boosts shown after the objectives: the spinning dress with its populator (no booster icons) and camera.</summary>
-	static void DressBoosts(Match3DressBoosts boosts, Match3Script match3)
+	static void DressBoosts(Match3DressBoosts boosts)
 	{
 		GameObject go = boosts.gameObject;
 		boosts.m_spinnyRootObject = Placeholders.Child(go, "SpinnyDress");

@@ -50,6 +50,8 @@ public sealed class GameEnvironment : IDisposable
 		// So do the leaderboard's results state and harvest flag.
 		GalvodorApiLeaderboard.LeaderboardsResultState = LeaderboardsResultManager.LeaderboardDisplayState.InProgress;
 		typeof(GalvodorApiLeaderboard).GetProperty("AttemptingHarvest").SetValue(null, false);
+		// So do the last run's listeners of the round's swap from the board to the stage.
+		typeof(SceneSwapScript).GetField("OnStateChangedEvent", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// So do the dancers still being dressed when the last run stopped.
 		CharacterCustomisation.CurrentlyStreaming.Clear();
 		typeof(CharacterCustomisation).GetField("ms_activeStreamingCharacters", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);

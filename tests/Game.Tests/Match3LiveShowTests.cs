@@ -29,7 +29,8 @@ public class Match3LiveShowTests
 		DanceControl dance = Object.FindObjectOfType<DanceControl>();
 		int danced = 0;
 		dance.OnShowMoveBegin += move => danced++;
-		Assert.True(EngineLoop.RunUntil(() => dance.m_fullDanceCurrentPhase == DanceControl.FullDanceAnimPhaseEnum.ResultsReact, 1500));
+		Assert.True(EngineLoop.RunUntil(() => dance.m_fullDanceCurrentPhase == DanceControl.FullDanceAnimPhaseEnum.ResultsReact, 1500),
+			dance.m_fullDanceCurrentPhase + " " + swap.m_sceneState + " " + dance.m_trainingCurrentPhase + " " + SwooshScript.SwooshActive);
 		SundayShowScoreData scores = GameManager.Instance.m_sundayShowScoreData;
 		Assert.NotEmpty(scores.m_danceReplay);
 		Assert.Equal(scores.m_danceReplay.Count, danced);

@@ -418,7 +418,11 @@ public static class Match3SceneBuilder
 
 		// The fan level tables, found by name by every scene that reads a dance's level (their own defaults).
 		GameObject fanLevels = Placeholders.Child(globalObjects, "FanLevelParameters");
-		fanLevels.AddComponent<FanLevelParameters>();
+		// The fans a fan level earns (a base and a step per level) and a show's judges' multiplier.
+		FanLevelParameters fans = fanLevels.AddComponent<FanLevelParameters>();
+		Placeholders.Set(fans, "m_baseFans", 50);
+		Placeholders.Set(fans, "m_fansMultiplier", 10);
+		Placeholders.Set(fans, "m_judgeMultiplier", 1);
 		// A dance's cards: the first comes with the game's progression, each later one at the next dance level.
 		var unlocks = new DanceCardUnlockParameters.DanceCardUnlock[5];
 		for (int i = 1; i < unlocks.Length; i++)

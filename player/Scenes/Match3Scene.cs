@@ -169,6 +169,7 @@ public static class Match3SceneBuilder
 		results.m_dressFanBoosterPanel.SetActive(false);
 		results.m_dressFanBoosterText = Placeholders.Child<Text>(results.m_dressFanBoosterPanel, "Text");
 		Placeholders.Set(results, "m_particleTransitionSetup", new ParticleTransitionHelper());
+		Match3Results.Add(go, results);
 
 		// Past the results: the tutorial's round goes on with the tutorial, other rounds to the scene pushed for them.
 		foreach (string field in new[] { "m_trainingFailContinueEvents", "m_rehearsalFailContinueEvents", "m_trainingSuccessContinueEvents", "m_rehearsalSuccessContinueEvents", "m_ftueRehearsal", "m_ftueTraining", "m_ftueSecondRehearsal", "m_ftuePassLevelUp", "m_ftuePassUnlockDance" })

@@ -231,9 +231,10 @@ public partial class Server
 			string state = kind != "daily" && kind != "lifetime" ? "UnknownChallenge" : kind == "daily" && p.DailyChallengesEndTime <= Now() ? "NoActiveChallenges"
 				: !p.FinishedChallenges.Add(kind + "/" + r["c"]) ? "ChallengeFinished" : null;
 			if (state != null) return Reply.Of(new JObject { ["success"] = false, ["stateMessage"] = state });
-			// A version's update reward is the lifetime challenge "VersionUpdate" + version.
+			// A version's update reward is the lifetime challenge "VersionUpdate" + version; a dance's level, "DanceLevel" + dance + level.
 			p.HardCurrency += Config.ChallengeRewards.GetValueOrDefault(r["c"]) + ((JArray)Config.General["versionUpdateRewards"])
-				.Where(v => kind == "lifetime" && "versionupdate" + ((string)v["Version"]).ToLowerInvariant() == r["c"]).Sum(v => (int)v["Reward"]);
+				.Where(v => kind == "lifetime" && "versionupdate" + ((string)v["Version"]).ToLowerInvariant() == r["c"]).Sum(v => (int)v["Reward"])
+				+ (kind == "lifetime" && r["c"].StartsWith("dancelevel") ? Config.DanceLevelReward : 0);
 			var info = new JArray(p.FinishedChallenges.Where(c => c.StartsWith(kind + "/")).Select(c => c.Substring(kind.Length + 1)));
 			return Ok(new JObject { [kind + "ChallengesInfo"] = info, ["dailyChallengesEndTime"] = p.DailyChallengesEndTime, ["stateMessage"] = "" });
 		});

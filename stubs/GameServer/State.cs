@@ -91,6 +91,8 @@ public class ServerConfig
 	{
 		["completealldailychallenges"] = 20, ["earnstars"] = 5, ["completedressrehearsals"] = 5, ["performdancesteps"] = 5, ["takeselfieinwardrobe"] = 5
 	};
+	// Gems paid for each level a dance rises (the client's DanceScript.HardCurrencyPerLevelUp).
+	public int DanceLevelReward = 10;
 	// The SDK schedule ({scheduleId, content}); null answers "noSchedule".
 	public JObject SdkSchedule;
 	// Item ids a gacha entry draws from, by ItemType name and rarity name.

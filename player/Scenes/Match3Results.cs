@@ -11,7 +11,7 @@ public static class Match3Results
 	public static void Add(GameObject resultsObject, ObjectiveSceneScript results)
 	{
 		GameObject go = resultsObject;
-		var feedback = new Text[2];
+		var feedback = new Text[3];
 		for (int i = 0; i < feedback.Length; i++)
 		{
 			feedback[i] = Placeholders.Child<Text>(go, "FeedbackText" + i);

@@ -107,5 +107,7 @@ public static class Match3Results
 		gems.AddComponent<Text>();
 		gems.AddComponent<CashTextUpdater>();
 		Placeholders.Set(screen, "m_gemsBarIcon", gems);
+		// Found when the gems fly; the map's shop stays the one that its Start registers.
+		screen.enabled = false;
 	}
 }

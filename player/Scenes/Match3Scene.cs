@@ -157,7 +157,9 @@ public static class Match3SceneBuilder
 		GameObject rehearsal = Placeholders.Child(go, "DressRehearsal");
 		Placeholders.Set(results, "m_dressRehearsalContainer", rehearsal);
 		Placeholders.Set(results, "m_dressRehearsalStarsParent", Placeholders.Child(rehearsal, "Stars"));
-		Placeholders.Set(results, "m_dressRehearsalLockRoot", Placeholders.Child(rehearsal, "Lock"));
+		GameObject rehearsalLock = Placeholders.Child(rehearsal, "Lock");
+		Placeholders.Set(results, "m_dressRehearsalLockRoot", rehearsalLock);
+		Placeholders.Set(results, "m_unlockAnim", rehearsalLock.AddComponent<Animator>());
 		Placeholders.Set(results, "m_rewardsContainer", Placeholders.Child(go, "Rewards"));
 		results.m_stackPosition = Placeholders.Child(go, "Stack");
 		results.m_stackPosition.AddComponent<RectTransform>();

@@ -37,6 +37,11 @@ public class Match3LiveShowTests
 		for (int i = 0; i < 4; i++)
 			Assert.Equal(scores.m_judgeScores[i].ToString(), GameObject.Find("DanceScene_QS/JudgeScreen/Judge" + i + "Score").GetComponent<Text>().text);
 		Assert.Equal(scores.m_judgeScoreTotal.ToString(), GameObject.Find("DanceScene_QS/JudgeScreen/TotalScore").GetComponent<Text>().text);
+		// The show's new fans go to the profile on the server.
+		string newFans = GameObject.Find("DanceScene_QS/JudgeScreen/NewFans").GetComponent<Text>().text;
 		env.Play("scene LeaderboardsScene");
+		Assert.NotEqual("0", newFans);
+		lock (env.Server.Sync)
+			Assert.Equal(newFans, env.Server.Profiles.Values.Single().Fans.ToString());
 	}
 }

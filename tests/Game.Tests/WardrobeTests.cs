@@ -11,6 +11,9 @@ public class WardrobeTests
 	static readonly string[] ToWardrobe = { "scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
 		"tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 30" };
 
+	// The dancers dress over several frames, and a swap waits for the one before it: the test waits till they are dressed.
+	static void Dressed() => Assert.True(EngineLoop.RunUntil(() => CharacterCustomisation.ActiveStreamingCharacters == 0 && !string.IsNullOrEmpty(Female.m_currentCharacterInfo.clothingId), 600));
+
 	static CharacterCustomisation Female => GameObject.Find("WardrobeScene/Couple/Female").GetComponent<CharacterCustomisation>();
 
 	static string[] Shown(string list) => GameObject.Find(Lists + list).GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId).ToArray();
@@ -31,9 +34,12 @@ public class WardrobeTests
 		env.Play("tap WardrobeContentPopulator.FilterItems -1");
 		Assert.Equal(4, Shown("ClothingPanel/List").Length);
 
+		Dressed();
 		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
 		Assert.Equal(new[] { "HAIR1", "HAIR2" }, Shown("HairPanel/List").OrderBy(id => id));
+		Dressed();
 		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+		Dressed();
 
 		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
 		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
@@ -46,8 +52,11 @@ public class WardrobeTests
 		using var env = new GameEnvironment();
 		env.Play(ToWardrobe);
 		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		Dressed();
 		env.Play("click " + Item("ClothingPanel/List", "CLOTHES9"), "frames 5", "tap WardrobeContentPopulator.ShowHairStyles");
+		Dressed();
 		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
+		Dressed();
 		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene");
 		lock (env.Server.Sync)
 		{
@@ -58,6 +67,7 @@ public class WardrobeTests
 
 		env.Restart();
 		env.Play("scene MapScene", "tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 5");
+		Dressed();
 
 		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
 		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);

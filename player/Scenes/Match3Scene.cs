@@ -109,10 +109,7 @@ public static class Match3SceneBuilder
 		checker.SetActive(false);
 		Placeholders.Set(results, "m_ftueChecker", checker);
 		ResultObjective step = Placeholders.Child<ResultObjective>(go, "ReferenceObjective");
-		step.m_danceName = Placeholders.Child<Text>(step.gameObject, "DanceName");
-		step.m_objectiveImage = Placeholders.Child<Image>(step.gameObject, "ObjectiveImage");
-		step.m_danceIcon = Placeholders.Child<Image>(step.gameObject, "DanceIcon");
-		step.m_backgroundImage = step.gameObject.AddComponent<Image>();
+		Card(step);
 		step.m_outerCardGlowImage = Placeholders.Child<Image>(step.gameObject, "Glow");
 		step.m_tick = Placeholders.Child(step.gameObject, "Tick");
 		step.m_cross = Placeholders.Child(step.gameObject, "Cross");
@@ -133,10 +130,7 @@ public static class Match3SceneBuilder
 		for (int i = 0; i < rewards.Length; i++)
 		{
 			ResultCard card = Placeholders.Child<ResultCard>(go, "RewardCard" + i);
-			card.m_danceName = Placeholders.Child<Text>(card.gameObject, "DanceName");
-			card.m_danceIcon = Placeholders.Child<Image>(card.gameObject, "DanceIcon");
-			card.m_objectiveImage = Placeholders.Child<Image>(card.gameObject, "ObjectiveImage");
-			card.m_backgroundImage = card.gameObject.AddComponent<Image>();
+			Card(card);
 			card.m_nameBackground = Placeholders.Child<Image>(card.gameObject, "NameBackground");
 			card.m_lockIcon = Placeholders.Child(card.gameObject, "Lock");
 			card.gameObject.AddComponent<Animator>();
@@ -282,10 +276,7 @@ public static class Match3SceneBuilder
 		show.m_cardParent = Placeholders.Child(show.gameObject, "Cards").AddComponent<RectTransform>();
 		Placeholders.Set(show, "m_uiCamera", uiCamera);
 		ResultCard danceCard = Placeholders.Prefab("DanceCard").AddComponent<ResultCard>();
-		danceCard.m_danceName = Placeholders.Child<Text>(danceCard.gameObject, "DanceName");
-		danceCard.m_danceIcon = Placeholders.Child<Image>(danceCard.gameObject, "DanceIcon");
-		danceCard.m_objectiveImage = Placeholders.Child<Image>(danceCard.gameObject, "ObjectiveImage");
-		danceCard.m_backgroundImage = danceCard.gameObject.AddComponent<Image>();
+		Card(danceCard);
 		show.m_referenceResultCard = danceCard;
 
 		Match3DressBoosts boosts = Placeholders.Child<Match3DressBoosts>(canvas, "DressBoosts");
@@ -325,6 +316,15 @@ public static class Match3SceneBuilder
 		card.m_normalFinger.SetActive(false);
 		Placeholders.Set(card, "m_objectiveReadyAnim", go.AddComponent<Animator>());
 		return card;
+	}
+
+	/// <summary>A result or dance card's name, icon, objective image and background.</summary>
+	static void Card(ResultObjective card)
+	{
+		card.m_danceName = Placeholders.Child<Text>(card.gameObject, "DanceName");
+		card.m_danceIcon = Placeholders.Child<Image>(card.gameObject, "DanceIcon");
+		card.m_objectiveImage = Placeholders.Child<Image>(card.gameObject, "ObjectiveImage");
+		card.m_backgroundImage = card.gameObject.AddComponent<Image>();
 	}
 
 	/// <summary>The objectives' gem images.</summary>

@@ -80,7 +80,7 @@ public class Match3BoardTests
 	static int[] Changes() => Field<Array>("m_changes").Cast<object>().Select(Convert.ToInt32).ToArray();
 
 	/// <summary>The swipe between neighbouring tiles whose swapped colours score best (0: none).</summary>
-	static string Swipe(Func<int[], int, int, int> score)
+	internal static string Swipe(Func<int[], int, int, int> score)
 	{
 		Match3Script match3 = Match3Script.Instance;
 		int w = match3.m_gridWidth, h = match3.m_gridHeight;

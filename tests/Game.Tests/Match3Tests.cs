@@ -53,22 +53,7 @@ public class Match3Tests
 	internal static string Swipe(bool matching)
 	{
 		Match3Script match3 = Match3Script.Instance;
-		int w = match3.m_gridWidth, h = match3.m_gridHeight;
-		int[] colours = Colours();
-		for (int i = 0; i < w * h; i++)
-			foreach (int j in new[] { i % w < w - 1 ? i + 1 : -1, i + w < w * h ? i + w : -1 })
-			{
-				if (j < 0)
-					continue;
-				int[] swapped = (int[])colours.Clone();
-				(swapped[i], swapped[j]) = (swapped[j], swapped[i]);
-				if (HasLine(swapped, w, h) != matching)
-					continue;
-				Vector3 a = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(i % w, i / w));
-				Vector3 b = match3.m_match3Camera.WorldToScreenPoint(TileScript.GetTilePosition(j % w, j / w));
-				return string.Format("swipe {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y);
-			}
-		throw new Xunit.Sdk.XunitException("no such swipe on the board");
+		return Match3BoardTests.Swipe((swapped, i, j) => HasLine(swapped, match3.m_gridWidth, match3.m_gridHeight) == matching ? 1 : 0);
 	}
 
 	static bool HasLine(int[] c, int w, int h)

@@ -197,7 +197,12 @@ public partial class Server
 		Add("POST", "/profiles/{p}/giveCurrency", true, r => Set(r, "hardcurrency", r.Me.HardCurrency + r.I("amount")));
 		Add("POST", "/profiles/{p}/dilemma/energy", true, r => SetEnergy(r.Me, EnergyNow(r.Me) + r.F("energy")));
 		Add("POST", "/profiles/{p}/drainenergy", true, r => SetEnergy(r.Me, EnergyNow(r.Me) - r.F("energy")));
-		Add("POST", "/profiles/{p}/purchaseenergy", true, r => Pay(r.Me, (int?)Energy["refilEnergyCostHardCurrency"] ?? 0, () => SetEnergy(r.Me, EnergyNow(r.Me) + r.F("energy"))));
+		Add("POST", "/profiles/{p}/purchaseenergy", true, r => Pay(r.Me, (int?)Energy["refilEnergyCostHardCurrency"] ?? 0, () =>
+		{
+			// A refill tops the energy up to the tariff's maximum, never past it.
+			float now = EnergyNow(r.Me);
+			SetEnergy(r.Me, Math.Max(now, Math.Min(now + r.F("energy"), Tariff(r.Me, "energyMaxTariff", "maxEnergyTariffs", "maxEnergy"))));
+		}));
 		Add("POST", "/profiles/{p}/purchaseGeneral", true, r => Pay(r.Me, Price(r), () => MergeKv(r)));
 		Add("POST", "/profiles/{p}/purchaseDanceMoves", true, r => Pay(r.Me, Price(r)));
 		Add("POST", "/profiles/{p}/show/purchase", true, r => Pay(r.Me, Cost("showCost"), () => r.Me.Info["lastShowTime"] = 0));

@@ -14,9 +14,10 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void Energy_refill_is_paid_in_gems_through_the_server()
+	public void Energy_refill_is_paid_in_gems_through_the_server_and_stops_at_the_maximum()
 	{
 		using var env = new GameEnvironment();
+		env.Server.Config.General["energyData"]["startingEnergy"] = 15;
 		env.Play(s_toMap);
 
 		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
@@ -24,6 +25,9 @@ public class ShopTests
 		Assert.Equal(80, ServerGems(env));
 		Assert.Equal(80, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
 		Assert.Equal("80", GameObject.Find("MapScene/Shop/GemsBar").GetComponent<Text>().text);
+		lock (env.Server.Sync)
+			Assert.Equal(50, env.Server.EnergyNow(env.Server.Profiles.Values.Single()), 0);
+		Assert.Equal("50", GameObject.Find("MapScene/TopBar/Energy/Value").GetComponent<Text>().text);
 	}
 
 	[Fact]

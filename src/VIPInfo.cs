@@ -73,7 +73,7 @@ public class VIPInfo : MonoBehaviour
 
 	public void TriggerPurchaseVIP()
 	{
-		// Blocks re-entry until a success or a failure clears the flag.
+		// Blocks re-entry until a success, a failure or the panel's cancel clears the flag.
 		if(m_inProgress)
 			return;
 		m_inProgress = true;
@@ -83,7 +83,9 @@ public class VIPInfo : MonoBehaviour
 			m_buyConfirmation .SetFromObjectContainingPanelData(m_panelDataObject);
 			m_notEnoughCurrency.SetFromObjectContainingPanelData(m_panelDataObject);
 			m_purchaseFailed.SetFromObjectContainingPanelData(m_panelDataObject);
-			PurchasePanelsHelper.Purchase(m_buyConfirmation, m_notEnoughCurrency, price, false, false, true, MakePurchase, "VIP");
+			PurchasePanelsHelper helper = PurchasePanelsHelper.Purchase(m_buyConfirmation, m_notEnoughCurrency, price, false, false, true, MakePurchase, "VIP");
+			if(helper != null)
+				helper.SetPanelCancelledCallback(() => m_inProgress = false);
 		}
 		else
 		{

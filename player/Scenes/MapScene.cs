@@ -242,6 +242,7 @@ public static class MapSceneBuilder
 		popup.gameObject.SetActive(false);
 		Placeholders.Wire(Placeholders.Child<Button>(map, "MidWeekButton").onClick, popup.gameObject, "SetActive", true);
 		MidWeekEmojiBuilder.Add(map, popup.transform.Find("IntroPopup").gameObject);
+		MapMidWeekSkip.Add(popup, map.transform.Find("Shop/PurchasePanels").gameObject);
 	}
 
 	static DailyChallengeEntries.DailyChallengeEntry Entry(DailyChallengeEntries.Challenge challenge, DailyChallengeEntries.ChallengeType type, string description, int reward, int easy = -1, int medium = -1, int hard = -1)
@@ -468,10 +469,11 @@ public static class MapSceneBuilder
 		GachaTimer timer = free.gameObject.AddComponent<GachaTimer>();
 		Placeholders.Set(timer, "m_freeGachaButton", freeButton);
 		Placeholders.Set(timer, "m_timerText", Placeholders.Child<Text>(free.gameObject, "Timer"));
-		// The advert bag: the watch-ad option shown only while an advert is ready, the advert's end opening the bag.
+		// The advert bag: the watch-ad option (hidden at first) shown only while an advert is ready, the advert's end opening the bag.
 		GachaTrigger advertBag = Placeholders.Child<GachaTrigger>(pick, "AdvertBag");
 		advertBag.m_gachaType = GachaType.Advert;
 		GameObject watchAd = Placeholders.Child(advertBag.gameObject, "WatchAd");
+		watchAd.SetActive(false);
 		GalvodorAdvertManagerCaller caller = watchAd.AddComponent<GalvodorAdvertManagerCaller>();
 		var finished = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(finished, advertBag, "Trigger");
@@ -585,6 +587,10 @@ public static class MapSceneBuilder
 		var started = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(started, helper, "ClosePanel");
 		Placeholders.Set(helper, "m_onPurchaseStarted", started);
+		// Its cancel button closes it and tells the purchase's caller.
+		Button cancel = Placeholders.Child<Button>(panel, "CancelButton");
+		Placeholders.Wire(cancel.onClick, helper, "PanelCancelled");
+		Placeholders.Wire(cancel.onClick, helper, "ClosePanel");
 		panels.AddComponent<T>().m_panelObject = panel;
 		return helper;
 	}

@@ -85,6 +85,22 @@ public class MapTests
 	}
 
 	[Fact]
+	public void Mid_week_cooldown_skip_is_paid_in_gems_and_reopens_the_event()
+	{
+		using var env = new GameEnvironment();
+		// Under the server's auto-payment threshold (200): paid without a confirmation.
+		env.Play(ToTheMap);
+		MidWeekScheduleManager.Instance.TriggerNewMidweekEvent();
+		env.Play(AwayAndBack);
+		int gems = Gems(env);
+
+		env.Play("click MapScene/MidWeekButton", "click MapScene/MidWeekEvent/CoolDownPopup/SkipButton", "frames 60");
+		Assert.Equal(gems - 50, Gems(env));
+		Assert.True(MidWeekScheduleManager.Instance.GetSecondsLeftOnCoolDown() <= 0);
+		Assert.True(GameObject.Find("MapScene/MidWeekEvent/IntroPopup") != null);
+	}
+
+	[Fact]
 	public void Emoji_game_counts_the_taps_and_awards_the_fans_through_the_server()
 	{
 		using var env = new GameEnvironment();

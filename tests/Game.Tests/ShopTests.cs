@@ -164,7 +164,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void The_vip_trial_is_free_and_swaps_the_free_bag_then_vip_costs_more_gems_than_the_player_has()
+	public void The_vip_trial_is_free_and_swaps_the_free_bag_then_vip_costs_more_gems_than_the_player_has_and_opens_again_after_a_cancel()
 	{
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
@@ -176,24 +176,31 @@ public class ShopTests
 		Assert.Equal(100, ServerGems(env));
 		Assert.Matches("^(2d 23h|3d 00h)$", GameObject.Find("MapScene/VIP/VIPBar/IsVIP/TimeLeft").GetComponent<Text>().text);
 		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/FreeBag"));
-		Assert.NotNull(GameObject.Find("MapScene/Gacha/GachaPick/VIPBag"));
+		// The VIP's free bag: a rare amulet.
+		env.Play("click MapScene/Gacha/GachaPick/VIPBag/Button", "frames 100");
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.Profiles.Values.Single().Inventory.Keys, id => id.StartsWith("AMULET"));
 
 		env.Play("click MapScene/VIP/VIPBar/IsVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 5");
 		Assert.Equal("300", GameObject.Find("MapScene/VIP/VIPPanel/Cost").GetComponent<Text>().text);
 		Assert.NotNull(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
 		Assert.Equal(100, ServerGems(env));
+		env.Play("click MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel/CancelButton", "click MapScene/VIP/VIPPanel/BuyButton", "frames 5");
+		Assert.NotNull(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
 	}
 
 	[Fact]
-	public void No_advert_is_ever_ready_so_none_is_shown_and_the_watch_ad_and_offer_wall_options_hide()
+	public void No_advert_is_ever_ready_so_the_watch_ad_option_starts_hidden_none_is_shown_and_the_offer_wall_hides()
 	{
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
+		Assert.Null(GameObject.Find("MapScene/Gacha/GachaPick/AdvertBag/WatchAd"));
 		// The terms' popup accepted: its continue starts the adverts.
 		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap GDPRFlow.GDPRAcceptCurrentTOS", "tap GDPRFlow.GDPRInvokeContinueEvents", "frames 10");
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 
-		env.Play("tap GalvodorAdvertManagerCaller.ShowAd", "frames 10", "tap AdvertRenderer.CheckRenderer");
+		GameObject.Find("MapScene/Gacha/GachaPick/AdvertBag").transform.Find("WatchAd").GetComponent<GalvodorAdvertManagerCaller>().ShowAd();
+		env.Play("frames 10", "tap AdvertRenderer.CheckRenderer");
 
 		Assert.DoesNotContain(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name.StartsWith("advert"));
 		lock (env.Server.Sync)

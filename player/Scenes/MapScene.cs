@@ -163,6 +163,7 @@ public static class MapSceneBuilder
 			fameMap.m_rankBackgrounds[i].SetActive(false);
 		}
 		fameMap.m_facebookButton = Placeholders.Child<Button>(popup, "FacebookButton").gameObject;
+		MapFameRewards.Add(fameMap, popup);
 		fameMap.m_facebookLeaderboard = Placeholders.Child(popup, "FacebookLeaderboard");
 		fameMap.m_facebookLeaderboardContent = Placeholders.Child(fameMap.m_facebookLeaderboard, "Content");
 		fameMap.m_facebookPermissionPopup = Placeholders.Child(popup, "FacebookPermissionPopup");

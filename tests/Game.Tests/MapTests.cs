@@ -188,6 +188,33 @@ public class MapTests
 	}
 
 	[Fact]
+	public void Fame_map_rank_up_shows_the_reward_popup_whose_close_lets_the_gems_reach_the_top_bar()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		int gems = Gems(env);
+		// Past the rank that starts at 3000 fans (its 10 energy) and both gem steps.
+		Object.FindObjectOfType<GalvodorApiLeaderboard>().AddFansBegin(3100, "test", false);
+		env.Play("frames 60", "click MapScene/FameMapButton");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/FameMapPopup/RewardPopup") != null, 1200));
+		Assert.Equal("+10", GameObject.Find("MapScene/FameMapPopup/RewardPopup/Energy/Value").GetComponent<Text>().text);
+		Assert.True(GameObject.Find("MapScene/FameMapPopup/RewardPopup/Rank") != null);
+
+		env.Play("click MapScene/FameMapPopup/RewardPopup/CloseButton", "frames 300");
+		Assert.Null(GameObject.Find("MapScene/FameMapPopup/RewardBackground"));
+		Assert.Equal(gems + 30, Gems(env));
+		Assert.Equal((gems + 30).ToString("N0"), GameObject.Find("MapScene/TopBar/Gems").GetComponent<Text>().text);
+		// The sign-in button starts the login, which the sign-in stand-in refuses: the button stays.
+		var logged = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (message, stack, type) => logged.Add(message);
+		Application.logMessageReceived += log;
+		env.Play("click MapScene/FameMapPopup/FacebookButton");
+		Application.logMessageReceived -= log;
+		Assert.Contains(logged, m => m.StartsWith("Facebook login did not complete"));
+		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);
+	}
+
+	[Fact]
 	public void Leaving_the_game_schedules_the_local_notifications_and_coming_back_clears_them()
 	{
 		using var env = new GameEnvironment();

@@ -192,6 +192,11 @@ public class OfferTriggerManager : MonoBehaviour
     public void SetNebulaBlob(ShopManager.IapBlob nebulaBlob)
     {
         m_nebulaBlob = nebulaBlob;
+        // A shop that loads after the offers (a later scene's) gets its offer products at once.
+        if (m_offersLoaded && nebulaBlob.success)
+        {
+            CacheAllOffers();
+        }
     }
 
     public void RegisterEvent(Action<string> newEvent)

@@ -402,7 +402,6 @@ public static class MapSceneBuilder
 			new ShopManager.IapProduct { id = "dance_charleston", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 1, type = "MOVECARDCH1" } } }
 		});
 		ProductCard(pack);
-		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
 
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.
 		GameObject panels = Placeholders.Child(shop, "PurchasePanels");

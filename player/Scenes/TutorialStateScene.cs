@@ -1,6 +1,7 @@
-// The tutorial's state scene: FtueStoreState with its super state sequence. The splash scene
-// requires it as a permanent scene, so it loads once the profile is synced (its Start reads the
-// profile's state, and the boot runs with no tutorial state) and stays from then on.
+// The tutorial's state scene: FtueStoreState with its super state sequence, and the triggered offers'
+// manager. The splash scene requires it as a permanent scene, so it loads once the profile is synced
+// (their Starts read the profile's state and offers, and the boot runs with no tutorial state) and
+// stays from then on.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -23,6 +24,8 @@ public static class TutorialStateSceneBuilder
 			m_nextState = state >= FtueStoreState.FTUEState.End ? FtueStoreState.FTUEState.End : state + 1,
 			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
 		}).ToArray();
+		// The triggered offers' manager (issue 26): every scene reads its one instance, which loads the offers once.
+		Placeholders.Child<OfferTriggerManager>(package.gameObject, "OfferTriggerManager");
 		Placeholders.Finish(scene);
 	}
 }

@@ -7,6 +7,10 @@ public class ShopTests
 {
 	static readonly string[] s_toMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 60" };
 
+	// The dance shop's first opening starts its tutorial, whose last tap ends it; the Charleston bought with gems.
+	static readonly string[] s_charlestonBought = { "tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop",
+		"tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" };
+
 	static int ServerGems(GameEnvironment env)
 	{
 		lock (env.Server.Sync)
@@ -112,8 +116,7 @@ public class ShopTests
 	{
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
-		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
-		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		env.Play(s_charlestonBought);
 
 		Assert.Equal(DanceScript.DanceType.Charleston, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
 		env.Play("tap BuyEnergyRenderer.checkCurrency", "frames 60");
@@ -125,8 +128,7 @@ public class ShopTests
 	{
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
-		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
-		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		env.Play(s_charlestonBought);
 		Assert.Null(GameObject.Find("MapScene/OfferButton"));
 		// The free bag opened and closed: the close checks the unlock rewards.
 		env.Play("tap GachaTrigger.Trigger", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5", "tap GalvodorApiGacha.OnClickNext", "frames 30", "click MapScene/Gacha/OpenTheBox/Results/RetryButton", "frames 5");
@@ -143,6 +145,21 @@ public class ShopTests
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "offer_charleston");
 		Assert.Equal(70, ServerGems(env));
 		Assert.Single(OfferTriggerManager.Instance.GetActiveTriggers());
+	}
+
+	[Fact]
+	public void The_charleston_offer_survives_a_trip_to_the_wardrobe_and_back()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play(s_charlestonBought);
+		// The map's transition in checks the unlock rewards, with the offers loaded once for every scene.
+		env.Play("tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 30", "tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene", "frames 60");
+
+		lock (env.Server.Sync)
+			Assert.Equal("charleston_unlock", (string)env.Server.Profiles.Values.Single().Kv["TriggeredOffers"][0]["TriggerId"]);
+		env.Play("click MapScene/OfferButton", "frames 5");
+		Assert.Equal("Charleston offer", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
 	}
 
 	[Fact]

@@ -110,7 +110,7 @@ public static class MapSceneBuilder
 		energy.m_energyTotalMeter = Placeholders.Child<Image>(energy.gameObject, "Meter");
 		energy.m_disabledWhenFull = Placeholders.Child(energy.gameObject, "Refilling");
 
-		Placeholders.Child<DailyLoginManager>(map, "DailyLogin").m_pointers = Placeholders.Child(map, "Pointers");
+		MapDailyLogin.Add(map);
 		DailyRewards(map);
 		DailyChallenges(map, topBar);
 		MidWeek(map);

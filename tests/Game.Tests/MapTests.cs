@@ -35,6 +35,25 @@ public class MapTests
 	}
 
 	[Fact]
+	public void Daily_login_panel_opens_on_a_days_first_start_and_its_gacha_button_opens_the_free_bag()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToTheMap);
+		Assert.Equal("Welcome back! Your free bag is waiting.", GameObject.Find("MapScene/DailyLogin/DailyLoginPanel/Message").GetComponent<Text>().text);
+
+		env.Play("click MapScene/DailyLogin/DailyLoginPanel/GachaButton", "frames 100");
+		Assert.Null(GameObject.Find("MapScene/DailyLogin/DailyLoginPanel"));
+		Assert.True(GameObject.Find("MapScene/Pointers") != null);
+		lock (env.Server.Sync)
+			Assert.Contains(env.Server.Profiles.Values.Single().Inventory.Keys, id => id.StartsWith("AMULET"));
+		env.Play(AwayAndBack);
+		Assert.Null(GameObject.Find("MapScene/DailyLogin/DailyLoginPanel"));
+
+		env.Play(new[] { "tap DevDebugFunctions.SkipToMonday" }.Concat(AwayAndBack).ToArray());
+		Assert.True(GameObject.Find("MapScene/DailyLogin/DailyLoginPanel") != null);
+	}
+
+	[Fact]
 	public void Daily_challenges_are_listed_progress_and_pay_their_reward_once_claimed()
 	{
 		using var env = new GameEnvironment();

@@ -217,6 +217,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(card, "m_danceColours", colours);
 		Placeholders.Set(card, "m_lockedObjects", new[] { Placeholders.Child(card.gameObject, "Locked") });
 		Placeholders.Set(card, "m_unlockedObjects", new[] { Placeholders.Child(card.gameObject, "Unlocked") });
+		MapStats.Add(stats, map);
 	}
 
 	// The popup of a new version, with its button that collects the version's gems.

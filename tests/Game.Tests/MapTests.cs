@@ -163,10 +163,12 @@ public class MapTests
 	}
 
 	[Fact]
-	public void Stats_screen_shows_a_card_per_dance_with_its_level()
+	public void Stats_screen_opens_from_the_red_room_on_a_card_per_dance_whose_moves_show_and_its_back_buttons_work()
 	{
 		using var env = new GameEnvironment();
-		env.Play(ToTheMap.Concat(new[] { "tap StatsScreenScript.PopulateDances" }).ToArray());
+		env.Play(ToTheMap);
+		Assert.Null(GameObject.Find("MapScene/StatsScreen"));
+		env.Play("click MapScene/RedRoom/StatsButton");
 
 		DanceInformationPanel[] cards = Object.FindObjectsOfType<DanceInformationPanel>().Where(c => c.gameObject.activeInHierarchy).ToArray();
 		Assert.Equal(DanceScript.m_dancesForPublic.Length, cards.Length);
@@ -174,6 +176,17 @@ public class MapTests
 		Assert.Equal("LEVEL 1", quickstep.transform.Find("Level").GetComponent<Text>().text);
 		Assert.False(quickstep.IsLocked);
 		Assert.True(cards.Single(c => c.DanceType == DanceScript.DanceType.Jive).IsLocked);
+
+		// The Quickstep's card lists its moves, those not owned marked so.
+		quickstep.GetButton().Press();
+		DanceCardScript[] moves = Object.FindObjectsOfType<DanceCardScript>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(DanceScript.GetMovesPoolForDance(DanceScript.DanceType.Quickstep).Count, moves.Length);
+		Assert.Contains(moves, m => m.m_moveName.text == "DANCE_MOVE_QUICKSTEP_01" && !m.m_disabled.activeSelf);
+		Assert.Contains(moves, m => m.m_disabled.activeSelf);
+		env.Play("click MapScene/StatsScreen/BackToDances");
+		Assert.Equal(DanceScript.m_dancesForPublic.Length, Object.FindObjectsOfType<DanceInformationPanel>().Count(c => c.gameObject.activeInHierarchy));
+		env.Play("click MapScene/StatsScreen/BackToRedroom");
+		Assert.Null(GameObject.Find("MapScene/StatsScreen"));
 	}
 
 	[Fact]

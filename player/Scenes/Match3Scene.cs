@@ -88,6 +88,7 @@ public static class Match3SceneBuilder
 		Match3LiveShow.Add(root, match3, swap);
 
 		GameObject results = BuildResults(root, switcher, ftue);
+		TutorialRehearsal.AddRound(root, ftue, match3);
 		Placeholders.Wire(transitionIn, results, "SetActive", true);
 		Placeholders.Wire(transitionIn, root.transform.Find("Canvas/DanceShow").gameObject, "SetActive", true);
 

@@ -37,12 +37,32 @@ public static class TutorialLiveRound
 		return ftue;
 	}
 
-	static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
+	public static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
 	{
 		var subState = new FtueScene.SubStates { m_subStateName = name, m_event = new UnityEvent() };
 		foreach (var call in calls)
 			Placeholders.Wire(subState.m_event, call.target, call.method, call.argument);
 		return subState;
+	}
+
+	/// <summary>The scene's FtueScene: the one under root, else a new one.</summary>
+	public static FtueScene SceneFtue(GameObject root)
+	{
+		FtueScene ftue = root.GetComponentInChildren<FtueScene>(true);
+		if (ftue == null)
+		{
+			ftue = Placeholders.Child<FtueScene>(root, "FtueSceneManager");
+			ftue.m_StateNodeList = new FtueScene.StateNode[0];
+		}
+		return ftue;
+	}
+
+	/// <summary>Adds state nodes to the scene's FtueScene list.</summary>
+	public static void AddNodes(FtueScene ftue, params FtueScene.StateNode[] nodes)
+	{
+		var list = new List<FtueScene.StateNode>(ftue.m_StateNodeList ?? new FtueScene.StateNode[0]);
+		list.AddRange(nodes);
+		ftue.m_StateNodeList = list.ToArray();
 	}
 
 	/// <summary>

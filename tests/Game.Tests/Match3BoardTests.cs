@@ -107,7 +107,7 @@ public class Match3BoardTests
 	}
 
 	/// <summary>The cells in lines of three (or length) or more.</summary>
-	static int[] Lines(int[] c, int length = 3)
+	internal static int[] Lines(int[] c, int length = 3)
 	{
 		int w = Match3Script.Instance.m_gridWidth, h = Match3Script.Instance.m_gridHeight;
 		var cells = new System.Collections.Generic.HashSet<int>();

@@ -15,6 +15,7 @@ public class TutorialRehearsalTests
 			env.Server.Profiles.Values.Single().Info["ftue"] = "DressRehearsalIntro";
 		PlayerPrefs.SetString("FtueState", "DressRehearsalIntro");
 		env.Restart();
+		UnityEngine.Random.InitState(0);
 
 		// The pro dancer's line, the tutorial's bag and its reveal, the runner's line, the designer's dress, the rehearsal.
 		env.Play("scene MapScene", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "click MapScene/Gacha/GachaPick/FtueBag",

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,7 +14,6 @@ public class TutorialRehearsalTests
 			env.Server.Profiles.Values.Single().Info["ftue"] = "DressRehearsalIntro";
 		PlayerPrefs.SetString("FtueState", "DressRehearsalIntro");
 		env.Restart();
-		UnityEngine.Random.InitState(0);
 
 		// The pro dancer's line, the tutorial's bag and its reveal, the runner's line, the designer's dress, the rehearsal.
 		env.Play("scene MapScene", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "click MapScene/Gacha/GachaPick/FtueBag",
@@ -28,11 +26,7 @@ public class TutorialRehearsalTests
 
 		// The round to its last move: each swipe makes a line.
 		while (Match3Script.Instance != null && Match3Script.Instance.m_topPanelScript.GetMovesRemaining() > 0)
-		{
-			string swipe = Match3BoardTests.Swipe((s, i, j) => Match3BoardTests.Lines(s).Length);
-			File.AppendAllText("/tmp/i29b-swipes.txt", swipe + "\n");
-			env.Play(swipe, "frames 150");
-		}
+			env.Play(Match3BoardTests.Swipe((s, i, j) => Match3BoardTests.Lines(s).Length), "frames 150");
 		env.Play("scene LeaderboardsScene", "frames 5");
 
 		Assert.Equal(FtueStoreState.FTUEState.LeaderboardIntro, FtueStoreState.GetSuperState());

@@ -20,28 +20,31 @@ public static class TutorialRehearsal
 		runner.Runner = Placeholders.Child(tutorial, "Runner");
 		runner.Runner.SetActive(false);
 
-		// The tutorial's bag: shown by GachaIntro, its tap opens the tutorial gacha; the reveal's Next moves the tutorial on.
+		// The tutorial's bag, which the runner brings: its tap opens the tutorial gacha; the reveal's Next moves the tutorial on.
 		GalvodorApiGacha gacha = map.GetComponentInChildren<GalvodorApiGacha>(true);
 		Placeholders.Set(gacha, "m_ftueScene", ftue);
 		Button bag = Placeholders.Child<Button>(map.transform.Find("Gacha/GachaPick").gameObject, "FtueBag");
 		bag.gameObject.SetActive(false);
-		ConversationScript gachaIntro = Line(tutorial, "GachaIntro", "ProDancer", "Your fans have sent you a gift bag. Tap it to open it!", "OK", null);
-		Placeholders.Wire(bag.onClick, gachaIntro, "ConverationClose");
+		ConversationScript runnerIntro = Line(tutorial, "RunnerIntro", "Runner", "Special delivery from your fans! Tap the bag to open it.", "OK", null);
+		Placeholders.Wire(bag.onClick, runnerIntro, "ConverationClose");
 		Placeholders.Wire(bag.onClick, gacha, "TriggerGachaFtue");
 		Placeholders.Wire(bag.onClick, bag.gameObject, "SetActive", false);
 		Placeholders.Wire(bag.onClick, ftue, "TriggerIncrementSubState");
+		ConversationScript runnerOutro = Line(tutorial, "RunnerOutro", "Runner", "Lovely! Now pick your dress for the rehearsal in the costume designer.", "Thanks!", ftue);
 		UIManager gachaUI = map.GetComponentInChildren<UIManager>(true);
 		PopupHandler proDancer = map.transform.Find("RedRoom/ProDancerPopup").GetComponent<PopupHandler>();
 
 		TutorialLiveRound.AddNodes(ftue,
 			Node(State.DressRehearsalIntro, Line(tutorial, "RehearsalIntro", "ProDancer", "Next comes your dress rehearsal: the judges want to see you in a new dress!", "Where do I get one?", ftue), actions,
 				TutorialLiveRound.SubState("0200_RehearsalIntroRead", (ftue, "IncrementSuperState", null))),
-			Node(State.GachaIntro, gachaIntro, actions,
-				TutorialLiveRound.SubState("0200_GachaOpened", (ftue, "IncrementSuperState", null)), (bag.gameObject, "SetActive", true)),
-			Node(State.GachaRunnerIntro, Line(tutorial, "RunnerIntro", "Runner", "Special delivery! Tap the bag to see what's inside.", "OK", null), actions,
-				TutorialLiveRound.SubState("0200_GachaRevealed", (ftue, "IncrementSuperState", null)), (runner, "TriggerRunner", true)),
-			Node(State.GachaRunnerOutro, Line(tutorial, "RunnerOutro", "Runner", "Lovely dresses! Pick the one for your rehearsal in the costume designer.", "Thanks!", ftue), actions,
-				TutorialLiveRound.SubState("0200_RunnerGone", (runner, "TriggerRunner", false), (gachaUI, "ShowGachaPick", null), (ftue, "IncrementSuperState", null))),
+			Node(State.GachaIntro, Line(tutorial, "GachaIntro", "ProDancer", "Your fans have sent you a gift bag. Here it comes!", "OK", ftue), actions,
+				TutorialLiveRound.SubState("0200_GachaIntroRead", (ftue, "IncrementSuperState", null))),
+			Node(State.GachaRunnerIntro, runnerIntro, actions,
+				TutorialLiveRound.SubState("0200_GachaOpened", (ftue, "IncrementSuperState", null)), (runner, "TriggerRunner", true), (bag.gameObject, "SetActive", true)),
+			// Its line's option or the reveal's Next closes the reveal, and the runner goes.
+			Node(State.GachaRunnerOutro, runnerOutro, actions,
+				TutorialLiveRound.SubState("0200_RunnerGone", (runnerOutro, "ConverationClose", null), (runner, "TriggerRunner", false), (gachaUI, "ShowGachaPick", null), (ftue, "IncrementSuperState", null)),
+				(runner, "TriggerRunner", true)),
 			// The designer's dress in the tutorial moves it on by itself (CostumeDesignerPopup.DoneButtonPressed); the pro
 			// dancer's popup chooses the week's objectives that the designer recommends for.
 			Node(State.DressSelect, Line(tutorial, "DressSelect", "Designer", "Open the costume designer and choose the dress I recommend.", "OK", null), actions, null,

@@ -15,10 +15,9 @@ public class TutorialRehearsalTests
 		PlayerPrefs.SetString("FtueState", "DressRehearsalIntro");
 		env.Restart();
 
-		// The pro dancer's line, the tutorial's bag and its reveal, the runner's line, the designer's dress, the rehearsal.
-		env.Play("scene MapScene", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "click MapScene/Gacha/GachaPick/FtueBag",
-			"frames 100", "tap ConversationOptionPanel.OnClickListener", "frames 5", "tap GalvodorApiGacha.OnClickNext", "frames 60",
-			"tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 30",
+		// The pro dancer's lines, the runner's bag and its reveal, the designer's dress, the rehearsal.
+		env.Play("scene MapScene", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 5",
+			"click MapScene/Gacha/GachaPick/FtueBag", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 30",
 			"click MapScene/RedRoom/CostumeDesignerButton", "frames 5", "click MapScene/RedRoom/CostumeDesignerPopup/Dresses/Optimal/DesignerDressItem(Clone)",
 			"frames 30", "tap ConversationOptionPanel.OnClickListener", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/DressRehearsalPanel/RehearsalButton",
 			"scene Match3SceneLive", "frames 200", "tap ConversationOptionPanel.OnClickListener", "frames 100");

@@ -28,6 +28,7 @@ public static class OptionsMenuBuilder
 		setLanguage._Language = "French";
 		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
 		BuildRedeemCode(menu);
+		OptionsGooglePlayBuilder.Build(menu);
 		GameObject close = Label(menu, "CloseButton", "CLOSE");
 		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
 	}

@@ -19,7 +19,11 @@ namespace UnityEngine.SocialPlatforms
     class NeverSignedInUser : ILocalUser
     {
         public bool authenticated { get { return false; } }
-        public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
+        public void Authenticate(Action<bool> callback)
+        {
+            Debug.Log("Social stand-in: sign-in refused, the player stays signed out");
+            if (callback != null) callback(false);
+        }
     }
 
     class LocalPlatform : ISocialPlatform

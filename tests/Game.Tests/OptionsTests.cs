@@ -28,6 +28,17 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void The_google_play_button_tries_the_sign_in_and_shows_the_player_signed_out()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap GooglePlayOptionsMenu.OnClick");
+		Assert.IsType<GooglePlayGames.PlayGamesPlatform>(Social.Active);
+		Assert.False(Social.localUser.authenticated);
+		Assert.Equal("Sign in", GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GooglePlayButton").GetComponent<Text>().text);
+	}
+
+	[Fact]
 	public void A_profane_name_is_refused_and_a_good_one_is_saved_on_the_server()
 	{
 		using var env = new GameEnvironment();

@@ -121,6 +121,8 @@ public static class Boot
 		GameObject globalObjects = Placeholders.Prefab("GlobalObjects");
 		GameObject bratazo = Placeholders.Child(globalObjects, "Bratazo");
 		bratazo.AddComponent<Canvas>();
+		// The SDK's own camera, off until its popup opens (BratazoManagerScript turns it on and off).
+		bratazo.AddComponent<Camera>().enabled = false;
 		bratazo.AddComponent<GraphicRaycaster>();
 		BratazoUIScript sdk = bratazo.AddComponent<BratazoUIScript>();
 		sdk.BratazoAppId = "dancegame";

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# The start: builds, runs the game server's stand-in on localhost:3000 (GAME_SERVER_PORT) and the player against it.
+# The start: builds, runs the game server's stand-in on localhost:3000 (GAME_SERVER_PORT, with the content beside it: the SDK's schedule and rules) and the player against it.
 # A given GAME_DATA_DIR is kept, so that a second run goes on from the first's saves.
 set -euo pipefail
 args=()
@@ -11,7 +11,7 @@ export GAME_DATA_DIR="${GAME_DATA_DIR:-$(mktemp -d)}"
 dotnet build Game.slnx -v q -nologo
 # The server keeps its state beside the client's saves, as the real one keeps it between sessions.
 port="${GAME_SERVER_PORT:-3000}"
-dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --port "$port" --state "$GAME_DATA_DIR/server-state.json" &
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --port "$port" --content stubs/GameServer/Content --state "$GAME_DATA_DIR/server-state.json" &
 server=$!
 trap 'kill $server' EXIT
 # The client falls back to its own default address if the server does not answer, so wait for it.

@@ -1243,6 +1243,7 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 			{
 				if (schres.status=="fail") {
 					Logger.debug("SeldeVik.Start: Get schedule failed: "+schres.reason);
+					cb.Invoke(false);
 					return null;
 				}
 				Logger.debug ("GOT SCHEDULE "+schres.data.content);
@@ -1268,8 +1269,10 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 								}
 								return null;
 							});
+						return null;
 					}
 				}
+				cb.Invoke(false);
 				return null;
 			});
 	}

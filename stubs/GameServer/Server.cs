@@ -65,7 +65,7 @@ public partial class Server
 	public readonly List<JToken> SdkEvents = new List<JToken>(), SdkLog = new List<JToken>();
 	// Every request as "METHOD path status", in order.
 	public readonly List<string> RequestLog = new List<string>();
-	// Folder served under /AssetBundles/... and /bratazo/(packages|images)/...; null serves no files.
+	// Folder served under /AssetBundles/... and /bratazo/(packages|images)/..., with the SDK's schedules and experiment groups; null serves none.
 	public string ContentDir;
 	// File that keeps the profiles, buckets and SDK users across runs, as the real server does; null keeps none.
 	public string StateFile;
@@ -295,7 +295,7 @@ public partial class Server
 	{
 		Add("POST", "/bratazo/events", false, r => { SdkEvents.Add(r.Json); return Sdk(new JObject { ["events"] = new JArray() }); });
 		Add("POST", "/bratazo/log", false, r => { SdkLog.Add(r.Json); return Sdk(null); });
-		Add("GET", "/bratazo/games/{g}/schedule", false, r => Config.SdkSchedule == null ? SdkFail("noSchedule") : Sdk(Config.SdkSchedule));
+		Add("GET", "/bratazo/games/{g}/schedule", false, r => (Config.SdkSchedule ?? ContentJson("bratazo", "games", r["g"], "schedule.json")) is JToken s ? Sdk(s) : SdkFail("noSchedule"));
 		Add("POST", "/bratazo/login", false, r =>
 		{
 			JToken c = r.Json ?? new JObject();
@@ -342,6 +342,13 @@ public partial class Server
 			o["support"] = new JArray(); o["achievements"] = new JArray(); o["settings"] = new JObject { ["settings"] = u.Settings };
 			return Sdk(o);
 		});
-		Add("GET", "/bratazo/users/{u}/expgroups", false, r => SdkUsers.ContainsKey(r["u"]) ? Sdk(new JArray()) : SdkFail("unknownUser"));
+		Add("GET", "/bratazo/users/{u}/expgroups", false, r => SdkUsers.ContainsKey(r["u"]) ? Sdk(ContentJson("bratazo", "expgroups.json") ?? new JArray()) : SdkFail("unknownUser"));
+	}
+
+	// A JSON file of ContentDir (the SDK's schedule of a game, the experiment groups every user is in); null without one.
+	JToken ContentJson(params string[] parts)
+	{
+		string file = ContentDir == null || parts.Any(p => p.Contains("..") || p.Contains('/')) ? null : Path.Combine(new[] { ContentDir }.Concat(parts).ToArray());
+		return file != null && File.Exists(file) ? JToken.Parse(File.ReadAllText(file)) : null;
 	}
 }

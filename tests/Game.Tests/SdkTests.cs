@@ -34,4 +34,31 @@ public class SdkTests
 		Assert.NotNull(BratazoEngine.instance.database.getObject("supports/" + user.userId));
 		Assert.True(File.Exists(Path.Combine(env.DataDir, "bratazo", "packages", "rules1", "assets", "rules")));
 	}
+
+	[Fact]
+	public void Without_a_schedule_the_rules_are_fetched_again_and_the_shipped_rules_open_a_popup_that_closes_when_the_shop_opens()
+	{
+		// The content that ships beside the server, first without the game's schedule.
+		string shipped = Path.Combine(System.AppContext.BaseDirectory, "Content", "bratazo");
+		string content = Directory.CreateTempSubdirectory("sdk-content").FullName;
+		Directory.CreateDirectory(Path.Combine(content, "bratazo"));
+		File.Copy(Path.Combine(shipped, "expgroups.json"), Path.Combine(content, "bratazo", "expgroups.json"));
+		Directory.CreateSymbolicLink(Path.Combine(content, "bratazo", "packages"), Path.Combine(shipped, "packages"));
+		using var env = new GameEnvironment(content);
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene");
+		Assert.False(BratazoEngine.instance.ready);
+
+		// The fetch after a failed schedule gets the rules once the schedule is there.
+		Directory.CreateSymbolicLink(Path.Combine(content, "bratazo", "games"), Path.Combine(shipped, "games"));
+		Assert.True(EngineLoop.RunUntil(() => BratazoEngine.instance.ready, 1200));
+		Assert.Equal("visible", BratazoEngine.instance.bratazoMode);
+
+		env.Play("tap ShopAccessor.OpenShopWindow false");
+		Assert.True(EngineLoop.RunUntil(() => BratazoManagerScript.IsShowingPopup(), 60));
+		const string window = "GlobalObjectLoader/GlobalObjects(Clone)/Bratazo/BratazoPopupBackground/Window/main/";
+		Assert.Equal("Welcome to the shop", GameObject.Find(window + "TitleBox/title").GetComponent<UnityEngine.UI.Text>().text);
+		env.Play("click " + window + "ButtonBox/SeldeVik.VisualButton");
+		Assert.False(BratazoManagerScript.IsShowingPopup());
+		Assert.Null(GameObject.Find("GlobalObjectLoader/GlobalObjects(Clone)/Bratazo/BratazoPopupBackground"));
+	}
 }

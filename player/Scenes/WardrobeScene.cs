@@ -69,6 +69,7 @@ public static class WardrobeSceneBuilder
 		var transitionIn = new UnityEvent();
 		Placeholders.Wire(transitionIn, wardrobe, "Initialise");
 		Placeholders.Set(package, "m_transitionInEvent", transitionIn);
+		WardrobeSelfieBuilder.Build(root, ui);
 		Placeholders.Finish(scene);
 	}
 

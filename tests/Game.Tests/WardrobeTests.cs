@@ -74,6 +74,24 @@ public class WardrobeTests
 	}
 
 	[Fact]
+	public void A_selfie_moves_its_daily_challenge_on_and_its_share_goes_to_the_devices_share()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		AndroidJavaObject.StaticCalls.Clear();
+		env.Play("tap SelfieScript.TakeSelfie");
+		Assert.True(DailyChallengeManager.FindActiveChallenge(DailyChallengeEntries.Challenge.TakeSelfieInWardrobe).HasCompleted());
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("WardrobeScene/Selfie/Photo") != null, 300));
+		Assert.NotNull(GameObject.Find("WardrobeScene/WardrobeUI"));
+
+		env.Play("click WardrobeScene/Selfie/Photo/ShareButton");
+		var share = AndroidJavaObject.StaticCalls.Single(c => c.Key == "com.valdaro.Custom.Custom.ShareImage").Value;
+		Assert.Equal("android.app.Activity", share[0].ToString());
+		Assert.True(System.IO.File.Exists((string)share[1]));
+		Assert.Equal("#dwtsgame", share[3]);
+	}
+
+	[Fact]
 	public void An_accessory_that_does_not_go_with_the_hair_is_left_out_of_the_accessory_list()
 	{
 		using var env = new GameEnvironment();

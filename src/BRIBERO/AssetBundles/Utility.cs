@@ -5,7 +5,7 @@ namespace BRIBERO.AssetBundles
 {
     /// <summary>
     /// Platform helpers for bundles and for the project's Android plugin. Off Android the plugin
-    /// calls do nothing and give the caller's default.
+    /// calls that answer give the caller's default.
     /// </summary>
     public static class Utility
     {
@@ -59,15 +59,10 @@ namespace BRIBERO.AssetBundles
         }
 
         /// <summary>
-        /// Null off Android.
+        /// The activity the Java bridge answers (null where it has none).
         /// </summary>
         public static AndroidJavaObject GetAndroidCurrentActivity()
         {
-            if (Application.platform != RuntimePlatform.Android)
-            {
-                return null;
-            }
-
             AndroidJavaClass player = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             return player.GetStatic<AndroidJavaObject>("currentActivity");
         }
@@ -101,15 +96,10 @@ namespace BRIBERO.AssetBundles
         }
 
         /// <summary>
-        /// Calls packageName.className.methodName(args) on Android; does nothing elsewhere.
+        /// Calls packageName.className.methodName(args) through the Java bridge.
         /// </summary>
         public static void CallAndroidStaticVoidFunction(string packageName, string className, string methodName, params object[] args)
         {
-            if (Application.platform != RuntimePlatform.Android)
-            {
-                return;
-            }
-
             try
             {
                 AndroidJavaClass javaClass = new AndroidJavaClass(packageName + "." + className);

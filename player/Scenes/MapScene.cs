@@ -17,6 +17,7 @@ public static class MapSceneBuilder
 		OptionsMenuBuilder.Build(package.gameObject);
 		OptionsMenuBuilder.BuildPlayerName(package.gameObject);
 		ProDilemmaMap.Add(package.gameObject);
+		MapSocialFeedBuilder.Build(package.gameObject);
 
 		// ---- Leaderboard: the button that shows the player's weekly rank and opens the board ----
 		LeaderboardButtonUpdater leaderboardButton = Placeholders.Child<LeaderboardButtonUpdater>(package.gameObject, "LeaderboardButtonUpdater");

@@ -30,4 +30,24 @@ public class MessengerTests
 		Assert.True(Boot.Run(900).Succeeded);
 		Assert.Equal("MSG_WELCOME", GalvodorApiMessenger.Instance.AllMessages.Single().contents);
 	}
+
+	[Fact]
+	public void A_dance_bought_makes_a_fans_message_on_the_server_that_the_maps_feed_shows_after_a_restart()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName",
+			"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop",
+			"tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+		string profile = PlayerPrefs.GetString("Profile");
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return env.Server.Profiles[profile].Messages.Count == 1; }, 600));
+		lock (env.Server.Sync)
+			Assert.Equal("SOCIAL_NEW_DANCE", (string)env.Server.Profiles[profile].Messages.Single()["contents"]);
+
+		env.Restart();
+		env.Play("scene MapScene", "click MapScene/SocialMedia/GlitterButton");
+		const string contents = "MapScene/SocialMedia/Panel/Messages/SocialMessage(Clone)/Panel/Contents";
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(contents) != null, 60));
+		Assert.Equal("Bella just learned a new dance! Can't wait to see it on the show.", GameObject.Find(contents).GetComponent<UnityEngine.UI.Text>().text);
+	}
 }

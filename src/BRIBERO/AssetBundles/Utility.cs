@@ -5,7 +5,7 @@ namespace BRIBERO.AssetBundles
 {
     /// <summary>
     /// Platform helpers for bundles and for the project's Android plugin. Off Android the plugin
-    /// calls that answer give the caller's default.
+    /// calls that answer a value give the caller's default.
     /// </summary>
     public static class Utility
     {

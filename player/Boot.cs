@@ -151,7 +151,9 @@ public static class Boot
 		popups.m_reference.m_panelTextHeading = Placeholders.Child<Text>(popups.m_reference.gameObject, "Heading");
 		popups.m_reference.m_panelTextBody = Placeholders.Child<Text>(popups.m_reference.gameObject, "Body");
 		popups.m_reference.m_canvasGroup = popups.m_reference.gameObject.AddComponent<CanvasGroup>();
-		popups.m_reference.m_buttons = new PopupPanelScript.ButtonReference[0];
+		Button ok = Placeholders.Child<Button>(popups.m_reference.gameObject, "OKButton");
+		Placeholders.Wire(ok.onClick, popups.m_reference, "OnOKClicked");
+		popups.m_reference.m_buttons = new[] { new PopupPanelScript.ButtonReference { m_buttonID = PopupPanelScript.ButtonID.OK, m_buttonObject = ok.gameObject } };
 		return globalObjects;
 	}
 

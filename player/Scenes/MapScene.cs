@@ -82,6 +82,8 @@ public static class MapSceneBuilder
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
+		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start.
+		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
 		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
 		MapRedRoomBuilder.Build(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
@@ -367,39 +369,7 @@ public static class MapSceneBuilder
 	// ---- The shop (issue 16): the shop screen with its gem pack, the purchase panels, the energy refill ----
 	static void BuildShop(GameObject package)
 	{
-		GameObject shop = Placeholders.Child(package, "Shop");
-		ShopScreenManager screen = shop.AddComponent<ShopScreenManager>();
-		shop.AddComponent<ShopAccessor>();
-		GameObject canvas = Placeholders.Child(shop, "ShopCanvas");
-		canvas.SetActive(false);
-		Placeholders.Set(screen, "m_shopObj", canvas);
-		GameObject gems = Placeholders.Child(shop, "GemsBar");
-		gems.AddComponent<Text>();
-		gems.AddComponent<CashTextUpdater>();
-		Placeholders.Set(screen, "m_gemsBarIcon", gems);
-
-		ShopManager manager = Placeholders.Child<ShopManager>(shop, "ShopManager");
-		GameObject gemPanel = Placeholders.Child(canvas, "GemShopPanel");
-		Placeholders.Set(manager, "m_shopPanel", gemPanel);
-		Placeholders.Set(manager, "m_bundlePanel", Placeholders.Child(canvas, "BundleShopPanel"));
-		Placeholders.Set(manager, "m_offerPanel", ShopOffers.Panel(canvas));
-		Placeholders.Set(manager, "m_shopBundleManager", Placeholders.Child<ShopBundleManager>(shop, "ShopBundleManager"));
-		Placeholders.Set(manager, "m_bundlePopupCloseButton", Placeholders.Child<Button>(canvas, "BundleCloseButton"));
-		SpinnerManager spinner = Placeholders.Child<SpinnerManager>(shop, "SpinnerManager");
-		GameObject spinnerCanvas = Placeholders.Child(spinner.gameObject, "SpinnerCanvas");
-		spinnerCanvas.SetActive(false);
-		Placeholders.Set(spinner, "m_spinnerCanvas", spinnerCanvas);
-		Placeholders.Set(spinner, "m_spinnerImage", Placeholders.Child<Image>(spinnerCanvas, "Spinner"));
-		Placeholders.Set(manager, "m_spinnerManager", spinner);
-		// The gem pack's card; the default product list the shop uses when no schedule names a store source.
-		GameObject pack = Placeholders.Child(gemPanel, "GemsPack1");
-		Placeholders.Set(manager, "m_productUISetup", new BRIBERO.XDictionary<string, ShopManager.ProductUISetup> { { "gems_pack_1", new ShopManager.ProductUISetup { m_button = pack } } });
-		Placeholders.Set(manager, "m_defaultProducts", new List<ShopManager.IapProduct>
-		{
-			new ShopManager.IapProduct { id = "gems_pack_1", buttonTag = "gems_pack_1", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 500 } } },
-			new ShopManager.IapProduct { id = "dance_charleston", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 1, type = "MOVECARDCH1" } } }
-		});
-		ProductCard(pack);
+		GameObject shop = GemShop.Add(package);
 		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
 
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.
@@ -408,7 +378,7 @@ public static class MapSceneBuilder
 		PurchasePanelsHelper notEnough = Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel");
 		GameObject buyGemsPanel = Placeholders.Child(notEnough.gameObject, "BuyGemsPanel");
 		GameObject buyGems = Placeholders.Child(buyGemsPanel, "BuyGemsButton");
-		ProductCard(buyGems);
+		GemShop.ProductCard(buyGems);
 		Placeholders.Set(notEnough, "m_buyGemsPanel", buyGemsPanel);
 		Placeholders.Set(notEnough, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton> { new PurchasePanelsHelper.BuyGemsButton { m_button = buyGems, m_productId = "gems_pack_1" } });
 		Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
@@ -561,14 +531,6 @@ public static class MapSceneBuilder
 		present.gameObject.AddComponent<Animator>();
 		Placeholders.Set(present, "m_spriteRenderers", new[] { present.gameObject.AddComponent<SpriteRenderer>(), Placeholders.Child<SpriteRenderer>(present.gameObject, "Front"), Placeholders.Child<SpriteRenderer>(present.gameObject, "Lid") });
 		return present;
-	}
-
-	static void ProductCard(GameObject card)
-	{
-		ShopProductAdapter adapter = card.AddComponent<ShopProductAdapter>();
-		adapter.m_productButton = card.AddComponent<Button>();
-		adapter.m_productText = Placeholders.Child<Text>(card, "Quantity");
-		adapter.m_priceText = Placeholders.Child<Text>(card, "Price");
 	}
 
 	// A panel, hidden until the purchase helper opens it, and the data naming it on the panels' holder.

@@ -66,6 +66,7 @@ public static class WardrobeSceneBuilder
 		Placeholders.Wire(afterSave, switcher, "SwitchTo", "MapScene");
 		Placeholders.Set(quit, "m_eventsAfterCostumeSave", afterSave);
 
+		WardrobeDressHint.Add(wardrobe);
 		var transitionIn = new UnityEvent();
 		Placeholders.Wire(transitionIn, wardrobe, "Initialise");
 		Placeholders.Set(package, "m_transitionInEvent", transitionIn);
@@ -165,6 +166,7 @@ public static class WardrobeSceneBuilder
 		Placeholders.Set(pros, "m_actualButton", Placeholders.Child(panel, "ProButton"));
 		Placeholders.Set(pros, "m_wardrobePurchases", purchases);
 		Placeholders.Set(pros, "m_infoCanvas", InfoCanvas(pros.gameObject));
+		Placeholders.Set(pros, "m_abilityRender", ProDancerAbilityPanel.Add(panel));
 		return pros;
 	}
 
@@ -186,6 +188,7 @@ public static class WardrobeSceneBuilder
 		Placeholders.Set(info, "m_paidButton", Placeholders.Child<Button>(paid, "PaidButton"));
 		Placeholders.Set(info, "m_paidCostText", Placeholders.Child<Text>(paid, "Cost"));
 		Placeholders.Set(info, "m_panelDataObject", PurchasePanels(parent));
+		Placeholders.Set(info, "m_abilityRender", ProDancerAbilityPanel.Add(ui));
 		return info;
 	}
 

@@ -184,4 +184,47 @@ public class WardrobeTests
 			Assert.Equal("HAIR2", (string)character["hairId"]);
 		}
 	}
+
+	[Fact]
+	public void The_costume_designer_shows_its_dresses_on_a_later_start()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe.Take(3).ToArray());
+		env.Restart();
+		env.Play("scene MapScene", "frames 30", "click MapScene/RedRoom/CostumeDesignerButton", "frames 5");
+
+		Assert.Equal(new[] { "CLOTHES1", "CLOTHES9", "CLOTHES1" }, GameObject.Find("MapScene/RedRoom/CostumeDesignerPopup/Dresses").GetComponentsInChildren<ThumbnailItem>().Select(i => i.m_itemId));
+	}
+
+	[Fact]
+	public void The_pro_dancer_panel_shows_the_partners_abilities_and_an_upgrade_unlocks_the_next()
+	{
+		using var env = new GameEnvironment();
+		const string Abilities = "WardrobeScene/WardrobeUI/ProDancers/ProPanel/Abilities/";
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeProDancerPopulator.Populate");
+		ProDancerAbilityButton[] abilities = GameObject.Find(Abilities + "Slider").GetComponentsInChildren<ProDancerAbilityButton>();
+		Assert.Equal(new[] { false, true }, abilities.Select(a => a.transform.Find("Locked").gameObject.activeSelf));
+		Assert.Equal("Extra moves in rehearsals", abilities[1].transform.Find("Popup/Text").GetComponent<UnityEngine.UI.Text>().text);
+
+		env.Play("click WardrobeScene/WardrobeUI/ProDancers/ProPanel/List/ProItem_0/UpgradeButton", "frames 20");
+
+		abilities = GameObject.Find(Abilities + "Slider").GetComponentsInChildren<ProDancerAbilityButton>();
+		Assert.Equal(new[] { false, false }, abilities.Select(a => a.transform.Find("Locked").gameObject.activeSelf));
+		Assert.True(GameObject.Find(Abilities + "Slider").GetComponent<UnityEngine.UI.Slider>().value > 0f);
+	}
+
+	[Fact]
+	public void An_unowned_dress_shows_where_it_is_won_and_is_not_worn()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.FilterItems -1");
+		Dressed();
+		env.Play("click " + Item("ClothingPanel/List", "CLOTHES2"), "frames 5");
+
+		Assert.Equal("CLOTHES1", Female.m_currentCharacterInfo.clothingId);
+		PopupPanelScript hint = Object.FindObjectsOfType<PopupPanelScript>().Single(p => p.gameObject.activeInHierarchy);
+		Assert.Equal("Win this dress from a gacha bag on the map", hint.m_panelTextBody.text);
+	}
 }

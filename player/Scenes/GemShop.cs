@@ -1,16 +1,27 @@
-// The shop that a scene's purchases open (issue 16; the wardrobe's, issue 27): the shop screen
-// with its gems bar, the gem shop's pack, the bundle and offer panels, the spinner, and the
-// ShopManager that the purchase panels set to the gem shop when gems are short.
+// The shop's scene (issues 16, 27), loaded beside the map and the wardrobe, whose purchases open it:
+// the shop screen with its gems bar, the gem shop's pack, the bundle and offer panels, the spinner,
+// and the ShopManager that the purchase panels set to the gem shop when gems are short. One scene
+// serves both, as ShopManager keeps the first of its instances and stays across their switch.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class GemShop
 {
-	/// <summary>The scene's "Shop" object, under package.</summary>
-	public static GameObject Add(GameObject package)
+	public const string Scene = "ShopScene";
+
+	/// <summary>A scene that needs the shop loads it with itself.</summary>
+	public static void Require(ScenePackage package)
 	{
-		GameObject shop = Placeholders.Child(package, "Shop");
+		var shop = new ScenePackage.CacheScene { m_identifier = Scene, m_priority = ScenePackage.PriorityType.RequiredByCurrent };
+		package.m_cacheScenes = package.m_cacheScenes == null ? new[] { shop } : System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(package.m_cacheScenes, shop));
+	}
+
+	public static void Build(Scene scene)
+	{
+		ScenePackage package = Placeholders.Package(scene);
+		GameObject shop = Placeholders.Child(package.gameObject, "Shop");
 		ShopScreenManager screen = shop.AddComponent<ShopScreenManager>();
 		shop.AddComponent<ShopAccessor>();
 		GameObject canvas = Placeholders.Child(shop, "ShopCanvas");
@@ -43,7 +54,7 @@ public static class GemShop
 			new ShopManager.IapProduct { id = "dance_charleston", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 1, type = "MOVECARDCH1" } } }
 		});
 		ProductCard(pack);
-		return shop;
+		Placeholders.Finish(scene);
 	}
 
 	internal static void ProductCard(GameObject card)

@@ -81,6 +81,7 @@ public static class MapSceneBuilder
 
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
+		GemShop.Require(package);
 		BuildShop(package.gameObject);
 		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start.
 		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
@@ -366,10 +367,10 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_scrollRect", scroll);
 	}
 
-	// ---- The shop (issue 16): the shop screen with its gem pack, the purchase panels, the energy refill ----
+	// ---- The shop (issue 16): the purchase panels, the energy refill (the shop screen is the ShopScene's, GemShop.cs) ----
 	static void BuildShop(GameObject package)
 	{
-		GameObject shop = GemShop.Add(package);
+		GameObject shop = Placeholders.Child(package, "Shop");
 		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
 
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.

@@ -23,7 +23,7 @@ public class ShopTests
 
 		Assert.Equal(80, ServerGems(env));
 		Assert.Equal(80, Object.FindObjectOfType<PlayerProfile>().HardCurrency);
-		Assert.Equal("80", GameObject.Find("MapScene/Shop/GemsBar").GetComponent<Text>().text);
+		Assert.Equal("80", GameObject.Find("ShopScene/Shop/GemsBar").GetComponent<Text>().text);
 	}
 
 	[Fact]
@@ -130,12 +130,12 @@ public class ShopTests
 		lock (env.Server.Sync)
 			Assert.Equal("charleston_unlock", (string)env.Server.Profiles.Values.Single().Kv["TriggeredOffers"][0]["TriggerId"]);
 		env.Play("click MapScene/OfferButton", "frames 5");
-		Assert.Equal("Charleston offer", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
-		Assert.Equal("x2", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/SecondRow/OfferItemIcon(Clone)/Multiplier").GetComponent<Text>().text);
-		Assert.Matches("^(1d|23h)", GameObject.Find("MapScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
+		Assert.Equal("Charleston offer", GameObject.Find("ShopScene/Shop/ShopCanvas/OfferShopPanel/Title").GetComponent<Text>().text);
+		Assert.Equal("x2", GameObject.Find("ShopScene/Shop/ShopCanvas/OfferShopPanel/SecondRow/OfferItemIcon(Clone)/Multiplier").GetComponent<Text>().text);
+		Assert.Matches("^(1d|23h)", GameObject.Find("ShopScene/Shop/ShopCanvas/OfferShopPanel/Countdown").GetComponent<Text>().text);
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 
-		env.Play("click MapScene/Shop/ShopCanvas/OfferShopPanel/BuyButton", "frames 30");
+		env.Play("click ShopScene/Shop/ShopCanvas/OfferShopPanel/BuyButton", "frames 30");
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "offer_charleston");
 		Assert.Equal(70, ServerGems(env));
 		Assert.Single(OfferTriggerManager.Instance.GetActiveTriggers());

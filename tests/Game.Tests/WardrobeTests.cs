@@ -197,6 +197,20 @@ public class WardrobeTests
 	}
 
 	[Fact]
+	public void A_pro_dancers_upgrade_short_of_gems_opens_the_not_enough_currency_panel_and_costs_nothing()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeProDancerPopulator.Populate", "click WardrobeScene/WardrobeUI/ProDancers/ProPanel/List/ProItem_0/UpgradeButton", "frames 20");
+
+		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		Assert.Equal(0, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
+		lock (env.Server.Sync)
+			Assert.Equal(10, env.Server.Profiles.Values.Single().HardCurrency);
+	}
+
+	[Fact]
 	public void The_pro_dancer_panel_shows_the_partners_abilities_and_an_upgrade_unlocks_the_next()
 	{
 		using var env = new GameEnvironment();

@@ -1,7 +1,7 @@
-// The shop's scene (issues 16, 27), loaded beside the map and the wardrobe, whose purchases open it:
-// the shop screen with its gems bar, the gem shop's pack, the bundle and offer panels, the spinner,
-// and the ShopManager that the purchase panels set to the gem shop when gems are short. One scene
-// serves both, as ShopManager keeps the first of its instances and stays across their switch.
+// The shop's scene (issues 16, 27), a permanent scene that the splash scene loads, as the map's
+// daily rewards read its gems bar on Start and the wardrobe's purchases open it: the shop screen
+// with its gems bar, the gem shop's pack, the bundle and offer panels, the spinner, the offer
+// triggers, and the ShopManager that the purchase panels set to the gem shop when gems are short.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,12 +11,7 @@ public static class GemShop
 {
 	public const string Scene = "ShopScene";
 
-	/// <summary>A scene that needs the shop loads it with itself.</summary>
-	public static void Require(ScenePackage package)
-	{
-		var shop = new ScenePackage.CacheScene { m_identifier = Scene, m_priority = ScenePackage.PriorityType.RequiredByCurrent };
-		package.m_cacheScenes = package.m_cacheScenes == null ? new[] { shop } : System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(package.m_cacheScenes, shop));
-	}
+	public static readonly ScenePackage.CacheScene Permanent = new ScenePackage.CacheScene { m_identifier = Scene, m_priority = ScenePackage.PriorityType.Permanent };
 
 	public static void Build(Scene scene)
 	{
@@ -54,6 +49,7 @@ public static class GemShop
 			new ShopManager.IapProduct { id = "dance_charleston", items = new List<ShopManager.IapItem> { new ShopManager.IapItem { quantity = 1, type = "MOVECARDCH1" } } }
 		});
 		ProductCard(pack);
+		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
 		Placeholders.Finish(scene);
 	}
 

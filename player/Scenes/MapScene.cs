@@ -81,7 +81,6 @@ public static class MapSceneBuilder
 
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
-		GemShop.Require(package);
 		BuildShop(package.gameObject);
 		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start.
 		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
@@ -371,7 +370,6 @@ public static class MapSceneBuilder
 	static void BuildShop(GameObject package)
 	{
 		GameObject shop = Placeholders.Child(package, "Shop");
-		Placeholders.Child<OfferTriggerManager>(shop, "OfferTriggerManager");
 
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.
 		GameObject panels = Placeholders.Child(shop, "PurchasePanels");

@@ -11,7 +11,7 @@ public static class SplashScreenSceneBuilder
 	public static void Build(Scene scene)
 	{
 		ScenePackage package = Placeholders.Package(scene);
-		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = TutorialStateSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent } };
+		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = TutorialStateSceneBuilder.Name, m_priority = ScenePackage.PriorityType.Permanent }, GemShop.Permanent };
 		GameObject splash = Placeholders.Child(package.gameObject, "SplashScreen");
 		splash.SetActive(false);
 		splash.AddComponent<SwitchManagedScene>();

@@ -66,7 +66,6 @@ public static class WardrobeSceneBuilder
 		Placeholders.Wire(afterSave, switcher, "SwitchTo", "MapScene");
 		Placeholders.Set(quit, "m_eventsAfterCostumeSave", afterSave);
 
-		GemShop.Require(package);
 		WardrobeDressHint.Add(wardrobe);
 		var transitionIn = new UnityEvent();
 		Placeholders.Wire(transitionIn, wardrobe, "Initialise");

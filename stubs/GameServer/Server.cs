@@ -65,6 +65,8 @@ public partial class Server
 	public readonly List<JToken> SdkEvents = new List<JToken>(), SdkLog = new List<JToken>();
 	// Every request as "METHOD path status", in order.
 	public readonly List<string> RequestLog = new List<string>();
+	// Answers sent gzip-compressed, because the client asked for it.
+	public int GzipReplies;
 	// Folder served under /AssetBundles/... and /bratazo/(packages|images)/...; null serves no files.
 	public string ContentDir;
 	// File that keeps the profiles, buckets and SDK users across runs, as the real server does; null keeps none.
@@ -180,6 +182,15 @@ public partial class Server
 			ctx.Response.StatusCode = reply.Status;
 			ctx.Response.ContentType = reply.ContentType;
 			foreach (var h in reply.Headers) ctx.Response.Headers[h.Key] = h.Value;
+			// Compressed when the client asks for gzip, as the real server's front does.
+			if ((ctx.Request.Headers["Accept-Encoding"] ?? "").Contains("gzip"))
+			{
+				using var zipped = new MemoryStream();
+				using (var gzip = new System.IO.Compression.GZipStream(zipped, System.IO.Compression.CompressionMode.Compress)) gzip.Write(reply.Bytes, 0, reply.Bytes.Length);
+				reply.Bytes = zipped.ToArray();
+				ctx.Response.Headers["Content-Encoding"] = "gzip";
+				System.Threading.Interlocked.Increment(ref GzipReplies);
+			}
 			ctx.Response.ContentLength64 = reply.Bytes.Length;
 			ctx.Response.OutputStream.Write(reply.Bytes, 0, reply.Bytes.Length);
 			ctx.Response.Close();

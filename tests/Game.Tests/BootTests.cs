@@ -54,4 +54,17 @@ public class BootTests
 			Assert.False(File.Exists(Path.Combine(env.DataDir, "downloadedContent", "core")));
 		}
 	}
+
+	[Fact]
+	public void The_client_reads_the_gzip_answer_it_asks_for()
+	{
+		using var env = new GameEnvironment();
+		GalvodorApiAdapter adapter = new GameObject("api").AddComponent<GalvodorApiAdapter>();
+
+		GalvodorApiOperation op = adapter.Download("/general");
+		for (int i = 0; i < 500 && op.MoveNext(); i++) System.Threading.Thread.Sleep(10);
+
+		Assert.Contains("\"serverTime\"", op.Response);
+		Assert.Equal(1, env.Server.GzipReplies);
+	}
 }

@@ -24,16 +24,17 @@ public static class SplashScreenSceneBuilder
 	}
 
 	/// <summary>
-	/// The quality table that DeviceScaling picks from when the splash scene is left: three levels
-	/// named after the engine's quality settings, a device entry (the manufacturer "generic",
-	/// taking the medium level) and the hardware conditions of the guess.
+	/// The quality table that DeviceScaling picks from when the splash scene is left: one level per
+	/// engine quality setting, in the engine's order (a saved or server level is an index into both),
+	/// a device entry (the manufacturer "generic", taking the medium level) and the hardware
+	/// conditions of the guess.
 	/// </summary>
 	static void BuildDeviceScaling(GameObject parent)
 	{
 		DeviceScaling scaling = Placeholders.Child<DeviceScaling>(parent, "DeviceScaling");
 		Placeholders.Set(scaling, "m_autoSetOnStart", true);
 		var table = new QualityLevelContainer();
-		foreach (string[] level in new[] { new[] { "lowest", "Very Low" }, new[] { "medium", "Medium" }, new[] { "high", "High" } })
+		foreach (string[] level in new[] { new[] { "lowest", "Very Low" }, new[] { "low", "Low" }, new[] { "medium", "Medium" }, new[] { "high", "High" }, new[] { "veryhigh", "Very High" }, new[] { "ultra", "Ultra" } })
 		{
 			var quality = new QualityLevel { m_name = level[0] };
 			quality.m_qualitySetting.m_setting = level[1];

@@ -111,6 +111,12 @@ public class OptionsTests
 		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
 		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
+
+		// A later start reads the saved level back, and applies the same.
+		QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1);
+		env.Restart();
+		env.Play("scene Match3SceneLive");
+		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 	}
 
 	[Fact]
@@ -118,10 +124,10 @@ public class OptionsTests
 	{
 		using var env = new GameEnvironment();
 		lock (env.Server.Sync)
-			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 4, ["clothQuality"] = 6, ["reportCount"] = 2 };
+			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 6, ["clothQuality"] = 6, ["reportCount"] = 2 };
 		env.Play("scene Match3SceneLive");
 
-		// An average of 2 is the table's third level (high); the cloth quality is the average too.
+		// An average of 3 is the table's and the engine's fourth level (High); the cloth quality is the average too.
 		Assert.Equal("High", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 		Assert.Equal(3, PlayerPrefs.GetInt("ClothSimQuality"));
 	}

@@ -87,7 +87,7 @@ public static class OptionsMenuBuilder
 		BuildGender(panel, overlay, script);
 		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
 		var confirmed = new UnityEvent();
-		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));
+		Placeholders.Wire(confirmed, script, "PayForName", OptionsNameBuilder.Build(panel, overlay));
 		Placeholders.Set(script, "m_onConfirmActions", new[] { confirmed });
 	}
 

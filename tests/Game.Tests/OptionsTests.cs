@@ -45,6 +45,27 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void A_rename_is_paid_from_the_gems_and_refused_when_short()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 300;
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => DeltaDNA.DDNA.Instance.RecordedEvents.Any(e => e.Name == "nameCharacter"), 300));
+
+		// The shown name reopens the panel; the second name costs the server's renameCost (200).
+		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text Rosa", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Rosa"; }, 300));
+		lock (env.Server.Sync)
+			Assert.Equal(100, env.Server.Profiles.Values.Single().HardCurrency);
+
+		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text Lina", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		lock (env.Server.Sync)
+			Assert.Equal("Rosa", (string)env.Server.Profiles.Values.Single().Info["playerName"]);
+	}
+
+	[Fact]
 	public void A_code_is_redeemed_once_and_refused_the_second_time()
 	{
 		using var env = new GameEnvironment();

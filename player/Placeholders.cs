@@ -28,6 +28,7 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("LeaderboardsScene", LeaderboardsSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DanceShopScene", DanceShopSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("WardrobeScene", WardrobeSceneBuilder.Build);
+		SceneManager.RegisterSceneBuilder("SuspendScene", SuspendSceneBuilder.Build);
 	}
 
 	/// <summary>Prefabs are assets, not scene objects: they are kept under an inactive holder, so that their components never wake.</summary>

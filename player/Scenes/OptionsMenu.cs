@@ -28,6 +28,7 @@ public static class OptionsMenuBuilder
 		setLanguage._Language = "French";
 		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
 		BuildRedeemCode(menu);
+		OptionsPrivacyBuilder.Build(menu);
 		GameObject close = Label(menu, "CloseButton", "CLOSE");
 		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
 	}
@@ -117,7 +118,7 @@ public static class OptionsMenuBuilder
 	}
 
 	/// <summary>A text with its Localize term.</summary>
-	static GameObject Label(GameObject parent, string name, string term)
+	internal static GameObject Label(GameObject parent, string name, string term)
 	{
 		GameObject go = Placeholders.Child<Text>(parent, name).gameObject;
 		go.AddComponent<Localize>().mTerm = term;

@@ -101,6 +101,17 @@ public partial class Server
 		return Blob(p);
 	}
 
+	// The privacy page of the profile holding the token, with its deletion request button; an unknown token gets 404.
+	Reply PrivacyPage(string token, Action<Profile> act)
+	{
+		Profile p = Profiles.Values.FirstOrDefault(q => q.GdprToken == token);
+		if (p == null) return Fail(404, "unknown token");
+		act?.Invoke(p);
+		string body = p.GdprDeletion == null ? "<form method=\"post\" action=\"/privacy/" + token + "/delete\"><button>Delete my data</button></form>"
+			: "<p>Your data will be deleted after " + DateTimeOffset.FromUnixTimeSeconds(p.GdprDeadline).UtcDateTime.ToString("u") + " unless you cancel in the game.</p>";
+		return new Reply { Bytes = System.Text.Encoding.UTF8.GetBytes("<html><body><h1>Privacy policy</h1>" + body + "</body></html>"), ContentType = "text/html" };
+	}
+
 	void MergeKv(Req r) { foreach (var kv in r.J("kv") as JObject ?? new JObject()) r.Me.Kv[kv.Key] = kv.Value; }
 
 	Reply Set(Req r, string field, JToken value) { r.Me.Info[field] = value; return Blob(r.Me); }
@@ -253,8 +264,13 @@ public partial class Server
 		});
 		Add("GET", "/profiles/{p}/famerewards", true, r => Ok(new JObject { ["rewards"] = Config.FameRewards.DeepClone() }));
 		Add("POST", "/profiles/{p}/gdprtoken", true, r => Ok(new JObject { ["token"] = r.Me.GdprToken ??= NewKey(16) }));
-		Add("GET", "/gdpr/delete/status", true, r => Ok(new JObject { ["state"] = "none" }));
-		Add("POST", "/gdpr/delete/cancel", true, r => Ok());
+		// Data deletion: requested on the privacy page that the profile's token opens, pending (cancellable
+		// until its deadline, two weeks on) until /gdpr/delete/cancel.
+		Add("GET", "/gdpr/delete/status", true, r => Ok(r.Me.GdprDeletion == null ? new JObject { ["state"] = "none" } : new JObject
+			{ ["state"] = r.Me.GdprDeletion, ["cancellationDeadline"] = DateTimeOffset.FromUnixTimeSeconds(r.Me.GdprDeadline).UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'") }));
+		Add("POST", "/gdpr/delete/cancel", true, r => { r.Me.GdprDeletion = null; return Ok(); });
+		Add("GET", "/privacy/{token}", false, r => PrivacyPage(r["token"], null));
+		Add("POST", "/privacy/{token}/delete", false, r => PrivacyPage(r["token"], p => { p.GdprDeletion = "pending"; p.GdprDeadline = Now() + 14 * 24 * 3600; }));
 		Add("POST", "/profiles/{p}/redeem_code", true, r =>
 		{
 			string code = r.S("code") ?? "";

@@ -11,6 +11,9 @@ namespace GameServer;
 public class Profile
 {
 	public string Id, ProfileId, Secret, GdprToken;
+	// The data deletion asked for on the privacy page ("pending", or null) and its cancellation deadline.
+	public string GdprDeletion;
+	public int GdprDeadline;
 	// The client's ProfileInfo, field for field.
 	public JObject Info;
 	public Dictionary<string, int> Inventory = new Dictionary<string, int>();

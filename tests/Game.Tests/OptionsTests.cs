@@ -66,6 +66,30 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void The_privacy_page_opens_with_the_token_and_a_deletion_asked_for_there_offers_its_cancel_on_return()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap OpenOptionsWindow.OpenOptionsWindowAction", "click MapScene/OptionsCanvas/OptionsMenu/PrivacyButton");
+		string token = null;
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (token = env.Server.Profiles.Values.Single().GdprToken) != null; }, 300));
+		// The player asks for the deletion on the page.
+		using (var browser = new System.Net.Http.HttpClient())
+			Assert.True(browser.PostAsync(env.Server.BaseUrl + "/privacy/" + token + "/delete", null).Result.IsSuccessStatusCode);
+
+		// Back in the game, the options are open again and the deletion's cancel is offered, the dimmer up.
+		Assert.True(EngineLoop.RunUntil(() => NativePopup.NativePopupOpen, 900));
+		Assert.True(GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer").activeSelf);
+		GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GDPRFlow/CancelDeletion").GetComponent<NativePopup>().OnNativePopupResult("1");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer") == null, 300));
+		lock (env.Server.Sync)
+		{
+			Assert.Null(env.Server.Profiles.Values.Single().GdprDeletion);
+			Assert.Contains("POST /gdpr/delete/cancel 200", env.Server.RequestLog);
+		}
+	}
+
+	[Fact]
 	public void A_code_is_redeemed_once_and_refused_the_second_time()
 	{
 		using var env = new GameEnvironment();

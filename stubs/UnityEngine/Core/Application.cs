@@ -59,7 +59,7 @@ namespace UnityEngine
 
         public static void Quit() => EngineLoop.QuitRequested = true;
         public static void Quit(int exitCode) => Quit();
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); EngineLoop.LeaveForSite(); }
         public static void CaptureScreenshot(string filename) { }
         public static void CaptureScreenshot(string filename, int superSize) { }
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) => false;

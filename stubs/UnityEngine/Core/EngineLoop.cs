@@ -17,6 +17,7 @@
 //   EngineLoop.Quit()                 OnApplicationQuit to every behaviour, Application.quitting, destroys every object,
 //                                     saves PlayerPrefs.
 //   EngineLoop.SetFocus(bool) / SetPause(bool)   sends OnApplicationFocus / OnApplicationPause to every behaviour.
+//                                     Application.OpenURL loses the focus, and the next frame regains it (back from the site).
 //   EngineLoop.Reset()                fresh engine for a test: drops every object without messages, clears coroutines,
 //                                     timers, Time, loaded scenes and the SceneManager events (registered scene builders
 //                                     stay), and reloads PlayerPrefs from Application.persistentDataPath (which follows
@@ -59,6 +60,7 @@ namespace UnityEngine
             if (HasQuit) return;
             long start = s_clock.ElapsedMilliseconds;
             ProcessDestroyQueue();
+            if (s_awayAtSite) { s_awayAtSite = false; SetFocus(true); }
             Time.BeginFrame(FrameStep);
             SceneManager.ProcessPending();
             for (int n = 0; n < 10 && Time.fixedTime + Time.fixedDeltaTime <= Time.time; n++)
@@ -122,7 +124,11 @@ namespace UnityEngine
             HasQuit = true;
         }
 
-        public static void SetFocus(bool focused) { Application.RaiseFocus(focused); foreach (MonoBehaviour mb in s_behaviours.ToArray()) if (!mb.m_destroyed) Call(mb, "OnApplicationFocus", focused); }
+        // A behaviour's OnApplicationFocus that returns IEnumerator runs as a coroutine, as the engine runs it.
+        public static void SetFocus(bool focused) { Application.RaiseFocus(focused); foreach (MonoBehaviour mb in s_behaviours.ToArray()) if (!mb.m_destroyed && Call(mb, "OnApplicationFocus", focused) is IEnumerator routine && mb.isActiveAndEnabled) mb.StartCoroutine(routine); }
+        // Application.OpenURL leaves the game for the site; the player comes back on the next frame.
+        static bool s_awayAtSite;
+        internal static void LeaveForSite() { SetFocus(false); s_awayAtSite = true; }
         public static void SetPause(bool paused) { foreach (MonoBehaviour mb in s_behaviours.ToArray()) if (!mb.m_destroyed) Call(mb, "OnApplicationPause", paused); }
 
         public static void Reset()
@@ -131,7 +137,7 @@ namespace UnityEngine
             foreach (ScriptableObject so in s_scriptables) so.m_destroyed = true;
             s_gameObjects.Clear(); s_behaviours.Clear(); s_scriptables.Clear(); s_coroutines.Clear();
             s_operations.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();
-            QuitRequested = HasQuit = false;
+            QuitRequested = HasQuit = s_awayAtSite = false;
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reload();

@@ -128,6 +128,8 @@ public static class Boot
 		sdk.Portrait = true;
 		bratazo.AddComponent<BratazoManagerScript>();
 
+		// The sound engine's object, which delivers its callbacks each frame.
+		Placeholders.Child<AkInitializer>(globalObjects, "WwiseGlobal");
 		CharacterObjects.AddGlobalObjects(globalObjects);
 		DilemmaSceneBuilder.AddGlobalObjects(globalObjects);
 		Match3SceneBuilder.AddGlobalObjects(globalObjects);

@@ -40,6 +40,7 @@ public static class MapSceneBuilder
 		Placeholders.Wire(transitionIn, status, "SetupBackdrop");
 		Placeholders.Wire(transitionIn, status, "SetupStatus");
 		Placeholders.Set(package, "m_transitionInEvent", transitionIn);
+		MapMusic.Add(package.gameObject, transitionIn);
 		Placeholders.Child<EventSystem>(package.gameObject, "EventSystem");
 
 		LeaderboardsResultManager results = Placeholders.Child<LeaderboardsResultManager>(package.gameObject, "LeaderboardsResultManager");

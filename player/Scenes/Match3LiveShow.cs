@@ -87,17 +87,13 @@ public static class Match3LiveShow
 		foreach (string field in new[] { "QS", "AT", "JIVE", "Charleston", "VWaltz", "VWaltzAlt", "PasoDoble", "ChaCha", "Rumba" })
 			Placeholders.Set(dance, "m_showStartPosition" + field, Placeholders.Child(root, "ShowStart" + field).transform);
 
-		// The show's music: a track for each dance, starting with its intro.
-		RepetitivePreventScript sound = Placeholders.Child<RepetitivePreventScript>(root, "SoundManager");
-		sound.m_musicMatch3List = new Dictionary<DanceScript.DanceType, RepetitivePreventScript.TrackSKU[]>();
-		sound.m_musicMenuList = new Dictionary<DanceScript.DanceType, RepetitivePreventScript.TrackSKU[]>();
-		sound.m_musicSundayList = new Dictionary<DanceScript.DanceType, RepetitivePreventScript.TrackSKU[]>();
+		// The music (the rounds', the menu's and the show's), the show's tracks starting with their intro.
+		RepetitivePreventScript sound = MapMusic.SoundManager(root);
 		dance.m_sundayMusicIntro = new Dictionary<string, float>();
 		dance.m_sundayDanceIntro = new Dictionary<DanceScript.DanceType, float>();
 		foreach (DanceScript.DanceType type in System.Enum.GetValues(typeof(DanceScript.DanceType)))
 		{
-			string track = "Sunday_" + type + "1";
-			sound.m_musicSundayList[type] = new[] { new RepetitivePreventScript.TrackSKU { m_Sku = RepetitivePreventScript.MusicSKU.US | RepetitivePreventScript.MusicSKU.IN, m_MusicName = track } };
+			string track = sound.m_musicSundayList[type][0].m_MusicName;
 			dance.m_sundayMusicIntro[track] = 1f;
 			dance.m_sundayDanceIntro[type] = 1f;
 		}

@@ -86,6 +86,7 @@ public static class Match3SceneBuilder
 		Placeholders.Set(swap, "m_disableObjectsAtJudges", new GameObject[0]);
 		match3.m_sceneSwapScriptObj = swap.gameObject;
 		Match3LiveShow.Add(root, match3, swap);
+		Match3Lighting.Add(swap, transitionIn);
 
 		GameObject results = BuildResults(root, switcher, ftue);
 		Placeholders.Wire(transitionIn, results, "SetActive", true);

@@ -35,7 +35,8 @@ public enum AkCallbackType
 /// switches (per game object) and RTPC values are
 /// kept and readable; PostEvent returns a new playing id (0 for an empty name, as a failed post).
 /// Every posted event ends at once: its AK_Duration (0 ms) and AK_EndOfEvent callbacks, when
-/// asked for, are delivered by AkCallbackManager.PostCallbacks().
+/// asked for, are delivered by AkCallbackManager.PostCallbacks(), as are the music sync callbacks
+/// (entry, beat, bar, exit) of a music event that asks for them, over its one segment.
 /// </summary>
 public static class AkSoundEngine
 {
@@ -65,7 +66,7 @@ public static class AkSoundEngine
         PostedEvents.Add(in_pszEventName);
         Debug.Log("Wwise event posted: " + in_pszEventName);
         if (in_pfnCallback != null)
-            AkCallbackManager.Queue(AkUtilities.ShortIDGenerator.Compute(in_pszEventName), playingId,
+            AkCallbackManager.Queue(in_pszEventName, AkUtilities.ShortIDGenerator.Compute(in_pszEventName), playingId,
                 in_gameObjectID, in_uFlags, in_pfnCallback, in_pCookie);
         return playingId;
     }

@@ -144,6 +144,37 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void A_training_round_posts_its_music_whose_sync_callbacks_reach_the_listener_and_the_lights()
+	{
+		using var env = new GameEnvironment();
+		int bars = 0;
+		System.Action<object, object> onBar = (cookie, info) => bars++;
+		BRIBERO.Sound.MusicCallbackListener.OnMusicSyncBar += onBar;
+		try
+		{
+			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene");
+			Assert.Equal(AkUtilities.ShortIDGenerator.Compute("Menu"), GameState());
+			AkSoundEngine.PostedEvents.Clear();
+			env.Play("tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining");
+
+			Assert.Contains(AkSoundEngine.PostedEvents, e => e.StartsWith("Match3Start_"));
+			Assert.Equal(AkUtilities.ShortIDGenerator.Compute("Train"), GameState());
+			Assert.True(EngineLoop.RunUntil(() => bars >= 2, 300));
+			Assert.Equal(120f, Object.FindObjectOfType<LightDirector>().m_musicBPM);
+		}
+		finally
+		{
+			BRIBERO.Sound.MusicCallbackListener.OnMusicSyncBar -= onBar;
+		}
+
+		static uint GameState()
+		{
+			AkSoundEngine.GetState("GameState", out uint state);
+			return state;
+		}
+	}
+
+	[Fact]
 	public void Leaving_the_splash_scene_sets_the_quality_of_the_devices_own_entry()
 	{
 		using var env = new GameEnvironment();

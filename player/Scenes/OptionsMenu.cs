@@ -29,6 +29,7 @@ public static class OptionsMenuBuilder
 		Placeholders.Wire(language.AddComponent<Button>().onClick, setLanguage, "ApplyLanguage");
 		BuildRedeemCode(menu);
 		OptionsGooglePlayBuilder.Build(menu);
+		OptionsPrivacyBuilder.Build(menu);
 		GameObject close = Label(menu, "CloseButton", "CLOSE");
 		Placeholders.Wire(close.AddComponent<Button>().onClick, options, "CloseOptionsMenuAction");
 	}
@@ -88,7 +89,7 @@ public static class OptionsMenuBuilder
 		BuildGender(panel, overlay, script);
 		Placeholders.Set(script, "m_profanityFiles", new[] { new PlayerNameScript.ProfanityFile { file = Resources.Load<TextAsset>("Profanity"), language = "en" } });
 		var confirmed = new UnityEvent();
-		Placeholders.Wire(confirmed, script, "PayForName", Placeholders.Child(overlay, "PurchasePanels"));
+		Placeholders.Wire(confirmed, script, "PayForName", OptionsNameBuilder.Build(panel, overlay));
 		Placeholders.Set(script, "m_onConfirmActions", new[] { confirmed });
 	}
 
@@ -118,7 +119,7 @@ public static class OptionsMenuBuilder
 	}
 
 	/// <summary>A text with its Localize term.</summary>
-	static GameObject Label(GameObject parent, string name, string term)
+	internal static GameObject Label(GameObject parent, string name, string term)
 	{
 		GameObject go = Placeholders.Child<Text>(parent, name).gameObject;
 		go.AddComponent<Localize>().mTerm = term;

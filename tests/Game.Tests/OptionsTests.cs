@@ -56,6 +56,51 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void A_rename_is_paid_from_the_gems_and_refused_when_short()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 300;
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => DeltaDNA.DDNA.Instance.RecordedEvents.Any(e => e.Name == "nameCharacter"), 300));
+
+		// The shown name reopens the panel; the second name costs the server's renameCost (200).
+		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text Rosa", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Rosa"; }, 300));
+		lock (env.Server.Sync)
+			Assert.Equal(100, env.Server.Profiles.Values.Single().HardCurrency);
+
+		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text Lina", "tap PlayerNameScript.ButtonSubmitName");
+		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		lock (env.Server.Sync)
+			Assert.Equal("Rosa", (string)env.Server.Profiles.Values.Single().Info["playerName"]);
+	}
+
+	[Fact]
+	public void The_privacy_page_opens_with_the_token_and_a_deletion_asked_for_there_offers_its_cancel_on_return()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
+			"tap OpenOptionsWindow.OpenOptionsWindowAction", "click MapScene/OptionsCanvas/OptionsMenu/PrivacyButton");
+		string token = null;
+		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (token = env.Server.Profiles.Values.Single().GdprToken) != null; }, 300));
+		// The player asks for the deletion on the page.
+		using (var browser = new System.Net.Http.HttpClient())
+			Assert.True(browser.PostAsync(env.Server.BaseUrl + "/privacy/" + token + "/delete", null).Result.IsSuccessStatusCode);
+
+		// Back in the game, the options are open again and the deletion's cancel is offered, the dimmer up.
+		Assert.True(EngineLoop.RunUntil(() => NativePopup.NativePopupOpen, 900));
+		Assert.True(GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer").activeSelf);
+		GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GDPRFlow/CancelDeletion").GetComponent<NativePopup>().OnNativePopupResult("1");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer") == null, 300));
+		lock (env.Server.Sync)
+		{
+			Assert.Null(env.Server.Profiles.Values.Single().GdprDeletion);
+			Assert.Contains("POST /gdpr/delete/cancel 200", env.Server.RequestLog);
+		}
+	}
+
+	[Fact]
 	public void A_code_is_redeemed_once_and_refused_the_second_time()
 	{
 		using var env = new GameEnvironment();
@@ -110,6 +155,37 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void A_training_round_posts_its_music_whose_sync_callbacks_reach_the_listener_and_the_lights()
+	{
+		using var env = new GameEnvironment();
+		int bars = 0;
+		System.Action<object, object> onBar = (cookie, info) => bars++;
+		BRIBERO.Sound.MusicCallbackListener.OnMusicSyncBar += onBar;
+		try
+		{
+			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene");
+			Assert.Equal(AkUtilities.ShortIDGenerator.Compute("Menu"), GameState());
+			AkSoundEngine.PostedEvents.Clear();
+			env.Play("tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining");
+
+			Assert.Contains(AkSoundEngine.PostedEvents, e => e.StartsWith("Match3Start_"));
+			Assert.Equal(AkUtilities.ShortIDGenerator.Compute("Train"), GameState());
+			Assert.True(EngineLoop.RunUntil(() => bars >= 2, 300));
+			Assert.Equal(120f, Object.FindObjectOfType<LightDirector>().m_musicBPM);
+		}
+		finally
+		{
+			BRIBERO.Sound.MusicCallbackListener.OnMusicSyncBar -= onBar;
+		}
+
+		static uint GameState()
+		{
+			AkSoundEngine.GetState("GameState", out uint state);
+			return state;
+		}
+	}
+
+	[Fact]
 	public void Leaving_the_splash_scene_sets_the_quality_of_the_devices_own_entry()
 	{
 		using var env = new GameEnvironment();
@@ -122,6 +198,12 @@ public class OptionsTests
 		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 		Assert.Equal(1, PlayerPrefs.GetInt("QualityLevelSet"));
 		Assert.Equal(QualitySettings.GetQualityLevel() + 1, PlayerPrefs.GetInt("QualityLevel"));
+
+		// A later start reads the saved level back, and applies the same.
+		QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1);
+		env.Restart();
+		env.Play("scene Match3SceneLive");
+		Assert.Equal("Medium", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 	}
 
 	[Fact]
@@ -129,10 +211,10 @@ public class OptionsTests
 	{
 		using var env = new GameEnvironment();
 		lock (env.Server.Sync)
-			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 4, ["clothQuality"] = 6, ["reportCount"] = 2 };
+			env.Server.QualityReports[DeviceScaling.GetQualityDeviceID()] = new JObject { ["qualityLevel"] = 6, ["clothQuality"] = 6, ["reportCount"] = 2 };
 		env.Play("scene Match3SceneLive");
 
-		// An average of 2 is the table's third level (high); the cloth quality is the average too.
+		// An average of 3 is the table's and the engine's fourth level (High); the cloth quality is the average too.
 		Assert.Equal("High", QualitySettings.names[QualitySettings.GetQualityLevel()]);
 		Assert.Equal(3, PlayerPrefs.GetInt("ClothSimQuality"));
 	}

@@ -86,6 +86,8 @@ public static class MapSceneBuilder
 		MapRedRoomBuilder.Build(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);
+		// The tutorial's last part (issue 29): player/Scenes/TutorialEnd.cs.
+		TutorialEnd.AddToMap(package.gameObject);
 		Placeholders.Finish(scene);
 	}
 

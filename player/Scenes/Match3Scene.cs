@@ -25,6 +25,8 @@ public static class Match3SceneBuilder
 			ftue = Placeholders.Child<FtueScene>(root, "FtueScene");
 			ftue.m_StateNodeList = new FtueScene.StateNode[0];
 		}
+		if (scene.name == "Match3Scene")
+			TutorialEnd.AddToShow(ftue);
 		// The dancers' scene of the round's dance is pulled in with the round.
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "<DANCE_ANIMS_SCENE>", m_priority = ScenePackage.PriorityType.RequiredByCurrent,
 			m_neededInTraining = true, m_neededInRehearsal = true, m_neededInLiveShow = true } };

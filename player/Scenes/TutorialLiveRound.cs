@@ -3,6 +3,7 @@
 // next super state and go to the map; and the conversation popup with its states, each a line and
 // one option that moves it on. Also the conversation pieces other scenes' builders can use.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -37,7 +38,25 @@ public static class TutorialLiveRound
 		return ftue;
 	}
 
-	static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
+	/// <summary>The scene's FtueScene, made on first use with no state nodes; each part of the tutorial adds its own.</summary>
+	public static FtueScene Ftue(GameObject root)
+	{
+		FtueScene ftue = root.GetComponentInChildren<FtueScene>(true);
+		if (ftue == null)
+		{
+			ftue = Placeholders.Child<FtueScene>(root, "FtueSceneManager");
+			ftue.m_StateNodeList = new FtueScene.StateNode[0];
+		}
+		return ftue;
+	}
+
+	/// <summary>Adds a state node to the scene's list: its super state and its sub-states in order.</summary>
+	public static void Node(FtueScene ftue, FtueStoreState.FTUEState state, params FtueScene.SubStates[] subStates)
+	{
+		ftue.m_StateNodeList = ftue.m_StateNodeList.Append(new FtueScene.StateNode { superStateName = state, m_subState = subStates }).ToArray();
+	}
+
+	public static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
 	{
 		var subState = new FtueScene.SubStates { m_subStateName = name, m_event = new UnityEvent() };
 		foreach (var call in calls)

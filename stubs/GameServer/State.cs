@@ -69,6 +69,7 @@ public class ServerConfig
 	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
 	public JArray FameRewards = JArray.Parse(@"[
   { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 500 },
+  { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 1000 },
   { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 20, ""requiredFame"": 1500 },
   { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 3000 } ]");
 	// Hard-currency prices by item id (/purchasableitems, /purchaseforhardcurrency).

@@ -66,9 +66,12 @@ public static class TutorialEnd
 			TutorialLiveRound.SubState("0200_FreeEnergyGiven", next));
 
 		// The live show: the pro dancer's popup shows its button in LiveShowIntro; its tap starts the
-		// show, whose round ends LiveShowIntro (AddToShow).
+		// show (after a profile sync) and moves the tutorial on to LiveShowPlaying.
+		Button show = map.transform.Find("RedRoom/ProDancerPopup/ChoicePanel/LiveShowAvailable/LiveShowButton").GetComponent<Button>();
+		Placeholders.Wire(show.onClick, ftue, "TriggerIncrementSubState");
 		TutorialLiveRound.Node(ftue, State.LiveShowIntro,
-			Line(ftue, conversation, "0100_LiveShowConversation", "Blogger", "Time for your first live show! Open your pro dancer and start the show.", "Let's go", false));
+			Line(ftue, conversation, "0100_LiveShowConversation", "Blogger", "Time for your first live show! Open your pro dancer and start the show.", "Let's go", false),
+			TutorialLiveRound.SubState("0200_LiveShowStarted", next));
 
 		// Back from the show's leaderboard: the last line ends the tutorial and the map leaves its tutorial backdrop.
 		SetRedroomStatus status = map.GetComponentInChildren<SetRedroomStatus>(true);
@@ -77,13 +80,9 @@ public static class TutorialEnd
 			TutorialLiveRound.SubState("0200_TutorialDone", next, (status, "SetupBackdrop", null)));
 	}
 
-	/// <summary>
-	/// The live show's round: its start ends LiveShowIntro, LiveShowPlaying's start is logged, and the
-	/// show's end moves it on (DanceShowScript).
-	/// </summary>
+	/// <summary>The live show's round: LiveShowPlaying's start is logged; the show's end moves it on (DanceShowScript).</summary>
 	public static void AddToShow(FtueScene ftue)
 	{
-		TutorialLiveRound.Node(ftue, State.LiveShowIntro, TutorialLiveRound.SubState("0200_LiveShowStarted", (ftue, "IncrementSuperState", null)));
 		TutorialLiveRound.Node(ftue, State.LiveShowPlaying, TutorialLiveRound.SubState("0100_LiveShowPlaying", (ftue, "Filler", null)));
 	}
 

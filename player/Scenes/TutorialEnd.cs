@@ -30,7 +30,7 @@ public static class TutorialEnd
 		// rank D opens the rank's reward, whose close moves FameMapRankD on (FameMap's own code).
 		FameMap fameMap = map.GetComponentInChildren<FameMap>(true);
 		Placeholders.Set(fameMap, "m_ftueScene", ftue);
-		if (fameMap.m_rewardRankUp == null)
+		if (fameMap.m_rewardRankUp == null) // unless the map's fame map part already holds it
 			RankUpPopup(fameMap);
 		Placeholders.Wire(map.transform.Find("FameMapButton").GetComponent<Button>().onClick, ftue, "TriggerIncrementSubState");
 		TutorialLiveRound.Node(ftue, State.FameMapIntro,
@@ -58,7 +58,8 @@ public static class TutorialEnd
 			Line(ftue, conversation, "0100_ProDilemmaConversation", "Blogger", "Your pro dancer has a dilemma for you: tap the dilemma button and help out!", "OK", false, (dilemmaButton, "ShowDilemmaButton", null)),
 			TutorialLiveRound.SubState("0200_ProDilemmaAnswered", next));
 
-		// The free energy: the option's tap fills the energy for the live show.
+		// The free energy: the option's tap fills the energy for the live show (a tutorial map visit
+		// drains energy above 50 to it).
 		FtueSupportMapScene support = Placeholders.Child<FtueSupportMapScene>(map, "FtueSupport");
 		support.m_endOfFtueEnergy = 50f;
 		TutorialLiveRound.Node(ftue, State.FreeEnergy,

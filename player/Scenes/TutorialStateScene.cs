@@ -14,14 +14,15 @@ public static class TutorialStateSceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		// Entry i describes state i; each state leads to the next one of the tutorial, and End
-		// stays. The live tutorial round is not a checkpoint: quitting it starts it again.
+		// stays. The live tutorial round and the tutorial's live show are not checkpoints: quitting one
+		// starts it again.
 		FtueStoreState ftue = Placeholders.Child<FtueStoreState>(package.gameObject, "FtueStoreState");
 		var states = (FtueStoreState.FTUEState[])Enum.GetValues(typeof(FtueStoreState.FTUEState));
 		ftue.SuperStateSequence = states.Select(state => new FtueStoreState.SuperState
 		{
 			m_state = state,
 			m_nextState = state >= FtueStoreState.FTUEState.End ? FtueStoreState.FTUEState.End : state + 1,
-			m_saved = state != FtueStoreState.FTUEState.Match3Intro,
+			m_saved = state != FtueStoreState.FTUEState.Match3Intro && state != FtueStoreState.FTUEState.LiveShowPlaying,
 		}).ToArray();
 		Placeholders.Finish(scene);
 	}

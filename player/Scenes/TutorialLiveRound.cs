@@ -3,6 +3,7 @@
 // next super state and go to the map; and the conversation popup with its states, each a line and
 // one option that moves it on. Also the conversation pieces other scenes' builders can use.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -35,6 +36,12 @@ public static class TutorialLiveRound
 			},
 		};
 		return ftue;
+	}
+
+	/// <summary>Adds a state node to the scene's list: its super state and its sub-states in order.</summary>
+	public static void Node(FtueScene ftue, FtueStoreState.FTUEState state, params FtueScene.SubStates[] subStates)
+	{
+		AddNodes(ftue, new FtueScene.StateNode { superStateName = state, m_subState = subStates });
 	}
 
 	public static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)

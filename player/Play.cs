@@ -8,11 +8,13 @@
 //   key NAME                 a KeyCode held down for one frame
 //   click PATH               a finger on the button at PATH (a list's item, whatever it is wired to)
 //   show [PATH]              the active objects below PATH (every loaded scene without it)
+// In a PATH, NAME[N] is the Nth (from 1) of the active children named NAME at that step.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -144,12 +146,33 @@ public static class Play
 
 	static void Click(string path)
 	{
-		GameObject found = GameObject.Find(path);
+		GameObject found = Find(path);
 		Button button = found == null ? null : found.GetComponent<Button>();
 		if (button == null || !button.isActiveAndEnabled)
 			throw new PlayException("no active button at " + path);
 		button.Press();
 		EngineLoop.Step();
+	}
+
+	// The active object at PATH; from its first NAME[N] step on, each step is taken among the active children.
+	static GameObject Find(string path)
+	{
+		int open = path.IndexOf('[');
+		int slash = open < 0 ? -1 : path.LastIndexOf('/', open);
+		if (slash < 0)
+			return GameObject.Find(path);
+		GameObject at = GameObject.Find(path.Substring(0, slash));
+		foreach (string step in path.Substring(slash + 1).Split('/'))
+		{
+			if (at == null)
+				return null;
+			Match m = Regex.Match(step, @"^(.*)\[(\d+)\]$");
+			string name = m.Success ? m.Groups[1].Value : step;
+			int n = m.Success ? int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) : 1;
+			Transform child = at.transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == name).Skip(n - 1).FirstOrDefault();
+			at = child == null ? null : child.gameObject;
+		}
+		return at;
 	}
 
 	// How well a tap's argument fits a parameter type, as the button's persistent call would take it.
@@ -201,7 +224,7 @@ public static class Play
 		Camera camera = Camera.main ?? Camera.allCameras.FirstOrDefault(c => c.isActiveAndEnabled);
 		if (path != null)
 		{
-			GameObject found = GameObject.Find(path);
+			GameObject found = Find(path);
 			if (found == null)
 				throw new PlayException("no active object at " + path);
 			ShowObject(found.transform, Path(found.transform), camera);

@@ -40,7 +40,7 @@ public partial class Match3Script : MonoBehaviour {
                }
 
                // Set Countdown graphic
-               if( tileScript.IsThreat() ) {
+               if( tileScript.IsThreat() && tileScript.m_threat.m_threatEffects != null ) {
                   // If threat has any interval based tha change graphics ( AfterKMoves, EveryKMoves )
                   if( tileScript.m_threat.m_threatEffects[i].m_frequency != ThreatFrequency.AtSpawn ) {                  
                      // If frequency determines a new sprite of the countdown or the number

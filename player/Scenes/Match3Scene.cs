@@ -54,7 +54,7 @@ public static class Match3SceneBuilder
 		match3.m_referenceTile = Tile(board);
 		match3.m_spriteReference = Sprites(board);
 		match3.m_match3Threats = board.AddComponent<Match3Threats>();
-		Match3ThreatsBuilder.Add(match3.m_match3Threats, root.transform.Find("DanceDifficulties").GetComponent<DanceOrderList>());
+		Match3ThreatsBuilder.Add(match3.m_match3Threats);
 
 		ParticleEffectManager particles = Placeholders.Child<ParticleEffectManager>(root, "ParticleEffectManager");
 		particles.m_boardLifeParameters = life;
@@ -445,6 +445,7 @@ public static class Match3SceneBuilder
 		DanceDifficulties difficulties = Placeholders.Child<DanceDifficulties>(root, "DanceDifficulties");
 		DanceOrderList order = difficulties.gameObject.AddComponent<DanceOrderList>();
 		order.m_danceLevelProperties = new[] { new DanceLevelProperties() };
+		Match3ThreatsBuilder.AddLevelThreats(order);
 		DanceDifficulty difficulty = difficulties.gameObject.AddComponent<DanceDifficulty>();
 		difficulty.m_difficultyLevels = new[] { new KeyValuePair<DanceDifficulty.StepThreshold, DanceOrderList>(DanceDifficulty.StepThreshold.A1, order) };
 		difficulties.m_training = difficulties.m_rehearsal = difficulties.m_liveshow = difficulty;

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class Match3ThreatsBuilder
 {
-	public static void Add(Match3Threats threats, DanceOrderList order)
+	public static void Add(Match3Threats threats)
 	{
 		var sprites = new List<Sprite>();
 		for (int i = 0; i < 5; i++)
@@ -16,7 +16,11 @@ public static class Match3ThreatsBuilder
 			m_frequencyDeterminesNumber = true, m_destroyAfterActivation = true };
 		threats.m_threats = new List<Threat> { new Threat { m_name = "Move Bomb", m_sprites = sprites, m_health = 1, m_hasColour = true, m_addToPlayerScore = true,
 			m_moveableByPlayer = true, m_destroyTileAtZeroHealth = true, m_threatEffects = new List<ThreatEffect> { countdown } } };
+	}
 
+	/// <summary>The dance's threat list, in trainings too, in the level tables of every scene that holds them.</summary>
+	public static void AddLevelThreats(DanceOrderList order)
+	{
 		order.m_threats = order.gameObject.AddComponent<DanceThreatList>();
 		order.m_threats.m_threats = new List<DanceLevelThreat> { new DanceLevelThreat { m_threats = new List<ThreatLevelSettings> {
 			new ThreatLevelSettings { m_name = "Move Bomb", m_spawnFrequency = 0.05f, m_minOnBoard = 1, m_maxOnBoard = 2, m_maxSpawnedPerTurn = 1 } } } };

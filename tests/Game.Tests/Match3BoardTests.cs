@@ -65,6 +65,49 @@ public class Match3BoardTests
 		Assert.False(threat.IsThreat());
 	}
 
+	[Fact]
+	public void A_training_from_the_pro_dancer_popup_has_a_threat_on_its_board()
+	{
+		using var env = new GameEnvironment();
+		env.Play("scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "tap DevOptionsMenu.CloseDevMenu",
+			"frames 60", "click MapScene/RedRoom/ProDancerButton", "frames 30", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/TrainingPanel/TrainingButton",
+			"scene Match3SceneTraining", "frames 200");
+		Assert.Equal("Move Bomb", Match3Script.Instance.ThreatOnBoard());
+	}
+
+	[Fact]
+	public void A_move_bomb_left_alone_takes_a_move_when_its_countdown_ends_and_the_turn_goes_on()
+	{
+		using var env = new GameEnvironment();
+		env.Play(Training);
+		Match3Script match3 = Match3Script.Instance;
+		var exceptions = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (condition, trace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + trace); };
+		Application.logMessageReceived += log;
+		try
+		{
+			int w = match3.m_gridWidth;
+			bool expired = false;
+			// Swipes whose lines are as far as can be from every threat, until a countdown ends: that turn costs two moves.
+			while (!expired && match3.m_topPanelScript.GetMovesRemaining() > 1)
+			{
+				int[] threats = Enumerable.Range(0, w * match3.m_gridHeight).Where(k => Field<TileScript[]>("m_tileScripts")[k].IsThreat()).ToArray();
+				int moves = match3.m_topPanelScript.GetMovesRemaining();
+				env.Play(Swipe((s, i, j) => Lines(s).Length == 0 ? 0
+					: 1 + Lines(s).Min(k => threats.Select(t => Math.Abs(k % w - t % w) + Math.Abs(k / w - t / w)).DefaultIfEmpty(20).Min())));
+				Assert.True(EngineLoop.RunUntil(() => match3.m_gridState == Match3Script.GridState.Idle, 600));
+				env.Play("frames 10");
+				expired = match3.m_topPanelScript.GetMovesRemaining() == moves - 2;
+			}
+			Assert.True(expired, "no countdown ended");
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+		Assert.Empty(exceptions);
+	}
+
 	static string SpriteName(int index)
 	{
 		return Field<TileScript[]>("m_tileScripts")[index].GetComponent<SpriteRenderer>().sprite.name;

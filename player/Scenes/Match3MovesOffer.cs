@@ -22,10 +22,12 @@ public static class Match3MovesOffer
 		GameObject panels = Placeholders.Child(popup, "PurchasePanels");
 		MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
 		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
+		Placeholders.Set(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"), "m_buyGemsButtons", new System.Collections.Generic.List<PurchasePanelsHelper.BuyGemsButton>());
 		foreach (string field in new[] { "m_noEnoughCurrency", "m_EnoughCurrency", "m_makePurchase", "m_purchaseSucceeded", "m_purchasePanelCancelled" })
 			Placeholders.Set(buy, field, new UnityEvent());
-		// Short of gems the buy button does nothing: the gem shop that the not-enough panel opens is the map's.
+		// Both outcomes open the purchase panels: the confirmation, or short of gems the not-enough-currency panel.
 		Placeholders.Wire(buy.m_EnoughCurrency, buy, "ConfirmPurchase", panels);
+		Placeholders.Wire(buy.m_noEnoughCurrency, buy, "ConfirmPurchase", panels);
 		Placeholders.Wire(buy.m_makePurchase, finder, "BuyExtraDanceMoves");
 		Placeholders.Wire(buy.m_purchaseSucceeded, match3, "AddMoveAndReplay", ExtraMoves);
 		Placeholders.Wire(buy.m_purchaseSucceeded, popup, "SetActive", false);

@@ -29,7 +29,7 @@ public class Match3MovesOfferTests
 	}
 
 	[Fact]
-	public void Out_of_moves_five_more_bought_with_gems_on_the_server_and_the_round_goes_on()
+	public void Out_of_moves_five_more_bought_with_gems_on_the_server_and_the_round_goes_on_then_too_few_gems_show_the_not_enough_panel()
 	{
 		using var env = new GameEnvironment();
 		Match3Script match3 = OutOfMoves(env);
@@ -41,6 +41,14 @@ public class Match3MovesOfferTests
 		Assert.Equal(5, match3.m_topPanelScript.GetMovesRemaining());
 		env.Play("frames 100", Match3Tests.Swipe(true), "frames 100");
 		Assert.Equal(4, match3.m_topPanelScript.GetMovesRemaining());
+
+		// Out of moves again, the next five cost 100 gems, more than the 50 left: Buy opens the not-enough-currency panel.
+		for (int i = 0; i < 20 && match3.m_topPanelScript.GetMovesRemaining() > 0; i++)
+			env.Play(Match3Tests.Swipe(true), "frames 100");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 900));
+		env.Play("click " + Offer + "/BuyButton", "frames 5");
+		Assert.NotNull(GameObject.Find(Offer + "/PurchasePanels/NotEnoughCurrencyPanel"));
+		Assert.Equal(50, Gems(env));
 	}
 
 	[Fact]

@@ -19,7 +19,7 @@ public static class Placeholders
 		SceneManager.RegisterSceneBuilder("MapScene", MapSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3SceneLive", Match3SceneLiveBuilder.Build);
 		SceneManager.RegisterSceneBuilder("Match3Scene", scene => Match3SceneBuilder.Build(scene));
-		SceneManager.RegisterSceneBuilder("Match3SceneTraining", scene => Match3SceneBuilder.Build(scene));
+		SceneManager.RegisterSceneBuilder("Match3SceneTraining", scene => Match3SceneBuilder.Build(scene, TutorialFirstSteps.Training));
 		foreach (string dance in DanceSceneBuilder.Names)
 			SceneManager.RegisterSceneBuilder(dance, DanceSceneBuilder.Build);
 		SceneManager.RegisterSceneBuilder("DevOptionsScene", DevOptionsSceneBuilder.Build);

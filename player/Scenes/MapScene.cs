@@ -84,6 +84,8 @@ public static class MapSceneBuilder
 		BuildShop(package.gameObject);
 		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
 		MapRedRoomBuilder.Build(package.gameObject);
+		// The map's part of the tutorial (issue 29): player/Scenes/TutorialFirstSteps.cs.
+		TutorialFirstSteps.Map(package.gameObject, switcher);
 		// The map's daily features (issue 15): built by MapFeatures below.
 		MapFeatures(package.gameObject);
 		Placeholders.Finish(scene);

@@ -17,14 +17,6 @@ public static class Match3SceneBuilder
 		BuildLevelTables(root);
 		Placeholders.Child<ObjectiveFunctions>(root, "ObjectiveFunctions");
 		PauseMenuBuilder.Add(root);
-		FtueScene ftue;
-		if (tutorial != null)
-			ftue = tutorial(root);
-		else
-		{
-			ftue = Placeholders.Child<FtueScene>(root, "FtueScene");
-			ftue.m_StateNodeList = new FtueScene.StateNode[0];
-		}
 		// The dancers' scene of the round's dance is pulled in with the round.
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "<DANCE_ANIMS_SCENE>", m_priority = ScenePackage.PriorityType.RequiredByCurrent,
 			m_neededInTraining = true, m_neededInRehearsal = true, m_neededInLiveShow = true } };
@@ -87,6 +79,15 @@ public static class Match3SceneBuilder
 		match3.m_sceneSwapScriptObj = swap.gameObject;
 		Match3LiveShow.Add(root, match3, swap);
 
+		// The scene's tutorial, once the board and its panels are there for its events to call.
+		FtueScene ftue;
+		if (tutorial != null)
+			ftue = tutorial(root);
+		else
+		{
+			ftue = Placeholders.Child<FtueScene>(root, "FtueScene");
+			ftue.m_StateNodeList = new FtueScene.StateNode[0];
+		}
 		GameObject results = BuildResults(root, switcher, ftue);
 		Placeholders.Wire(transitionIn, results, "SetActive", true);
 		Placeholders.Wire(transitionIn, root.transform.Find("Canvas/DanceShow").gameObject, "SetActive", true);
@@ -176,11 +177,9 @@ public static class Match3SceneBuilder
 		Placeholders.Wire(results.m_rehearsalFailContinueEvents, switcher, "SwitchTo", "MapScene");
 		Placeholders.Wire(results.m_trainingSuccessContinueEvents, switcher, "SwitchTo", "MapScene");
 		Placeholders.Wire(results.m_trainingFailContinueEvents, switcher, "SwitchTo", "MapScene");
+		// The tutorial's rounds end through the scene's tutorial: its next sub-state (RoundCompleted in TutorialLiveRound) moves it on.
 		foreach (UnityEngine.Events.UnityEvent ftueEvent in new[] { results.m_ftueRehearsal, results.m_ftueTraining, results.m_ftueSecondRehearsal })
-		{
-			Placeholders.Wire(ftueEvent, ftue, "IncrementSuperState");
-			Placeholders.Wire(ftueEvent, switcher, "SwitchTo", "MapScene");
-		}
+			Placeholders.Wire(ftueEvent, ftue, "TriggerIncrementSubState");
 		Placeholders.Wire(results.m_ftuePassLevelUp, results, "FtuePassLevelUp");
 		Placeholders.Wire(results.m_ftuePassUnlockDance, results, "FtuePassDanceUnlock");
 

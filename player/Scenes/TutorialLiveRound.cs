@@ -1,7 +1,8 @@
 // The tutorial's part of the live round's scene (Match3SceneLive): the FtueScene whose Match3Intro
 // sub-states open the round's conversation and, when the round is over, move the tutorial to its
 // next super state and go to the map; and the conversation popup with its states, each a line and
-// one option that moves it on. Also the conversation pieces other scenes' builders can use.
+// one option that moves it on; its last option sets up the tutorial's fixed board. Also the pieces
+// other scenes' tutorials use: conversations, a character's line, sub-states, the round's end.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,13 +13,16 @@ public static class TutorialLiveRound
 	public static FtueScene Add(GameObject root)
 	{
 		SwitchManagedScene switcher = root.GetComponentInChildren<SwitchManagedScene>(true);
+		Match3Script match3 = root.GetComponentInChildren<Match3Script>(true);
 		FtueScene ftue = Placeholders.Child<FtueScene>(root, "FtueSceneManager");
 		ConversationScript conversation = Conversation(root, "RoundConversation");
+		// Its last option sets up the tutorial's own board and objectives, then the round begins.
 		ConversationState rules = State(conversation, "Rules", "Judge", "Match three tiles of a move to dance it. Fill the judges' meter before your moves run out!", "Let's dance!",
-			(conversation, "ConverationClose", null));
+			(match3, "SetupPredefinedBoardForFtue", true), (conversation, "ConverationClose", null));
 		conversation.m_startingState = State(conversation, "Welcome", "Judge", "Welcome to your first show! The judges are watching.", "How do I dance?",
 			(conversation, "ConversationChangeState", rules));
-		ConversationActions actions = root.AddComponent<ConversationActions>();
+
+		HoldRound(root, conversation);
 
 		// Sub-state 0 opens the conversation; the next, once the round is over (its end raises
 		// TriggerIncrementSubState), ends the live round's super state and goes to the map.
@@ -29,20 +33,44 @@ public static class TutorialLiveRound
 				superStateName = FtueStoreState.FTUEState.Match3Intro,
 				m_subState = new[]
 				{
-					SubState("0100_RoundConversation", (actions, "BeginConversation", conversation)),
-					SubState("0200_RoundCompleted", (ftue, "IncrementSuperState", null), (switcher, "SwitchTo", "MapScene")),
+					SubState("0100_RoundConversation", (root.AddComponent<ConversationActions>(), "BeginConversation", conversation)),
+					RoundCompleted(ftue, switcher),
 				},
 			},
 		};
 		return ftue;
 	}
 
-	static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
+	/// <summary>The round's objectives banner, and with it the board's input, waits for the conversation to close.</summary>
+	public static void HoldRound(GameObject root, ConversationScript conversation)
+	{
+		Placeholders.Set(root.GetComponentInChildren<SwooshScript>(true), "m_swooshBlockers", new List<GameObject> { conversation.m_conversationPopupPanel });
+	}
+
+	/// <summary>A tutorial round's end (the results' tutorial event raises it): the next super state, and the map.</summary>
+	public static FtueScene.SubStates RoundCompleted(FtueScene ftue, SwitchManagedScene switcher)
+	{
+		return SubState("0200_RoundCompleted", (ftue, "IncrementSuperState", null), (switcher, "SwitchTo", "MapScene"));
+	}
+
+	public static FtueScene.SubStates SubState(string name, params (Object target, string method, object argument)[] calls)
 	{
 		var subState = new FtueScene.SubStates { m_subStateName = name, m_event = new UnityEvent() };
 		foreach (var call in calls)
 			Placeholders.Wire(subState.m_event, call.target, call.method, call.argument);
 		return subState;
+	}
+
+	/// <summary>
+	/// A tutorial character's line: a conversation of one state, whose option closes it and runs the calls.
+	/// </summary>
+	public static ConversationScript Line(GameObject parent, string name, string header, string line, string option, params (Object target, string method, object argument)[] calls)
+	{
+		ConversationScript conversation = Conversation(parent, name);
+		var action = new List<(Object, string, object)> { (conversation, "ConverationClose", null) };
+		action.AddRange(calls);
+		conversation.m_startingState = State(conversation, "Line", header, line, option, action.ToArray());
+		return conversation;
 	}
 
 	/// <summary>

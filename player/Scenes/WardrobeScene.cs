@@ -29,6 +29,7 @@ public static class WardrobeSceneBuilder
 		GameObject ftueChecker = Placeholders.Child(ui, "FtueChecker");
 		ftueChecker.AddComponent<IncrementIfActive>();
 		ftueChecker.SetActive(false);
+		TutorialFirstSteps.Wardrobe(root, ftueChecker);
 		Placeholders.Set(purchases, "m_wardrobeProDancerPopulator", pros);
 
 		Placeholders.Set(wardrobe, "m_femaleCharCustomisation", female);

@@ -48,12 +48,17 @@ public static class TutorialFirstSteps
 			Node(FtueStoreState.FTUEState.DesignerIntro,
 				TutorialLiveRound.SubState("0100_DesignerConversation", (actions, "BeginConversation", designer), (wardrobePointer, "SetActive", true)),
 				TutorialLiveRound.SubState("0200_WardrobeOpened", (ftue, "IncrementSuperState", null))),
+			// Back on the map before the wardrobe (a restart), the hand is on its button again.
+			Node(FtueStoreState.FTUEState.WardrobeIntro, TutorialLiveRound.SubState("0100_WardrobePointer", (wardrobePointer, "SetActive", true))),
 			Node(FtueStoreState.FTUEState.TrainingIntro,
 				TutorialLiveRound.SubState("0100_ProDancerConversation", (actions, "BeginConversation", trainer), (proDancerPointer, "SetActive", true)),
 				TutorialLiveRound.SubState("0200_ProDancerOpened", (ftue, "IncrementSuperState", null))),
 			Node(FtueStoreState.FTUEState.TrainingIntroProDancer,
 				TutorialLiveRound.SubState("0100_TrainingConversation", (actions, "BeginConversation", trainingChoice), (trainingPointer, "SetActive", true)),
 				TutorialLiveRound.SubState("0200_TrainingStarted", (ftue, "IncrementSuperState", null))),
+			// Back on the map before the training's end (a restart, a lost round), the hands are on the way to it again.
+			Node(FtueStoreState.FTUEState.TrainingMatch3,
+				TutorialLiveRound.SubState("0100_TrainingPointer", (proDancerPointer, "SetActive", true), (trainingPointer, "SetActive", true))),
 			Node(FtueStoreState.FTUEState.TrainingResult,
 				TutorialLiveRound.SubState("0100_TrainingResultConversation", (actions, "BeginConversation", result)),
 				TutorialLiveRound.SubState("0200_ResultSeen", (ftue, "IncrementSuperState", null))),

@@ -6,11 +6,14 @@ using Xunit;
 
 public class Match3Tests
 {
+	/// <summary>The first boot's live round, its conversation answered: its last option sets up the tutorial's board, the round begins.</summary>
+	internal static readonly string[] TutorialRound = { "scene Match3SceneLive", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 300" };
+
 	[Fact]
 	public void A_swipe_that_matches_clears_refills_and_spends_a_move_and_one_that_does_not_swaps_back()
 	{
 		using var env = new GameEnvironment();
-		env.Play("scene Match3SceneLive", "frames 200");
+		env.Play(TutorialRound);
 		Match3Script match3 = Match3Script.Instance;
 		int moves = match3.m_topPanelScript.GetMovesRemaining();
 		int[] before = Colours();
@@ -29,10 +32,12 @@ public class Match3Tests
 	}
 
 	[Fact]
-	public void The_tutorial_round_played_to_its_last_move_shows_its_results_and_goes_on_with_the_tutorial()
+	public void The_tutorial_round_on_its_fixed_board_played_to_its_last_move_shows_its_results_and_goes_on_with_the_tutorial()
 	{
 		using var env = new GameEnvironment();
-		env.Play("scene Match3SceneLive", "frames 200");
+		env.Play(TutorialRound);
+		// The tutorial's own board (its fixed seed), not one drawn from the engine's Random after the day's other draws.
+		Assert.Equal("2032430423344242", string.Concat(Colours().Take(Match3Script.Instance.m_gridWidth * 2).Select(c => c & 0xFF)));
 		for (int i = 0; i < 40 && Match3Script.Instance.m_topPanelScript.GetMovesRemaining() > 0; i++)
 			env.Play(Swipe(true), "frames 100");
 		Assert.Equal(0, Match3Script.Instance.m_topPanelScript.GetMovesRemaining());

@@ -88,6 +88,8 @@ public static class MapSceneBuilder
 		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
 		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
 		MapRedRoomBuilder.Build(package.gameObject);
+		// The map's part of the tutorial (issue 29): player/Scenes/TutorialFirstSteps.cs.
+		TutorialFirstSteps.Map(package.gameObject, switcher);
 		// The tutorial's middle part (issue 29): player/Scenes/TutorialRehearsal.cs.
 		TutorialRehearsal.AddToMap(package.gameObject);
 		// The map's daily features (issue 15): built by MapFeatures below.

@@ -181,7 +181,7 @@ public class MapTests
 		quickstep.GetButton().Press();
 		DanceCardScript[] moves = Object.FindObjectsOfType<DanceCardScript>().Where(c => c.gameObject.activeInHierarchy).ToArray();
 		Assert.Equal(DanceScript.GetMovesPoolForDance(DanceScript.DanceType.Quickstep).Count, moves.Length);
-		Assert.Contains(moves, m => m.m_moveName.text == "DANCE_MOVE_QUICKSTEP_01" && !m.m_disabled.activeSelf);
+		Assert.Contains(moves, m => m.m_moveName.text == "Quarter Turn" && !m.m_disabled.activeSelf);
 		Assert.Contains(moves, m => m.m_disabled.activeSelf);
 		env.Play("click MapScene/StatsScreen/BackToDances");
 		Assert.Equal(DanceScript.m_dancesForPublic.Length, Object.FindObjectsOfType<DanceInformationPanel>().Count(c => c.gameObject.activeInHierarchy));
@@ -225,14 +225,17 @@ public class MapTests
 		using var env = new GameEnvironment();
 		env.Play(ToTheMap);
 		int gems = Gems(env);
-		// Past the rank that starts at 3000 fans (its 10 energy) and both gem steps.
+		// Past rank D (1000 fans) and the rank that starts at 3000, each with its 10 energy, and both gem steps:
+		// each rank's popup in turn, the marker going on once it is closed.
 		Object.FindObjectOfType<GalvodorApiLeaderboard>().AddFansBegin(3100, "test", false);
 		env.Play("frames 60", "click MapScene/FameMapButton");
-		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/FameMapPopup/RewardPopup") != null, 1200));
-		Assert.Equal("+10", GameObject.Find("MapScene/FameMapPopup/RewardPopup/Energy/Value").GetComponent<Text>().text);
-		Assert.True(GameObject.Find("MapScene/FameMapPopup/RewardPopup/Rank") != null);
-
-		env.Play("click MapScene/FameMapPopup/RewardPopup/CloseButton", "frames 300");
+		for (int rank = 0; rank < 2; rank++)
+		{
+			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/FameMapPopup/RewardPopup") != null, 1200));
+			Assert.Equal("+10", GameObject.Find("MapScene/FameMapPopup/RewardPopup/Energy/Value").GetComponent<Text>().text);
+			Assert.True(GameObject.Find("MapScene/FameMapPopup/RewardPopup/Rank") != null);
+			env.Play("click MapScene/FameMapPopup/RewardPopup/CloseButton", "frames 300");
+		}
 		Assert.Null(GameObject.Find("MapScene/FameMapPopup/RewardBackground"));
 		Assert.Equal(gems + 30, Gems(env));
 		Assert.Equal((gems + 30).ToString("N0"), GameObject.Find("MapScene/TopBar/Gems").GetComponent<Text>().text);

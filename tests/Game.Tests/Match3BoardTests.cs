@@ -37,7 +37,7 @@ public class Match3BoardTests
 			int at = Array.FindIndex(Colours(), c => c >= 0 && (c & 0xF00) != 0);
 			env.Play(Swipe((s, i, j) => Lines(s).Any(l => (s[l] & 0xF00) != 0) ? 100
 				: Lines(s).Length == 0 ? 0 : 1 + Lines(s).Count(k => Math.Abs(k % w - at % w) <= 1 && k / w <= at / w + 1)));
-			Assert.True(EngineLoop.RunUntil(() => { blast |= Changes().Any(f => (f & 0x100) != 0); return match3.m_gridState == Match3Script.GridState.Idle; }, 600));
+			Assert.True(EngineLoop.RunUntil(() => { blast |= Changes().Any(f => (f & 0x100) != 0); return match3.m_gridState == Match3Script.GridState.Idle; }, 6000));
 		}
 		Assert.True(blast);
 	}

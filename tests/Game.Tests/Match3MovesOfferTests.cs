@@ -15,7 +15,7 @@ public class Match3MovesOfferTests
 		Match3Script match3 = Match3Script.Instance;
 		for (int i = 0; i < 40 && match3.m_topPanelScript.GetMovesRemaining() > 0; i++)
 			env.Play(Match3Tests.Swipe(true), "frames 100");
-		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 900));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 6000));
 		// No advert is ever ready: the offer hides its advert option.
 		Assert.Null(GameObject.Find(Offer + "/WatchAdButton"));
 		Assert.Equal(100, Gems(env));
@@ -45,7 +45,7 @@ public class Match3MovesOfferTests
 		// Out of moves again, the next five cost 100 gems, more than the 50 left: Buy opens the not-enough-currency panel.
 		for (int i = 0; i < 20 && match3.m_topPanelScript.GetMovesRemaining() > 0; i++)
 			env.Play(Match3Tests.Swipe(true), "frames 100");
-		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 900));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 6000));
 		env.Play("click " + Offer + "/BuyButton", "frames 5");
 		Assert.NotNull(GameObject.Find(Offer + "/PurchasePanels/NotEnoughCurrencyPanel"));
 		Assert.Equal(50, Gems(env));

@@ -12,10 +12,6 @@ public static class DanceShopSceneBuilder
 	{
 		ScenePackage package = Placeholders.Package(scene);
 		GameObject root = package.gameObject;
-		// The fan level tables that a dance's level is read from (their own defaults), and the dance
-		// tables that a bought dance's new objectives are chosen from, as a round's scene holds them.
-		Match3SceneBuilder.BuildLevelTables(root);
-
 		DanceShopManager manager = Placeholders.Child<DanceShopManager>(root, "DanceShopManager");
 		GameObject popup = Placeholders.Child(root, "DanceShopPopup");
 		Placeholders.Set(manager, "m_danceShopPopup", popup);

@@ -84,7 +84,9 @@ public static class MapSceneBuilder
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		BuildShop(package.gameObject);
-		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start.
+		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start,
+		// from the dance tables the map holds, as a round's scene holds them (a dance bought in the shop beside the map chooses from them too).
+		Match3SceneBuilder.BuildLevelTables(package.gameObject);
 		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
 		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
 		MapRedRoomBuilder.Build(package.gameObject);

@@ -76,11 +76,9 @@ public static class TutorialRehearsal
 	// A one-line conversation; its option closes it and, given the scene's FtueScene, moves the tutorial on.
 	static ConversationScript Line(GameObject parent, string name, string header, string line, string option, FtueScene ftue)
 	{
-		ConversationScript conversation = TutorialLiveRound.Conversation(parent, name);
-		conversation.m_startingState = ftue == null
-			? TutorialLiveRound.State(conversation, name, header, line, option, (conversation, "ConverationClose", null))
-			: TutorialLiveRound.State(conversation, name, header, line, option, (conversation, "ConverationClose", null), (ftue, "TriggerIncrementSubState", null));
-		return conversation;
+		return ftue == null
+			? TutorialLiveRound.Line(parent, name, header, line, option)
+			: TutorialLiveRound.Line(parent, name, header, line, option, (ftue, "TriggerIncrementSubState", null));
 	}
 
 	// A state's node: sub-state 0 opens its line (and runs the pointing calls), then the given next sub-state.

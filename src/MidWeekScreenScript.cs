@@ -392,11 +392,21 @@ public class MidWeekScreenScript : BaseBehavior
     }
 
 
-    // Use this for initialization
+    // Use this for initialization: each time the game is shown it starts afresh, as a newly loaded level.
     // The main thing that happens here is that we set up the bounding rectangle of the play screen and
     // then fill that with the necessary number of buttons which are the actual interaction buttons.
-    void Start()
+    void OnEnable()
     {
+        // The result lines and the chance index of an earlier game go.
+        foreach (Transform line in m_resultsEmoji.transform.parent)
+        {
+            if (line.gameObject != m_resultsEmoji && line.name == m_resultsEmoji.name + "(Clone)")
+            {
+                Destroy(line.gameObject);
+            }
+        }
+        m_iDressScoreIndex = 0;
+
         // This coroutine and AddEmojisToScreen below both start in the same frame. Spawning waits
         // 3 seconds first and relies on loading finishing within that time, because it uses the
         // counters and the chance index that loading sets.

@@ -200,6 +200,8 @@ public static class MapSceneBuilder
 		Placeholders.Set(info, "m_FansDisplayMultiplyer", 1f);
 		info.gameObject.SetActive(false);
 		Placeholders.Set(fameMap.m_personPrefab, "m_infoDisplay", info);
+		// Its close button closes the popup (FameMap.OnDisable saves where the marker got to).
+		Placeholders.Wire(Placeholders.Child<Button>(popup, "CloseButton").onClick, popup, "SetActive", false);
 		popup.SetActive(false);
 		Placeholders.Wire(Placeholders.Child<Button>(map, "FameMapButton").onClick, popup, "SetActive", true);
 	}
@@ -435,6 +437,17 @@ public static class MapSceneBuilder
 		Placeholders.Child<GDPRFlow>(package, "GDPRFlow");
 	}
 
+	// A free bag's button that opens it and its timer (the free bag's and the VIP's): the countdown to the next free bag, the button live at zero.
+	internal static GachaTimer FreeBag(GachaTrigger bag)
+	{
+		Button button = Placeholders.Child<Button>(bag.gameObject, "Button");
+		Placeholders.Wire(button.onClick, bag, "Trigger");
+		GachaTimer timer = bag.gameObject.AddComponent<GachaTimer>();
+		Placeholders.Set(timer, "m_freeGachaButton", button);
+		Placeholders.Set(timer, "m_timerText", Placeholders.Child<Text>(bag.gameObject, "Timer"));
+		return timer;
+	}
+
 	// The gacha: the free bag with its timer, the paid bag's button (through the purchase panels), the box and the reveal.
 	internal static void BuildGacha(GameObject package, GameObject panels)
 	{
@@ -445,11 +458,7 @@ public static class MapSceneBuilder
 		GachaTrigger premium = Placeholders.Child<GachaTrigger>(pick, "PremiumBag");
 		premium.m_gachaType = GachaType.Premium1;
 		Placeholders.Wire(premium.gameObject.AddComponent<Button>().onClick, premium, "ConfirmPurchase", panels);
-		Button freeButton = Placeholders.Child<Button>(free.gameObject, "Button");
-		Placeholders.Wire(freeButton.onClick, free, "Trigger");
-		GachaTimer timer = free.gameObject.AddComponent<GachaTimer>();
-		Placeholders.Set(timer, "m_freeGachaButton", freeButton);
-		Placeholders.Set(timer, "m_timerText", Placeholders.Child<Text>(free.gameObject, "Timer"));
+		GachaTimer timer = FreeBag(free);
 		// The advert bag: the watch-ad option (hidden at first) shown only while an advert is ready, the advert's end opening the bag.
 		GachaTrigger advertBag = Placeholders.Child<GachaTrigger>(pick, "AdvertBag");
 		advertBag.m_gachaType = GachaType.Advert;

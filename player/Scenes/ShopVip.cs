@@ -1,6 +1,6 @@
 // The map's VIP (issue 16): the VIP bar (not VIP / VIP with its time left), the VIP panel (cost, buy
 // through the purchase panels, back), and the gacha manager that offers the free bag to others and
-// the VIP's free bag (its button opens it) to VIPs.
+// the VIP's free bag (its button opens it, its timer counts down to the next) to VIPs.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,7 +36,7 @@ public static class ShopVip
 		Transform pick = package.transform.Find("Gacha/GachaPick");
 		GachaTrigger vipBag = Placeholders.Child<GachaTrigger>(pick.gameObject, "VIPBag");
 		vipBag.m_gachaType = GachaType.VIPFree;
-		Placeholders.Wire(Placeholders.Child<Button>(vipBag.gameObject, "Button").onClick, vipBag, "Trigger");
+		MapSceneBuilder.FreeBag(vipBag);
 		vipBag.gameObject.SetActive(false);
 		GachaManager manager = Placeholders.Child<GachaManager>(pick.parent.gameObject, "GachaManager");
 		Placeholders.Set(manager, "m_managedGachas", new[]

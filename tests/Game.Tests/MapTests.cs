@@ -138,6 +138,20 @@ public class MapTests
 		env.Play("click MapScene/EmojiGame/PlayArea/Results/CollectButton", "frames 60");
 		lock (env.Server.Sync)
 			Assert.Equal(before + fans, env.Server.Profiles.Values.Single().Fans);
+
+		// A paid skip of the cooldown: the play button starts a fresh game, whose own results and fans are paid.
+		env.Play("click MapScene/MidWeekButton", "click MapScene/MidWeekEvent/CoolDownPopup/SkipButton", "frames 60", "click MapScene/MidWeekEvent/IntroPopup/PlayButton");
+		Assert.Null(GameObject.Find("MapScene/EmojiGame/PlayArea/Results"));
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/EmojiGame/PlayArea/EmojiButton(Clone)") != null, 600));
+		env.Play(emoji);
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/EmojiGame/PlayArea/Results/Fans/Value") != null, 900));
+		results = GameObject.Find("MapScene/EmojiGame/PlayArea/Results");
+		Assert.Equal(4, results.GetComponentsInChildren<Text>().Count(t => t.name == "Count"));
+		Assert.Equal(1, results.GetComponentsInChildren<Text>().Where(t => t.name == "Count").Sum(t => int.Parse(t.text)));
+		long more = long.Parse(GameObject.Find("MapScene/EmojiGame/PlayArea/Results/Fans/Value").GetComponent<Text>().text);
+		env.Play("click MapScene/EmojiGame/PlayArea/Results/CollectButton", "frames 60");
+		lock (env.Server.Sync)
+			Assert.Equal(before + fans + more, env.Server.Profiles.Values.Single().Fans);
 	}
 
 	[Fact]
@@ -205,7 +219,9 @@ public class MapTests
 		Assert.Equal(0, fameMap.CurrentRank.m_index);
 		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);
 		Assert.Null(GameObject.Find("MapScene/FameMapPopup/FacebookLeaderboard"));
-		GameObject.Find("MapScene/FameMapPopup").SetActive(false);
+		// Its close button closes it; its button opens it again below.
+		env.Play("click MapScene/FameMapPopup/CloseButton");
+		Assert.Null(GameObject.Find("MapScene/FameMapPopup"));
 
 		// Fans won (as a round or the mid-week event awards them): the marker moves past the 500 fans step and its gems fly in.
 		int gems = Gems(env);
@@ -213,6 +229,7 @@ public class MapTests
 		env.Play("frames 60");
 		GameObject.Find("MapScene/FameMapButton").GetComponent<Button>().Press();
 		env.Play("frames 300");
+		Assert.NotNull(GameObject.Find("MapScene/FameMapPopup"));
 		Assert.Equal(600, fameMap.GetDisplayFans());
 		Assert.True(fameMap.GetComponentsInChildren<FameMapStep>().Single(s => s.Rewards.Count > 0 && s.Rewards[0].requiredFame == 500).IsPassed);
 		Assert.Equal(gems + 10, Gems(env));

@@ -181,7 +181,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void The_vip_trial_is_free_and_swaps_the_free_bag_then_vip_costs_more_gems_than_the_player_has_and_opens_again_after_a_cancel()
+	public void The_vip_trial_is_free_and_swaps_the_free_bag_for_the_vips_with_its_timer_then_vip_costs_more_gems_than_the_player_has_and_opens_again_after_a_cancel()
 	{
 		using var env = new GameEnvironment();
 		env.Play(s_toMap);
@@ -197,6 +197,9 @@ public class ShopTests
 		env.Play("click MapScene/Gacha/GachaPick/VIPBag/Button", "frames 100");
 		lock (env.Server.Sync)
 			Assert.Contains(env.Server.Profiles.Values.Single().Inventory.Keys, id => id.StartsWith("AMULET"));
+		// Its timer counts down to the next free bag, and its button is locked till then.
+		Assert.StartsWith("03:59:", GameObject.Find("MapScene/Gacha/GachaPick/VIPBag/Timer").GetComponent<Text>().text);
+		Assert.False(GameObject.Find("MapScene/Gacha/GachaPick/VIPBag/Button").GetComponent<Button>().interactable);
 
 		env.Play("click MapScene/VIP/VIPBar/IsVIP", "click MapScene/VIP/VIPPanel/BuyButton", "frames 5");
 		Assert.Equal("300", GameObject.Find("MapScene/VIP/VIPPanel/Cost").GetComponent<Text>().text);

@@ -1,5 +1,6 @@
 // The dance shop's scene, loaded beside the map: the shop popup with its dance cards, the purchase
-// panel (diamonds or the store), the purchase panels' data and the shop's settings asset.
+// panel (diamonds or the store), the purchase panels' data and the shop's settings asset; the map's
+// OpenDanceShop event opens it, and its first opening runs its tutorial (player/Scenes/TutorialDanceShop.cs).
 using System.Collections.Generic;
 using UI.Sources;
 using UnityEngine;
@@ -27,13 +28,30 @@ public static class DanceShopSceneBuilder
 		ScrollRect scroll = Placeholders.Child<ScrollRect>(popup, "Scroll");
 		Placeholders.Set(manager, "m_scrollRect", scroll);
 		Placeholders.Set(manager, "m_danceSelectContainer", Placeholders.Child(scroll.gameObject, "Dances").transform);
-		Placeholders.Set(manager, "m_closeButton", Placeholders.Child<Button>(popup, "CloseButton"));
-		Placeholders.Set(manager, "m_dimmer", Placeholders.Child(popup, "Dimmer"));
-		Placeholders.Set(manager, "m_danceInfoPanel", InfoPanel(popup, "DanceInfoPanel"));
+		Button close = Placeholders.Child<Button>(popup, "CloseButton");
+		Placeholders.Wire(close.onClick, manager, "CloseDanceShop");
+		Placeholders.Set(manager, "m_closeButton", close);
+		GameObject dimmer = Placeholders.Child(popup, "Dimmer");
+		Placeholders.Set(manager, "m_dimmer", dimmer);
+		// An owned dance's info panel, with its close button.
+		DanceInfoPanel infoPanel = InfoPanel(popup, "DanceInfoPanel");
+		Button infoClose = Placeholders.Child<Button>(infoPanel.gameObject, "CloseButton");
+		Placeholders.Wire(infoClose.onClick, infoPanel.gameObject, "SetActive", false);
+		Placeholders.Wire(infoClose.onClick, dimmer, "SetActive", false);
+		Placeholders.Set(manager, "m_danceInfoPanel", infoPanel);
 		Placeholders.Set(manager, "m_danceSelectPrefab", DanceCard());
 		Placeholders.Set(manager, "m_purchasePanel", PurchasePanel(popup, manager));
-		Placeholders.Set(manager, "m_eventRaiser", Placeholders.Child<GameEventRaiser>(root, "EventRaiser"));
-		Placeholders.Set(manager, "m_danceShopFtue", Placeholders.Child<FtueScene>(root, "DanceShopFtue"));
+		GameEventRaiser raiser = Placeholders.Child<GameEventRaiser>(root, "EventRaiser");
+		Placeholders.Set(manager, "m_eventRaiser", raiser);
+		Placeholders.Set(manager, "m_danceShopFtue", TutorialDanceShop.Add(root, manager, raiser, infoClose));
+		// The map's button opens the shop; so does a start in the shop's tutorial (DanceShopFtue's SetupForDanceFtue).
+		var open = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(open, manager, "OpenDanceShop");
+		root.AddComponent<GameEventListener>().m_eventsToListenFor = new[]
+		{
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenDanceShop", m_actionsOnEvent = open },
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "SetupForDanceFtue", m_actionsOnEvent = open },
+		};
 		// The dances' logos (blank), keyed by dance with Quickstep as the fallback; the moves' images and colours (none).
 		DanceCardImages logos = Placeholders.Child<DanceCardImages>(root, "DanceCardImages");
 		Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
@@ -43,11 +61,13 @@ public static class DanceShopSceneBuilder
 		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
 		colours.DanceColours = new List<DanceColourData.DanceColour>();
 		Placeholders.Set(manager, "m_danceColourData", colours);
-		// The settings asset: the dances the shop sells, each with its move card, dress and store product.
+		// The settings asset: the dances the shop sells, each with its move card, dress and store product, and the
+		// Quickstep that every player has (the tutorial's dance, which the shop's tutorial points at).
 		DanceShopSettings settings = ScriptableObject.CreateInstance<DanceShopSettings>();
 		settings.Elements = new List<DanceShopSettings.DanceSetting>
 		{
-			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Charleston, RewardCardId = "MOVECARDCH1", RewardDressId = "CLOTHES60", IapId = "dance_charleston" }
+			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Charleston, RewardCardId = "MOVECARDCH1", RewardDressId = "CLOTHES60", IapId = "dance_charleston" },
+			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Quickstep, RewardCardId = "MOVECARDQS1" }
 		};
 		Placeholders.Set(manager, "m_settings", settings);
 		Placeholders.Finish(scene);
@@ -101,9 +121,10 @@ public static class DanceShopSceneBuilder
 		panel.m_priceText = Placeholders.Child<Text>(store.gameObject, "Price");
 		panel.m_priceTextOld = Placeholders.Child<Text>(store.gameObject, "OldPrice");
 
-		// The buy confirmation, not-enough-currency and failure panels, each with its helper (as the map's).
-		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(go, "BuyConfirmationPanel"),
-			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(go, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(go, "PurchaseFailedPanel") })
+		// The buy confirmation, not-enough-currency (with the gem pack) and failure panels, each with its helper (as the map's).
+		PurchasePanelsHelper confirmation = MapSceneBuilder.Panel<PanelDataBuyConfirmation>(go, "BuyConfirmationPanel");
+		MapSceneBuilder.GemPack(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(go, "NotEnoughCurrencyPanel"));
+		foreach (PurchasePanelsHelper helper in new[] { confirmation, MapSceneBuilder.Panel<PanelDataPurchaseFailed>(go, "PurchaseFailedPanel") })
 			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
 		return panel;
 	}

@@ -83,6 +83,8 @@ public static class MapSceneBuilder
 
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
+		// Its button on the map, with the new-dance badge (issue 34): player/Scenes/MapDanceShop.cs.
+		MapDanceShop.Add(package.gameObject);
 		BuildShop(package.gameObject);
 		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start,
 		// from the dance tables the map holds, as a round's scene holds them (a dance bought in the shop beside the map chooses from them too).
@@ -387,12 +389,7 @@ public static class MapSceneBuilder
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.
 		GameObject panels = Placeholders.Child(shop, "PurchasePanels");
 		Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
-		PurchasePanelsHelper notEnough = Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel");
-		GameObject buyGemsPanel = Placeholders.Child(notEnough.gameObject, "BuyGemsPanel");
-		GameObject buyGems = Placeholders.Child(buyGemsPanel, "BuyGemsButton");
-		GemShop.ProductCard(buyGems);
-		Placeholders.Set(notEnough, "m_buyGemsPanel", buyGemsPanel);
-		Placeholders.Set(notEnough, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton> { new PurchasePanelsHelper.BuyGemsButton { m_button = buyGems, m_productId = "gems_pack_1" } });
+		GemPack(Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"));
 		Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 
 		// The energy refill: its button checks the balance, both outcomes open the purchase panels, the purchase refills.
@@ -544,6 +541,16 @@ public static class MapSceneBuilder
 		present.gameObject.AddComponent<Animator>();
 		Placeholders.Set(present, "m_spriteRenderers", new[] { present.gameObject.AddComponent<SpriteRenderer>(), Placeholders.Child<SpriteRenderer>(present.gameObject, "Front"), Placeholders.Child<SpriteRenderer>(present.gameObject, "Lid") });
 		return present;
+	}
+
+	// The not-enough panel's offer of the gem pack: its button (a product card) on the panel's buy-gems panel.
+	internal static void GemPack(PurchasePanelsHelper notEnough)
+	{
+		GameObject buyGemsPanel = Placeholders.Child(notEnough.gameObject, "BuyGemsPanel");
+		GameObject buyGems = Placeholders.Child(buyGemsPanel, "BuyGemsButton");
+		GemShop.ProductCard(buyGems);
+		Placeholders.Set(notEnough, "m_buyGemsPanel", buyGemsPanel);
+		Placeholders.Set(notEnough, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton> { new PurchasePanelsHelper.BuyGemsButton { m_button = buyGems, m_productId = "gems_pack_1" } });
 	}
 
 	// A panel, hidden until the purchase helper opens it, and the data naming it on the panels' holder.

@@ -36,9 +36,9 @@ public class MessengerTests
 	{
 		using var env = new GameEnvironment();
 		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName",
-			"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop",
-			"tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		env.Play(ShopTests.DanceShopTutorial);
+		env.Play("tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
 		string profile = PlayerPrefs.GetString("Profile");
 		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return env.Server.Profiles[profile].Messages.Count == 1; }, 600));
 		lock (env.Server.Sync)

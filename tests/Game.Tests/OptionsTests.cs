@@ -129,8 +129,10 @@ public class OptionsTests
 		try
 		{
 			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage",
-				"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage");
+			// The dance shop opened again after its tutorial; its heading typed out.
+			env.Play(ShopTests.DanceShopTutorial);
+			env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
 
 			// The I2 Localize term with its cost tag from the name script's callback, and the dance shop's DynamicLocalize heading.
 			Assert.Equal("Un nouveau nom coûte 200 gemmes", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/Cost").GetComponent<Text>().text);
@@ -146,8 +148,8 @@ public class OptionsTests
 	public void A_dance_card_click_posts_its_sound_to_the_audio_engine()
 	{
 		using var env = new GameEnvironment();
-		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-			"tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop");
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene");
+		env.Play(ShopTests.DanceShopTutorial);
 		AkSoundEngine.PostedEvents.Clear();
 
 		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockPanel");

@@ -7,9 +7,12 @@ public class ShopTests
 {
 	static readonly string[] s_toMap = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 60" };
 
-	// The dance shop's first opening starts its tutorial, whose last tap ends it; the Charleston bought with gems.
-	static readonly string[] s_charlestonBought = { "tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop",
-		"tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" };
+	// The map's dance shop button; its first opening runs its tutorial, which the heading's OK, the Quickstep's card and its info panel's close end.
+	internal static readonly string[] DanceShopTutorial = { "click MapScene/DanceShopButton", "frames 65", "click DanceShopScene/DanceShopPopup/Heading/OkButton", "frames 45",
+		"click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "frames 5", "click DanceShopScene/DanceShopPopup/DanceInfoPanel/CloseButton" };
+
+	// The Charleston bought with gems after the shop's tutorial.
+	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { "tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
 
 	static int ServerGems(GameEnvironment env)
 	{
@@ -87,21 +90,35 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void A_dance_is_refused_by_billing_then_bought_with_gems_through_the_server()
+	public void The_maps_button_opens_the_dance_shop_whose_tutorial_ends_in_a_shop_that_sells_and_offers_the_gem_pack()
 	{
 		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
 		env.Play(s_toMap);
-		// The first opening starts the shop's tutorial; its last tap ends it.
-		env.Play("tap DanceShopManager.OpenDanceShop", "frames 5", "tap FtueScene.IncrementSuperState", "frames 5", "tap DanceShopManager.OpenDanceShop", "tap DanceShopSelect.OnClick");
+		Assert.NotNull(GameObject.Find("MapScene/DanceShopButton/NewDance"));
+		// The first opening runs the shop's tutorial; the player's clicks end it, saved on the server, and it does not run again.
+		env.Play(DanceShopTutorial);
+		Assert.False(FtueStoreState.IsInFTUE());
+		lock (env.Server.Sync)
+			Assert.Equal("End", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
+		env.Play("tap DanceShopSelect.OnClick");
 
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 		env.Play("tap DanceShopManager.Iap", "frames 10");
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "iapFailed" && (string)e.Parameters["productID"] == "dance_charleston");
 		Assert.False(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
 
+		// Short of gems, the not-enough panel offers the gem pack, which the test has paid for.
+		env.Play("tap DanceShopManager.DiamondPurchase 30");
+		Assert.True(GameObject.Find("DanceShopScene/DanceShopPopup/PurchasePanel/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton").activeInHierarchy);
+		UnityEngine.Purchasing.StandInStore.CompleteNextPurchaseForTest("{\"Payload\":\"{\\\"json\\\":\\\"{}\\\",\\\"signature\\\":\\\"s\\\"}\"}", "t1");
+		lock (env.Server.Sync)
+			env.Server.PaidTransactions.Add("t1");
+		env.Play("tap PurchasePanelsHelper.GetNow", "frames 60");
+		Assert.Equal(510, ServerGems(env));
 		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
 
-		Assert.Equal(70, ServerGems(env));
+		Assert.Equal(480, ServerGems(env));
 		lock (env.Server.Sync)
 		{
 			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["MOVECARDCH1"]);

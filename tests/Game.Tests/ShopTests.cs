@@ -114,8 +114,9 @@ public class ShopTests
 		UnityEngine.Purchasing.StandInStore.CompleteNextPurchaseForTest("{\"Payload\":\"{\\\"json\\\":\\\"{}\\\",\\\"signature\\\":\\\"s\\\"}\"}", "t1");
 		lock (env.Server.Sync)
 			env.Server.PaidTransactions.Add("t1");
-		env.Play("tap PurchasePanelsHelper.GetNow", "frames 60");
-		Assert.Equal(510, ServerGems(env));
+		env.Play("tap PurchasePanelsHelper.GetNow");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<PlayerProfile>().HardCurrency == 510, 300));
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] != "0");
 		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
 
 		Assert.Equal(480, ServerGems(env));

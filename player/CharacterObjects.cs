@@ -66,10 +66,11 @@ public static class CharacterObjects
 		return new T { m_dance = dance, m_rarity = rarity, m_sku = SKUMode.GLOBAL, m_thumbnail = "thumbnails/blank" };
 	}
 
-	static ClothingDataOp.Item Clothes(string id, DanceScript.DanceType dance, ItemRarity rarity, string tags = "")
+	static ClothingDataOp.Item Clothes(string id, DanceScript.DanceType dance, ItemRarity rarity, string tags = "", bool unlockedByDefault = false)
 	{
 		ClothingRecipe r = Item<ClothingRecipe>(dance, rarity);
 		r.m_outfitTags = tags;
+		r.m_unlockedByDefault = unlockedByDefault;
 		r.m_name = id; r.m_topMesh = "clothes/" + id + "_top"; r.m_topMaterial = "clothes/" + id + "_mat"; r.m_bodyMesh = "clothes/body";
 		return new ClothingDataOp.Item { m_id = id, m_data = r };
 	}
@@ -86,8 +87,10 @@ public static class CharacterObjects
 	{
 		var q = DanceScript.DanceType.Quickstep;
 		CharacterCustomisationData data = ScriptableObject.CreateInstance<CharacterCustomisationData>();
-		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", q, ItemRarity.Common, "red"), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
-			Clothes("CLOTHES3", DanceScript.DanceType.Jive, ItemRarity.Common), Clothes("CLOTHES9", q, ItemRarity.Common) } };
+		// The dresses unlocked by default, which a new player owns (the server's starting inventory), and
+		// the tutorial's bag shows but for CLOTHES1 and CLOTHES9: CLOTHES1, CLOTHES3 and CLOTHES9.
+		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", q, ItemRarity.Common, "red", true), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
+			Clothes("CLOTHES3", DanceScript.DanceType.Jive, ItemRarity.Common, "", true), Clothes("CLOTHES9", q, ItemRarity.Common, "", true) } };
 		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOES1", q), Shoes("SHOES2", DanceScript.DanceType.Jive) } };
 		data.m_hair = new HairDataOp
 		{

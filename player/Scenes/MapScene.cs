@@ -527,6 +527,7 @@ public static class MapSceneBuilder
 		item.m_itemName = Placeholders.Child<Text>(reveal.m_itemPanel, "ItemName");
 		Placeholders.Set(api, "m_gachaRewardAdapter", reveal);
 		Placeholders.Set(api, "m_gachaItemPanel", item);
+		GachaDressReveal.Add(reveal);
 		ShopOffers.AddToMap(package, ui, reveal);
 	}
 

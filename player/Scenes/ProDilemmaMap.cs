@@ -20,6 +20,10 @@ public static class ProDilemmaMap
 
 		GameObject popup = Placeholders.Child(manager.gameObject, "DilemmaPopup");
 		popup.SetActive(false);
+		// Each opening of the popup (the map's button, or a tutorial window's OK) sets the day's dilemma up in it.
+		EventsOnEnable onOpen = popup.AddComponent<EventsOnEnable>();
+		onOpen.m_onEnableEvent = new UnityEngine.Events.UnityEvent();
+		Placeholders.Wire(onOpen.m_onEnableEvent, manager, "SetupDilemmas");
 		Placeholders.Set(manager, "m_DilemmaPopup", popup);
 		Placeholders.Set(manager, "m_proName", Placeholders.Child<Text>(popup, "ProName"));
 		Placeholders.Set(manager, "m_chatPanel", Placeholders.Child(popup, "Chat"));
@@ -39,7 +43,7 @@ public static class ProDilemmaMap
 		Placeholders.Set(manager, "m_rewardText", Placeholders.Child<UI.Sources.TextWithIcon>(popup, "Reward"));
 
 		// The tutorial's windows: the first pro dilemma during the tutorial, for a player who came
-		// before pro dilemmas, and its end; each opens the dilemma or closes.
+		// before pro dilemmas, and its end; each opens the dilemma's popup or closes.
 		GameObject ftueNew = Window(manager.gameObject, "DilemmaFTUENew", "Your pro dancer has a dilemma for you!", popup);
 		GameObject ftueExisting = Window(manager.gameObject, "DilemmaFTUEExisting", "Pro dancers now ask you for advice every day!", popup);
 		GameObject ftueEnd = Window(manager.gameObject, "DilemmaFTUEEnd", "Come back tomorrow for another pro dilemma.", null);
@@ -62,7 +66,6 @@ public static class ProDilemmaMap
 		Button button = buttonObject.AddComponent<Button>();
 		Placeholders.Wire(button.onClick, proButton, "OnPress");
 		Placeholders.Wire(button.onClick, manager, "OpenDilemma");
-		Placeholders.Wire(button.onClick, manager, "SetupDilemmas");
 	}
 
 	static Button Button(GameObject parent, string name, Object target, string method, object argument = null)
@@ -73,7 +76,7 @@ public static class ProDilemmaMap
 		return button;
 	}
 
-	/// <summary>A tutorial window: its text and a button that closes it (and opens the dilemma's popup with the dilemma).</summary>
+	/// <summary>A tutorial window: its text and a button that closes it (and opens the dilemma's popup).</summary>
 	static GameObject Window(GameObject parent, string name, string text, GameObject opens)
 	{
 		GameObject window = Placeholders.Child(parent, name);
@@ -84,7 +87,6 @@ public static class ProDilemmaMap
 		if (opens != null)
 		{
 			Placeholders.Wire(ok.onClick, opens, "SetActive", true);
-			Placeholders.Wire(ok.onClick, parent.GetComponent<ProDilemmaManager>(), "SetupDilemmas");
 		}
 		return window;
 	}

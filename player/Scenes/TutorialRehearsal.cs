@@ -34,6 +34,13 @@ public static class TutorialRehearsal
 		UIManager gachaUI = map.GetComponentInChildren<UIManager>(true);
 		PopupHandler proDancer = map.transform.Find("RedRoom/ProDancerPopup").GetComponent<PopupHandler>();
 
+		// The bag's reveal: its Next (a sub-state in the tutorial, GalvodorApiGacha.OnClickNext) shows the dress and the
+		// runner goes; the runner's line's option then closes the reveal.
+		FtueScene.StateNode outro = Node(State.GachaRunnerOutro, runnerOutro, actions,
+			TutorialLiveRound.SubState("0200_DressRevealed", (runner, "TriggerRunner", false)), (runner, "TriggerRunner", true));
+		outro.m_subState = new[] { outro.m_subState[0], outro.m_subState[1],
+			TutorialLiveRound.SubState("0300_RevealClosed", (runnerOutro, "ConverationClose", null), (gachaUI, "ShowGachaPick", null), (ftue, "IncrementSuperState", null)) };
+
 		TutorialLiveRound.AddNodes(ftue,
 			Node(State.DressRehearsalIntro, Line(tutorial, "RehearsalIntro", "ProDancer", "Next comes your dress rehearsal: the judges want to see you in a new dress!", "Where do I get one?", ftue), actions,
 				TutorialLiveRound.SubState("0200_RehearsalIntroRead", (ftue, "IncrementSuperState", null))),
@@ -41,15 +48,11 @@ public static class TutorialRehearsal
 				TutorialLiveRound.SubState("0200_GachaIntroRead", (ftue, "IncrementSuperState", null))),
 			Node(State.GachaRunnerIntro, runnerIntro, actions,
 				TutorialLiveRound.SubState("0200_GachaOpened", (ftue, "IncrementSuperState", null)), (runner, "TriggerRunner", true), (bag.gameObject, "SetActive", true)),
-			// Its line's option or the reveal's Next closes the reveal, and the runner goes.
-			Node(State.GachaRunnerOutro, runnerOutro, actions,
-				TutorialLiveRound.SubState("0200_RunnerGone", (runnerOutro, "ConverationClose", null), (runner, "TriggerRunner", false), (gachaUI, "ShowGachaPick", null), (ftue, "IncrementSuperState", null)),
-				(runner, "TriggerRunner", true)),
+			outro,
 			// The designer's dress in the tutorial moves it on by itself (CostumeDesignerPopup.DoneButtonPressed); the pro
-			// dancer's popup chooses the week's objectives that the designer recommends for.
+			// dancer's popup chooses the week's objectives that the designer recommends for, and its rehearsal button
+			// starts DressRehearsalMatch3's round, whose node holds that state's sub-states (AddRound).
 			Node(State.DressSelect, Line(tutorial, "DressSelect", "Designer", "Open the costume designer and choose the dress I recommend.", "OK", null), actions, null,
-				(proDancer, "OpenIfHighEnoughPriorityOtherwiseDont", null)),
-			Node(State.DressRehearsalMatch3, Line(tutorial, "RehearsalStart", "ProDancer", "You look wonderful! Now start the dress rehearsal.", "Let's go!", null), actions, null,
 				(proDancer, "OpenIfHighEnoughPriorityOtherwiseDont", null)));
 	}
 

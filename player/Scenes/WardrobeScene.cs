@@ -1,6 +1,7 @@
 // The wardrobe scene: the player and her partner (CharacterCustomisation with blank renderers and the
-// accessory joints), the wardrobe's item lists, purchases, pro dancer panel and quit script, the
-// thumbnail generator, and the scene switcher. Entering the scene lists the clothes.
+// accessory joints), the wardrobe's item lists, purchases (with the panels that closing with unowned
+// items worn opens), pro dancer panel and quit script, the thumbnail generator, and the scene
+// switcher. Entering the scene lists the clothes.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -50,7 +51,7 @@ public static class WardrobeSceneBuilder
 		// The dress labels the wardrobe's UI manager localises, and the quit script that saves the
 		// outfit and then leaves for the map.
 		WardrobeUIManager uiManager = wardrobe.gameObject.AddComponent<WardrobeUIManager>();
-		wardrobe.gameObject.AddComponent<I2Tags>();
+		TryOnPanels(ui, purchases, wardrobe.gameObject.AddComponent<I2Tags>());
 		wardrobe.gameObject.AddComponent<DressStringPopulator>();
 		var labels = new DressStringPopulator.DressLabels
 		{
@@ -73,6 +74,29 @@ public static class WardrobeSceneBuilder
 		Placeholders.Set(package, "m_transitionInEvent", transitionIn);
 		WardrobeSelfieBuilder.Build(root, ui);
 		Placeholders.Finish(scene);
+	}
+
+	/// <summary>
+	/// The purchase panels that closing with unowned items worn opens (WardrobePurchases.KeepConfirmDialog), as
+	/// the map's, and the tags that name the items' kinds in them: keep and pay (the buy confirmation's purchase),
+	/// or take them off (ReturnItemsButton, shown on closing, in the buy confirmation and the not-enough panel).
+	/// </summary>
+	static void TryOnPanels(GameObject ui, WardrobePurchases purchases, I2Tags tags)
+	{
+		GameObject panels = Placeholders.Child(ui, "PurchasePanels");
+		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel"),
+			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel") })
+		{
+			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
+			if (helper.name == "PurchaseFailedPanel")
+				continue;
+			Button takeOff = Placeholders.Child<Button>(helper.gameObject, "ReturnItemsButton");
+			Placeholders.Wire(takeOff.onClick, helper, "ReturnItems");
+			Placeholders.Wire(takeOff.onClick, helper, "ClosePanel");
+			Placeholders.Set(helper, "m_returnItemsButton", takeOff.gameObject);
+		}
+		Placeholders.Set(purchases, "m_purchasePanelsData", panels);
+		purchases.m_I2Tags = tags;
 	}
 
 	/// <summary>A dancer: the animator, the customisation with its blank part renderers, and the accessory joints.</summary>

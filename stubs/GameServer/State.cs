@@ -67,7 +67,7 @@ public class ServerConfig
 ""m_strengths"": [ { ""m_chemistry"": 5, ""m_fullCost"": 30 }, { ""m_chemistry"": 20, ""m_fullCost"": 60 } ] } ],
   ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
 	public int StartingHardCurrency = 100;
-	// Items ({id, quantity}) a new profile receives from /startinginventory.
+	// Items ({id, quantity}) a new profile receives from /startinginventory (the catalogue's startingItems).
 	public JArray StartingInventory = new JArray();
 	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
 	public JArray FameRewards = JArray.Parse(@"[
@@ -102,10 +102,11 @@ public class ServerConfig
 	// Item ids a gacha entry draws from, by ItemType name and rarity name.
 	public JObject GachaItems = new JObject();
 
-	// The shop's catalogue (Catalogue.json beside the server): item costs, products and gacha bags.
+	// The shop's catalogue (Catalogue.json beside the server): starting items, item costs, products and gacha bags.
 	public ServerConfig()
 	{
 		JObject c = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Catalogue.json")));
+		StartingInventory = (JArray)c["startingItems"];
 		ItemCosts = c["itemCosts"].ToObject<Dictionary<string, int>>();
 		Iaps = (JArray)c["iaps"];
 		OfferTriggers = (JArray)c["offerTriggers"];

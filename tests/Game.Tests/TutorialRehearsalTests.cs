@@ -15,11 +15,15 @@ public class TutorialRehearsalTests
 		PlayerPrefs.SetString("FtueState", "DressRehearsalIntro");
 		env.Restart();
 
-		// The pro dancer's lines, the runner's bag and its reveal, the designer's dress, the rehearsal.
+		// The pro dancer's lines, the runner's bag and its reveal: the dress unlocked by default that a new player owns, with its name.
 		env.Play("scene MapScene", "frames 30", "tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 5",
-			"click MapScene/Gacha/GachaPick/FtueBag", "frames 100", "tap GalvodorApiGacha.OnClickNext", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 30",
+			"click MapScene/Gacha/GachaPick/FtueBag", "frames 100", "tap GalvodorApiGacha.OnClickNext");
+		const string name = "MapScene/Gacha/OpenTheBox/Results/DressInfoPanel/DressName";
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(name)?.GetComponent<UnityEngine.UI.Text>().text == "CLOTHES3", 300));
+		// The runner's line closes the reveal; the designer's dress (the pro dancer's popup stays open), the rehearsal.
+		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 30",
 			"click MapScene/RedRoom/CostumeDesignerButton", "frames 5", "click MapScene/RedRoom/CostumeDesignerPopup/Dresses/Optimal/DesignerDressItem(Clone)",
-			"frames 30", "tap ConversationOptionPanel.OnClickListener", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/DressRehearsalPanel/RehearsalButton",
+			"frames 30", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/DressRehearsalPanel/RehearsalButton",
 			"scene Match3SceneLive", "frames 200", "tap ConversationOptionPanel.OnClickListener", "frames 100");
 		Assert.True(Match3Script.Instance.m_runningRehearsalSecondFtue);
 
@@ -34,5 +38,8 @@ public class TutorialRehearsalTests
 		var funnel = DeltaDNA.DDNA.Instance.RecordedEvents.Where(e => e.Name == "ftueFunnel").Select(e => (string)e.Parameters["ftue_super"]).ToList();
 		foreach (string state in new[] { "DressRehearsalIntro", "GachaIntro", "GachaRunnerIntro", "GachaRunnerOutro", "DressSelect", "DressRehearsalMatch3" })
 			Assert.Contains(state, funnel);
+		// Each sub-state is sent once: one node holds it (DressRehearsalMatch3's are the round's).
+		var subStates = DeltaDNA.DDNA.Instance.RecordedEvents.Where(e => e.Name == "ftueFunnel").Select(e => (string)e.Parameters["ftue_super"] + " " + (string)e.Parameters["ftue_sub"]).ToList();
+		Assert.Equal(subStates.Distinct(), subStates);
 	}
 }

@@ -111,20 +111,29 @@ public class DilemmaTests
 		using var env = new GameEnvironment();
 		File.WriteAllText(Path.Combine(env.DataDir, "ProDilemmas.json"), ProDilemmasJson);
 		env.Play(ToTheMap);
-		env.Play("frames 5", "tap ProDilemmaButton.OnPress", "tap ProDilemmaManager.OpenDilemma", "tap ProDilemmaManager.SetupDilemmas");
+		// For a player who came before pro dilemmas the map's button opens their tutorial window, whose OK opens the
+		// popup, which sets the dilemma up: its question once, its choices, nothing thrown.
+		PlayerPrefs.SetInt("ProDilemmaFTUE", 0);
+		var exceptions = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+		Application.logMessageReceived += log;
+		env.Play("frames 5", "click MapScene/ProDilemmaButton", "frames 5", "click MapScene/ProDilemmas/DilemmaFTUEExisting/OK", "frames 5");
+		Application.logMessageReceived -= log;
+		Assert.Empty(exceptions);
+		Assert.Single(GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>());
 		Assert.Equal("Marisol", TextAt("MapScene/ProDilemmas/DilemmaPopup/ProName"));
-		Assert.Equal("Wait for him", TextAt("MapScene/ProDilemmas/DilemmaPopup/Choice0/Text"));
+		Assert.Equal("The big one", TextAt("MapScene/ProDilemmas/DilemmaPopup/Choice0/Text"));
 
 		env.Play("tap ProDilemmaManager.SelectChoice 0", "frames 200", "tap ProDilemmaManager.ContinueToReward");
 		string[] chat = GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/Chat").GetComponentsInChildren<DilemmaBubble>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
-		Assert.Equal(new[] { "My partner is late again. Should I wait or rehearse alone?", "Wait for him, he'll come.", "He came, we nailed it!" }, chat);
-		Assert.Equal("Your advice won you fans.\n\nFANS IMAGE 30", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
+		Assert.Equal(new[] { "I have two shows tonight. Which one should I dance in?", "Go for the big show!", "You're right, thank you!" }, chat);
+		Assert.Equal("The crowd loved her.\n\nFANS IMAGE 40", TextAt("MapScene/ProDilemmas/DilemmaPopup/Reward"));
 
 		GameObject.Find("MapScene/ProDilemmas/DilemmaPopup/OK").GetComponent<Button>().onClick.Invoke();
 		env.Play("frames 30");
 		Assert.Null(GameObject.Find("MapScene/ProDilemmas/DilemmaPopup"));
 		Assert.Equal(GameManager.GetCurrentTime().DayOfYear, PlayerPrefs.GetInt("LastProDilemmaDate", -1));
 		lock (env.Server.Sync)
-			Assert.Equal(30, env.Server.Profiles.Values.Single().Fans);
+			Assert.Equal(40, env.Server.Profiles.Values.Single().Fans);
 	}
 }

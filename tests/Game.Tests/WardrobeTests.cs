@@ -47,7 +47,7 @@ public class WardrobeTests
 	}
 
 	[Fact]
-	public void The_outfit_is_saved_to_the_profile_when_leaving_and_comes_back_after_a_restart()
+	public void The_outfit_is_saved_to_the_profile_when_leaving_its_unowned_hair_paid_for_and_comes_back_after_a_restart()
 	{
 		using var env = new GameEnvironment();
 		env.Play(ToWardrobe);
@@ -57,12 +57,18 @@ public class WardrobeTests
 		Dressed();
 		env.Play("click " + Item("HairPanel/List", "HAIR2"), "frames 5");
 		Dressed();
-		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene");
+		// HAIR2 costs 25 gems (the catalogue): closing asks to keep and pay for it.
+		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "frames 5");
+		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/PurchasePanels/BuyConfirmationPanel/ReturnItemsButton").activeInHierarchy);
+		env.Play("tap PurchasePanelsHelper.MakePurchase", "scene MapScene");
 		lock (env.Server.Sync)
 		{
-			JObject character = (JObject)env.Server.Profiles.Values.Single().Info["character"];
+			GameServer.Profile profile = env.Server.Profiles.Values.Single();
+			JObject character = (JObject)profile.Info["character"];
 			Assert.Equal("CLOTHES9", (string)character["clothingId"]);
 			Assert.Equal("HAIR2", (string)character["hairId"]);
+			Assert.Equal(1, profile.Inventory["HAIR2"]);
+			Assert.Equal(100 - 25, profile.HardCurrency);
 		}
 
 		env.Restart();
@@ -71,6 +77,32 @@ public class WardrobeTests
 
 		Assert.Equal("CLOTHES9", Female.m_currentCharacterInfo.clothingId);
 		Assert.Equal("HAIR2", Female.m_currentCharacterInfo.hairId);
+	}
+
+	[Fact]
+	public void A_worn_necklace_the_player_does_not_own_and_cannot_pay_for_is_taken_off_on_closing()
+	{
+		using var env = new GameEnvironment();
+		env.Server.Config.StartingHardCurrency = 10;
+		env.Play(ToWardrobe);
+		env.Play("tap WardrobeContentPopulator.ShowAmulets");
+		Dressed();
+		env.Play("click " + Item("AmuletPanel/List", "AMULET3"), "frames 5");
+		Dressed();
+		Assert.Equal("AMULET3", Female.m_currentCharacterInfo.amuletId);
+
+		// It costs 30 gems of the 10: closing opens the not-enough panel, whose take-off button leaves without it.
+		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "frames 5");
+		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		env.Play("click WardrobeScene/WardrobeUI/PurchasePanels/NotEnoughCurrencyPanel/ReturnItemsButton", "scene MapScene");
+		lock (env.Server.Sync)
+		{
+			GameServer.Profile profile = env.Server.Profiles.Values.Single();
+			Assert.NotEqual("AMULET3", (string)profile.Info["character"]["amuletId"]);
+			Assert.False(profile.Inventory.ContainsKey("AMULET3"));
+			Assert.Equal(10, profile.HardCurrency);
+		}
+		Assert.Equal("AMULET10", Object.FindObjectOfType<PlayerProfile>().FemaleCharacter.amuletId);
 	}
 
 	[Fact]
@@ -185,6 +217,8 @@ public class WardrobeTests
 	public void The_costume_designer_recommends_a_dress_for_the_weeks_dance_and_its_accessories_and_saves_the_costume()
 	{
 		using var env = new GameEnvironment();
+		// The player owns the recommended hair, which costs gems (so the designer puts it on).
+		env.Server.Config.StartingInventory.Add(JObject.Parse(@"{ ""id"": ""HAIR2"", ""quantity"": 1 }"));
 		const string Designer = "MapScene/RedRoom/CostumeDesignerPopup/";
 		env.Play(ToWardrobe.Take(3).Concat(new[] { "frames 30", "click MapScene/RedRoom/CostumeDesignerButton", "frames 5" }).ToArray());
 		// The dress worn, and the player's other Quickstep dress as the optimal one.

@@ -1,8 +1,8 @@
 // The tutorial's middle part, from DressRehearsalIntro to LeaderboardIntro: the map's FtueScene nodes
-// (the pro dancer's line on the dress rehearsal, the tutorial gacha's bag and its runner, the dress
-// chosen in the costume designer, the rehearsal started from the pro dancer's popup) and the live
-// round's node of the second rehearsal, whose board the tutorial sets up and whose end goes to the
-// leaderboards. Each node opens a line of its character, then waits for the player's tap.
+// (the pro dancer's line on the dress rehearsal, the tutorial gacha's bag, its runner and its reveal,
+// the dress chosen in the costume designer, whose pro dancer's popup then starts the rehearsal) and
+// the live round's node of the second rehearsal, whose board the tutorial sets up and whose end goes
+// to the leaderboards. Each node opens a line of its character, then waits for the player's tap.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

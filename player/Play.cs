@@ -8,6 +8,8 @@
 //   key NAME                 a KeyCode held down for one frame
 //   click PATH               a finger on the button at PATH (a list's item, whatever it is wired to)
 //   show [PATH]              the active objects below PATH (every loaded scene without it)
+//   random SEED              the engine's random numbers start again from SEED (UnityEngine.Random.InitState),
+//                            so that the round that follows has the same board on every day
 // In a PATH, NAME[N] is the Nth (from 1) of the active children named NAME at that step.
 using System;
 using System.Collections.Generic;
@@ -83,6 +85,9 @@ public static class Play
 				break;
 			case "click":
 				Click(Need(arg, "a path"));
+				break;
+			case "random":
+				UnityEngine.Random.InitState(int.Parse(Need(arg, "a seed"), CultureInfo.InvariantCulture));
 				break;
 			default:
 				throw new PlayException("no such line kind: " + words[0]);

@@ -96,4 +96,23 @@ public static class Placeholders
 	{
 		unityEvent.AddPersistentListener(target, method, argument);
 	}
+
+	/// <summary>
+	/// A purchase panel's text (PurchasePanelsHelper's m_localiseTextId): its Localize, whose term the helper sets,
+	/// and its I2Tags, whose COST and NEEDED the helper's GetCostString fills; the panel data's m_localiseId names
+	/// the panel's term.
+	/// </summary>
+	public static void PurchasePanelText(PurchasePanelsHelper helper, PanelData data)
+	{
+		GameObject text = Child<UnityEngine.UI.Text>(helper.gameObject, "Text").gameObject;
+		I2Tags tags = text.AddComponent<I2Tags>();
+		var cost = new LocalizationVariableEvent();
+		Wire(cost, helper, "GetCostString");
+		Set(tags, "m_variableArray", new[] { new I2Variable { m_tag = "COST", m_context = new VariableContext(cost) },
+			new I2Variable { m_tag = "NEEDED", m_context = new VariableContext(cost) } });
+		text.AddComponent<I2.Loc.Localize>().LocalizeCallBack = new I2.Loc.EventCallback { Target = tags, MethodName = "OnModifyLocalization" };
+		Set(helper, "m_localiseTextId", text);
+		data.m_localiseId = data is PanelDataNotEnoughCurrency ? "POPUP_NOT_ENOUGH_CURRENCY_SINGLE"
+			: data is PanelDataBuyConfirmation ? "POPUP_PURCHASE_SINGLE" : "POPUP_PURCHASE_FAILED";
+	}
 }

@@ -552,10 +552,9 @@ public static class MapSceneBuilder
 		GameObject panel = Placeholders.Child(panels, name);
 		panel.SetActive(false);
 		PurchasePanelsHelper helper = panel.AddComponent<PurchasePanelsHelper>();
-		GameObject text = Placeholders.Child(panel, "Text");
-		text.AddComponent<Text>();
-		text.AddComponent<I2.Loc.Localize>();
-		Placeholders.Set(helper, "m_localiseTextId", text);
+		T data = panels.AddComponent<T>();
+		data.m_panelObject = panel;
+		Placeholders.PurchasePanelText(helper, data);
 		// Its buy button starts the purchase, which closes the panel.
 		var started = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(started, helper, "ClosePanel");
@@ -564,7 +563,6 @@ public static class MapSceneBuilder
 		Button cancel = Placeholders.Child<Button>(panel, "CancelButton");
 		Placeholders.Wire(cancel.onClick, helper, "PanelCancelled");
 		Placeholders.Wire(cancel.onClick, helper, "ClosePanel");
-		panels.AddComponent<T>().m_panelObject = panel;
 		return helper;
 	}
 }

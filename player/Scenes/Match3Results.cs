@@ -20,6 +20,18 @@ public static class Match3Results
 		Placeholders.Set(results, "m_feedbackText", feedback);
 		GameObject tap = Placeholders.Child<Text>(go, "TapToContinue").gameObject;
 		tap.GetComponent<Text>().text = "TAP_TO_CONTINUE";
+		tap.AddComponent<I2.Loc.Localize>();
+		// The feedback texts' tags, filled by the results' I2 callbacks.
+		I2Tags tags = go.AddComponent<I2Tags>();
+		var variables = new List<I2Variable>();
+		foreach (string name in new[] { "NewDanceMove", "PreviousDanceMove", "NextDanceMove", "MoveUpgradeLevel", "DanceType", "DanceUpgradeLevel" })
+		{
+			var value = new LocalizationVariableEvent();
+			Placeholders.Wire(value, results, "I2" + name);
+			variables.Add(new I2Variable { m_tag = name.ToUpperInvariant(), m_context = new VariableContext(value) });
+		}
+		Placeholders.Set(tags, "m_variableArray", variables.ToArray());
+		Placeholders.Set(results, "m_i2Tags", tags);
 		tap.SetActive(false);
 		Placeholders.Set(results, "m_tapToContinue", tap);
 		Placeholders.Set(results, "m_multiplierSlider", Placeholders.Child<Slider>(go, "MultiplierSlider"));

@@ -205,9 +205,6 @@ public static class WardrobeSceneBuilder
 		{
 			GameObject panel = Placeholders.Child(holder, name + "Panel");
 			PurchasePanelsHelper helper = panel.AddComponent<PurchasePanelsHelper>();
-			GameObject text = Placeholders.Child(panel, "Text");
-			text.AddComponent<Text>();
-			Placeholders.Set(helper, "m_localiseTextId", text);
 			GameObject confirm = Placeholders.Child(panel, "ConfirmButton");
 			Placeholders.Wire(confirm.AddComponent<Button>().onClick, helper, "MakePurchase");
 			Placeholders.Wire(Placeholders.Child<Button>(panel, "CloseButton").onClick, helper, "ClosePanel");
@@ -215,6 +212,7 @@ public static class WardrobeSceneBuilder
 			PanelData data = name == "BuyConfirmation" ? holder.AddComponent<PanelDataBuyConfirmation>()
 				: name == "NotEnoughCurrency" ? (PanelData)holder.AddComponent<PanelDataNotEnoughCurrency>() : holder.AddComponent<PanelDataPurchaseFailed>();
 			data.m_panelObject = panel;
+			Placeholders.PurchasePanelText(helper, data);
 		}
 		return holder;
 	}

@@ -75,6 +75,9 @@ public class LeaderboardTests
 
 		const string popup = "MapScene/LeaderboardsResultManager/ResultCanvas/WeeklyResults/ResultPopup";
 		Assert.Equal("3", Shown(popup + "/Result/Position"));
+		// The place's term (LEADERBOARD_3RD) split around its number.
+		Assert.Equal("", Shown(popup + "/Result/PositionPrefix"));
+		Assert.Equal("rd", Shown(popup + "/Result/PositionSuffix"));
 		Assert.Equal("Bronze League", Shown(popup + "/Result/TierName"));
 		Assert.Equal("Silver League", Shown(popup + "/TierUp/TierName"));
 		lock (env.Server.Sync)

@@ -91,6 +91,11 @@ public class OptionsTests
 		// Back in the game, the options are open again and the deletion's cancel is offered, the dimmer up.
 		Assert.True(EngineLoop.RunUntil(() => NativePopup.NativePopupOpen, 900));
 		Assert.True(GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer").activeSelf);
+		// The native dialog gets the cancel popup's texts, the deletion's date in the body.
+		object[] dialog = AndroidJavaObject.StaticCalls.Last(c => c.Key.EndsWith(".ShowDialogPopup")).Value;
+		Assert.Equal("Account deletion", dialog[1]);
+		Assert.StartsWith("Your data will be deleted on ", (string)dialog[2]);
+		Assert.Equal(new object[] { "Cancel the deletion", "Keep it" }, dialog.Skip(3));
 		GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GDPRFlow/CancelDeletion").GetComponent<NativePopup>().OnNativePopupResult("1");
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/GdprDimmer") == null, 300));
 		lock (env.Server.Sync)
@@ -135,6 +140,15 @@ public class OptionsTests
 			// The I2 Localize term with its cost tag from the name script's callback, and the dance shop's DynamicLocalize heading.
 			Assert.Equal("Un nouveau nom coûte 200 gemmes", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/Cost").GetComponent<Text>().text);
 			Assert.Equal("Toutes les danses de la carte sont à toi !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
+
+			// The purchase of the shop's last dance changes the heading's term; the stats screen's title and the Jive's moves.
+			env.Play("tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+			// (the heading is hidden while the dance unlocks)
+			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DanceShopScene/DanceShopPopup/Heading")?.GetComponent<Text>().text == "Tu connais toutes les danses !", 300));
+			env.Play("tap DanceShopManager.CloseDanceShop", "click MapScene/RedRoom/StatsButton");
+			Assert.Equal("Talents de danse", GameObject.Find("MapScene/StatsScreen/Title").GetComponent<Text>().text);
+			env.Play("click MapScene/StatsScreen/Cards/DanceCard(Clone)[2]");
+			Assert.Equal("Pas de base du jive", GameObject.Find("MapScene/StatsScreen/Cards/MoveCard(Clone)/Name").GetComponent<Text>().text);
 		}
 		finally
 		{

@@ -223,6 +223,8 @@ public class WardrobeTests
 		env.Play("tap WardrobeProDancerPopulator.Populate", "click WardrobeScene/WardrobeUI/ProDancers/ProPanel/List/ProItem_0/UpgradeButton", "frames 20");
 
 		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		// Its text names the gems missing: the upgrade's 30 less the 10 held.
+		Assert.Equal("Not enough gems: you need 20 more.", GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel/Text").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.Equal(0, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
 		lock (env.Server.Sync)
 			Assert.Equal(10, env.Server.Profiles.Values.Single().HardCurrency);

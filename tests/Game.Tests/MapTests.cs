@@ -256,11 +256,12 @@ public class MapTests
 		env.Play(ToTheMap);
 
 		EngineLoop.SetFocus(false);
+		// Each notification's message is its term's text.
 		var scheduled = LocalNotification.Scheduled.Values.GroupBy(n => n.Message).ToDictionary(g => g.Key, g => g.First().Delay);
 		System.DateTime now = GameManager.GetCurrentTime();
-		Assert.InRange(scheduled["NOTIFICATION_DAILY_REWARD"], (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds - 5, (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds);
-		Assert.Equal(DailyChallengeManager.GetRemainingTime() + 8 * 3600, scheduled["NOTIFICATION_CHALLENGES_NEW"], 5.0);
-		Assert.Contains("NOTIFICATION_LIVESHOW_READY", scheduled.Keys);
+		Assert.InRange(scheduled["Your daily reward is waiting!"], (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds - 5, (long)(now.Date.AddDays(1).AddHours(9) - now).TotalSeconds);
+		Assert.Equal(DailyChallengeManager.GetRemainingTime() + 8 * 3600, scheduled["New daily challenges are waiting!"], 5.0);
+		Assert.Contains("The live show is on! Dance for the judges.", scheduled.Keys);
 
 		EngineLoop.SetFocus(true);
 		Assert.Empty(LocalNotification.Scheduled);

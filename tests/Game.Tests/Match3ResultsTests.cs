@@ -17,7 +17,8 @@ public class Match3ResultsTests
 
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Match3SceneTraining/Results/Objectives/TapToContinue") != null, 1500));
 		Assert.Equal("2", GameObject.Find("Match3SceneTraining/Results/Objectives/DanceProgress/FanLevel/Level").GetComponent<Text>().text);
-		Assert.Equal("NEW_DANCE_MOVE_UNLOCKED", GameObject.Find("Match3SceneTraining/Results/Objectives/FeedbackText0").GetComponent<Text>().text);
+		// The feedback names the move that the dance's new level unlocks (the results' NEWDANCEMOVE tag).
+		Assert.Equal("New dance move: Lock Step!", GameObject.Find("Match3SceneTraining/Results/Objectives/FeedbackText0").GetComponent<Text>().text);
 		lock (env.Server.Sync)
 		{
 			GameServer.Profile profile = env.Server.Profiles.Values.Single();

@@ -18,9 +18,6 @@ public static class Match3Results
 			feedback[i].gameObject.AddComponent<Animator>();
 		}
 		Placeholders.Set(results, "m_feedbackText", feedback);
-		GameObject tap = Placeholders.Child<Text>(go, "TapToContinue").gameObject;
-		tap.GetComponent<Text>().text = "TAP_TO_CONTINUE";
-		tap.AddComponent<I2.Loc.Localize>();
 		// The feedback texts' tags, filled by the results' I2 callbacks.
 		I2Tags tags = go.AddComponent<I2Tags>();
 		var variables = new List<I2Variable>();
@@ -32,6 +29,10 @@ public static class Match3Results
 		}
 		Placeholders.Set(tags, "m_variableArray", variables.ToArray());
 		Placeholders.Set(results, "m_i2Tags", tags);
+		GameObject tap = Placeholders.Child<Text>(go, "TapToContinue").gameObject;
+		// Its Localize takes the text as its term.
+		tap.GetComponent<Text>().text = "TAP_TO_CONTINUE";
+		tap.AddComponent<I2.Loc.Localize>();
 		tap.SetActive(false);
 		Placeholders.Set(results, "m_tapToContinue", tap);
 		Placeholders.Set(results, "m_multiplierSlider", Placeholders.Child<Slider>(go, "MultiplierSlider"));

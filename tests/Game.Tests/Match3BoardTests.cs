@@ -8,7 +8,7 @@ using Xunit;
 public class Match3BoardTests
 {
 	static readonly string[] Training = { "scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-		"tap DevOptionsMenu.CloseDevMenu", "tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200" };
+		"tap DevOptionsMenu.CloseDevMenu", "random 1", "tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200" };
 
 	[Fact]
 	public void A_line_of_four_makes_a_bomb_that_a_match_sets_off()

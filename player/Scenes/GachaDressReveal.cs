@@ -10,17 +10,8 @@ public static class GachaDressReveal
 {
 	public static void Add(GachaRewardUIAdapter reveal)
 	{
-		GameObject dress = reveal.m_dressObject;
-		dress.AddComponent<Animator>();
-		CharacterCustomisation mannequin = dress.AddComponent<CharacterCustomisation>();
+		CharacterCustomisation mannequin = WardrobeSceneBuilder.Customisation(reveal.m_dressObject);
 		mannequin.m_initialiseOnStart = false;
-		mannequin.m_hairRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Hair");
-		mannequin.m_headRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Head");
-		mannequin.m_bodyRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Body");
-		mannequin.m_topRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Top");
-		mannequin.m_bottomRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Bottom");
-		mannequin.m_shoesRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Shoes");
-		mannequin.m_amuletRenderer = Placeholders.Child<SkinnedMeshRenderer>(dress, "Amulet");
 		reveal.m_dressCustom = mannequin;
 
 		GameObject info = reveal.m_dressInfoPanel;

@@ -103,10 +103,18 @@ public static class WardrobeSceneBuilder
 	public static CharacterCustomisation Character(GameObject parent, string name, bool male)
 	{
 		GameObject go = Placeholders.Child(parent, name);
-		go.AddComponent<Animator>();
-		CharacterCustomisation c = go.AddComponent<CharacterCustomisation>();
+		CharacterCustomisation c = Customisation(go);
 		Placeholders.Set(c, "m_isMale", male);
 		Placeholders.Set(c, "m_isPlayer", !male);
+		CharacterObjects.Joints(go);
+		return c;
+	}
+
+	/// <summary>The animator and the customisation with its blank part renderers (a dancer's, or the gacha reveal's mannequin).</summary>
+	public static CharacterCustomisation Customisation(GameObject go)
+	{
+		go.AddComponent<Animator>();
+		CharacterCustomisation c = go.AddComponent<CharacterCustomisation>();
 		c.m_hairRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Hair");
 		c.m_headRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Head");
 		c.m_bodyRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Body");
@@ -114,7 +122,6 @@ public static class WardrobeSceneBuilder
 		c.m_bottomRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Bottom");
 		c.m_shoesRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Shoes");
 		c.m_amuletRenderer = Placeholders.Child<SkinnedMeshRenderer>(go, "Amulet");
-		CharacterObjects.Joints(go);
 		return c;
 	}
 

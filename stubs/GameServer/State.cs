@@ -68,7 +68,7 @@ public class ServerConfig
   ""versionUpdateRewards"": [], ""cdn"": """", ""clientMetrics"": 1 }");
 	public int StartingHardCurrency = 100;
 	// Items ({id, quantity}) a new profile receives from /startinginventory (the catalogue's startingItems).
-	public JArray StartingInventory = new JArray();
+	public JArray StartingInventory;
 	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
 	public JArray FameRewards = JArray.Parse(@"[
   { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 500 },

@@ -10,7 +10,7 @@ public class Match3LiveShowTests
 	{
 		using var env = new GameEnvironment();
 		env.Play("scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "tap DevOptionsMenu.CloseDevMenu",
-			"key BackQuote", "tap DevDebugFunctions.LoadLiveShow", "scene Match3Scene", "tap DevOptionsMenu.CloseDevMenu", "frames 30",
+			"key BackQuote", "random 1", "tap DevDebugFunctions.LoadLiveShow", "scene Match3Scene", "tap DevOptionsMenu.CloseDevMenu", "frames 30",
 			"tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 300");
 		SceneSwapScript swap = Object.FindObjectOfType<SceneSwapScript>();
 		for (int i = 0; i < 40 && swap.m_sceneState == SceneSwapScript.SceneState.Training && Match3Script.Instance.m_topPanelScript.GetMovesRemaining() > 0; i++)

@@ -226,13 +226,12 @@ public static class Play
 	/// <summary>Prints what the screen would show: the active objects, their texts and screen points.</summary>
 	static void Show(string path)
 	{
-		Camera camera = Camera.main ?? Camera.allCameras.FirstOrDefault(c => c.isActiveAndEnabled);
 		if (path != null)
 		{
 			GameObject found = Find(path);
 			if (found == null)
 				throw new PlayException("no active object at " + path);
-			ShowObject(found.transform, Path(found.transform), camera);
+			ShowObject(found.transform, Path(found.transform), SceneCamera(found.scene));
 			return;
 		}
 		for (int i = 0; i < SceneManager.sceneCount; i++)
@@ -240,8 +239,15 @@ public static class Play
 			Scene scene = SceneManager.GetSceneAt(i);
 			Console.WriteLine("scene " + scene.name);
 			foreach (GameObject root in scene.GetRootGameObjects().Where(g => g.activeInHierarchy))
-				ShowObject(root.transform, root.name, camera);
+				ShowObject(root.transform, root.name, SceneCamera(scene));
 		}
+	}
+
+	/// <summary>The camera that shows a scene's objects: the scene's own first one (the match-3 camera, which turns the swipes'
+	/// screen points into the board's world), else the main or the first active one (another scene's, such as the gem shop's, may be on).</summary>
+	static Camera SceneCamera(Scene scene)
+	{
+		return Camera.allCameras.FirstOrDefault(c => c.gameObject.scene == scene) ?? Camera.main ?? Camera.allCameras.FirstOrDefault();
 	}
 
 	static void ShowObject(Transform t, string path, Camera camera)

@@ -32,6 +32,7 @@ public static class DanceShopSceneBuilder
 		Placeholders.Wire(close.onClick, manager, "CloseDanceShop");
 		Placeholders.Set(manager, "m_closeButton", close);
 		GameObject dimmer = Placeholders.Child(popup, "Dimmer");
+		dimmer.SetActive(false);
 		Placeholders.Set(manager, "m_dimmer", dimmer);
 		// An owned dance's info panel, with its close button.
 		DanceInfoPanel infoPanel = InfoPanel(popup, "DanceInfoPanel");
@@ -61,13 +62,15 @@ public static class DanceShopSceneBuilder
 		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
 		colours.DanceColours = new List<DanceColourData.DanceColour>();
 		Placeholders.Set(manager, "m_danceColourData", colours);
-		// The settings asset: the dances the shop sells, each with its move card, dress and store product, and the
-		// Quickstep that every player has (the tutorial's dance, which the shop's tutorial points at).
+		// The settings asset: the dances the shop sells, each with its move card, dress and store product, the
+		// Quickstep that every player has (the tutorial's dance, which the shop's tutorial points at), and the Jive
+		// that the fame map gives (the server's fame rewards).
 		DanceShopSettings settings = ScriptableObject.CreateInstance<DanceShopSettings>();
 		settings.Elements = new List<DanceShopSettings.DanceSetting>
 		{
 			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Charleston, RewardCardId = "MOVECARDCH1", RewardDressId = "CLOTHES60", IapId = "dance_charleston" },
-			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Quickstep, RewardCardId = "MOVECARDQS1" }
+			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Quickstep, RewardCardId = "MOVECARDQS1" },
+			new DanceShopSettings.DanceSetting { DanceType = DanceScript.DanceType.Jive, RewardCardId = "MOVECARDJV1", UnlockableOnFameMap = true }
 		};
 		Placeholders.Set(manager, "m_settings", settings);
 		Placeholders.Finish(scene);

@@ -1,15 +1,22 @@
 // The map's dance shop button: its click raises the game's OpenDanceShop event, which the dance shop's
 // scene beside the map hears (player/Scenes/DanceShopScene.cs); its new-dance badge, shown and hidden
-// by the ShowNewDanceNotification and HideNewDanceNotification events that DanceShopManager raises.
+// by the ShowNewDanceNotification and HideNewDanceNotification events that DanceShopManager raises. The button
+// is offered once the main tutorial has ended: the map's transition in enables it (FTUEActiveChecker) unless the
+// red room's tutorial backdrop is up, and so does the tutorial's last step (player/Scenes/TutorialEnd.cs).
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static class MapDanceShop
 {
-	public static void Add(GameObject map)
+	public static void Add(GameObject map, UnityEvent transitionIn)
 	{
 		Button button = Placeholders.Child<Button>(map, "DanceShopButton");
+		button.gameObject.SetActive(false);
+		FTUEActiveChecker checker = map.AddComponent<FTUEActiveChecker>();
+		Placeholders.Set(checker, "m_checkerObject", map.GetComponentInChildren<SetRedroomStatus>(true).m_ftueBackdrop);
+		Placeholders.Set(checker, "m_objectToEnable", button.gameObject);
+		Placeholders.Wire(transitionIn, checker, "EnableIfNotFTUE");
 		Placeholders.Wire(button.onClick, button.gameObject.AddComponent<GameEventRaiser>(), "RaiseEvent", "OpenDanceShop");
 		GameObject badge = Placeholders.Child(button.gameObject, "NewDance");
 		badge.SetActive(false);
@@ -17,7 +24,8 @@ public static class MapDanceShop
 		Placeholders.Wire(show, badge, "SetActive", true);
 		var hide = new UnityEvent();
 		Placeholders.Wire(hide, badge, "SetActive", false);
-		button.gameObject.AddComponent<GameEventListener>().m_eventsToListenFor = new[]
+		// Heard beside the button, which is hidden during the tutorial.
+		map.AddComponent<GameEventListener>().m_eventsToListenFor = new[]
 		{
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "ShowNewDanceNotification", m_actionsOnEvent = show },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "HideNewDanceNotification", m_actionsOnEvent = hide },

@@ -37,14 +37,13 @@ public static class MapRedRoomBuilder
 			Placeholders.Set(respin, "m_respin" + mode + "Button", button.gameObject);
 		}
 
-		Choice(popup, handler);
-		DanceSelect(room);
-		CostumeDesigner(room);
+		DanceSelect(room, Choice(popup, handler));
+		CostumeDesigner(room, panels);
 	}
 
 	// The pro dancer's choice of training, rehearsal or show: the popup opens it when it opens, and its
-	// buttons go through the trainer's energy check to the round.
-	static void Choice(GameObject popup, PopupHandler handler)
+	// buttons go through the trainer's energy check to the round. Returns the popup's close.
+	static UnityEvent Choice(GameObject popup, PopupHandler handler)
 	{
 		ProDancerPopup choice = popup.AddComponent<ProDancerPopup>();
 		choice.m_popupHandler = handler;
@@ -118,11 +117,12 @@ public static class MapRedRoomBuilder
 			Placeholders.Set(showLoop, field, new UnityEvent());
 		Placeholders.Wire(show.onClick, choice, "SetCoreLoopFullDanceFinal");
 		Placeholders.Wire(show.onClick, showLoop, "BeginStartCoreLoop");
+		return close;
 	}
 
 	// The dance select popup: a paid respin's event fills it with a card per dance, a card's tap
 	// generates the week's objectives again for that dance.
-	static void DanceSelect(GameObject room)
+	static void DanceSelect(GameObject room, UnityEvent closeProDancer)
 	{
 		DanceSelectPopup select = Placeholders.Child<DanceSelectPopup>(room, "DanceSelect");
 		GameObject go = select.gameObject;
@@ -162,7 +162,7 @@ public static class MapRedRoomBuilder
 		Placeholders.Set(info, "m_unlockedObjects", new GameObject[0]);
 		Placeholders.Set(select, "m_dancePrefab", card);
 
-		// The respin's events open the popup (hidden till then) for the mode that was paid for.
+		// The respin's events close the pro dancer's popup and open this one (hidden till then) for the mode that was paid for.
 		go.SetActive(false);
 		GameEventListener listener = room.AddComponent<GameEventListener>();
 		var training = new UnityEvent();
@@ -173,6 +173,7 @@ public static class MapRedRoomBuilder
 		Placeholders.Wire(rehearsal, select, "PopulateForRehearsalRespin");
 		listener.m_eventsToListenFor = new[]
 		{
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "CloseRedRoomProDancer", m_actionsOnEvent = closeProDancer },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinTraining", m_actionsOnEvent = training },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinRehearsal", m_actionsOnEvent = rehearsal },
 		};
@@ -180,7 +181,7 @@ public static class MapRedRoomBuilder
 
 	// The costume designer: its button opens the popup, which recommends dresses for the week's dance
 	// and then accessories for the chosen dress; Done saves the costume to the profile and closes it.
-	static void CostumeDesigner(GameObject room)
+	static void CostumeDesigner(GameObject room, GameObject panels)
 	{
 		Placeholders.Child<RecommendsScript>(room, "Recommends").m_recommendsParameters = new RecommendsParameters
 		{
@@ -217,7 +218,10 @@ public static class MapRedRoomBuilder
 		reference.m_initialiseOnStart = false;
 		Placeholders.Set(designer, "m_referenceCharacter", reference);
 		Placeholders.Set(designer, "m_thumbnailGenerator", WardrobeSceneBuilder.Thumbnails(go));
-		Placeholders.Set(designer, "m_wardrobePurchases", Placeholders.Child<WardrobePurchases>(go, "Purchases"));
+		// Its accessories are bought through the map's purchase panels.
+		WardrobePurchases purchases = Placeholders.Child<WardrobePurchases>(go, "Purchases");
+		Placeholders.Set(purchases, "m_purchasePanelsData", panels);
+		Placeholders.Set(designer, "m_wardrobePurchases", purchases);
 
 		// Done saves the costume, then closes the designer; leaving for the wardrobe saves it too.
 		foreach (string quit in new[] { "m_quitToMatch3Script", "m_quitToWardrobeScript" })

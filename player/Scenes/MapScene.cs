@@ -84,7 +84,7 @@ public static class MapSceneBuilder
 		// The dance shop's scene loads beside the map (issue 16).
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
 		// Its button on the map, with the new-dance badge (issue 34): player/Scenes/MapDanceShop.cs.
-		MapDanceShop.Add(package.gameObject);
+		MapDanceShop.Add(package.gameObject, transitionIn);
 		BuildShop(package.gameObject);
 		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start,
 		// from the dance tables the map holds, as a round's scene holds them (a dance bought in the shop beside the map chooses from them too).
@@ -189,7 +189,16 @@ public static class MapSceneBuilder
 		GameObject step = Placeholders.Prefab("FameMapStep");
 		step.AddComponent<Image>();
 		fameMap.m_stepPrefab = step.AddComponent<FameMapStep>();
-		Placeholders.Set(fameMap.m_stepPrefab, "m_logoImage", Placeholders.Child<Image>(step, "Logo"));
+		// The dances' logos (blank).
+		DanceCardImages logos = Placeholders.Child<DanceCardImages>(popup, "DanceCardImages");
+		logos.m_logoImages = new Dictionary<DanceScript.DanceType, Sprite>();
+		foreach (DanceScript.DanceType dance in DanceScript.m_dancesForPublic)
+			logos.m_logoImages[dance] = Placeholders.Sprite(dance.ToString());
+		Placeholders.Set(fameMap, "m_danceCardImages", logos);
+		// A step's logo is hidden until a dance reward's step shows its dance's.
+		Image logo = Placeholders.Child<Image>(step, "Logo");
+		logo.gameObject.SetActive(false);
+		Placeholders.Set(fameMap.m_stepPrefab, "m_logoImage", logo);
 		GameObject person = Placeholders.Prefab("FameMapPerson");
 		fameMap.m_personPrefab = person.AddComponent<FameMapPerson>();
 		fameMap.m_personPrefab.m_border = Placeholders.Child<Image>(person, "Border");
@@ -276,11 +285,11 @@ public static class MapSceneBuilder
 		var standard = DailyChallengeEntries.ChallengeType.Standard;
 		entries.m_dailyChallenges = new System.Collections.Generic.List<DailyChallengeEntries.DailyChallengeEntry>
 		{
-			Entry(DailyChallengeEntries.Challenge.CompleteAllDailyChallenges, standard, "Complete all daily challenges", 20),
-			Entry(DailyChallengeEntries.Challenge.EarnStars, standard, "Earn stars", 5, 3, 6, 9),
-			Entry(DailyChallengeEntries.Challenge.CompleteDressRehearsals, standard, "Complete dress rehearsals", 5, 1, 2, 3),
-			Entry(DailyChallengeEntries.Challenge.PerformDanceSteps, standard, "Perform dance steps", 5, 10, 20, 30),
-			Entry(DailyChallengeEntries.Challenge.TakeSelfieInWardrobe, DailyChallengeEntries.ChallengeType.SomethingDifferent, "Take a selfie in the wardrobe", 5),
+			Entry(DailyChallengeEntries.Challenge.CompleteAllDailyChallenges, standard, "CHALLENGE_COMPLETE_ALL", 20),
+			Entry(DailyChallengeEntries.Challenge.EarnStars, standard, "CHALLENGE_EARN_STARS", 5, 3, 6, 9),
+			Entry(DailyChallengeEntries.Challenge.CompleteDressRehearsals, standard, "CHALLENGE_COMPLETE_DRESS_REHEARSALS", 5, 1, 2, 3),
+			Entry(DailyChallengeEntries.Challenge.PerformDanceSteps, standard, "CHALLENGE_PERFORM_DANCE_STEPS", 5, 10, 20, 30),
+			Entry(DailyChallengeEntries.Challenge.TakeSelfieInWardrobe, DailyChallengeEntries.ChallengeType.SomethingDifferent, "CHALLENGE_TAKE_SELFIE_IN_WARDROBE", 5),
 		};
 
 		Camera camera = Placeholders.Child<Camera>(map, "GemParticleCamera");

@@ -35,6 +35,10 @@ public static class TutorialDanceShop
 		Placeholders.Wire(ok.onClick, ok.gameObject, "SetActive", false);
 		Placeholders.Wire(ok.onClick, ftue, "TriggerIncrementSubState");
 		Placeholders.Set(shopFtue, "m_okayButton", ok.gameObject);
+		// The heading's PLAYERNAME is the player's name when a line shows (DanceShopFtue.GetPlayerName).
+		var playerName = new LocalizationVariableEvent();
+		Placeholders.Wire(playerName, shopFtue, "GetPlayerName");
+		Placeholders.Set(popup.transform.Find("Heading").GetComponent<I2Tags>(), "m_variableArray", new[] { new I2Variable { m_tag = "PLAYERNAME", m_context = new VariableContext(playerName) } });
 
 		// The Quickstep card's click (DanceShopFtue.RemoveFingerPointer) and the info panel's close move it on.
 		ftue.m_StateNodeList = new FtueScene.StateNode[0];

@@ -72,11 +72,11 @@ public static class TutorialEnd
 			Line(ftue, conversation, "0100_LiveShowConversation", "Blogger", "Time for your first live show! Open your pro dancer and start the show.", "Let's go", false),
 			TutorialLiveRound.SubState("0200_LiveShowStarted", next));
 
-		// Back from the show's leaderboard: the last line ends the tutorial and the map leaves its tutorial backdrop.
+		// Back from the show's leaderboard: the last line ends the tutorial, the map leaves its tutorial backdrop and offers the dance shop's button.
 		SetRedroomStatus status = map.GetComponentInChildren<SetRedroomStatus>(true);
 		TutorialLiveRound.Node(ftue, State.LiveShowOutro,
 			Line(ftue, conversation, "0100_LiveShowOutroConversation", "Blogger", "What a show! The stage is yours now: dance every day to win fans.", "Bye!", true),
-			TutorialLiveRound.SubState("0200_TutorialDone", next, (status, "SetupBackdrop", null)));
+			TutorialLiveRound.SubState("0200_TutorialDone", next, (status, "SetupBackdrop", null), (map.GetComponent<FTUEActiveChecker>(), "EnableIfNotFTUE", null)));
 	}
 
 	/// <summary>The live show's round: LiveShowPlaying's start is logged; the show's end moves it on (DanceShowScript).</summary>

@@ -69,12 +69,14 @@ public class ServerConfig
 	public int StartingHardCurrency = 100;
 	// Items ({id, quantity}) a new profile receives from /startinginventory (the catalogue's startingItems).
 	public JArray StartingInventory;
-	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame.
+	// Fame rewards ({id, type, quantity, requiredFame}), granted when fans pass requiredFame; the Jive's first move card is
+	// the fame map's dance (the dance shop's settings list it as unlockable on the fame map).
 	public JArray FameRewards = JArray.Parse(@"[
   { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 500 },
   { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 1000 },
   { ""id"": ""HardCurrency"", ""type"": ""Currency"", ""quantity"": 20, ""requiredFame"": 1500 },
-  { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 3000 } ]");
+  { ""id"": ""Energy"", ""type"": ""Currency"", ""quantity"": 10, ""requiredFame"": 3000 },
+  { ""id"": ""MOVECARDJV1"", ""type"": ""DanceMove"", ""quantity"": 1, ""requiredFame"": 5000 } ]");
 	// Hard-currency prices by item id (/purchasableitems, /purchaseforhardcurrency).
 	public Dictionary<string, int> ItemCosts = new Dictionary<string, int>();
 	public JArray Iaps = new JArray(), OfferTriggers = new JArray();

@@ -213,8 +213,8 @@ public class MapTests
 
 		FameMap fameMap = Object.FindObjectOfType<FameMap>();
 		Assert.Equal(10, fameMap.GetComponentsInChildren<FameMapRank>().Length);
-		// The steps inside the ranks: the rewards at 500 and 1500 fans (3000 starts a rank).
-		Assert.Equal(new long[] { 500, 1500 }, fameMap.GetComponentsInChildren<FameMapStep>().Where(s => s.Rewards.Count > 0 && s.transform.parent == fameMap.transform)
+		// The steps inside the ranks: the rewards at 500, 1500 and 5000 fans (3000 starts a rank).
+		Assert.Equal(new long[] { 500, 1500, 5000 }, fameMap.GetComponentsInChildren<FameMapStep>().Where(s => s.Rewards.Count > 0 && s.transform.parent == fameMap.transform)
 			.Select(s => s.Rewards[0].requiredFame).ToArray());
 		Assert.Equal(0, fameMap.CurrentRank.m_index);
 		Assert.True(GameObject.Find("MapScene/FameMapPopup/FacebookButton") != null);

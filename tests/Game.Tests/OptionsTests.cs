@@ -15,6 +15,10 @@ public class OptionsTests
 		{
 			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
 				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage");
+			// The daily challenges' terms.
+			env.Play("tap DailyChallengePopupHelper.Open");
+			Assert.Equal("Réussis tous les défis du jour", GameObject.Find("MapScene/DailyChallenges/Panel/Popup/AllChallenges/ReferenceCell(Clone)/Challenge").GetComponent<Text>().text);
+			env.Play("tap DailyChallengePopupHelper.Close");
 
 			Assert.Equal("fr", LocalizationManager.CurrentLanguageCode);
 			Assert.Equal("Paramètres", GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/Title").GetComponent<Text>().text);
@@ -135,18 +139,22 @@ public class OptionsTests
 		{
 			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
 				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage");
+			// The daily challenges' terms.
+			env.Play("tap DailyChallengePopupHelper.Open");
+			Assert.Equal("Réussis tous les défis du jour", GameObject.Find("MapScene/DailyChallenges/Panel/Popup/AllChallenges/ReferenceCell(Clone)/Challenge").GetComponent<Text>().text);
+			env.Play("tap DailyChallengePopupHelper.Close");
 			// The dance shop opened again after its tutorial; its heading typed out.
 			env.Play(ShopTests.DanceShopTutorial);
 			env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
 
 			// The I2 Localize term with its cost tag from the name script's callback, and the dance shop's DynamicLocalize heading.
 			Assert.Equal("Un nouveau nom coûte 200 gemmes", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/Cost").GetComponent<Text>().text);
-			Assert.Equal("Toutes les danses de la carte sont à toi !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
+			Assert.Equal("Apprends une nouvelle danse et gagne sa robe !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
 
-			// The purchase of the shop's last dance changes the heading's term; the stats screen's title and the Jive's moves.
-			env.Play("tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+			// The purchase of a dance changes the heading's term; the stats screen's title and the Jive's moves.
+			env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
 			// (the heading is hidden while the dance unlocks)
-			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DanceShopScene/DanceShopPopup/Heading")?.GetComponent<Text>().text == "Tu connais toutes les danses !", 300));
+			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DanceShopScene/DanceShopPopup/Heading")?.GetComponent<Text>().text == "Danse débloquée ! Profite de tes nouveaux pas.", 300));
 			env.Play("tap DanceShopManager.CloseDanceShop", "click MapScene/RedRoom/StatsButton");
 			Assert.Equal("Talents de danse", GameObject.Find("MapScene/StatsScreen/Title").GetComponent<Text>().text);
 			env.Play("click MapScene/StatsScreen/Cards/DanceCard(Clone)[2]");
@@ -166,7 +174,7 @@ public class OptionsTests
 		env.Play(ShopTests.DanceShopTutorial);
 		AkSoundEngine.PostedEvents.Clear();
 
-		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockPanel");
+		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel");
 		Assert.Equal("ui_ECL_button_generic", AkSoundEngine.PostedEvents.First());
 	}
 

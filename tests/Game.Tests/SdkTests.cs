@@ -36,7 +36,7 @@ public class SdkTests
 	}
 
 	[Fact]
-	public void Without_a_schedule_the_rules_are_fetched_again_and_the_shipped_rules_open_a_popup_that_closes_when_the_shop_opens()
+	public void Without_a_schedule_the_rules_are_fetched_again_and_the_shipped_rules_open_a_popup_that_closes_when_the_shop_opens_and_show_still_gives_the_boards_points()
 	{
 		// The content that ships beside the server, first without the game's schedule.
 		string shipped = Path.Combine(System.AppContext.BaseDirectory, "Content", "bratazo");
@@ -57,6 +57,16 @@ public class SdkTests
 		Assert.True(EngineLoop.RunUntil(() => BratazoManagerScript.IsShowingPopup(), 60));
 		const string window = "GlobalObjectLoader/GlobalObjects(Clone)/Bratazo/BratazoPopupBackground/Window/main/";
 		Assert.Equal("Welcome to the shop", GameObject.Find(window + "TitleBox/title").GetComponent<UnityEngine.UI.Text>().text);
+		// While it shows, its camera is the main one: show still gives a round's tile at the point that a swipe takes (the round's camera's).
+		env.Play("tap ShopAccessor.CloseShopWindow", "tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200");
+		Transform tile = GameObject.Find("Match3SceneTraining/Match3/GridContainer").transform.Cast<Transform>().First(t => t.gameObject.activeInHierarchy);
+		Vector3 point = Match3Script.Instance.m_match3Camera.WorldToScreenPoint(tile.position);
+		var shown = new StringWriter();
+		TextWriter console = System.Console.Out;
+		System.Console.SetOut(shown);
+		try { env.Play("show Match3SceneTraining/Match3/GridContainer/" + tile.name); }
+		finally { System.Console.SetOut(console); }
+		Assert.Contains(string.Format(System.Globalization.CultureInfo.InvariantCulture, "at ({0:0}, {1:0})", point.x, point.y), shown.ToString());
 		env.Play("click " + window + "ButtonBox/SeldeVik.VisualButton");
 		Assert.False(BratazoManagerScript.IsShowingPopup());
 		Assert.Null(GameObject.Find("GlobalObjectLoader/GlobalObjects(Clone)/Bratazo/BratazoPopupBackground"));

@@ -9,10 +9,10 @@ public class ShopTests
 
 	// The map's dance shop button; its first opening runs its tutorial, which the heading's OK, the Quickstep's card and its info panel's close end.
 	internal static readonly string[] DanceShopTutorial = { "click MapScene/DanceShopButton", "frames 65", "click DanceShopScene/DanceShopPopup/Heading/OkButton", "frames 45",
-		"click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "frames 5", "click DanceShopScene/DanceShopPopup/DanceInfoPanel/CloseButton" };
+		"click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[3]/UnlockPanel", "frames 5", "click DanceShopScene/DanceShopPopup/DanceInfoPanel/CloseButton" };
 
 	// The Charleston bought with gems after the shop's tutorial.
-	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { "tap DanceShopSelect.OnClick", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
+	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { "click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
 
 	static int ServerGems(GameEnvironment env)
 	{
@@ -95,13 +95,17 @@ public class ShopTests
 		using var env = new GameEnvironment();
 		env.Server.Config.StartingHardCurrency = 10;
 		env.Play(s_toMap);
-		Assert.NotNull(GameObject.Find("MapScene/DanceShopButton/NewDance"));
 		// The first opening runs the shop's tutorial; the player's clicks end it, saved on the server, and it does not run again.
-		env.Play(DanceShopTutorial);
+		// Its first line names the player named on this visit, with no dimmer over it.
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName", "frames 60");
+		env.Play(DanceShopTutorial.Take(2).ToArray());
+		Assert.Equal("Welcome to the dance shop, Bella!", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("DanceShopScene/DanceShopPopup/Dimmer"));
+		env.Play(DanceShopTutorial.Skip(2).ToArray());
 		Assert.False(FtueStoreState.IsInFTUE());
 		lock (env.Server.Sync)
 			Assert.Equal("End", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
-		env.Play("tap DanceShopSelect.OnClick");
+		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel");
 
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 		env.Play("tap DanceShopManager.Iap", "frames 10");
@@ -126,7 +130,34 @@ public class ShopTests
 			Assert.Equal(1, env.Server.Profiles.Values.Single().Inventory["CLOTHES60"]);
 		}
 		Assert.True(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDCH1"));
-		Assert.Equal("1", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/Level").GetComponent<Text>().text);
+		Assert.Equal("1", Object.FindObjectsOfType<DanceShopSelect>().Single(c => c.CachedSetting.DanceType == DanceScript.DanceType.Charleston).transform.Find("Level").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void The_fame_maps_dance_is_shown_as_the_maps_until_its_fans_are_won_then_its_step_shows_it_and_the_shop_tells_of_it_once()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		Assert.Null(GameObject.Find("MapScene/DanceShopButton/NewDance"));
+		env.Play(DanceShopTutorial);
+		const string heading = "DanceShopScene/DanceShopPopup/Heading";
+		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
+		Assert.Equal("Learn a new dance and win its dress!", GameObject.Find(heading).GetComponent<Text>().text);
+		Assert.Equal("Win 5000 more fans to unlock this dance", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockText").GetComponent<Text>().text);
+
+		// The server's fame reward at 5000 fans gives the Jive's first move: the fame map's step shows its logo.
+		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "tap DevDebugFunctions.AddFans 5100", "frames 120", "click MapScene/FameMapButton", "frames 30");
+		Assert.True(Object.FindObjectOfType<PlayerInventory>().HasAnyOf("MOVECARDJV1"));
+		Assert.Equal("Jive", Object.FindObjectsOfType<FameMapStep>().Select(st => st.transform.Find("Logo")).Single(l => l.gameObject.activeSelf).GetComponent<Image>().sprite.name);
+		// The shop's scene loaded again (back from the wardrobe) shows the map's badge; the shop's opening tells of the dance and hides it.
+		env.Play("click MapScene/FameMapPopup/CloseButton", "tap SwitchManagedScene.SwitchTo WardrobeScene", "scene WardrobeScene", "frames 30",
+			"tap WardrobeContentPopulator.CloseWardrobe", "scene MapScene", "frames 30");
+		Assert.NotNull(GameObject.Find("MapScene/DanceShopButton/NewDance"));
+		env.Play("click MapScene/DanceShopButton", "frames 30");
+		Assert.Equal("Every dance of the map is yours!", GameObject.Find(heading).GetComponent<Text>().text);
+		Assert.Null(GameObject.Find("MapScene/DanceShopButton/NewDance"));
+		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
+		Assert.Equal("Learn a new dance and win its dress!", GameObject.Find(heading).GetComponent<Text>().text);
 	}
 
 	[Fact]

@@ -193,7 +193,7 @@ public class WardrobeTests
 	}
 
 	[Fact]
-	public void A_paid_respin_costs_gems_on_the_server_and_the_chosen_dance_becomes_the_weeks_training()
+	public void A_paid_respin_costs_gems_on_the_server_and_the_chosen_dance_becomes_the_weeks_training_that_the_pro_dancer_names()
 	{
 		using var env = new GameEnvironment();
 		// Two dances with a move each: a respin needs another dance to choose.
@@ -211,14 +211,18 @@ public class WardrobeTests
 		cards[1].GetButton().onClick.Invoke();
 		env.Play("frames 30");
 		Assert.Equal(DanceScript.DanceType.Jive, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
+		// The respin closed the pro dancer's popup: opened again, it names the new dance.
+		env.Play("click " + Room + "ProDancerButton", "frames 5");
+		Assert.Equal(DanceScript.DanceToDanceName(DanceScript.DanceType.Jive), GameObject.Find(Room + "ProDancerPopup/ChoicePanel/TrainingPanel/DanceName").GetComponent<UnityEngine.UI.Text>().text);
 	}
 
 	[Fact]
-	public void The_costume_designer_recommends_a_dress_for_the_weeks_dance_and_its_accessories_and_saves_the_costume()
+	public void The_costume_designer_recommends_a_dress_for_the_weeks_dance_and_its_accessories_sells_them_and_saves_the_costume()
 	{
 		using var env = new GameEnvironment();
-		// The player owns the recommended hair, which costs gems (so the designer puts it on).
+		// The player owns the recommended hair, which costs gems (so the designer puts it on), and has 30 gems.
 		env.Server.Config.StartingInventory.Add(JObject.Parse(@"{ ""id"": ""HAIR2"", ""quantity"": 1 }"));
+		env.Server.Config.StartingHardCurrency = 30;
 		const string Designer = "MapScene/RedRoom/CostumeDesignerPopup/";
 		env.Play(ToWardrobe.Take(3).Concat(new[] { "frames 30", "click MapScene/RedRoom/CostumeDesignerButton", "frames 5" }).ToArray());
 		// The dress worn, and the player's other Quickstep dress as the optimal one.
@@ -226,7 +230,13 @@ public class WardrobeTests
 		env.Play("click " + Designer + "Dresses/Optimal/" + GameObject.Find(Designer + "Dresses/Optimal").GetComponentInChildren<ThumbnailItem>().name, "frames 5");
 		ThumbnailItem[] accessories = GameObject.Find(Designer + "Accessories/List").GetComponentsInChildren<ThumbnailItem>();
 		Assert.Equal(new[] { "HAIR2", "SHOES2", "MAKEUP2" }, accessories.Select(i => i.m_itemId));
-		env.Play("click " + Designer + "Accessories/List/" + accessories[0].name, "frames 5", "click " + Designer + "DoneButton", "frames 20");
+		env.Play("click " + Designer + "Accessories/List/" + accessories[0].name, "frames 5");
+		// The shoes' buy button pays for them (20 gems) and the designer wears them; the makeup's (15) finds 10 gems: the not-enough panel.
+		env.Play("click " + Designer + "Accessories/List/" + accessories[1].name + "/BuyButton", "frames 60");
+		Assert.True(accessories[1].transform.Find("equippedItemPanel").gameObject.activeSelf);
+		env.Play("click " + Designer + "Accessories/List/" + accessories[2].name + "/BuyButton", "frames 5");
+		Assert.NotNull(GameObject.Find("MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel"));
+		env.Play("click MapScene/Shop/PurchasePanels/NotEnoughCurrencyPanel/CancelButton", "click " + Designer + "DoneButton", "frames 20");
 
 		Assert.False(GameObject.Find("MapScene/RedRoom").transform.Find("CostumeDesignerPopup").gameObject.activeSelf);
 		lock (env.Server.Sync)
@@ -234,6 +244,8 @@ public class WardrobeTests
 			JObject character = (JObject)env.Server.Profiles.Values.Single().Info["character"];
 			Assert.Equal("CLOTHES9", (string)character["clothingId"]);
 			Assert.Equal("HAIR2", (string)character["hairId"]);
+			Assert.Equal("SHOES2", (string)character["shoesId"]);
+			Assert.Equal(10, env.Server.Profiles.Values.Single().HardCurrency);
 		}
 	}
 

@@ -244,7 +244,8 @@ public static class Play
 	}
 
 	/// <summary>The camera that shows a scene's objects: the scene's own first one (the match-3 camera, which turns the swipes'
-	/// screen points into the board's world), else the main or the first active one (another scene's, such as the gem shop's, may be on).</summary>
+	/// screen points into the board's world), else the main or the first active one. Another scene's camera may be the main one
+	/// (the SDK's popup, which the shop's opening shows, keeps its camera tagged MainCamera while it is up).</summary>
 	static Camera SceneCamera(Scene scene)
 	{
 		return Camera.allCameras.FirstOrDefault(c => c.gameObject.scene == scene) ?? Camera.main ?? Camera.allCameras.FirstOrDefault();

@@ -238,8 +238,9 @@ public static class Play
 		{
 			Scene scene = SceneManager.GetSceneAt(i);
 			Console.WriteLine("scene " + scene.name);
+			Camera camera = SceneCamera(scene);
 			foreach (GameObject root in scene.GetRootGameObjects().Where(g => g.activeInHierarchy))
-				ShowObject(root.transform, root.name, SceneCamera(scene));
+				ShowObject(root.transform, root.name, camera);
 		}
 	}
 

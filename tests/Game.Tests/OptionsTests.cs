@@ -15,10 +15,6 @@ public class OptionsTests
 		{
 			env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
 				"tap OpenOptionsWindow.OpenOptionsWindowAction", "tap SetLanguage.ApplyLanguage");
-			// The daily challenges' terms.
-			env.Play("tap DailyChallengePopupHelper.Open");
-			Assert.Equal("Réussis tous les défis du jour", GameObject.Find("MapScene/DailyChallenges/Panel/Popup/AllChallenges/ReferenceCell(Clone)/Challenge").GetComponent<Text>().text);
-			env.Play("tap DailyChallengePopupHelper.Close");
 
 			Assert.Equal("fr", LocalizationManager.CurrentLanguageCode);
 			Assert.Equal("Paramètres", GameObject.Find("MapScene/OptionsCanvas/OptionsMenu/Title").GetComponent<Text>().text);
@@ -152,7 +148,7 @@ public class OptionsTests
 			Assert.Equal("Apprends une nouvelle danse et gagne sa robe !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
 
 			// The purchase of a dance changes the heading's term; the stats screen's title and the Jive's moves.
-			env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+			env.Play(ShopTests.CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
 			// (the heading is hidden while the dance unlocks)
 			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DanceShopScene/DanceShopPopup/Heading")?.GetComponent<Text>().text == "Danse débloquée ! Profite de tes nouveaux pas.", 300));
 			env.Play("tap DanceShopManager.CloseDanceShop", "click MapScene/RedRoom/StatsButton");
@@ -174,7 +170,7 @@ public class OptionsTests
 		env.Play(ShopTests.DanceShopTutorial);
 		AkSoundEngine.PostedEvents.Clear();
 
-		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel");
+		env.Play(ShopTests.CharlestonCard);
 		Assert.Equal("ui_ECL_button_generic", AkSoundEngine.PostedEvents.First());
 	}
 

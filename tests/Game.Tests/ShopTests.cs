@@ -11,8 +11,11 @@ public class ShopTests
 	internal static readonly string[] DanceShopTutorial = { "click MapScene/DanceShopButton", "frames 65", "click DanceShopScene/DanceShopPopup/Heading/OkButton", "frames 45",
 		"click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[3]/UnlockPanel", "frames 5", "click DanceShopScene/DanceShopPopup/DanceInfoPanel/CloseButton" };
 
+	// The Charleston's card after the shop's tutorial (the fame map's locked Jive comes first, the player's Quickstep last).
+	internal const string CharlestonCard = "click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel";
+
 	// The Charleston bought with gems after the shop's tutorial.
-	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { "click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel", "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
+	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
 
 	static int ServerGems(GameEnvironment env)
 	{
@@ -105,7 +108,7 @@ public class ShopTests
 		Assert.False(FtueStoreState.IsInFTUE());
 		lock (env.Server.Sync)
 			Assert.Equal("End", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
-		env.Play("click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel");
+		env.Play(CharlestonCard);
 
 		DeltaDNA.DDNA.Instance.RecordedEvents.Clear();
 		env.Play("tap DanceShopManager.Iap", "frames 10");

@@ -37,7 +37,7 @@ public static class MapRedRoomBuilder
 			Placeholders.Set(respin, "m_respin" + mode + "Button", button.gameObject);
 		}
 
-		DanceSelect(room, Choice(popup, handler));
+		DanceSelect(room, Choice(popup, handler), handler);
 		CostumeDesigner(room, panels);
 	}
 
@@ -121,8 +121,9 @@ public static class MapRedRoomBuilder
 	}
 
 	// The dance select popup: a paid respin's event fills it with a card per dance, a card's tap
-	// generates the week's objectives again for that dance.
-	static void DanceSelect(GameObject room, UnityEvent closeProDancer)
+	// generates the week's objectives again for that dance; then, or on its back button, it closes and
+	// raises OpenRedRoomProDancer, which opens the pro dancer's popup again.
+	static void DanceSelect(GameObject room, UnityEvent closeProDancer, PopupHandler proDancer)
 	{
 		DanceSelectPopup select = Placeholders.Child<DanceSelectPopup>(room, "DanceSelect");
 		GameObject go = select.gameObject;
@@ -133,7 +134,15 @@ public static class MapRedRoomBuilder
 			images.m_logoImagesUnlocked[dance] = images.m_trainingLogoImages[dance] = Placeholders.Sprite(dance.ToString());
 		Placeholders.Set(select, "m_danceImages", images);
 		Placeholders.Set(select, "m_scrollWindow", Placeholders.Child<ScrollRect>(go, "Dances").gameObject);
-		Placeholders.Set(select, "m_backToRedroomButton", Placeholders.Child<Button>(go, "BackToRedroom").gameObject);
+		Button backToRedroom = Placeholders.Child<Button>(go, "BackToRedroom");
+		var back = new UnityEvent();
+		GameEventRaiser raiser = room.AddComponent<GameEventRaiser>();
+		foreach (UnityEvent closing in new[] { back, backToRedroom.onClick })
+		{
+			Placeholders.Wire(closing, raiser, "RaiseEvent", "OpenRedRoomProDancer");
+			Placeholders.Wire(closing, go, "SetActive", false);
+		}
+		Placeholders.Set(select, "m_backToRedroomButton", backToRedroom.gameObject);
 		Placeholders.Set(select, "m_respinHeading", Placeholders.Child(go, "RespinHeading"));
 		Placeholders.Set(select, "m_liveShowHeading", Placeholders.Child(go, "LiveShowHeading"));
 		Placeholders.Set(select, "m_backButtonRoot", Placeholders.Child(go, "BackButtonRoot"));
@@ -143,7 +152,7 @@ public static class MapRedRoomBuilder
 		foreach (string events in new[] { "m_danceChosenEvents", "m_respinChosenEventsTrainingOK", "m_respinChosenEventsTrainingFail", "m_respinChosenEventsRehearsalOK", "m_respinChosenEventsRehearsalFail" })
 		{
 			EventsCollection collection = Placeholders.Child<EventsCollection>(go, events.Substring(2));
-			collection.m_eventsCollection = new UnityEvent();
+			collection.m_eventsCollection = events == "m_danceChosenEvents" ? new UnityEvent() : back;
 			Placeholders.Set(select, events, collection);
 		}
 
@@ -165,6 +174,8 @@ public static class MapRedRoomBuilder
 		// The respin's events close the pro dancer's popup and open this one (hidden till then) for the mode that was paid for.
 		go.SetActive(false);
 		GameEventListener listener = room.AddComponent<GameEventListener>();
+		var open = new UnityEvent();
+		Placeholders.Wire(open, proDancer, "OpenIfHighEnoughPriorityOtherwiseDont");
 		var training = new UnityEvent();
 		Placeholders.Wire(training, go, "SetActive", true);
 		Placeholders.Wire(training, select, "PopulateForTrainingRespin");
@@ -174,6 +185,7 @@ public static class MapRedRoomBuilder
 		listener.m_eventsToListenFor = new[]
 		{
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "CloseRedRoomProDancer", m_actionsOnEvent = closeProDancer },
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRedRoomProDancer", m_actionsOnEvent = open },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinTraining", m_actionsOnEvent = training },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "OpenRespinRehearsal", m_actionsOnEvent = rehearsal },
 		};

@@ -581,7 +581,9 @@ public static class MapSceneBuilder
 		T data = panels.AddComponent<T>();
 		data.m_panelObject = panel;
 		Placeholders.PurchasePanelText(helper, data);
-		// Its buy button starts the purchase, which closes the panel.
+		// The buy confirmation's buy button starts the purchase, which closes the panel.
+		if (typeof(T) == typeof(PanelDataBuyConfirmation))
+			Placeholders.Wire(Placeholders.Child<Button>(panel, "BuyButton").onClick, helper, "MakePurchase");
 		var started = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(started, helper, "ClosePanel");
 		Placeholders.Set(helper, "m_onPurchaseStarted", started);

@@ -38,7 +38,7 @@ public class MessengerTests
 		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
 			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
 		env.Play(ShopTests.DanceShopTutorial);
-		env.Play(ShopTests.CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+		env.Play(ShopTests.CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", ShopTests.DanceShopBuy);
 		string profile = PlayerPrefs.GetString("Profile");
 		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return env.Server.Profiles[profile].Messages.Count == 1; }, 600));
 		lock (env.Server.Sync)

@@ -148,7 +148,7 @@ public class OptionsTests
 			Assert.Equal("Apprends une nouvelle danse et gagne sa robe !", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
 
 			// The purchase of a dance changes the heading's term; the stats screen's title and the Jive's moves.
-			env.Play(ShopTests.CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase");
+			env.Play(ShopTests.CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", ShopTests.DanceShopBuy);
 			// (the heading is hidden while the dance unlocks)
 			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DanceShopScene/DanceShopPopup/Heading")?.GetComponent<Text>().text == "Danse débloquée ! Profite de tes nouveaux pas.", 300));
 			env.Play("tap DanceShopManager.CloseDanceShop", "click MapScene/RedRoom/StatsButton");

@@ -14,8 +14,11 @@ public class ShopTests
 	// The Charleston's card after the shop's tutorial (the fame map's locked Jive comes first, the player's Quickstep last).
 	internal const string CharlestonCard = "click DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)[2]/UnlockPanel";
 
+	// The dance shop's buy confirmation's buy button.
+	internal const string DanceShopBuy = "click DanceShopScene/DanceShopPopup/PurchasePanel/BuyConfirmationPanel/BuyButton";
+
 	// The Charleston bought with gems after the shop's tutorial.
-	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100" }).ToArray();
+	static readonly string[] s_charlestonBought = DanceShopTutorial.Concat(new[] { CharlestonCard, "tap DanceShopManager.DiamondPurchase 30", DanceShopBuy, "frames 100" }).ToArray();
 
 	static int ServerGems(GameEnvironment env)
 	{
@@ -124,7 +127,7 @@ public class ShopTests
 		env.Play("tap PurchasePanelsHelper.GetNow");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<PlayerProfile>().HardCurrency == 510, 300));
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] != "0");
-		env.Play("tap DanceShopManager.DiamondPurchase 30", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		env.Play("tap DanceShopManager.DiamondPurchase 30", DanceShopBuy, "frames 100");
 
 		Assert.Equal(480, ServerGems(env));
 		lock (env.Server.Sync)
@@ -221,7 +224,10 @@ public class ShopTests
 		env.Play(s_toMap);
 		Assert.Equal("50", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
 
-		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton", "tap PurchasePanelsHelper.MakePurchase", "frames 100");
+		// The buy confirmation's cancel pays nothing; its buy button pays.
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton", "click MapScene/Shop/PurchasePanels/BuyConfirmationPanel/CancelButton", "frames 30");
+		Assert.Equal(100, ServerGems(env));
+		env.Play("click MapScene/Exclusives/ExclusivesPanel/BuyButton", "click MapScene/Shop/PurchasePanels/BuyConfirmationPanel/BuyButton", "frames 100");
 
 		Assert.Equal(60, ServerGems(env));
 		lock (env.Server.Sync)

@@ -60,7 +60,7 @@ public class WardrobeTests
 		// HAIR2 costs 25 gems (the catalogue): closing asks to keep and pay for it.
 		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "frames 5");
 		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/PurchasePanels/BuyConfirmationPanel/ReturnItemsButton").activeInHierarchy);
-		env.Play("tap PurchasePanelsHelper.MakePurchase", "scene MapScene");
+		env.Play("click WardrobeScene/WardrobeUI/PurchasePanels/BuyConfirmationPanel/BuyButton", "scene MapScene");
 		lock (env.Server.Sync)
 		{
 			GameServer.Profile profile = env.Server.Profiles.Values.Single();
@@ -211,9 +211,13 @@ public class WardrobeTests
 		cards[1].GetButton().onClick.Invoke();
 		env.Play("frames 30");
 		Assert.Equal(DanceScript.DanceType.Jive, Object.FindObjectOfType<Match3Objectives>().m_objectiveLists[GameManager.CoreLoopTypeEnum.SingleMoveTraining].m_danceType);
-		// The respin closed the pro dancer's popup: opened again, it names the new dance.
-		env.Play("click " + Room + "ProDancerButton", "frames 5");
+		// The respin closed the pro dancer's popup; the chosen dance closes the select and opens it again, naming the new dance.
+		Assert.Null(GameObject.Find(Room + "DanceSelect"));
 		Assert.Equal(DanceScript.DanceToDanceName(DanceScript.DanceType.Jive), GameObject.Find(Room + "ProDancerPopup/ChoicePanel/TrainingPanel/DanceName").GetComponent<UnityEngine.UI.Text>().text);
+		// The select's back button does the same without a dance chosen.
+		env.Play("click " + Room + "ProDancerPopup/Respin/RespinTrainingButton", "frames 30", "click " + Room + "DanceSelect/BackToRedroom", "frames 5");
+		Assert.Null(GameObject.Find(Room + "DanceSelect"));
+		Assert.NotNull(GameObject.Find(Room + "ProDancerPopup/ChoicePanel"));
 	}
 
 	[Fact]

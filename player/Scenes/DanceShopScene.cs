@@ -80,8 +80,19 @@ public static class DanceShopSceneBuilder
 	{
 		DanceInfoPanel info = Placeholders.Child<DanceInfoPanel>(parent, name);
 		Placeholders.Set(info, "m_titleText", Placeholders.Child<Text>(info.gameObject, "Title"));
-		// No move cards on the panel: an empty list of its private card type.
-		Placeholders.Set(info, "m_danceMoves", System.Array.CreateInstance(typeof(DanceInfoPanel).GetNestedType("DanceCardPanel", System.Reflection.BindingFlags.NonPublic), 0));
+		// A card per move of a dance (its icon, name, name background, glow and lock icon), of its private card type.
+		System.Type cardType = typeof(DanceInfoPanel).GetNestedType("DanceCardPanel", System.Reflection.BindingFlags.NonPublic);
+		System.Array cards = System.Array.CreateInstance(cardType, DanceScript.GetMovesPoolForDance(DanceScript.DanceType.Quickstep).Count);
+		for (int i = 0; i < cards.Length; i++)
+		{
+			GameObject move = Placeholders.Child(info.gameObject, "Move" + (i + 1));
+			object card = System.Activator.CreateInstance(cardType);
+			foreach (string image in new[] { "DanceIcon", "NameBackground", "OuterGlow", "LockIcon" })
+				Placeholders.Set(card, image, Placeholders.Child<Image>(move, image));
+			Placeholders.Set(card, "Name", Placeholders.Child<Text>(move, "Name"));
+			cards.SetValue(card, i);
+		}
+		Placeholders.Set(info, "m_danceMoves", cards);
 		Placeholders.Set(info, "m_unlockLevelText", Placeholders.Child<Text>(info.gameObject, "UnlockLevel"));
 		Placeholders.Set(info, "m_unlockTag", info.gameObject.AddComponent<I2Tags>());
 		return info;
@@ -95,12 +106,23 @@ public static class DanceShopSceneBuilder
 		foreach (string image in new[] { "m_outerGlow", "m_logo", "m_dress", "m_levelBackground", "m_panelBackground" })
 			Placeholders.Set(select, image, Placeholders.Child<Image>(card, image.Substring(2)));
 		Placeholders.Set(select, "m_animatingBackground", new Image[0]);
-		Placeholders.Set(select, "m_unlockButton", Placeholders.Child<Button>(card, "UnlockButton"));
 		Placeholders.Set(select, "m_unlockPanel", Placeholders.Child<Button>(card, "UnlockPanel"));
-		foreach (string panel in new[] { "m_lockedPanel", "m_particles", "m_newDanceSticker", "m_exclamation", "m_unlockOnFameMapPanel" })
-			Placeholders.Set(select, panel, Placeholders.Child(card, panel.Substring(2)));
+		// The locked panel holds the unlock button and the fame map's panel with its text.
+		GameObject locked = Placeholders.Child(card, "lockedPanel");
+		Placeholders.Set(select, "m_lockedPanel", locked);
+		Placeholders.Set(select, "m_unlockButton", Placeholders.Child<Button>(locked, "UnlockButton"));
+		GameObject fameMap = Placeholders.Child(locked, "unlockOnFameMapPanel");
+		Placeholders.Set(select, "m_unlockOnFameMapPanel", fameMap);
+		Placeholders.Set(select, "m_unlockText", Placeholders.Child<Text>(fameMap, "UnlockText"));
+		// The parts that the card switches on when needed start hidden.
+		card.transform.Find("outerGlow").gameObject.SetActive(false);
+		foreach (string part in new[] { "m_particles", "m_newDanceSticker", "m_exclamation" })
+		{
+			GameObject go = Placeholders.Child(card, part.Substring(2));
+			go.SetActive(false);
+			Placeholders.Set(select, part, go);
+		}
 		Placeholders.Set(select, "m_leveltext", Placeholders.Child<Text>(card, "Level"));
-		Placeholders.Set(select, "m_unlockText", Placeholders.Child<Text>(card, "UnlockText"));
 		Placeholders.Set(select, "m_unlockI2Tags", card.AddComponent<I2Tags>());
 		Placeholders.Set(select, "m_animation", card.AddComponent<Animation>());
 		Placeholders.Set(select, "m_backgroundAnimator", card.AddComponent<Animator>());

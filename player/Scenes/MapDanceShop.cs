@@ -2,7 +2,8 @@
 // scene beside the map hears (player/Scenes/DanceShopScene.cs); its new-dance badge, shown and hidden
 // by the ShowNewDanceNotification and HideNewDanceNotification events that DanceShopManager raises. The button
 // is offered once the main tutorial has ended: the map's transition in enables it (FTUEActiveChecker) unless the
-// red room's tutorial backdrop is up, and so does the tutorial's last step (player/Scenes/TutorialEnd.cs).
+// red room's tutorial backdrop is up, and so do the tutorial's last step (player/Scenes/TutorialEnd.cs) and the end of
+// the shop's own tutorial.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -14,7 +15,8 @@ public static class MapDanceShop
 		Button button = Placeholders.Child<Button>(map, "DanceShopButton");
 		button.gameObject.SetActive(false);
 		FTUEActiveChecker checker = map.AddComponent<FTUEActiveChecker>();
-		Placeholders.Set(checker, "m_checkerObject", map.GetComponentInChildren<SetRedroomStatus>(true).m_ftueBackdrop);
+		SetRedroomStatus status = map.GetComponentInChildren<SetRedroomStatus>(true);
+		Placeholders.Set(checker, "m_checkerObject", status.m_ftueBackdrop);
 		Placeholders.Set(checker, "m_objectToEnable", button.gameObject);
 		Placeholders.Wire(transitionIn, checker, "EnableIfNotFTUE");
 		Placeholders.Wire(button.onClick, button.gameObject.AddComponent<GameEventRaiser>(), "RaiseEvent", "OpenDanceShop");
@@ -24,9 +26,15 @@ public static class MapDanceShop
 		Placeholders.Wire(show, badge, "SetActive", true);
 		var hide = new UnityEvent();
 		Placeholders.Wire(hide, badge, "SetActive", false);
+		// The shop's own tutorial's end (its ShowOnlyShopBar, after a start in it): the map sets its backdrop and offers the
+		// button, as at the main tutorial's last line.
+		var shopTutorialDone = new UnityEvent();
+		Placeholders.Wire(shopTutorialDone, status, "SetupBackdrop");
+		Placeholders.Wire(shopTutorialDone, checker, "EnableIfNotFTUE");
 		// Heard beside the button, which is hidden during the tutorial.
 		map.AddComponent<GameEventListener>().m_eventsToListenFor = new[]
 		{
+			new GameEventListener.SingleEventListener { m_eventToListenFor = "ShowOnlyShopBar", m_actionsOnEvent = shopTutorialDone },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "ShowNewDanceNotification", m_actionsOnEvent = show },
 			new GameEventListener.SingleEventListener { m_eventToListenFor = "HideNewDanceNotification", m_actionsOnEvent = hide },
 		};

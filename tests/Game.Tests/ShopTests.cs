@@ -107,7 +107,13 @@ public class ShopTests
 		env.Play(DanceShopTutorial.Take(2).ToArray());
 		Assert.Equal("Welcome to the dance shop, Bella!", GameObject.Find("DanceShopScene/DanceShopPopup/Heading").GetComponent<Text>().text);
 		Assert.Null(GameObject.Find("DanceShopScene/DanceShopPopup/Dimmer"));
-		env.Play(DanceShopTutorial.Skip(2).ToArray());
+		// The Quickstep's info panel names its moves; those above the new player's level 1 are locked, and it names the next one's level.
+		env.Play(DanceShopTutorial.Skip(2).Take(4).ToArray());
+		const string info = "DanceShopScene/DanceShopPopup/DanceInfoPanel/";
+		Assert.Equal("Reach Quickstep level 2 to unlock Running Finish", GameObject.Find(info + "UnlockLevel").GetComponent<Text>().text);
+		Assert.Equal(new[] { false, false, true, true, true }, Enumerable.Range(1, 5).Select(i => GameObject.Find(info + "Move" + i + "/LockIcon") != null));
+		Assert.Equal(DanceScript.DanceMoveToDanceMoveName(DanceScript.GetMovesPoolForDance(DanceScript.DanceType.Quickstep)[2]), GameObject.Find(info + "Move3/Name").GetComponent<Text>().text);
+		env.Play(DanceShopTutorial.Skip(6).ToArray());
 		Assert.False(FtueStoreState.IsInFTUE());
 		lock (env.Server.Sync)
 			Assert.Equal("End", (string)env.Server.Profiles.Values.Single().Info["ftue"]);
@@ -140,6 +146,27 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void A_start_in_the_shops_tutorial_opens_the_shop_again_and_its_end_leaves_the_maps_tutorial_backdrop_and_offers_the_button()
+	{
+		using var env = new GameEnvironment();
+		env.Play(s_toMap);
+		env.Play(DanceShopTutorial.Take(2).ToArray());
+		env.Restart();
+		env.Play("scene MapScene", "frames 65");
+		Assert.NotNull(GameObject.Find("MapScene/RedroomStatus/FtueBackdrop"));
+		Assert.Null(GameObject.Find("MapScene/DanceShopButton"));
+		env.Play(DanceShopTutorial.Skip(2).ToArray());
+		Assert.NotNull(GameObject.Find("MapScene/RedroomStatus/NormalBackdrop") ?? GameObject.Find("MapScene/RedroomStatus/LiveBackdrop"));
+		Assert.Null(GameObject.Find("MapScene/RedroomStatus/FtueBackdrop"));
+		Assert.NotNull(GameObject.Find("MapScene/DanceShopButton"));
+	}
+
+	static bool Shows(DanceShopSelect card, string part)
+	{
+		return card.transform.Find(part).gameObject.activeInHierarchy;
+	}
+
+	[Fact]
 	public void The_fame_maps_dance_is_shown_as_the_maps_until_its_fans_are_won_then_its_step_shows_it_and_the_shop_tells_of_it_once()
 	{
 		using var env = new GameEnvironment();
@@ -149,7 +176,14 @@ public class ShopTests
 		const string heading = "DanceShopScene/DanceShopPopup/Heading";
 		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
 		Assert.Equal("Learn a new dance and win its dress!", GameObject.Find(heading).GetComponent<Text>().text);
-		Assert.Equal("Win 5000 more fans to unlock this dance", GameObject.Find("DanceShopScene/DanceShopPopup/Scroll/Dances/DanceShopSelect(Clone)/UnlockText").GetComponent<Text>().text);
+		// The locked Jive's card shows its fame map panel and no exclamation; an owned card shows no fame map panel.
+		const string fameMap = "lockedPanel/unlockOnFameMapPanel";
+		DanceShopSelect[] cards = Object.FindObjectsOfType<DanceShopSelect>();
+		DanceShopSelect jive = cards.Single(c => c.CachedSetting.DanceType == DanceScript.DanceType.Jive);
+		Assert.Equal("Win 5000 more fans to unlock this dance", jive.transform.Find(fameMap + "/UnlockText").GetComponent<Text>().text);
+		Assert.True(Shows(jive, fameMap));
+		Assert.False(Shows(jive, "exclamation"));
+		Assert.False(Shows(cards.Single(c => c.CachedSetting.DanceType == DanceScript.DanceType.Quickstep), fameMap));
 
 		// The server's fame reward at 5000 fans gives the Jive's first move: the fame map's step shows its logo.
 		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "tap DevDebugFunctions.AddFans 5100", "frames 120", "click MapScene/FameMapButton", "frames 30");
@@ -161,6 +195,8 @@ public class ShopTests
 		Assert.NotNull(GameObject.Find("MapScene/DanceShopButton/NewDance"));
 		env.Play("click MapScene/DanceShopButton", "frames 30");
 		Assert.Equal("Every dance of the map is yours!", GameObject.Find(heading).GetComponent<Text>().text);
+		// The re-sorted cards, the Jive's reused by another dance, show no fame map panel.
+		Assert.All(Object.FindObjectsOfType<DanceShopSelect>(), c => Assert.False(Shows(c, fameMap)));
 		Assert.Null(GameObject.Find("MapScene/DanceShopButton/NewDance"));
 		env.Play("click DanceShopScene/DanceShopPopup/CloseButton", "click MapScene/DanceShopButton", "frames 30");
 		Assert.Equal("Learn a new dance and win its dress!", GameObject.Find(heading).GetComponent<Text>().text);

@@ -581,9 +581,15 @@ public static class MapSceneBuilder
 		T data = panels.AddComponent<T>();
 		data.m_panelObject = panel;
 		Placeholders.PurchasePanelText(helper, data);
+		// The panel's text and buttons, hidden by a purchase that pays by itself (at or under the server's threshold).
+		var visible = new List<GameObject> { panel.transform.Find("Text").gameObject };
 		// The buy confirmation's buy button starts the purchase, which closes the panel.
 		if (typeof(T) == typeof(PanelDataBuyConfirmation))
-			Placeholders.Wire(Placeholders.Child<Button>(panel, "BuyButton").onClick, helper, "MakePurchase");
+		{
+			Button buy = Placeholders.Child<Button>(panel, "BuyButton");
+			Placeholders.Wire(buy.onClick, helper, "MakePurchase");
+			visible.Add(buy.gameObject);
+		}
 		var started = new UnityEngine.Events.UnityEvent();
 		Placeholders.Wire(started, helper, "ClosePanel");
 		Placeholders.Set(helper, "m_onPurchaseStarted", started);
@@ -591,6 +597,8 @@ public static class MapSceneBuilder
 		Button cancel = Placeholders.Child<Button>(panel, "CancelButton");
 		Placeholders.Wire(cancel.onClick, helper, "PanelCancelled");
 		Placeholders.Wire(cancel.onClick, helper, "ClosePanel");
+		visible.Add(cancel.gameObject);
+		Placeholders.Set(helper, "m_visibleItems", visible);
 		return helper;
 	}
 }

@@ -244,6 +244,7 @@ public static class WardrobeSceneBuilder
 				: name == "NotEnoughCurrency" ? (PanelData)holder.AddComponent<PanelDataNotEnoughCurrency>() : holder.AddComponent<PanelDataPurchaseFailed>();
 			data.m_panelObject = panel;
 			Placeholders.PurchasePanelText(helper, data);
+			Placeholders.Set(helper, "m_visibleItems", new List<GameObject> { confirm, panel.transform.Find("CloseButton").gameObject, panel.transform.Find("Text").gameObject });
 		}
 		return holder;
 	}

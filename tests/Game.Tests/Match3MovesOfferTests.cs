@@ -47,8 +47,9 @@ public class Match3MovesOfferTests
 		for (int i = 0; i < 20 && match3.m_topPanelScript.GetMovesRemaining() > 0; i++)
 			env.Play(Match3Tests.Swipe(true), "frames 100");
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Offer) != null, 6000));
-		env.Play("click " + Offer + "/BuyButton", "frames 5");
-		Assert.NotNull(GameObject.Find(Offer + "/PurchasePanels/NotEnoughCurrencyPanel"));
+		// It offers the gem pack, which its cancel names.
+		env.Play("click " + Offer + "/BuyButton", "frames 5", "click " + Offer + "/PurchasePanels/NotEnoughCurrencyPanel/CancelButton");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] == "500");
 		Assert.Equal(50, Gems(env));
 	}
 

@@ -133,6 +133,9 @@ public class ShopTests
 		env.Play("tap PurchasePanelsHelper.GetNow");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<PlayerProfile>().HardCurrency == 510, 300));
 		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] != "0");
+		// The dance shop's confirmation always asks: its cancel pays nothing, its buy button pays.
+		env.Play("tap DanceShopManager.DiamondPurchase 30", "click DanceShopScene/DanceShopPopup/PurchasePanel/BuyConfirmationPanel/CancelButton", "frames 30");
+		Assert.Equal(510, ServerGems(env));
 		env.Play("tap DanceShopManager.DiamondPurchase 30", DanceShopBuy, "frames 100");
 
 		Assert.Equal(480, ServerGems(env));
@@ -260,10 +263,12 @@ public class ShopTests
 		env.Play(s_toMap);
 		Assert.Equal("50", GameObject.Find("MapScene/Exclusives/ExclusivesButton/Remaining/Count").GetComponent<Text>().text);
 
-		// The buy confirmation's cancel pays nothing; its buy button pays.
-		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton", "click MapScene/Shop/PurchasePanels/BuyConfirmationPanel/CancelButton", "frames 30");
-		Assert.Equal(100, ServerGems(env));
-		env.Play("click MapScene/Exclusives/ExclusivesPanel/BuyButton", "click MapScene/Shop/PurchasePanels/BuyConfirmationPanel/BuyButton", "frames 100");
+		// At 40, under the server's threshold, the buy confirmation shows no text or button and pays by itself.
+		env.Play("tap DevOptionsMenu.CloseDevMenu", "click MapScene/Exclusives/ExclusivesButton", "click MapScene/Exclusives/ExclusivesPanel/BuyButton");
+		const string confirmation = "MapScene/Shop/PurchasePanels/BuyConfirmationPanel";
+		Assert.NotNull(GameObject.Find(confirmation));
+		Assert.All(new[] { "/Text", "/BuyButton", "/CancelButton" }, part => Assert.Null(GameObject.Find(confirmation + part)));
+		env.Play("frames 100");
 
 		Assert.Equal(60, ServerGems(env));
 		lock (env.Server.Sync)

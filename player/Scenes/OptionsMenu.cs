@@ -95,12 +95,12 @@ public static class OptionsMenuBuilder
 
 	/// <summary>
 	/// The gender choice on the name panel: the overlay's male and female buttons (a pending change
-	/// that the paid rename applies), and the first choice's popup, whose buttons set the partner
-	/// and close it.
+	/// that the paid rename applies; the script is on the overlay, so each opening starts from the
+	/// partner's gender), and the first choice's popup, whose buttons set the partner and close it.
 	/// </summary>
 	static void BuildGender(GameObject panel, GameObject overlay, PlayerNameScript script)
 	{
-		PlayerGenderScript gender = panel.AddComponent<PlayerGenderScript>();
+		PlayerGenderScript gender = overlay.AddComponent<PlayerGenderScript>();
 		Placeholders.Set(script, "m_playerGenderScript", gender);
 		GameObject popup = Placeholders.Child(panel, "GenderPopup");
 		popup.SetActive(false);

@@ -1,7 +1,6 @@
 // The name panel past the first name: the shown name, whose tap reopens the name overlay, and the
-// rename's purchase panels (buy confirmation, not enough gems, failed) as the map's, beside the
-// overlay, which the confirm hides before it pays.
-using System.Collections.Generic;
+// rename's purchase panels (buy confirmation, not enough gems with the gem pack, failed) as the
+// map's, beside the overlay, which the confirm hides before it pays.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,9 +12,9 @@ public static class OptionsNameBuilder
 		Button reopen = panel.transform.Find("PlayerName").gameObject.AddComponent<Button>();
 		Placeholders.Wire(reopen.onClick, overlay, "SetActive", true);
 		GameObject panels = Placeholders.Child(panel, "PurchasePanels");
-		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel"),
-			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel") })
-			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
+		MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
+		MapSceneBuilder.GemPack(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"));
+		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 		return panels;
 	}
 }

@@ -87,7 +87,8 @@ public static class WardrobeSceneBuilder
 		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel"),
 			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel") })
 		{
-			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
+			if (helper.name == "NotEnoughCurrencyPanel")
+				MapSceneBuilder.GemPack(helper);
 			if (helper.name == "PurchaseFailedPanel")
 				continue;
 			Button takeOff = Placeholders.Child<Button>(helper.gameObject, "ReturnItemsButton");
@@ -226,8 +227,8 @@ public static class WardrobeSceneBuilder
 	}
 
 	/// <summary>
-	/// The purchase panels that PurchasePanelsHelper opens (buy confirmation, not enough gems,
-	/// purchase failed), hidden, and the object holding their panel data.
+	/// The purchase panels that PurchasePanelsHelper opens (buy confirmation, not enough gems with
+	/// the gem pack, purchase failed), hidden, and the object holding their panel data.
 	/// </summary>
 	public static GameObject PurchasePanels(GameObject parent)
 	{
@@ -244,6 +245,8 @@ public static class WardrobeSceneBuilder
 				: name == "NotEnoughCurrency" ? (PanelData)holder.AddComponent<PanelDataNotEnoughCurrency>() : holder.AddComponent<PanelDataPurchaseFailed>();
 			data.m_panelObject = panel;
 			Placeholders.PurchasePanelText(helper, data);
+			if (name == "NotEnoughCurrency")
+				MapSceneBuilder.GemPack(helper);
 			Placeholders.Set(helper, "m_visibleItems", new List<GameObject> { confirm, panel.transform.Find("CloseButton").gameObject, panel.transform.Find("Text").gameObject });
 		}
 		return holder;

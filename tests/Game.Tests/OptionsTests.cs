@@ -60,8 +60,8 @@ public class OptionsTests
 	{
 		using var env = new GameEnvironment();
 		env.Server.Config.StartingHardCurrency = 300;
-		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-			"tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "frames 30",
+			"click MapScene/PlayerNameCanvas/GenderPopup/MaleButton", "tap InputField.set_text Bella", "tap PlayerNameScript.ButtonSubmitName");
 		Assert.True(EngineLoop.RunUntil(() => DeltaDNA.DDNA.Instance.RecordedEvents.Any(e => e.Name == "nameCharacter"), 300));
 
 		// The shown name reopens the panel; the second name costs the server's renameCost (200).
@@ -69,11 +69,23 @@ public class OptionsTests
 		Assert.True(EngineLoop.RunUntil(() => { lock (env.Server.Sync) return (string)env.Server.Profiles.Values.Single().Info["playerName"] == "Rosa"; }, 300));
 		lock (env.Server.Sync)
 			Assert.Equal(100, env.Server.Profiles.Values.Single().HardCurrency);
+		// With no other gender chosen on the panel, the male player keeps his partner.
+		Assert.Equal("ALIANA", PlayerProfile.Instance.PartnerCharacterID);
 
-		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text Lina", "tap PlayerNameScript.ButtonSubmitName");
-		Assert.True(GameObject.Find("MapScene/PlayerNameCanvas/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		// The same name, in any case, is refused for nothing.
+		env.Play("click MapScene/PlayerNameCanvas/PlayerName", "tap InputField.set_text rOSA", "tap PlayerNameScript.ButtonSubmitName", "frames 5");
+		Assert.Equal("That is your name already", GameObject.Find("MapScene/PlayerNameCanvas/NameOverlay/SameNameError").GetComponent<Text>().text);
+
+		// Short of gems, the not-enough panel offers the gem pack, which its cancel names.
+		env.Play("tap InputField.set_text Lina", "tap PlayerNameScript.ButtonSubmitName", "frames 5");
+		Assert.Equal("500", GameObject.Find("MapScene/PlayerNameCanvas/PurchasePanels/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton/Quantity").GetComponent<Text>().text);
+		env.Play("click MapScene/PlayerNameCanvas/PurchasePanels/NotEnoughCurrencyPanel/CancelButton");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] == "500");
 		lock (env.Server.Sync)
+		{
 			Assert.Equal("Rosa", (string)env.Server.Profiles.Values.Single().Info["playerName"]);
+			Assert.Equal(100, env.Server.Profiles.Values.Single().HardCurrency);
+		}
 	}
 
 	[Fact]

@@ -93,8 +93,10 @@ public class WardrobeTests
 
 		// It costs 30 gems of the 10: closing opens the not-enough panel, whose take-off button leaves without it.
 		env.Play("tap WardrobeContentPopulator.CloseWardrobe", "frames 5");
-		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
+		// It offers the gem pack, which its closing names.
+		Assert.Equal("500", GameObject.Find("WardrobeScene/WardrobeUI/PurchasePanels/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton/Quantity").GetComponent<UnityEngine.UI.Text>().text);
 		env.Play("click WardrobeScene/WardrobeUI/PurchasePanels/NotEnoughCurrencyPanel/ReturnItemsButton", "scene MapScene");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] == "500");
 		lock (env.Server.Sync)
 		{
 			GameServer.Profile profile = env.Server.Profiles.Values.Single();
@@ -275,6 +277,10 @@ public class WardrobeTests
 		Assert.True(GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel").activeInHierarchy);
 		// Its text names the gems missing: the upgrade's 30 less the 10 held.
 		Assert.Equal("Not enough gems: you need 20 more.", GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel/Text").GetComponent<UnityEngine.UI.Text>().text);
+		// It offers the gem pack, which its close button names.
+		Assert.Equal("500", GameObject.Find("WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel/BuyGemsPanel/BuyGemsButton/Quantity").GetComponent<UnityEngine.UI.Text>().text);
+		env.Play("click WardrobeScene/WardrobeUI/ProDancers/PurchasePanels/NotEnoughCurrencyPanel/CloseButton");
+		Assert.Contains(DeltaDNA.DDNA.Instance.RecordedEvents, e => e.Name == "insufficientFundsExit" && (string)e.Parameters["pack_offered"] == "500");
 		Assert.Equal(0, ProDancers.Instance.BonusMoves(GameManager.CoreLoopTypeEnum.FullDanceTraining));
 		lock (env.Server.Sync)
 			Assert.Equal(10, env.Server.Profiles.Values.Single().HardCurrency);

@@ -148,7 +148,7 @@ public static class DanceShopSceneBuilder
 
 		// The buy confirmation, not-enough-currency (with the gem pack) and failure panels, each with its helper (as the map's).
 		PurchasePanelsHelper confirmation = MapSceneBuilder.Panel<PanelDataBuyConfirmation>(go, "BuyConfirmationPanel");
-		MapSceneBuilder.GemPack(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(go, "NotEnoughCurrencyPanel"));
+		MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(go, "NotEnoughCurrencyPanel");
 		foreach (PurchasePanelsHelper helper in new[] { confirmation, MapSceneBuilder.Panel<PanelDataPurchaseFailed>(go, "PurchaseFailedPanel") })
 			Placeholders.Set(helper, "m_buyGemsButtons", new List<PurchasePanelsHelper.BuyGemsButton>());
 		return panel;

@@ -400,7 +400,7 @@ public static class MapSceneBuilder
 		// The purchase panels: the object holding the three panels' data, and each panel with its helper.
 		GameObject panels = Placeholders.Child(shop, "PurchasePanels");
 		Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
-		GemPack(Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"));
+		Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel");
 		Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 
 		// The energy refill: its button checks the balance, both outcomes open the purchase panels, the purchase refills.
@@ -599,6 +599,9 @@ public static class MapSceneBuilder
 		Placeholders.Wire(cancel.onClick, helper, "ClosePanel");
 		visible.Add(cancel.gameObject);
 		Placeholders.Set(helper, "m_visibleItems", visible);
+		// The not-enough panel offers the gem pack.
+		if (typeof(T) == typeof(PanelDataNotEnoughCurrency))
+			GemPack(helper);
 		return helper;
 	}
 }

@@ -22,7 +22,7 @@ public static class Match3MovesOffer
 		GameObject panels = Placeholders.Child(popup, "PurchasePanels");
 		MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
 		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
-		MapSceneBuilder.GemPack(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"));
+		MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel");
 		foreach (string field in new[] { "m_noEnoughCurrency", "m_EnoughCurrency", "m_makePurchase", "m_purchaseSucceeded", "m_purchasePanelCancelled" })
 			Placeholders.Set(buy, field, new UnityEvent());
 		// Both outcomes open the purchase panels: the confirmation, or short of gems the not-enough-currency panel.

@@ -13,7 +13,7 @@ public static class OptionsNameBuilder
 		Placeholders.Wire(reopen.onClick, overlay, "SetActive", true);
 		GameObject panels = Placeholders.Child(panel, "PurchasePanels");
 		MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel");
-		MapSceneBuilder.GemPack(MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"));
+		MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel");
 		MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel");
 		return panels;
 	}

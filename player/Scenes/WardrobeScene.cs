@@ -87,8 +87,6 @@ public static class WardrobeSceneBuilder
 		foreach (PurchasePanelsHelper helper in new[] { MapSceneBuilder.Panel<PanelDataBuyConfirmation>(panels, "BuyConfirmationPanel"),
 			MapSceneBuilder.Panel<PanelDataNotEnoughCurrency>(panels, "NotEnoughCurrencyPanel"), MapSceneBuilder.Panel<PanelDataPurchaseFailed>(panels, "PurchaseFailedPanel") })
 		{
-			if (helper.name == "NotEnoughCurrencyPanel")
-				MapSceneBuilder.GemPack(helper);
 			if (helper.name == "PurchaseFailedPanel")
 				continue;
 			Button takeOff = Placeholders.Child<Button>(helper.gameObject, "ReturnItemsButton");

@@ -76,7 +76,8 @@ public class ABTestItem : MonoBehaviour
                     m_key = m_conversationPanelToSet.m_textTerm;
                 }
                 string abValue = ABTestManager.m_instance.GetValueForKey<string>(m_key);
-                m_conversationPanelToSet.m_textTerm = abValue;
+                if (abValue != null)
+                    m_conversationPanelToSet.m_textTerm = abValue;
             }
 			
 			if(m_setEnabledFromFloat)

@@ -106,7 +106,7 @@ public class AdvertManager<TContext> : MonoBehaviour
                 yield return req;
 
                 selectedLimitsJSON = req.text;
-                if (!string.IsNullOrEmpty(selectedLimitsJSON))
+                if (string.IsNullOrEmpty(req.error) && !string.IsNullOrEmpty(selectedLimitsJSON))
                 {
                     useLastSave = false;
                     Save("AdLimitsConfig.json", selectedLimitsJSON);
@@ -138,8 +138,8 @@ public class AdvertManager<TContext> : MonoBehaviour
             selectedLimitationSettings = JsonUtility.FromJson<AdvertLimitSettings>(selectedLimitsJSON);
         }
 
-        // Until this runs m_adLimits is null, and IsAllowed would throw if a placement were
-        // checked before Setup finishes.
+        // Until this runs m_adLimits is null, and IsAllowed refuses every placement until Setup
+        // finishes.
         m_adLimits = new Dictionary<string, AdvertLimitRecord>();
         if (selectedLimitationSettings != null && selectedLimitationSettings.adLimits != null)
         {
@@ -221,7 +221,7 @@ public class AdvertManager<TContext> : MonoBehaviour
         AdvertLimitRecord limit;
         // A placement with no limit record is always allowed. This check can also set or persist a
         // timeout as a side effect.
-        return !m_adLimits.TryGetValue(placement, out limit) || limit.CanPass();
+        return m_adLimits != null && (!m_adLimits.TryGetValue(placement, out limit) || limit.CanPass());
     }
 
     public bool IsReady(string placement)
@@ -282,6 +282,8 @@ public class AdvertManager<TContext> : MonoBehaviour
 
     public void ResetTimeouts()
     {
+        if (m_adLimits == null)
+            return;
         foreach (var kvp in m_adLimits)
         {
             kvp.Value.AvailableFrom = BRIBERO.Utilities.UnixTimestampZeroDateTime;
@@ -294,6 +296,8 @@ public class AdvertManager<TContext> : MonoBehaviour
     /// </summary>
     public void Timeout(float sec)
     {
+        if (m_adLimits == null)
+            return;
         foreach (var kvp in m_adLimits)
         {
             kvp.Value.AvailableFrom = GameManager.GetCurrentTime() + TimeSpan.FromSeconds(sec);

@@ -102,7 +102,7 @@ public class AnalyticsHelper
 		/**
 		 * Log!
 		 */             
-        string json = string.Format("<color=cyan>Analytics Event</color> " + "Analytics Event" + EventToString(analyticsEvent));
+        string json = string.Format("<color=cyan>Analytics Event</color> " + "Analytics Event" + "{0}", EventToString(analyticsEvent));
 #if UNITY_EDITOR || INTERNAL
 		Debug.Log(json);
 #endif
@@ -738,7 +738,7 @@ public class AnalyticsHelper
 		int[] tilesCollected = new int[5];
 		if (objective != null)
 		{
-			for (int tileTypesFound = 0; tileTypesFound < (objective.m_tileObjectives.Count) && tileTypesFound < 5; tileTypesFound++)
+			for (int tileTypesFound = 0; tileTypesFound < 5; tileTypesFound++)
 			{
 				for (int i = 0; i < objective.m_tileObjectives.Count; i++)
 				{
@@ -788,7 +788,7 @@ public class AnalyticsHelper
 		int num_objectives = 0;
 		if (objective != null)
 		{
-			for (int tileTypesFound = 0; tileTypesFound < objective.m_tileObjectives.Count && tileTypesFound < 5; tileTypesFound++)
+			for (int tileTypesFound = 0; tileTypesFound < 5; tileTypesFound++)
 			{
 				for (int i = 0; i < objective.m_tileObjectives.Count; i++)
 				{

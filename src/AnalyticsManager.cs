@@ -68,10 +68,10 @@ public class AnalyticsManager : MonoBehaviour
 				m_playerProfile.AnalyticsInfo.sessionCountSinceReturn++;
 			}
 
-			DateTime today = DateTime.Today;
+			DateTime today = DateTime.Today.ToUniversalTime();
 			var todayTime = today.Subtract(Utilities.UnixTimestampZeroDateTime);
 
-			DateTime yesterday = DateTime.Today;
+			DateTime yesterday = DateTime.Today.ToUniversalTime();
 			var yesterdayTime = yesterday.Subtract(Utilities.UnixTimestampZeroDateTime) - TimeSpan.FromDays(1);
 
 			// A streak resets when there is no previous session end, or the last end was before
@@ -107,7 +107,7 @@ public class AnalyticsManager : MonoBehaviour
 			{
 				loop = loop.Subtract(TimeSpan.FromDays(1));
 			}
-			var DiffTime = loop.Subtract(Utilities.UnixTimestampZeroDateTime);
+			var DiffTime = loop.ToUniversalTime().Subtract(Utilities.UnixTimestampZeroDateTime);
 			BootstrapScript.m_lastMondayTimeSecond = (int)DiffTime.TotalSeconds;
 			// Last session ended before this Monday, so the weekly fan total starts over.
 			if (m_playerProfile.AnalyticsInfo.sessionEndTime - BootstrapScript.m_lastMondayTimeSecond < 0)

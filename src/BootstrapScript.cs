@@ -1130,10 +1130,11 @@ public class BootstrapScript : MonoBehaviour
         int timeNowTotal = (int)timeSinceUnixStart.TotalSeconds;
         int timeSinceSessionEnd = timeNowTotal - m_playerProfile.AnalyticsInfo.sessionEndTime;
 
-        // DateTime.Today is local midnight, but it is subtracted from the Unix zero date, so these
-        // second counts are offset by the local UTC offset. sessionEndTime is stored in UTC.
+        // sessionEndTime is stored in UTC, so local midnight is taken to UTC before it is compared
+        // with it; TodayStartTime keeps the local count, as AnalyticsManager writes it.
         TimeSpan totalSinceTodayStart = System.DateTime.Today.Subtract(BRIBERO.Utilities.UnixTimestampZeroDateTime);
-        TimeSpan totalSinceStartOfYesterday = System.DateTime.Today.Subtract(BRIBERO.Utilities.UnixTimestampZeroDateTime) - TimeSpan.FromDays(1);
+        TimeSpan totalSinceTodayStartUtc = System.DateTime.Today.ToUniversalTime().Subtract(BRIBERO.Utilities.UnixTimestampZeroDateTime);
+        TimeSpan totalSinceStartOfYesterday = totalSinceTodayStartUtc - TimeSpan.FromDays(1);
 		
 		// A sessionEndTime of 0 means no session end has been recorded yet, so the streak restarts
 		// at 1.
@@ -1146,7 +1147,7 @@ public class BootstrapScript : MonoBehaviour
         {
             m_playerProfile.AnalyticsInfo.consecutiveDatePlayed = 1;
         }
-        else if (totalSinceTodayStart.TotalSeconds > m_playerProfile.AnalyticsInfo.sessionEndTime)
+        else if (totalSinceTodayStartUtc.TotalSeconds > m_playerProfile.AnalyticsInfo.sessionEndTime)
         {
             m_playerProfile.AnalyticsInfo.consecutiveDatePlayed++;
         }
@@ -1178,7 +1179,7 @@ public class BootstrapScript : MonoBehaviour
         {
             dt = dt.Subtract(TimeSpan.FromDays(1));
         }
-        m_lastMondayTimeSecond = (int)dt.Subtract(BRIBERO.Utilities.UnixTimestampZeroDateTime).TotalSeconds;
+        m_lastMondayTimeSecond = (int)dt.ToUniversalTime().Subtract(BRIBERO.Utilities.UnixTimestampZeroDateTime).TotalSeconds;
         // If the last session ended before this Monday, the weekly fan count is reset.
         if((m_playerProfile.AnalyticsInfo.sessionEndTime - m_lastMondayTimeSecond) < 0) // last logged out date is last monday, reset fans per week
         {

@@ -88,9 +88,16 @@ public class AssignLightmap : MonoBehaviour
         int minIndex = -1;
         if (m_alwaysEnforce)
         {
-            // Forced to 0 because with m_alwaysEnforce the setups come from WriteEnforcersToSetups
-            // and are indexed by the enforcers' own values.
-            minIndex = 0;
+            // Taken from the lowest enforcer index because with m_alwaysEnforce the setups come
+            // from WriteEnforcersToSetups, which offsets them by that same value.
+            minIndex = 0xffff;
+            foreach (LightmapEnforcer enforcer in m_enforcers)
+            {
+                if (enforcer.lightmapIndex < minIndex)
+                {
+                    minIndex = enforcer.lightmapIndex;
+                }
+            }
         }
         else
         {
@@ -122,7 +129,7 @@ public class AssignLightmap : MonoBehaviour
             {
                 // Renderers whose baked index falls beyond the setups, or that have none, are
                 // cleared rather than left pointing at another scene's slot.
-                if (r.lightmapIndex >= 0 && (r.lightmapIndex - minIndex) < lightmapIndices.Length)
+                if (r.lightmapIndex >= 0 && r.lightmapIndex >= minIndex && (r.lightmapIndex - minIndex) < lightmapIndices.Length)
                 {
                     r.lightmapIndex = lightmapIndices[(r.lightmapIndex - minIndex)];
                 }

@@ -140,7 +140,7 @@ namespace BRIBERO.XML
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
             for (int index = 0; index < csvFile.Count; index++)
-                sb.AppendLine(string.Join("", csvFile[index].ToArray()));
+                sb.Append(string.Join("", csvFile[index].ToArray())).Append("\r\n");
             System.IO.File.WriteAllText(m_csv_path, sb.ToString());
         }
         #endregion
@@ -178,7 +178,7 @@ namespace BRIBERO.XML
                 var lines = System.IO.File.ReadAllText(m_csv_path);
 
                 // Now splitting.
-                string[] results = lines.Split(new[] { delimiter, "\r\n" }, System.StringSplitOptions.None);
+                string[] results = lines.Split(new[] { delimiter, "\r\n", "\n" }, System.StringSplitOptions.None);
 
                 for (int i = 0; i < results.Length; i++)
                 {

@@ -96,8 +96,8 @@ public class BackgroundSwapperRandom : MonoBehaviour
     }
 
     /// <summary>
-    /// Needs at least three sprites: with two or fewer, once both indices are taken the loop never
-    /// finds a free index and spins forever. An empty array also never exits.
+    /// With three or more sprites the new index differs from both recent picks; with two or fewer
+    /// any index may be chosen.
     /// </summary>
     private void changeImage(int currentImage)
     {
@@ -106,13 +106,13 @@ public class BackgroundSwapperRandom : MonoBehaviour
         //Set new random image
         if(currentImage == 1)
         {
-            while(randomImage == choosenImage1 || randomImage == choosenImage2 || randomImage == -1)
+            while(randomImage == -1 || (sprites.Length > 2 && (randomImage == choosenImage1 || randomImage == choosenImage2)))
                 randomImage = Random.Range(0, sprites.Length);
             choosenImage1 = randomImage;
         }
         else
         {
-            while(randomImage == choosenImage1 || randomImage == choosenImage2 || randomImage == -1)
+            while(randomImage == -1 || (sprites.Length > 2 && (randomImage == choosenImage1 || randomImage == choosenImage2)))
                 randomImage = Random.Range(0, sprites.Length);
             choosenImage2= randomImage;
         }

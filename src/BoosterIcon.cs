@@ -145,7 +145,7 @@ public class BoosterIcon : MonoBehaviour
     public void ShowFinalValue()
     {
         // Folds the pending added amount into the main label and hides the separate "+n" text.
-        SetValueText(BaseValue + AddedValue);
+        SetValueText(ValueType == ValueTypeEnum.HalfInteger ? BaseValue + AddedValue * 2 : BaseValue + AddedValue);
         m_boosterAddedText.gameObject.SetActive(false);
     }
 

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.IO;
 using System.Collections;
+using System.Globalization;
 using DeltaDNA;
 using System.Runtime.CompilerServices;
 using UnityEngine.Networking;
@@ -118,6 +119,7 @@ public class BratazoManagerScript : MonoBehaviour,  SeldeVikDelegate{
 	public static bool BratazoStarted = false;
 	float lastTimeOnBringToFront;
 	float reportCooldown = 5f;
+	private float bratazoMenuButtonBaseAlpha = 1f;
 
 	// Use this for initialization
 	void Start () {
@@ -563,7 +565,7 @@ public class BratazoManagerScript : MonoBehaviour,  SeldeVikDelegate{
 		}
 
 		if (sd.ContainsKey ("overlayScale")) {
-			float.TryParse (sd ["overlayScale"].ToString (), out scale);
+			float.TryParse (System.Convert.ToString (sd ["overlayScale"], CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out scale);
 		}
 
 		if (sd.ContainsKey ("submitSelfieURL")) {
@@ -580,7 +582,7 @@ public class BratazoManagerScript : MonoBehaviour,  SeldeVikDelegate{
 		if (overlayPath != null && overlayPath != string.Empty && IsOverlayPathInDataPath(overlayPath) && File.Exists(Application.persistentDataPath + overlayPath)) {
 			
             // also send the same info to the bratazo back end for further processing / tracking
-            Instance.StartCoroutine (Instance.downloadAndShareWithOverlay (overlayUrl, desc, title, overlayPath, overlayX, overlayY, scale, submitURL, MiniJSON.Json.Serialize(sd)));
+            Instance.StartCoroutine (Instance.downloadAndShareWithOverlay (url, desc, title, overlayPath, overlayX, overlayY, scale, submitURL, MiniJSON.Json.Serialize(sd)));
 
 		} else {
 			//share it
@@ -639,6 +641,10 @@ public class BratazoManagerScript : MonoBehaviour,  SeldeVikDelegate{
 
 
 		BratazoHelper.kms = this;
+
+		if (bratazoMenuButtonRoot) {
+			bratazoMenuButtonBaseAlpha = bratazoMenuButtonRoot.color.a;
+		}
 	}
 		
 
@@ -727,7 +733,7 @@ public class BratazoManagerScript : MonoBehaviour,  SeldeVikDelegate{
 				Color current = bratazoMenuButtonRoot.color;
 
 				//we could dial down the opacity of the menu button so they can notice that Bratazo isnt ready yet
-				bratazoMenuButtonRoot.color = new Color (current.r, current.g, current.b,! BratazoEngine.instance.ready?current.a/2:current.a);
+				bratazoMenuButtonRoot.color = new Color (current.r, current.g, current.b,! BratazoEngine.instance.ready?bratazoMenuButtonBaseAlpha/2:bratazoMenuButtonBaseAlpha);
 			}
 
 			if (bratazoPointsText) {

@@ -127,7 +127,7 @@ public class CameraCompositor: MonoBehaviour {
             List<Camera> allCameras = new List<Camera>(Camera.allCameras);
             allCameras.Sort( delegate(Camera x, Camera y) { return x.GetInstanceID().CompareTo(y.GetInstanceID()); });
         	// Example on mobile with 2560x1440 at 0.75: the largest side is 1920, above 1280, so
-        	// the scaler becomes 1280/1920 ≈ 0.667 and the output is 1706x960.
+        	// the scaler becomes 0.75 * 1280/1920 = 0.5 and the output is 1280x720.
         	float scaler = m_screenResolutionScalerMax;
         	const float scaleMin = m_screenResolutionScalerMin;
 
@@ -139,8 +139,8 @@ public class CameraCompositor: MonoBehaviour {
             {
                 reducedDPI = true;
                 // The clamp keeps the DPI-limited scaler within 0.5 to 0.75. For example, 400 dpi
-                // * 0.75 = 300 against a max of 200 gives 0.667.
-                scaler = Mathf.Clamp(m_maxDPI / currentDPI, scaleMin, scaler);
+                // * 0.75 = 300 against a max of 200 gives 0.75 * 200/300 = 0.5.
+                scaler = Mathf.Clamp(scaler * m_maxDPI / currentDPI, scaleMin, scaler);
                 currentDPI = Screen.dpi * scaler;
             }
 
@@ -154,8 +154,8 @@ public class CameraCompositor: MonoBehaviour {
 
             if (isMobilePlatform && largest > m_largestSideMax)
             {
-                printScaleDecisions.AppendFormat(" (largest side={0} max={1}, scaler reduced from {2} to {3})", largest, m_largestSideMax, scaler, m_largestSideMax / largest);
-                scaler = m_largestSideMax / largest;
+                printScaleDecisions.AppendFormat(" (largest side={0} max={1}, scaler reduced from {2} to {3})", largest, m_largestSideMax, scaler, scaler * m_largestSideMax / largest);
+                scaler = scaler * m_largestSideMax / largest;
             }
 
             // Off mobile the DPI and side limits are discarded and the output is kept at full
@@ -210,6 +210,12 @@ public class CameraCompositor: MonoBehaviour {
                 commandBuffer.ClearRenderTarget(true, true, Color.black);
 
                 Graphics.ExecuteCommandBuffer(commandBuffer);
+
+                for (int i = 0; i < m_compositionCameras.Count; i++)
+                {
+                    if (m_compositionCameras[i])
+                        m_compositionCameras[i].Camera.targetTexture = m_rtt;
+                }
             }
 
             
@@ -352,8 +358,8 @@ public class CameraCompositor: MonoBehaviour {
                 if (cameraComposition.ShouldComposite)
                 {
                     cameraComposition.Camera.enabled = false;
-                    // Binds the current texture. A texture recreated later by RescaleResolution is
-                    // not rebound to cameras already known.
+                    // Binds the current texture. A texture created later by RescaleResolution is
+                    // rebound to the cameras already known.
                     cameraComposition.Camera.targetTexture = m_rtt;
                     m_compositionCameras.Add(cameraComposition);
                 }

@@ -635,7 +635,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 				}
 				else
 				{
-					StartCoroutine( SwapCharacterAsync( PlayerProfile.Instance.FemaleCharacter ) );
+					StartCoroutine( SwapCharacterAsync( PlayerProfile.Instance.MaleCharacter ) );
 				}				
 			}
 			else
@@ -1420,9 +1420,12 @@ public partial class CharacterCustomisation : MonoBehaviour
 				AccessoryRecipe	accessory = null;
 				if( m_accessoryData.TryGetAccessory( id, out accessory ) == true )
 				{
-					Transform joint = m_placementToJoint[ accessory.m_placement ];
+					Transform joint = null;
 					GameObject addedAccessory = null;
-					GetAccessoryAtJoint(joint, accessory.m_placement, out addedAccessory);
+					if( m_placementToJoint.TryGetValue( accessory.m_placement, out joint ) && joint != null )
+					{
+						GetAccessoryAtJoint(joint, accessory.m_placement, out addedAccessory);
+					}
 					if( addedAccessory != null )
 					{
 						bool isExcluded = IsAccessoryExcluded( id );
@@ -1462,11 +1465,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 				bool opStillPerforming = swapOp.PerformAsynchronous();
 				if( opStillPerforming == false )
 				{
-					// Completed this operation, so remove it from the list of ops
-					m_activeSwapOperations.RemoveAt( opIdx );
-					// Step back after RemoveAt so the element that slid into this index is not
-					// skipped.
-					opIdx--;
+					// Asynchronous step done; the op stays in the list for the synchronous phase
 				}
 				else
 				{
@@ -1814,7 +1813,10 @@ public partial class CharacterCustomisation : MonoBehaviour
 	{
 		if (m_currentCharacterInfo.accessoryIds.Count > 0) {
 			foreach (AccessoryPlacement placement in Enum.GetValues(typeof(AccessoryPlacement))) {
-				RemoveAccessory(placement);
+				Transform joint = null;
+				if (m_placementToJoint.TryGetValue(placement, out joint) && joint != null) {
+					RemoveAccessory(placement);
+				}
 			}
 		}
 
@@ -1827,14 +1829,14 @@ public partial class CharacterCustomisation : MonoBehaviour
 
 		if (m_headRenderer != null)
 		{
-			m_headRenderer.enabled = part == Part.Head || part == Part.Hair ||
+			m_headRenderer.enabled = part == Part.Head || part == Part.Hair || part == Part.Eyes ||
 					  				part == Part.HairClr || part == Part.SkinClr || part == Part.EyeClr ||
 									part == Part.Amulet || part == Part.Accessory || part == Part.Makeup;
 		}
 
 		if (m_bodyRenderer != null)
 		{
-			m_bodyRenderer.enabled = part == Part.Head || part == Part.Hair ||
+			m_bodyRenderer.enabled = part == Part.Head || part == Part.Hair || part == Part.Eyes ||
 					  				part == Part.HairClr || part == Part.SkinClr || part == Part.EyeClr ||
 									part == Part.Amulet || part == Part.Accessory || part == Part.Makeup;
 		}

@@ -487,6 +487,10 @@ public struct CoupleCharacterDataGalvodorApi
             CopyIfNotNull(skinClrId, ref data.skinClrId);
             CopyIfNotNull(makeupId, ref data.makeupId);
         }
+        else
+        {
+            CopyIfNotNull(partnerMakeupId, ref data.makeupId);
+        }
 
         // Note: Male shouldn't have these to start with, female's shouldn't get touched
         data.amuletId = string.Empty;

@@ -70,10 +70,14 @@ public class CombineSkinnedMesh : MonoBehaviour
 
         if (m_includeChildren)
         {
-            // This overload clears the list before filling it, which discards the entries added
-            // from m_skinnedComponents and m_components just above.
-            GetComponentsInChildren<SkinnedMeshRenderer>(skins);
-            GetComponentsInChildren<MeshRenderer>(renderers);
+            // Children are appended to the entries added from m_skinnedComponents and m_components
+            // just above, skipping any already listed.
+            foreach (SkinnedMeshRenderer child in GetComponentsInChildren<SkinnedMeshRenderer>())
+                if (!skins.Contains(child))
+                    skins.Add(child);
+            foreach (MeshRenderer child in GetComponentsInChildren<MeshRenderer>())
+                if (!renderers.Contains(child))
+                    renderers.Add(child);
         }
         foreach (SkinnedMeshRenderer skin in skins)
         {
@@ -141,10 +145,10 @@ public class CombineSkinnedMesh : MonoBehaviour
                 continue;
             if (!skin.sharedMesh)
                 continue;
-            // Slots are sized by submesh count but indexed by material; if there are more
-            // materials than submeshes, this goes out of range.
+            // Slots are sized by submesh count and indexed by material; materials beyond the
+            // submesh count are not given a slot.
             Vector4[,] textureRects = new Vector4[skin.sharedMesh.subMeshCount, 1];
-            for (int i = 0; i < skin.sharedMaterials.Length; i++)
+            for (int i = 0; i < Mathf.Min(skin.sharedMaterials.Length, skin.sharedMesh.subMeshCount); i++)
             {
                 // find texture rect for each texture type we have
                 Material mat = skin.sharedMaterials[i];
@@ -174,7 +178,7 @@ public class CombineSkinnedMesh : MonoBehaviour
                 continue;
             // Renderers without a MeshFilter were skipped above, so a filter exists here.
             Vector4[,] textureRects = new Vector4[filter.sharedMesh.subMeshCount, 1];
-            for (int i = 0; i < renderer.sharedMaterials.Length; i++)
+            for (int i = 0; i < Mathf.Min(renderer.sharedMaterials.Length, filter.sharedMesh.subMeshCount); i++)
             {
                 // find texture rect for each texture type we have
                 Material mat = renderer.sharedMaterials[i];

@@ -14,6 +14,7 @@ public class ConversationState : MonoBehaviour
     private ConversationTopPanel m_defaultTop;
     private ConversationOptionPanel m_defaultOption;
     private List<ConversationOptionPanel> m_optionObjects = new List<ConversationOptionPanel>();
+    private List<ConversationOptionPanelInstance> m_optionInstances = new List<ConversationOptionPanelInstance>();
     private GameObject m_topObject;
     private GameObject m_convoCloseButton;
     private I2Tags m_tags;
@@ -27,15 +28,15 @@ public class ConversationState : MonoBehaviour
     // Update is called once per frame    
     void Update()
     {
-        // Option objects only hold the options that passed their condition, so index i here
-        // matches m_optionsPanels[i] only while no earlier option was hidden or null.
+        // Option objects only hold the options that passed their condition; m_optionInstances
+        // holds the option that spawned each of them, at the same index.
         if (m_optionObjects.Count > 0)
         {
-            for (int i = 0; i < m_optionsPanels.Length && i < m_optionObjects.Count; i++)
+            for (int i = 0; i < m_optionInstances.Count && i < m_optionObjects.Count; i++)
             {
-                if (m_optionsPanels[i] != null)
+                if (m_optionInstances[i] != null)
                 {
-                    ConversationOptionPanelInstance instance = m_optionsPanels[i];
+                    ConversationOptionPanelInstance instance = m_optionInstances[i];
 
                     instance.ActiveUpdate(m_optionObjects[i], m_tags);
                 }
@@ -114,6 +115,7 @@ public class ConversationState : MonoBehaviour
             Destroy(m_optionObjects[i].gameObject);
         }
         m_optionObjects.Clear();
+        m_optionInstances.Clear();
         Destroy(m_topObject);
         m_topObject = null;
 
@@ -148,6 +150,7 @@ public class ConversationState : MonoBehaviour
         }
 
         m_optionObjects.Add(optionPanelInstance);
+        m_optionInstances.Add(option);
     }
 
     /// <summary>

@@ -181,6 +181,7 @@ public class DailyRewardsManager : MonoBehaviour {
 			yield return www;
 			scheduleJSON = www.text;
 		}
+		m_initialising = false;
 		// A reply starting with '<' is treated as an HTML error page and is not parsed, so the
 		// cache is used instead.
 		if (!string.IsNullOrEmpty(scheduleJSON) && scheduleJSON[0] != '<')

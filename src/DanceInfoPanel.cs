@@ -115,7 +115,7 @@ public class DanceInfoPanel : MonoBehaviour
             }
         }
 
-        // The all-learned branch below writes to the text without the null check made here.
+        // The all-learned branch below writes to the text only when it is assigned, as here.
         if(indexOfRequiredUpgrade != 0 && m_unlockLevelText != null)
         {
             //set level needed to unlock next move
@@ -127,7 +127,7 @@ public class DanceInfoPanel : MonoBehaviour
 
             m_unlockLevelText.text = DynamicLocalize.Translate(UNLOCK_DANCE_MOVE_BY_DANCE_TERM, m_unlockTag);
         }
-        else
+        else if(m_unlockLevelText != null)
         {
             //No more dance moves to unlock
             m_unlockLevelText.text = DynamicLocalize.Translate(DANCE_SHOP_ALL_STEPS_LEARNED_TERM, null);

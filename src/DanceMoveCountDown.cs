@@ -19,6 +19,7 @@ public class DanceMoveCountDown : MonoBehaviour
         // t runs from 1 to 0 across m_TimeAvailable seconds; at 60 fps with 3 seconds each frame
         // removes about 0.0056.
         t = 1;
+        slider.value = t;
     }
 
     private void Update()

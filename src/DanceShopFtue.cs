@@ -140,8 +140,10 @@ public class DanceShopFtue : MonoBehaviour
         // Runs once: the handler removes itself from the buttons after the first press.
         m_ftueScene.TriggerIncrementSubState();
         DanceShopSelect[] shopSelects = m_danceSelectContainer.GetComponentsInChildren<DanceShopSelect>();
-        DanceShopSelect infoPanelLastSelect = shopSelects[shopSelects.Length - 1];
-        infoPanelLastSelect.RemoveActionFromButtons(RemoveFingerPointer);
+        for (int index = 0; index < shopSelects.Length; index++)
+        {
+            shopSelects[index].RemoveActionFromButtons(RemoveFingerPointer);
+        }
 
         if (m_instantiatedFingerPointer != null)
         {

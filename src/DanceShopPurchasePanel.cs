@@ -104,6 +104,11 @@ public class DanceShopPurchasePanel : ShopProductAdapter
 	    {
 		    Int32 percentage = 0;
 		    Product originalProduct = ShopManager.GetInstance().GetProductFromId(product.idOriginal);
+		    if (originalProduct == null)
+		    {
+			    m_priceTextOld.gameObject.SetActive(false);
+			    return;
+		    }
 
 		    float now  = (float) storeProduct.metadata.localizedPrice;
 		    float from = (float) originalProduct.metadata.localizedPrice;

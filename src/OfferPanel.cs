@@ -214,6 +214,11 @@ public class OfferPanel : ShopProductAdapter
 		if (product.offerDiscount) {
 			int discountPercentage = 0;
 			Product oldProduct = ShopManager.GetInstance().GetProductFromId(product.idOriginal);
+			if (oldProduct == null) {
+				m_priceTextOld.gameObject.SetActive(false);
+				m_discountSticker.SetActive(false);
+				return;
+			}
 			float newPrice = (float)storeProduct.metadata.localizedPrice;
 			float oldPrice = (float)oldProduct.metadata.localizedPrice;
 			// Truncates toward zero: old 9.99, new 4.99 gives 50.05, shown as 50.

@@ -1168,7 +1168,7 @@ public class ShopManager : BaseBehavior, IStoreListener
 		IapProduct shopProduct = m_products.Find(x => x.id == source.m_productId);
 		if (shopProduct != null)
 		{
-			if (shopProduct.offerDiscount)
+			if (shopProduct.offerDiscount && m_storeController.products.WithID(shopProduct.idOriginal) != null)
 			{
 				float oldPrice = (float)m_storeController.products.WithID(shopProduct.idOriginal).metadata.localizedPrice;
 				float priceAfterConversion = (float)m_storeController.products.WithID(shopProduct.id).metadata.localizedPrice;

@@ -164,7 +164,10 @@ public class DanceShopSelect : MonoBehaviour
 
         public void AddActionToButtons(UnityEngine.Events.UnityAction action)
         {
-            m_unlockButton.onClick.AddListener(action);
+            if (m_unlockButton.onClick != m_unlockPanel.onClick)
+            {
+                m_unlockButton.onClick.AddListener(action);
+            }
             m_unlockPanel.onClick.AddListener(action);
         }
 

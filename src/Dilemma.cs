@@ -73,6 +73,7 @@ public class Dilemma : fiInspectorOnly, tkCustomEditor
 		Energy,
 	}
 
+	[System.Serializable]
 	public class Reward
 	{
 		public DilemmaRewardType m_type;

@@ -107,9 +107,8 @@ public class Dimmer : Graphic
 				DimmerImmunity immunity = child.gameObject.GetComponent<DimmerImmunity>();
 				if (immunity == null || !immunity.IsImmuneToDimmer(this))
 				{
-					// This GetComponentsInChildren overload clears the list before filling it, so
-					// only the last sibling visited contributes renderers.
-					child.GetComponentsInChildren<CanvasRenderer>(m_dimmedComponents);
+					// Renderers from every earlier sibling visited are appended to the list.
+					m_dimmedComponents.AddRange(child.GetComponentsInChildren<CanvasRenderer>());
 				}
 			}
 		}
@@ -210,7 +209,7 @@ public class Dimmer : Graphic
     /// </summary>
     private void LateUpdate()
     {
-        if (CameraCompositor.Instance != null)
+        if (m_didDim && CameraCompositor.Instance != null)
         {
             Canvas dimmedCanvas = CameraCompositor.Instance.GetCurrentlyDimmed();
             if (dimmedCanvas == null || !dimmedCanvas.enabled)

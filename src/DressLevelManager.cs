@@ -156,7 +156,7 @@ public class DressLevelManager : BRIBERO.Singleton<DressLevelManager>
 
   /// <summary>
   /// Level index 0 needs a single item; above that, the total substat points from the row below are
-  /// used, so index n reads row n-1. No rarity fallback or lazy parameter lookup is done here.
+  /// used, so index n reads row n-1. No lazy parameter lookup is done here.
   /// </summary>
   public int GetQuantityForLevel(int levelIndex, ItemRarity rarity)
   {
@@ -174,6 +174,11 @@ public class DressLevelManager : BRIBERO.Singleton<DressLevelManager>
       case ItemRarity.Legendary:
         dressLevelGradients = m_dressLevelParameters.m_dressLevelGradientsLegendary.m_gradients;
         break;
+    }
+
+    if (dressLevelGradients == null)
+    {
+      dressLevelGradients = m_dressLevelParameters.m_dressLevelGradients.m_gradients;
     }
 
     var mainStat = (int)dressLevelGradients[levelIndex - 1].TotSubPointsForNextPoint;
@@ -199,6 +204,11 @@ public class DressLevelManager : BRIBERO.Singleton<DressLevelManager>
         break;
       case ItemRarity.Exclusive:
         return 5;
+    }
+
+    if (dressLevelGradients == null)
+    {
+      dressLevelGradients = m_dressLevelParameters.m_dressLevelGradients.m_gradients;
     }
 
     return dressLevelGradients.Count;

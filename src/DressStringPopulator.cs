@@ -152,6 +152,7 @@ public class DressStringPopulator : BaseBehavior
 
         // setup bonus icons
         int numValidBonuses = 0;
+        bool skipCrossWardrobeFans = false;
         List<CostumeBonus> entireBonusList = null;
         if (dressRecipe.m_levelBonuses != null && dressRecipe.m_levelBonuses.Length > 0)
         {
@@ -167,7 +168,10 @@ public class DressStringPopulator : BaseBehavior
             // PopulateBonusIcons skips CrossWardrobeFans in that case. The icon count has to
             // match.
             if( HasBonusType(bonuses, CostumeBonusType.FanBonusMultiplier) != null && HasBonusType(bonuses, CostumeBonusType.CrossWardrobeFans) != null ) //dont show both cross wardrobe fans and fan bonus
+            {
                 numValidBonuses--;
+                skipCrossWardrobeFans = true;
+            }
 
             m_wardrobeFansMultiplier = BRIBERO.Singleton<DressLevelManager>.Instance.GetWardrobeFanMultiplier(m_playerInventory, dressRecipe.m_dance, clothing);
             var extraBonuses = HasBonusType(bonuses, CostumeBonusType.FanBonusMultiplier);
@@ -232,18 +236,23 @@ public class DressStringPopulator : BaseBehavior
                         newClone.gameObject.SetActive(true);
                     }
 
-                    for (int i = 0; i < numValidBonuses; i++)
+                    int bonusIndex = 0;
+                    for (int i = 0; i < numValidBonuses; i++, bonusIndex++)
                     {
                         Text text = m_bonusTextClones[i];
+                        while (skipCrossWardrobeFans && bonusIndex < entireBonusList.Count && entireBonusList[bonusIndex].m_bonus == CostumeBonusType.CrossWardrobeFans)
+                        {
+                            bonusIndex++;
+                        }
                         // Slots past the bonus list belong to the designer bonus. They get a null
                         // current bonus and the GerardMoves type, so amount callbacks must not
                         // fire for that term.
-                        m_currentlyTranslatingBonus = i < entireBonusList.Count ? entireBonusList[i] : null;
+                        m_currentlyTranslatingBonus = bonusIndex < entireBonusList.Count ? entireBonusList[bonusIndex] : null;
                         m_currentlyPopulatingText = text;
                         CostumeBonusType bonusType = CostumeBonusType.GerardMoves;
-                        if(i < entireBonusList.Count)
+                        if(bonusIndex < entireBonusList.Count)
                         {
-                            bonusType = entireBonusList[i].m_bonus;
+                            bonusType = entireBonusList[bonusIndex].m_bonus;
                         }
                         // Bonus types missing from the lookup keep the template's copied text
                         // unchanged.
@@ -313,6 +322,10 @@ public class DressStringPopulator : BaseBehavior
             for (int i = 0; i < m_boosterIcons.Count; ++i)
             {
                 m_boosterIcons[i].SetActive(false);
+            }
+            if (label.m_crossWardrobeFansIcon != null)
+            {
+                label.m_crossWardrobeFansIcon.SetActive(false);
             }
 
             // Populate

@@ -148,9 +148,10 @@ public class DynamicLocalize : MonoBehaviour
 					{
 						tag = "<br>";
 					}
+					// SetTerm also shows the translation on m_text; choice labels rely on that.
 					SetTerm(tag);
 					term = term.Remove(tagBegin, tagEnd - tagBegin + 1);
-					term = term.Insert(tagBegin, m_term);
+					term = term.Insert(tagBegin, Translate(tag, m_i2Tags));
 					tagBegin = 0;
 				}
 			}

@@ -179,7 +179,7 @@ public class EconomyScript : BaseBehavior
     {
 		// The count is taken before generation so that only appended challenges are trimmed later.
 		// Rewards overwritten on existing entries stay changed.
-		int originalChallengeCount = m_economyContent.lifetimeChallengeDefinitions.Count;
+		int originalChallengeCount = m_economyContent.lifetimeChallengeDefinitions[0].challenges.Count;
 
 		PopulateInventoryData();
 		PopulateDanceLevelChallenges();
@@ -200,10 +200,10 @@ public class EconomyScript : BaseBehavior
 		m_economyContent.inventoryData.startingItems.Clear();
 		m_economyContent.inventoryData.items.Clear();
 
-		int toRemove = m_economyContent.lifetimeChallengeDefinitions.Count - originalChallengeCount;
+		int toRemove = m_economyContent.lifetimeChallengeDefinitions[0].challenges.Count - originalChallengeCount;
 
 		if (toRemove > 0) {
-			m_economyContent.lifetimeChallengeDefinitions.RemoveRange (
+			m_economyContent.lifetimeChallengeDefinitions[0].challenges.RemoveRange (
 				originalChallengeCount, toRemove);
 		}
     }

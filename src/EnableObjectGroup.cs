@@ -61,6 +61,11 @@ public class EnableObjectGroup : BaseBehavior
                     }
                     else if (go != null)
                     {
+                        if (m_nonOverriddenEnables == null)
+                        {
+                            m_nonOverriddenEnables = new Dictionary<GameObject, bool>();
+                        }
+                        m_nonOverriddenEnables[go] = go.activeSelf;
                         go.SetActive(false);
                     }
                 }

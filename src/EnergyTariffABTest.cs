@@ -52,17 +52,19 @@ public class EnergyTariffABTest : MonoBehaviour
                         var parametersDict = parameters as Dictionary<string, object>;
 
                         object baseRateTariff = 0;
+                        bool hasBaseRate = false;
                         if (parametersDict.TryGetValue("baseRateTariff", out baseRateTariff))
                         {
                             // A value that fails to parse sets the tariff to 0, because TryParse
                             // writes 0 on failure.
-                            int.TryParse(baseRateTariff.ToString(), out m_baseRateTariff);
+                            hasBaseRate = int.TryParse(baseRateTariff.ToString(), out m_baseRateTariff);
                         }
 
                         object baseMaxTariff = 0;
+                        bool hasBaseMax = false;
                         if (parametersDict.TryGetValue("baseMaxTariff", out baseMaxTariff))
                         {
-                            int.TryParse(baseMaxTariff.ToString(), out m_baseMaxTariff);
+                            hasBaseMax = int.TryParse(baseMaxTariff.ToString(), out m_baseMaxTariff);
                         }
 
                         m_initialised = true;
@@ -85,8 +87,9 @@ public class EnergyTariffABTest : MonoBehaviour
                         // If the server has served up new tariffs then reset the players values
                         // to use the new settings.
 
-                        if (currentRateModules != baseRateTariffModules ||
-                            currentMaxModules != baseMaxTariffModules)
+                        if (hasBaseRate && hasBaseMax &&
+                            (currentRateModules != baseRateTariffModules ||
+                             currentMaxModules != baseMaxTariffModules))
                         {
                             // Shifts by whole modules and keeps the remainder. For example, rate 7
                             // against base 10 gives modules 3 and 5, so the new rate is 7 + 2×2 =

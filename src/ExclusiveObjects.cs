@@ -22,11 +22,18 @@ public class ExclusiveObjects : BaseBehavior
     float m_disableDelay;
 
     bool m_exclusive;
+    bool m_parentsCollected;
     List<Transform> m_parents = new List<Transform>();
     List<Transform> m_disabledGameObjects = new List<Transform>();
 
     void Start()
     {
+        if(m_parentsCollected)
+        {
+            return;
+        }
+        m_parentsCollected = true;
+
         foreach(GameObject keepActive in m_leaveJustThese)
         {
             // Ancestors are collected once here, so later reparenting of kept objects is not
@@ -113,6 +120,7 @@ public class ExclusiveObjects : BaseBehavior
         // The list is rebuilt on each disable, so a second disable before any restore loses the
         // earlier set.
         m_disabledGameObjects.Clear();
+        Start();
         GameObject[] rootObjects = gameObject.scene.GetRootGameObjects();
 
         foreach(GameObject root in rootObjects)

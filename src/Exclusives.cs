@@ -128,9 +128,8 @@ public class Exclusives : MonoBehaviour
         {
             if (m_currentChecker != null)
             {
-                // Only tries to stop the old poller on this component, while it was started on the
-                // shared host.
-                StopCoroutine(m_currentChecker);
+                // Stops the old poller on the shared host that started it.
+                OffNodeCoroutine.Instance.StopCoroutine(m_currentChecker);
             }
             m_currentID = m_currentExclusives.current.id;
             m_currentChecker = GetRemaining(m_currentID);
@@ -152,7 +151,7 @@ public class Exclusives : MonoBehaviour
 
         ExclusiveResponseBlob response = operation.DeserializeResponse <ExclusiveResponseBlob>();
 
-        if (response.success)
+        if (response != null && response.success)
         {
             m_currentExclusives = response;
             // Stock left equals the limit minus the purchased count; with limit 50 and 12 bought,
@@ -186,7 +185,7 @@ public class Exclusives : MonoBehaviour
 
             RemainingResponseBlob response = operation.DeserializeResponse<RemainingResponseBlob>();
 
-            if (response.success)
+            if (response != null && response.success)
             {
                 m_currentExclusives.currentState = response.state;
                 // Same limit minus purchased rule as the full fetch, so the badge and slider stay
@@ -408,7 +407,7 @@ public class Exclusives : MonoBehaviour
 
         PurchaseResponseBlob response = operation.DeserializeResponse<PurchaseResponseBlob>();
 
-        if (response.success)
+        if (response != null && response.success)
         {
             Dictionary<string, object> analyticsEvent = new Dictionary<string, object>
             {

@@ -59,6 +59,10 @@ public abstract class FadeCanvasBase : MonoBehaviour
 			m_canvasGroup.blocksRaycasts = false;
 			m_canvasGroup.gameObject.SetActive(false);
 		}
+		else if (m_currentValue >= 1.0f)
+		{
+			m_state = State.On;
+		}
 	}
 
 	protected abstract void ApplyFade();

@@ -152,7 +152,7 @@ public class FameMapPersonInfo : MonoBehaviour
         }
         else
         {
-            gameObject.SetActive(false);
+            gameObject.SetActive(true);
         }
     }
 
@@ -170,14 +170,15 @@ public class FameMapPersonInfo : MonoBehaviour
     }
 
     /// <summary>
-    /// While the animator is still in the Close state the object stays active, so the close
-    /// animation can finish first.
+    /// While the animator moves into the Close state and while that state plays the object stays
+    /// active, so the close animation can finish first.
     /// </summary>
     private void TryClose()
     {
         if (m_anim != null)
         {
-            if (m_anim.GetCurrentAnimatorStateInfo(0).IsName(AnimatorCloseString))
+            AnimatorStateInfo stateInfo = m_anim.GetCurrentAnimatorStateInfo(0);
+            if (m_anim.IsInTransition(0) || (stateInfo.IsName(AnimatorCloseString) && stateInfo.normalizedTime < 1.0f))
                 return;
             gameObject.SetActive(false);
         }

@@ -70,9 +70,10 @@ public class FameMapRankLockedInfo : MonoBehaviour
     {
         if (m_anim != null)
         {
-            // Stay active until the Close state is reached, so the animation plays before the
-            // object is turned off.
-            if (m_anim.GetCurrentAnimatorStateInfo(0).IsName(AnimatorCloseString))
+            // Stay active while the animator moves into the Close state and while that state
+            // plays, so the animation plays before the object is turned off.
+            AnimatorStateInfo stateInfo = m_anim.GetCurrentAnimatorStateInfo(0);
+            if (m_anim.IsInTransition(0) || (stateInfo.IsName(AnimatorCloseString) && stateInfo.normalizedTime < 1.0f))
                 return;
             gameObject.SetActive(false);
         }

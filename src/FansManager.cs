@@ -246,7 +246,12 @@ public class FansManager : BaseBehavior
 
     public void UpdateCurrentRank()
     {
-        m_currentRank = CalculateRank(m_playerProfile.Fans);
+        int newRank = CalculateRank(m_playerProfile.Fans);
+        if (newRank > m_currentRank)
+        {
+            m_rankedUp = true;
+        }
+        m_currentRank = newRank;
     }
 
     public int GetFriendRank(long fans)
@@ -489,7 +494,15 @@ public class FansManager : BaseBehavior
             // the scan.
             if (item.requiredFame <= currentFame)
             {
-                ItemType itemType = (ItemType)Enum.Parse(typeof(ItemType), item.type);
+                ItemType itemType;
+                try
+                {
+                    itemType = (ItemType)Enum.Parse(typeof(ItemType), item.type);
+                }
+                catch (ArgumentException)
+                {
+                    continue;
+                }
                 if (itemType == ItemType.Clothing ||
                     itemType == ItemType.DanceMove)
                 {

@@ -33,8 +33,11 @@ public class FansRenderer : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
-		// Uses FansManager.Instance before the null check in RenderToObjects, so this line needs
-		// the manager to exist.
+		// Skips the frame while the manager is missing, since the comparison below reads from it.
+		if (FansManager.Instance == null)
+		{
+			return;
+		}
 		if (m_lastRank != FansManager.Instance.GetCurrentRank().m_index 
             || m_lastFans != m_playerProfile.Fans)
         {

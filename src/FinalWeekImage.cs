@@ -74,8 +74,9 @@ public class FinalWeekImage : MonoBehaviour
             m_week10Camera.SetActive(true);
             wasdisabled = true;
         }
-        // Each capture makes new textures without destroying the previous ones; only
-        // DestroyTextures or OnDestroy free them.
+        // Each capture destroys the previous textures before making new ones; DestroyTextures
+        // or OnDestroy free the last ones.
+        DestroyTextures();
         m_renderTexture = new RenderTexture(m_imageWidth, m_imageHeight, 24);
         RenderTexture.active = m_renderTexture;
         m_texture = new Texture2D(m_renderTexture.width, m_renderTexture.height, TextureFormat.ARGB32, false);

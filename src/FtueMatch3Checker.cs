@@ -205,7 +205,7 @@ public class FtueMatch3Checker : MonoBehaviour
                         if (enable) {
                             spriteRenderer.material = m_ftueStencilledMaterial;
                         } else {
-                            spriteRenderer.material = null;
+                            spriteRenderer.material = m_spritesDefaultMaterial;
                         }
                     }
                 }

@@ -325,6 +325,10 @@ public class GachaDressPanel : BaseBehavior
                                     // is added back; this gives the increase over the base taken
                                     // from the first pass. Example: bonus 20 and base 0 give 120.
                                     totalFanBoost = (costumeBonus.m_bonusAmount + 100) - m_xWardrobeFansBaseValue;
+                                    if (!finalNumbers)
+                                    {
+                                        m_xWardrobeFansBaseValue = (level.m_totalQuantity == 0 ? 0 : costumeBonus.m_bonusAmount) + 100;
+                                    }
                                 }
                             }
 
@@ -454,7 +458,7 @@ public class GachaDressPanel : BaseBehavior
                 CostumeBonus crossboostBonus = HasBonusType(levelBonuses, CostumeBonusType.CrossWardrobeFans);
                 if (crossboostBonus != null)
                 {
-                    bonusAmount += crossboostBonus.m_bonusAmount - 100;
+                    bonusAmount += crossboostBonus.m_bonusAmount;
                 }
                 break;
             default:

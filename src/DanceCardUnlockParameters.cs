@@ -100,14 +100,23 @@ public class DanceCardUnlockParameters: BaseBehavior
 
 			yield return www;
 
-			scheduleJSON = www.text;
+			if (string.IsNullOrEmpty(www.error))
+			{
+				scheduleJSON = www.text;
+			}
 		}
 
 		// A response starting with '<' is taken to be an HTML error page and is not parsed.
 		if (!string.IsNullOrEmpty(scheduleJSON) && scheduleJSON[0] != '<')
 		{
-			m_blob = JsonUtility.FromJson<UnlockParameters>(scheduleJSON);
-
+			try
+			{
+				m_blob = JsonUtility.FromJson<UnlockParameters>(scheduleJSON);
+			}
+			catch (ArgumentException)
+			{
+				m_blob = null;
+			}
 		}
 		// The configured unlocks are replaced only if the data parses and its success flag is
 		// true.

@@ -170,7 +170,10 @@ public class GachaManager : MonoBehaviour
         {
             WWW scheduleWWW = new WWW(source);
             yield return scheduleWWW;
-            scheduleJSON = scheduleWWW.text;
+            if (string.IsNullOrEmpty(scheduleWWW.error))
+            {
+                scheduleJSON = scheduleWWW.text;
+            }
         }
 
         Schedule scheduleBlob = new Schedule();
@@ -179,15 +182,18 @@ public class GachaManager : MonoBehaviour
         // written to the cache.
         if (!string.IsNullOrEmpty(scheduleJSON) && (scheduleJSON[0] != '<'))
         {
-            scheduleBlob = JsonUtility.FromJson<Schedule>(scheduleJSON);
-            Save("GachaSchedule.json", scheduleJSON);
+            scheduleBlob = ParseSchedule(scheduleJSON);
+            if (scheduleBlob != null)
+            {
+                Save("GachaSchedule.json", scheduleJSON);
+            }
         }
         else
         {
             // Load returns an empty string when no cache exists. The success check below then
             // handles a missing or empty result.
             scheduleJSON = Load("GachaSchedule.json");
-            scheduleBlob = JsonUtility.FromJson<Schedule>(scheduleJSON);
+            scheduleBlob = ParseSchedule(scheduleJSON);
         }
 
         double currentTimeUtc = (GameManager.GetCurrentTime() - new System.DateTime(1970, 1, 1)).TotalSeconds;
@@ -344,6 +350,18 @@ public class GachaManager : MonoBehaviour
         }
 
         return false;
+    }
+
+    private static Schedule ParseSchedule(string json)
+    {
+        try
+        {
+            return JsonUtility.FromJson<Schedule>(json);
+        }
+        catch (ArgumentException)
+        {
+            return null;
+        }
     }
 
     private static void Save(string name, string data)

@@ -1446,7 +1446,7 @@ public class FameMap : MonoBehaviour
 
         NebulaSocialLookupResponse resp = operation.DeserializeResponse<NebulaSocialLookupResponse>();
 
-        if (resp.success == true)
+        if (resp != null && resp.success == true)
         {
             foreach (NebulaSocialInfo info in resp.ids)
             {

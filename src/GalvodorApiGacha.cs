@@ -185,7 +185,7 @@ public class GalvodorApiGacha : MonoBehaviour
         GalvodorApiGachaBusy = false;
 
         GachaResponseBlob data = operation.DeserializeResponse<GachaResponseBlob>();
-        if (data.success)
+        if (data != null && data.success)
         {
 			// The rewards go into the local inventory before GachaSuccess. The fan-boost and
 			// old-quantity maths treat the inventory as already including this bag.

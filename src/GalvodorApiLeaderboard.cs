@@ -511,7 +511,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
         yield return StartCoroutine(m_galvodorApiAdapter.WaitOnOperationRepeat(op));
 
         LeaderboardResponseData resp = op.DeserializeResponse<LeaderboardResponseData>();
-        if (resp.success)
+        if (resp != null && resp.success)
             LeaderboardInfo = resp.lbParams;
 
         if (SetLeaderboard(Leaderboard, resp, false))
@@ -539,7 +539,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
         yield return StartCoroutine(m_galvodorApiAdapter.WaitOnOperationRepeat(op));
 
         LeaderboardTypeResponseData resp = op.DeserializeResponse<LeaderboardTypeResponseData>();
-        if (resp.success)
+        if (resp != null && resp.success)
         {
             LeaderboardInfo = resp.currentParams;
 
@@ -570,7 +570,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
         yield return StartCoroutine(m_galvodorApiAdapter.WaitOnOperationRepeat(op));
 
         LeaderboardResponseData resp = op.DeserializeResponse<LeaderboardResponseData>();
-        if (resp.success)
+        if (resp != null && resp.success)
             LeaderboardInfo = resp.lbParams;
 
         // Only a score post replaces the pending bucket list from its response.
@@ -691,7 +691,7 @@ public class GalvodorApiLeaderboard : MonoBehaviour
 
         bool sendHarvestAnalytic = false;
 
-        if (resp.success)
+        if (resp != null && resp.success)
         {
             resp.leaderboardData.success = resp.success;
 

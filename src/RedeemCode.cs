@@ -89,7 +89,7 @@ public class RedeemCode : MonoBehaviour
 
 				// Deserialization happens without checking the operation for errors.
 				RedeemResponseBlob response = operation.DeserializeResponse<RedeemResponseBlob>();
-				if (response.success)
+				if (response != null && response.success)
 				{
 					 // success means the request was handled; accepted means the code itself was
 					 // valid.

@@ -409,7 +409,7 @@ public class ShopManager : BaseBehavior, IStoreListener
 			GalvodorApiOperation operation = m_galvodorApiAdapter.Download("/iaps/" + m_playerProfile.StoreGalvodorId + skuString, null, null, null);
 			yield return StartCoroutine(operation);
 			IapBlob nebulaBlob = operation.DeserializeResponse<IapBlob>();
-			if (nebulaBlob.success)
+			if (nebulaBlob != null && nebulaBlob.success)
 			{
 				// Only the storeId is taken from the server entry; all other fields come from the
 				// schedule source. Server entries whose id has no local match are ignored.

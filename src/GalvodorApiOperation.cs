@@ -160,10 +160,11 @@ public abstract class GalvodorApiOperation : System.Collections.IEnumerator
     {
         GalvodorApiOperation operation = (GalvodorApiOperation)asynchronousResult.AsyncState;
         HttpWebRequest request = operation.m_httpRequest;
+        HttpWebResponse response = null;
 
         try
         {
-            HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
+            response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
             Stream responseStream = response.GetResponseStream();
             Stream stream = responseStream;
             string encoding = response.GetResponseHeader("Content-Encoding");
@@ -201,8 +202,17 @@ public abstract class GalvodorApiOperation : System.Collections.IEnumerator
         {
             operation.OperationCompleteCallback(null, null, ex);
         }
+        catch (Exception ex)
+        {
+            operation.OperationCompleteCallback(null, null, new WebException(ex.Message, ex));
+        }
         finally
         {
+            if (response != null)
+            {
+                response.Close();
+            }
+
             // Set in finally so MoveNext stops the coroutine whether the request succeeded or
             // failed.
             operation.Done = true;
@@ -241,6 +251,8 @@ public abstract class GalvodorApiOperation : System.Collections.IEnumerator
 
                 Stream responseStream = ex.Response.GetResponseStream();
                 StreamReader streamReader = new StreamReader(responseStream);
+                streamReader.Close();
+                ex.Response.Close();
             }
             else
             {

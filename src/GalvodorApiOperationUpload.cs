@@ -57,7 +57,7 @@ public class GalvodorApiOperationUpload : GalvodorApiOperation
     {
         IAsyncResult requestStreamResult = this.m_httpRequest.BeginGetRequestStream(new AsyncCallback(GetRequestStreamCallback), this);
         // This timeout only covers obtaining the request stream; the response started later in
-        // GetRequestStreamCallback gets no wait registered.
+        // GetRequestStreamCallback registers its own wait.
         ThreadPool.RegisterWaitForSingleObject(requestStreamResult.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), this, DefaultTimeout, true);
     }
 
@@ -80,11 +80,18 @@ public class GalvodorApiOperationUpload : GalvodorApiOperation
             postStream.Close();
 
             // Start the web request and pass the operation to the response callback  
-            request.BeginGetResponse((new AsyncCallback(GetResponseCallback)), operation);
+            IAsyncResult responseResult = request.BeginGetResponse((new AsyncCallback(GetResponseCallback)), operation);
+            ThreadPool.RegisterWaitForSingleObject(responseResult.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), operation, DefaultTimeout, true);
         }
         catch (WebException ex)
         {
             operation.OperationCompleteCallback(null, null, ex);
+            operation.Done = true;
+            operation.Started = false;
+        }
+        catch (Exception ex)
+        {
+            operation.OperationCompleteCallback(null, null, new WebException(ex.Message, ex));
             operation.Done = true;
             operation.Started = false;
         }

@@ -168,7 +168,7 @@ public abstract class GalvodorHeaderSign
 	{
 		DateTime date = DateTime.UtcNow;
 		// This date is taken in UTC, and the server has to rebuild this exact string.
-		string longDate = date.ToString("yyyyMMddTHHmmss");
+		string longDate = date.ToString("yyyyMMddTHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 		return SignWithDate(method, uri, headers, payload, id, secret, longDate);
 	}
 }

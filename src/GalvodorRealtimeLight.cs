@@ -52,9 +52,8 @@ public class GalvodorRealtimeLight : MonoBehaviour
 				GameObject extraShadowCaster = m_extraShadowCasters[i];
 				if (extraShadowCaster)
 				{
-					// This overload clears the list on every call, so only the last non-null
-					// caster's renderers are kept.
-					extraShadowCaster.GetComponentsInChildren<Renderer>(m_extraShadowCastersList);
+					// Renderers of every non-null caster are appended to the list.
+					m_extraShadowCastersList.AddRange(extraShadowCaster.GetComponentsInChildren<Renderer>());
 				}
 			}
 		}

@@ -284,6 +284,7 @@ public class I2Tags : BaseBehavior
 		{
 			m_variables[name].valueCallback = callback;
 		}
+		m_variables[name].UseCallbackIfNotNull(true);
 	}
 
 	void EnsureVariables()

@@ -296,6 +296,7 @@ public class JudgeActors : BaseBehavior
             
         } else {
             
+            m_happyAnim = false;
             if (score > 7) // hard code, tie Show and Comment together
             {
                 m_happyAnim = true;

@@ -365,7 +365,7 @@ public class LeaderboardCharacterManager : BaseBehavior
         {
             m_activeIndex = thisPlayerIndex;
         }
-        else // In the final show, start off on the 1st place couple
+        else // In the final show, start off on the last place couple; LeaderboardEndOfWeek pans to the 1st
         {
             // The index of the last couple.
             m_activeIndex = m_coupleCount - 1;
@@ -603,7 +603,7 @@ public class LeaderboardCharacterManager : BaseBehavior
         int leftIndex = m_activeIndex;
         int rightIndex = m_activeIndex;
         var leaderboardData = LeaderboardDataToUse();
-        InitialiseAllCoupleCustomisations(m_leaderboardCharacters[m_activeIndex], true, leaderboardData.m_players[m_activeIndex].metadata);
+        InitialiseAllCoupleCustomisations(m_leaderboardCharacters[m_activeIndex], m_activeIndex == thisPlayerIndex, leaderboardData.m_players[m_activeIndex].metadata);
 	
         for (int i = 1; i < m_coupleCount; ++i)
         {
@@ -799,7 +799,7 @@ public class LeaderboardCharacterManager : BaseBehavior
     public void UpdatePlayerCharacterData()
     {
         var leaderboardData = LeaderboardDataToUse();
-        InitialiseAllCoupleCustomisations(m_leaderboardCharacters[m_activeIndex], true, leaderboardData.m_players[m_activeIndex].metadata);
+        InitialiseAllCoupleCustomisations(m_leaderboardCharacters[thisPlayerIndex], true, leaderboardData.m_players[thisPlayerIndex].metadata);
     }
 
     public string GetPlayerName(int playerIndex)

@@ -131,6 +131,12 @@ public class LeaderboardStats : MonoBehaviour
 
     private void Success()
     {
+        // The selection is cleared when this object is disabled, so a late result is ignored.
+        if (m_activeCharacter < 0)
+        {
+            return;
+        }
+
         // Fans/Rank
         long score = (long)(m_leaderboardData.m_players[m_activeCharacter].score + m_leaderboardData.m_players[m_activeCharacter].metadata.initialFame);
         // Fans and rank use score plus initialFame, e.g. score 1200 with initialFame 300 shows

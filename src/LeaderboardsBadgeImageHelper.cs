@@ -38,9 +38,11 @@ public class LeaderboardsBadgeImageHelper : FullInspector.BaseBehavior
                     image = m_defaultImage;
                 }
 
-                // Only the m_target reference changes; no sprite or component on screen is
-                // touched.
-                m_target = image;
+                // The chosen image's sprite is shown on m_target.
+                if (image != null)
+                {
+                    m_target.sprite = image.sprite;
+                }
                 m_currentBadgeLevel = badgeLevel;
             }
         }

@@ -249,6 +249,7 @@ public class LightingRig : MonoBehaviour
         if (!isActiveAndEnabled)
         {
             ms_currentRig = m_previousRig;
+            m_previousRig = null;
             if (ms_currentRig != null)
             {
                 ms_currentRig.Restore();
@@ -373,7 +374,12 @@ public class LightingRig : MonoBehaviour
                 {
                     break;
                 }
+                var previousShadowMap = m_lightShadowMap[currentLight];
                 SetupLight(currentLight, light, realtimeLight.CutShadows);
+                if (m_lastUpdateTime == Time.frameCount)
+                {
+                    m_lightShadowMap[currentLight] = previousShadowMap;
+                }
 
                 if (m_shadowTexture && realtimeLight.CastShadows && m_camera
                     && m_lastUpdateTime != Time.frameCount)
@@ -382,14 +388,6 @@ public class LightingRig : MonoBehaviour
                     {
                         Debug.LogWarning("Not enough shadowmap for all cameras!");
                         continue;
-                    }
-
-                    m_extraCommandBuffer.Clear();
-                    m_extraCommandBuffer.SetRenderTarget(m_shadowTexture);
-
-                    foreach (var caster in realtimeLight.ExtraShadowCasters)
-                    {
-                        m_extraCommandBuffer.DrawRenderer(caster, m_shadowPassMaterial);
                     }
 
                     // Light 0 gets cell x 0 to 0.5 and light 1 gets 0.5 to 1 of the texture width.
@@ -413,11 +411,25 @@ public class LightingRig : MonoBehaviour
                     m_camera.transform.position = light.transform.position;
                     m_camera.transform.rotation = light.transform.rotation;
                     m_camera.Render();
-                    // Extra casters are drawn into the same atlas after the camera render, with no
-                    // viewport of their own.
+                    m_extraCommandBuffer.Clear();
+                    m_extraCommandBuffer.SetRenderTarget(m_shadowTexture);
+                    m_extraCommandBuffer.SetViewport(m_camera.pixelRect);
+                    m_extraCommandBuffer.SetViewProjectionMatrices(m_camera.worldToCameraMatrix, m_camera.projectionMatrix);
+
+                    foreach (var caster in realtimeLight.ExtraShadowCasters)
+                    {
+                        m_extraCommandBuffer.DrawRenderer(caster, m_shadowPassMaterial);
+                    }
+                    // Extra casters are drawn into the same atlas after the camera render, within
+                    // this light's cell viewport and view.
                     Graphics.ExecuteCommandBuffer(m_extraCommandBuffer);
                 }
             }
+        }
+
+        for (int i = currentLight + 1; i < m_maxLights; ++i)
+        {
+            ClearLight(i);
         }
 
         if (m_projection != null)

@@ -438,6 +438,8 @@ public class Match3EndGame : BaseBehavior
 
         // Back to Idle, so BeginMovesCountdown can run again.
         m_endGameState = EndGameState.Idle;
+        m_bombCounter = 0;
+        m_moveTimer = 0.0f;
 
         this.gameObject.SetActive(false);
     }

@@ -203,9 +203,9 @@ public partial class Match3Script : MonoBehaviour {
                else {
                   // Locate first available colour for the threat.
                   int colorIndex = 0;
-                  // The colour index is compared to the bound only after the array is read. If no
-                  // colour has a match count above zero, the array is read at Length.
-                  while(m_coreLoopScoreData.m_tileMatchesByColour[colorIndex] == 0 && colorIndex < m_colourMappings.Length) {
+                  // The colour index is compared to the bound before the array is read. If no
+                  // colour has a match count above zero, the last colour is used.
+                  while(colorIndex < m_colourMappings.Length - 1 && m_coreLoopScoreData.m_tileMatchesByColour[colorIndex] == 0) {
                      colorIndex++;
                   }
                   DelayRemoveCharge(gridIndex, colorIndex, effect.m_quantity); 

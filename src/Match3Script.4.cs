@@ -787,9 +787,9 @@ public partial class Match3Script : MonoBehaviour
                             {
                                 ReduceThreat(tileScript.m_threat);
 
-                                if (m_threat.m_destroySound != null)
+                                if (tileScript.m_threat.m_destroySound != null)
                                 {
-                                    AkSoundEngine.PostEvent(m_threat.m_destroySound, WwiseAudioEvent.DefaultSoundObject);
+                                    AkSoundEngine.PostEvent(tileScript.m_threat.m_destroySound, WwiseAudioEvent.DefaultSoundObject);
                                 }
 
                                 SpawnDestroyEffect(index);

@@ -305,7 +305,7 @@ public partial class Match3Script : MonoBehaviour
                             GameObject tile = WakeTile(colId, spawnRowId);
 
                             // Check to spawn a threat
-                            if (SpawnThreat(m_gridWidth * m_gridHeight - m_totalThreatsOnBoard) && threatsThisRefresh < 2)
+                            if (threatsThisRefresh < 2 && SpawnThreat(m_gridWidth * m_gridHeight - m_totalThreatsOnBoard))
                             {
                                 SetupThreat(tileIndex);
                                 threatsThisRefresh++;

@@ -502,7 +502,7 @@ public partial class Match3Script : MonoBehaviour
                         // After one threat has been tried on this tile, threatPlaced forces later
                         // retries to use a normal colour, so a tile never rolls for a second
                         // threat and the loop cannot keep re-spawning threats.
-                        if (!SpawnThreat(tileIndex) || threatPlaced)
+                        if (threatPlaced || !SpawnThreat(tileIndex))
                         {
                             // a threat that would create a match is replaced by a normal tile
                             if (threatPlaced)
@@ -598,12 +598,10 @@ public partial class Match3Script : MonoBehaviour
                     if (levelObjective.m_threats[j].m_name == "Move Bomb")
                     {
                         // The Move Bomb effect is rewritten on the shared Match3Threats asset
-                        // entry, not a copy, so the longer timer stays in place for later levels
-                        // until another load sets it again.
-                        if (moveBombAbility != null && 
-                            m_match3Threats.m_threats[i].m_threatEffects[0].m_kValue != moveBombDefaultCount)
+                        // entry, not a copy, so each load sets it for the current ability state.
+                        if (m_match3Threats.m_threats[i].m_threatEffects[0].m_kValue != moveBombDefaultCount)
                         {
-                            // if buff active, set move count
+                            // set move count for buff or default
                             ThreatEffect moveBomb = m_match3Threats.m_threats[i].m_threatEffects[0];
                             moveBomb.m_kValue = moveBombDefaultCount;
                             m_match3Threats.m_threats[i].m_threatEffects[0] = moveBomb;

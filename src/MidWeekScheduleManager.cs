@@ -133,6 +133,10 @@ public class MidWeekScheduleManager : MonoBehaviour
 			{
 				StartCoroutine(Setup(parametersSource));
 			}
+			else
+			{
+				m_initialising = false;
+			}
 				});
 		yield break;
 	}
@@ -150,21 +154,29 @@ public class MidWeekScheduleManager : MonoBehaviour
 		if(!string.IsNullOrEmpty(source)){
 			WWW www = new WWW(source);
 			yield return www;
-			scheduleJSON = www.text;
+			if(string.IsNullOrEmpty(www.error))
+				scheduleJSON = www.text;
 		}
 
 		m_Schedule = new Schedule();
 		// A body starting with '<' is taken as markup rather than JSON, so the schedule is read
-		// from the cached copy instead. Only a fresh JSON body overwrites the cache.
-		if(!string.IsNullOrEmpty(scheduleJSON) && scheduleJSON[0] != '<')
+		// from the cached copy instead. Only a fresh JSON body that parses overwrites the cache.
+		try
 		{
-			m_Schedule = JsonUtility.FromJson<Schedule>(scheduleJSON);
-			Save("MidWeekSchedule.json", scheduleJSON);
+			if(!string.IsNullOrEmpty(scheduleJSON) && scheduleJSON[0] != '<')
+			{
+				m_Schedule = JsonUtility.FromJson<Schedule>(scheduleJSON);
+				Save("MidWeekSchedule.json", scheduleJSON);
+			}
+			else
+			{
+				scheduleJSON = Load("MidWeekSchedule.json");
+				m_Schedule = JsonUtility.FromJson<Schedule>(scheduleJSON);
+			}
 		}
-		else
+		catch (ArgumentException)
 		{
-			scheduleJSON = Load("MidWeekSchedule.json");
-			m_Schedule = JsonUtility.FromJson<Schedule>(scheduleJSON);
+			m_Schedule = null;
 		}
 
 		//Calculate time window of current schedule item

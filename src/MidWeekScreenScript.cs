@@ -205,6 +205,7 @@ public class MidWeekScreenScript : BaseBehavior
     /// </summary>
     char[] m_delimiterChars = { ' ', ',', '\t' };
     private bool m_parametersLoaded = false;
+    private bool m_loadingFinished = false;
 
     /// <summary>
     /// All the currently active/alive emoji game objects that can be tapped by the player
@@ -311,8 +312,11 @@ public class MidWeekScreenScript : BaseBehavior
     {
         yield return StartCoroutine(FetchParameters(MidWeekScheduleManager.Instance.GetParametersSource()));
 
-        // When loading fails, the emoji counters are never allocated and the background image is
+        // The emoji counters are always allocated. When loading fails, the background image is
         // never loaded.
+        m_emojiOccurences = new int[m_emojiSprites.Length];
+        m_registeredEmojiClicks = new int[m_emojiSprites.Length];
+        m_loadingFinished = true;
         if(m_parametersLoaded == true)
         {
             // The per-table sums are computed but never used afterwards.
@@ -406,9 +410,10 @@ public class MidWeekScreenScript : BaseBehavior
             }
         }
         m_iDressScoreIndex = 0;
+        m_loadingFinished = false;
 
         // This coroutine and AddEmojisToScreen below both start in the same frame. Spawning waits
-        // 3 seconds first and relies on loading finishing within that time, because it uses the
+        // 3 seconds first and then until loading finishes, because it uses the counts, the
         // counters and the chance index that loading sets.
         StartCoroutine(LoadParameters());
 
@@ -465,6 +470,14 @@ public class MidWeekScreenScript : BaseBehavior
         // give the player a few seconds to see the initial instructions before we present
         // them with their first emoji
         yield return new WaitForSeconds(3.0f);
+
+        // spawning needs the loaded counts, counters and chance index
+        while (!m_loadingFinished)
+        {
+            yield return null;
+        }
+        numOfRounds = m_customParams.numberOfRounds;
+        numToAdd = m_customParams.numberOfEmojisPerRound;
 
         // add one batch of emojis for each round and them invoke the count up
         for (int iRounds = 0; iRounds < numOfRounds; ++iRounds)
@@ -780,8 +793,8 @@ public class MidWeekScreenScript : BaseBehavior
         // follow may not be filled.
         m_customisationData.Data.m_clothes.TryGetItem(m_playerProfile.FemaleCharacter.clothingId, out recipe);
 
-        // Compares the whole outfit tag string, not individual tags, and ignores case.
-        bool clothingAppropriate = (recipe.m_outfitTags.ToLower() == m_requiredColour.ToLower());
+        // Compares each individual outfit tag with the requirement, and ignores case.
+        bool clothingAppropriate = !string.IsNullOrEmpty(recipe.m_outfitTags) && recipe.m_outfitTags.ToLower().Split(m_delimiterChars).Contains(m_requiredColour.ToLower());
 
         // record rarity of player's item for analytics
         m_dressRarity = recipe.m_rarity;
@@ -877,7 +890,7 @@ public class MidWeekScreenScript : BaseBehavior
     /// </summary>
     private bool TestAgainstFilter(string[] tags, string filter)
     {
-        string[] filters = !string.IsNullOrEmpty(filter) ? filter.Split(m_delimiterChars) : null;
+        string[] filters = !string.IsNullOrEmpty(filter) ? filter.Split(m_delimiterChars, StringSplitOptions.RemoveEmptyEntries) : null;
 
         // No tags never match.
         if (tags == null)

@@ -191,6 +191,10 @@ public class NetSpinnerManager : BaseBehavior
 		{
 			m_fadeDirection = -1f;
 		}
+		else if (m_anyActive && m_fadeDirection < 0f)
+		{
+			m_fadeDirection = 1f;
+		}
 		// Fading out
 		if (m_fadeDirection < 0f)
 		{

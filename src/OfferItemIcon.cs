@@ -40,6 +40,8 @@ public class OfferItemIcon : MonoBehaviour
 					m_gachaLogo.sprite = thumbnail.m_gachaLogo;
 				}
 			}
+		} else {
+			m_itemArea.SetActive(false);
 		}
 		// Falls back to a sibling UIScaler when none is assigned, then rescales for the new
 		// content.

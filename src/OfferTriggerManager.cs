@@ -273,6 +273,10 @@ public class OfferTriggerManager : MonoBehaviour
             {
                 PlayerProfile.TriggeredOffer triggeredOffer = triggeredOffers[i];
                 OfferTrigger offerTrigger = GetOfferTrigger(triggeredOffer.TriggerId);
+                if (offerTrigger == null)
+                {
+                    continue;
+                }
                 ActiveTriggers activeTrigger = CreateActiveTrigger(offerTrigger, triggeredOffer.TriggerTime);
                 int remTime = activeTrigger.TriggerTime + activeTrigger.Duration - GetUtc();
                 // Expired offers are dropped from both the profile and the active set.
@@ -306,7 +310,7 @@ public class OfferTriggerManager : MonoBehaviour
             OfferTrigger offerTrigger = GetOfferTrigger(offer.TriggerId);
             // A subsequent trigger fires only after its Delay, in seconds, has passed since it was
             // queued.
-            if (offer.TriggerTime + offerTrigger.Delay < GetUtc())
+            if (offerTrigger != null && offer.TriggerTime + offerTrigger.Delay < GetUtc())
             {
                 TriggerSubsequentOffer(offerTrigger);
             }
@@ -431,7 +435,7 @@ public class OfferTriggerManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns null for an unknown id. Callers dereference the result without checking.
+    /// Returns null for an unknown id. Most callers dereference the result without checking.
     /// </summary>
     private OfferTrigger GetOfferTrigger(string triggerId)
     {

@@ -167,7 +167,7 @@ public class OfferWallRewardsManager : MonoBehaviour
             StartCoroutine(m_playerProfile.GiveCurrency(diamondAmount, "offerwall"));
             ShowRewardPopup();
         }
-        else if (m_offerWallPopup.activeInHierarchy)
+        else if (!m_offerWallPopup.activeInHierarchy)
         {
             ShowNoRewardPopup();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -31,9 +32,8 @@ public class Pair<T1, T2> : IEquatable<Pair<T1, T2>>
     /// </summary>
     public bool Equals(Pair<T1, T2> other)
     {
-        // First.Equals and Second.Equals are called on this pair's own fields, so a null First or
-        // Second throws.
-        return other != null && other.First.Equals(First) && other.Second.Equals(Second);
+        // The default equality comparers are used, so a null First or Second is compared safely.
+        return other != null && EqualityComparer<T1>.Default.Equals(other.First, First) && EqualityComparer<T2>.Default.Equals(other.Second, Second);
     }
 
     /// <summary>
@@ -51,6 +51,6 @@ public class Pair<T1, T2> : IEquatable<Pair<T1, T2>>
     public override int GetHashCode()
     {
         // XOR gives the same hash when the two fields are swapped, and zero when both hash alike.
-        return First.GetHashCode() ^ Second.GetHashCode();
+        return EqualityComparer<T1>.Default.GetHashCode(First) ^ EqualityComparer<T2>.Default.GetHashCode(Second);
     }
 }

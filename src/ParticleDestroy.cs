@@ -45,9 +45,9 @@ public class ParticleDestroy : MonoBehaviour {
             for (int i = 0; i < m_systems.Count; i++)
             {
                 ParticleSystem sys = m_systems[i];
-                // A destroyed system counts as done, and IsAlive(false) checks each tracked system
-                // alone, not its children.
-                if (sys && sys.IsAlive(false))
+                // A destroyed system counts as done, and IsAlive(true) checks each tracked system
+                // together with its children.
+                if (sys && sys.IsAlive(true))
                 {
                     systemsAreDone = false;
                     break;

@@ -184,6 +184,10 @@ public class ParticleTransitionHelper : IDisposable
         }
 
         RectTransform targetTransform = targetObject.GetComponent<RectTransform>();
+        if (targetTransform == null)
+        {
+            return new Vector3(0f, 0f, 0f);
+        }
         Vector3 worldPos = targetTransform.transform.position;
 
         Image image = targetObject.GetComponent<Image>();

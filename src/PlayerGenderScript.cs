@@ -115,7 +115,7 @@ public class PlayerGenderScript: MonoBehaviour
 				ProDancers.Instance.FillInProDancerFeatures(newProDancer, ref male);
 				CharacterData defaultPlayerCharacterData = m_playerProfile.GetDefaultCharacterData ();
 				ProDancers.Instance.RemoveProDancerFeatures(ref female, ref defaultPlayerCharacterData, false);
-				m_playerProfile.BeginCustomisationChange (m_playerProfile.GetDefaultCharacterData(), newProDancer.m_characterData);
+				m_playerProfile.BeginCustomisationChange (female, male);
             }
 
 			I2Tags.SetGlobalVariable ("PRO_DANCER_NAME", newProDancer.m_name);

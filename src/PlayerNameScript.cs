@@ -100,7 +100,7 @@ public class PlayerNameScript : BaseBehavior
 	private void ExtractProfanities(string source)
 	{
 		//sanitise for differently encoded line endings, then split into lines
-		string[] profanitiesToSplit = source.Replace("\r\n", "\n").Replace("\r", "\n").ToLower().Split("\n"[0]);
+		string[] profanitiesToSplit = source.Replace("\r\n", "\n").Replace("\r", "\n").ToLower().Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		m_profanities = new Profanity[profanitiesToSplit.Length];
 		for (int i = 0; i < profanitiesToSplit.Length; i++)
 		{
@@ -184,7 +184,7 @@ public class PlayerNameScript : BaseBehavior
 		switch (submittedName)
 		{
 			case "":
-				// An empty name counts as too short during the first-time flow or when a gender
+				// An empty name counts as too short during the first-time flow or when no gender
 				// change is pending. Otherwise it lets a player keep the current name.
 				if (FtueStoreState.IsInFTUE() || m_playerGenderScript.PendingGender() != ProDancers.Instance.IsMale(m_playerProfile.PartnerProDancer))
 				{

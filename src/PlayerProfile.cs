@@ -1069,10 +1069,13 @@ public class PlayerProfile : MonoBehaviour
 		AnalyticsInfo = new AnalyticsData();
         m_femaleCharacterData = GetDefaultCharacterData();
 		m_maleCharacterData = GetDefaultPartnerCharacterData();
+#if UNITY_IOS || UNITY_TVOS
 		StoreName = "AppleAppStore";
 		StoreGalvodorId = "apple";
+#else
 		StoreGalvodorId = "googleplay";
 		StoreName = "GooglePlay";
+#endif
 		HardCurrency = 0;
 	}
 

@@ -17,19 +17,21 @@ public class GameObjectAsset
 		LoadOperation op;
 		// A second request for the same definition reuses the running load instead of starting
 		// another one.
-		if (!ms_loadOperations.TryGetValue(assetDefinition, out op)) {
-			op = new LoadOperation();
-			op.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<UnityEngine.GameObject>(assetDefinition, true);
-			ms_loadOperations.Add(assetDefinition, op);
+		lock (ms_loadOperations) {
+			if (!ms_loadOperations.TryGetValue(assetDefinition, out op)) {
+				op = new LoadOperation();
+				op.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<UnityEngine.GameObject>(assetDefinition, true);
+				ms_loadOperations.Add(assetDefinition, op);
+			}
+			op.m_useCount++;
 		}
-		op.m_useCount++;
 
 		m_assetDefinition = assetDefinition;
 		m_loadOperation = op;
 	}
 	/// <summary>
-	/// The finalizer runs on the GC thread and touches the static dictionary without a lock, so
-	/// callers should call Finished themselves.
+	/// The finalizer runs on the GC thread; the static dictionary is locked, but callers should
+	/// still call Finished themselves.
 	/// </summary>
 	~GameObjectAsset()
 	{
@@ -57,8 +59,10 @@ public class GameObjectAsset
 	public void Finished()
 	{
 		if (m_loadOperation != null) {
-			if (m_loadOperation.Finished(m_assetDefinition))
-				ms_loadOperations.Remove(m_assetDefinition);
+			lock (ms_loadOperations) {
+				if (m_loadOperation.Finished(m_assetDefinition))
+					ms_loadOperations.Remove(m_assetDefinition);
+			}
 
 			m_assetDefinition = string.Empty;
 			m_loadOperation = null;
@@ -95,12 +99,14 @@ public class MaterialAsset
 	public MaterialAsset(string assetDefinition)
 	{
 		LoadOperation op;
-		if (!ms_loadOperations.TryGetValue(assetDefinition, out op)) {
-			op = new LoadOperation();
-			op.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<UnityEngine.Material>(assetDefinition, true);
-			ms_loadOperations.Add(assetDefinition, op);
+		lock (ms_loadOperations) {
+			if (!ms_loadOperations.TryGetValue(assetDefinition, out op)) {
+				op = new LoadOperation();
+				op.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<UnityEngine.Material>(assetDefinition, true);
+				ms_loadOperations.Add(assetDefinition, op);
+			}
+			op.m_useCount++;
 		}
-		op.m_useCount++;
 
 		m_assetDefinition = assetDefinition;
 		m_loadOperation = op;
@@ -127,8 +133,10 @@ public class MaterialAsset
 	public void Finished()
 	{
 		if (m_loadOperation != null) {
-			if (m_loadOperation.Finished(m_assetDefinition))
-				ms_loadOperations.Remove(m_assetDefinition);
+			lock (ms_loadOperations) {
+				if (m_loadOperation.Finished(m_assetDefinition))
+					ms_loadOperations.Remove(m_assetDefinition);
+			}
 
 			m_assetDefinition = string.Empty;
 			m_loadOperation = null;

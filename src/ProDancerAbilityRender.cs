@@ -114,8 +114,8 @@ public class ProDancerAbilityRender : MonoBehaviour
       float sliderStart = sliderMinX + newTransform.rect.width * 0.5f;
       float sliderEnd = sliderMaxX - sliderMinX - newTransform.rect.width;
 
-      // With a single ability, count - 1 is zero and this integer division throws.
-      position.x = sliderStart + sliderEnd * i / (count - 1);
+      // With a single ability, count - 1 is zero, so that button is placed at the start.
+      position.x = count > 1 ? sliderStart + sliderEnd * i / (count - 1) : sliderStart;
       newTransform.localPosition = position;
 
       m_abilityButtons.Add(newButton);

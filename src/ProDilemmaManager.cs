@@ -196,7 +196,7 @@ public class ProDilemmaManager : MonoBehaviour
 			yield return www;
 
 			proDilemmaJSON = www.text;
-			if (!string.IsNullOrEmpty(proDilemmaJSON))
+			if (string.IsNullOrEmpty(www.error) && !string.IsNullOrEmpty(proDilemmaJSON))
 			{
 				useLastSave = false;
 				Save("ProDilemmas.json", proDilemmaJSON);
@@ -206,15 +206,15 @@ public class ProDilemmaManager : MonoBehaviour
 
 		if (useLastSave)
 		{
-			// Load returns an empty string when no cache exists, not null, so this file path
-			// always goes on to parse.
+			// Load returns an empty string when no cache exists, not null; an empty result is
+			// not parsed.
 			proDilemmaJSON = Load("ProDilemmas.json");
 		}
 
 		// If the serialized container is null, nothing is parsed and the unused list stays empty.
 		if (m_proDilemmas != null)
 		{
-			if (proDilemmaJSON != null)
+			if (!string.IsNullOrEmpty(proDilemmaJSON))
 			{
 				m_proDilemmas = JsonUtility.FromJson<ProDilemmaManager.DilemmaContainer>(proDilemmaJSON);
 			}
@@ -485,6 +485,11 @@ public class ProDilemmaManager : MonoBehaviour
 		}
 		else if (rewardType == "E")
 		{
+			if (m_doubleReward)
+			{
+				rewardValue *= 2;
+			}
+
 			analytics.Add("energy_in", rewardValue);
 			analytics.Add("energy_balance", m_playerProfile.Energy);
 
@@ -511,6 +516,11 @@ public class ProDilemmaManager : MonoBehaviour
 		}
 		else if (rewardType == "S")
 		{
+			if (m_doubleReward)
+			{
+				rewardValue *= 2;
+			}
+
 			analytics.Add("stars", rewardValue);
 			analytics.Add("stars_balance", m_playerProfile.Stars);
 

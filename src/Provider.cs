@@ -80,7 +80,7 @@ public class provider : MonoBehaviour
         #region Init Unity Ads
         if (Advertisement.isSupported)
         {
-            string gameId = m_unityAdsGameIdAndroid;
+            string gameId = Application.platform == RuntimePlatform.IPhonePlayer ? m_unityAdsGameIdIOS : m_unityAdsGameIdAndroid;
             bool testModeEnabled = false;
             Debug.Log("Video initialising with id " + gameId);
             Advertisement.Initialize(gameId, testModeEnabled);
@@ -352,9 +352,12 @@ public class provider : MonoBehaviour
     public void ShowNormalAd()
     {
         System.GC.Collect();
-        Advertisement.Show();
+        // Paused before Show, so a result that comes back at once (no ad filled) resumes it.
         isAdShow = true;
         Timepause();
+        var normalOptions = new ShowOptions();
+        normalOptions.resultCallback = HandleUnityAdsShowResult;
+        Advertisement.Show(null, normalOptions);
     }
 
     public bool IsAdReady()

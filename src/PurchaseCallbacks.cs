@@ -84,9 +84,9 @@ public class PurchaseCallbacks
 
     static void DoCallbacks(List<PurchaseCallback> callbacks)
     {
-        // Callbacks run in registration order; the list must not change during the loop or foreach
-        // throws.
-        foreach (var item in callbacks)
+        // Callbacks run in registration order over a snapshot, so the list may change during the
+        // loop.
+        foreach (var item in callbacks.ToArray())
         {
             if (item != null)
             {

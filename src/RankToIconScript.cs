@@ -17,7 +17,7 @@ public class RankToIconScript : MonoBehaviour
 
 	private void SetRankTexture(int rank)
 	{
-		if(m_rankImage!=null)
+		if(m_rankImage!=null && FansManager.Instance!=null)
 			m_rankImage.sprite = FansManager.Instance.GetRankInfo(rank).m_sprite;
 	}
 

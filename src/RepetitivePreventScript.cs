@@ -109,8 +109,8 @@ public class RepetitivePreventScript : BaseBehavior
 		inputMusic.name = input_track;
 		inputMusic.id = GetID (input_track);
 
-		// IsCorrectSKU tests the IN flag while both replacement branches filter on US, so a track
-		// can be rejected here and its replacement drawn from a differently flagged pool.
+		// IsCorrectSKU tests the US flag, the same flag both replacement branches filter on, so a
+		// rejected track's replacement is drawn from a pool that passes the same check.
 		if (IsRepeat (inputMusic) || !IsCorrectSKU(inputMusic)) {
 			// With isFixDanceType the replacement keeps the input's dance and music type and only
 			// the track within that dance changes.
@@ -524,9 +524,9 @@ public class RepetitivePreventScript : BaseBehavior
 			break;
 		}
 
-		// A track counts as correct only if its flags include IN; e.g. a flag value of 6 (US|IN)
-		// passes, 3 (UK|US) fails.
-		int SKUFlag = (int)MusicSKU.IN;
+		// A track counts as correct only if its flags include US; e.g. a flag value of 3 (UK|US)
+		// passes, 5 (UK|IN) fails.
+		int SKUFlag = (int)MusicSKU.US;
 		if ((tempMusicList [inputMusic.id - 1].m_Sku & (MusicSKU)SKUFlag) == 0) {
 			return false;
 		}

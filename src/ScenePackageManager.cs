@@ -981,6 +981,7 @@ public class ScenePackageManager : Singleton<ScenePackageManager>
                 managed.m_priority                                          = ScenePackage.PriorityType.PreloadPermanentDemanded;
                 break;
             case ScenePackage.PriorityType.PreloadDemanded:
+            case ScenePackage.PriorityType.PreloadPermanentDemanded:
                 return false;
             case ScenePackage.PriorityType.RequiredByCurrent:
             case ScenePackage.PriorityType.Current:

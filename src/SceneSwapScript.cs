@@ -427,7 +427,7 @@ public class SceneSwapScript : MonoBehaviour
 	{
 
 		// This uses Unity time, while the step timers below use the BRIBERO time service.
-		this.m_timeInState += Time.deltaTime;
+		this.m_timeInState += UnityEngine.Time.deltaTime;
 
 
 

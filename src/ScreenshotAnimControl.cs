@@ -81,6 +81,7 @@ public class ScreenshotAnimControl : MonoBehaviour
 		{
 			// Capture ends once normalized time passes 1, and the frame counter resets for the
 			// next run.
+			m_normalised_time += m_step;
 			if(m_normalised_time > 1)
 			{
 				m_normalised_time = 0f;

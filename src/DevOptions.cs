@@ -153,6 +153,9 @@ public class DevOptions : BRIBERO.Singleton<DevOptions>
         // As in back to an enum and int base.
         public T GetOptionValue( int identifier )
         {
+            if( !m_eventTable.ContainsKey( identifier ) )
+                return default(T);
+
             // check if there's even a handlingFunction?
             if( m_eventTable[identifier].m_handlers != null )
             {

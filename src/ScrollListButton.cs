@@ -143,11 +143,11 @@ public class ScrollListButton : MonoBehaviour
                 }
 
 
-                // Unlike UpdateFloatValue, there is no null check here, so a slider for an
-                // unregistered identifier throws each frame.
+                // As in UpdateFloatValue, a slider for an unregistered identifier has no option
+                // data, so its range is left as it is.
                 DevOptions.DevTypeOption<float> typeOption = BRIBERO.Singleton<DevOptions>.Instance.m_floatOptions.GetOptionData( m_identifierHash );
                 
-                if( m_valueSlider.minValue != typeOption.m_min || m_valueSlider.maxValue != typeOption.m_max )
+                if( typeOption != null && ( m_valueSlider.minValue != typeOption.m_min || m_valueSlider.maxValue != typeOption.m_max ) )
                 {
                     m_valueSlider.minValue = typeOption.m_min;
                     m_valueSlider.maxValue = typeOption.m_max;
@@ -183,7 +183,7 @@ public class ScrollListButton : MonoBehaviour
                 
                 DevOptions.DevTypeOption<int> typeOption = BRIBERO.Singleton<DevOptions>.Instance.m_intOptions.GetOptionData( m_identifierHash );
                 
-                if( m_valueSlider.minValue != (float)typeOption.m_min || m_valueSlider.maxValue != (float)typeOption.m_max )
+                if( typeOption != null && ( m_valueSlider.minValue != (float)typeOption.m_min || m_valueSlider.maxValue != (float)typeOption.m_max ) )
                 {
                     m_valueSlider.minValue = (float) typeOption.m_min;
                     m_valueSlider.maxValue = (float) typeOption.m_max;

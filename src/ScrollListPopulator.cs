@@ -109,7 +109,7 @@ public class ScrollListPopulator : FullInspector.BaseBehavior
 		ScrollListButton listButton = newButton.GetComponent<ScrollListButton>();
 		
 		// parent things.
-		newButton.transform.SetParent( m_contentPanel );
+		newButton.transform.SetParent( m_contentPanel, false );
 		
 		// Parenting happens first, because InitFromItem reads option values and sets slider ranges
 		// on the placed button.

@@ -67,10 +67,10 @@ public class ScrollRectCustomisation : UIBehaviour, IBeginDragHandler, IEndDragH
                 lerpFactor = m_snapCurve.Evaluate( lerpFactor );
             }
             this.ScrollValue = Mathf.Lerp(m_source, m_target, lerpFactor );
-            // With a curve, completion is judged on the curve's output, so a curve that never
-            // reaches 1 keeps homing forever.
-            if (lerpFactor >= 1)
+            // Completion is judged on elapsed time, and the value is set to the target on completion.
+            if (m_lerpElapsed >= m_usingLerpTime)
             {
+                this.ScrollValue = m_target;
                 m_homing = false;
             }
         }
@@ -200,6 +200,7 @@ public class ScrollRectCustomisation : UIBehaviour, IBeginDragHandler, IEndDragH
 
         if ( numChildren <= 1 )
         {
+            m_homing = false;
             this.ScrollValue = 0;
             return;
         }
@@ -216,6 +217,7 @@ public class ScrollRectCustomisation : UIBehaviour, IBeginDragHandler, IEndDragH
 
         if (time == 0)
         {
+            m_homing = false;
             this.ScrollValue = destination;
             return;
         }

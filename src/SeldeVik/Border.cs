@@ -2,6 +2,7 @@ namespace SeldeVik
 {
 	using UnityEngine;
 	using UnityEngine.UI;
+	using System.Globalization;
 
 	// Border: holds an image and a border with
 
@@ -33,25 +34,26 @@ namespace SeldeVik
 				this.borderColor = new Color(this.borderSpec.color.r, this.borderSpec.color.g, this.borderSpec.color.b, this.borderSpec.color.a);
 			}
 			if (this.borderSpec.all != null) {
-				allWidth = (float)double.Parse(this.borderSpec.all);
+				allWidth = (float)double.Parse(this.borderSpec.all, CultureInfo.InvariantCulture);
 				topWidth = allWidth;
 				bottomWidth = allWidth;
 				leftWidth = allWidth;
 				rightWidth = allWidth;
 			} else {
 				if (this.borderSpec.top != null) {
-					topWidth = (float)double.Parse(this.borderSpec.top);
+					topWidth = (float)double.Parse(this.borderSpec.top, CultureInfo.InvariantCulture);
 				}
 				if (this.borderSpec.bottom != null) {
-					bottomWidth = (float)double.Parse(this.borderSpec.bottom);
+					bottomWidth = (float)double.Parse(this.borderSpec.bottom, CultureInfo.InvariantCulture);
 				}
 				if (this.borderSpec.left != null) {
-					leftWidth  = (float)double.Parse(this.borderSpec.left);
+					leftWidth  = (float)double.Parse(this.borderSpec.left, CultureInfo.InvariantCulture);
 				}
 				if (this.borderSpec.right != null) {
-					rightWidth = (float)double.Parse(this.borderSpec.right);
+					rightWidth = (float)double.Parse(this.borderSpec.right, CultureInfo.InvariantCulture);
 				}
 			}
+			SetVerticesDirty();
 		}
 
 		private UIVertex[] makeQuad(Color c, float x1, float y1, float x2, float y2) {

@@ -148,12 +148,6 @@ namespace SeldeVik
 			
 			Logger.debug("SHOW MESSAGE " + km.title);
 			
-			// Add the standard title bar
-			CascadeText (km.title, 30, null);
-			// An empty text element acts as a spacer below the title, sized from
-			// headerFontPaddingBottom.
-			CascadeText (string.Empty, headerFontPaddingBottom, null);
-			
 			// This has to happen before any element is added, because every width helper reads
 			// availablePopupWidth.
 			m_fields.forcePortrait = km.forcePortraitMode;
@@ -161,6 +155,12 @@ namespace SeldeVik
 				// Force window width to portrait width
 				popupContext.availablePopupWidth = PopupContext.portraitWidth;
 			}
+			
+			// Add the standard title bar
+			CascadeText (km.title, 30, null);
+			// An empty text element acts as a spacer below the title, sized from
+			// headerFontPaddingBottom.
+			CascadeText (string.Empty, headerFontPaddingBottom, null);
 			
 			bool hasContent = false;
 			m_fields.contentMarker = null;
@@ -324,7 +324,7 @@ namespace SeldeVik
 					foreach (BratazoTextInput input in m_fields.inputFields) {
 						string id = input.id;
 						string value = input.inputField.text;
-						Logger.debug("Form parameter: " + id + " " + value);
+						Logger.debug("Form parameter: " + id + " " + (input.secure ? "***" : value));
 						a[id] = value;
 					}
 					evt["type"] = "buttonClicked";
@@ -618,6 +618,7 @@ namespace SeldeVik
 			cascadeText.color = (!m_fields.content || m_fields.contentMarker) ? popupResources.m_windowTitleColor : popupResources.m_windowContentColor;
 			fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 			cascadeText.rectTransform.sizeDelta = new Vector2(WindowContentWidth, 0);
+			cascadeText.alignment = TextAnchor.MiddleCenter;
 			// Align?
 			if (alignment != null) {
 				switch (alignment) {
@@ -626,7 +627,6 @@ namespace SeldeVik
 				case "center":	cascadeText.alignment = TextAnchor.MiddleCenter; break;
 				}
 			}
-			cascadeText.alignment = TextAnchor.MiddleCenter;
 		}
 
 		private void CascadeImages(BratazoImage[] images) {

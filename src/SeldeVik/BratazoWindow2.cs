@@ -79,9 +79,9 @@ public class VisualTextInput : VisualInput {
             this.marginSpec = tie.margins;
             if (marginSpec.all != null)
             {
-                // double.Parse uses the current culture and throws FormatException on non-numeric
-                // text.
-                float v = (float) double.Parse(marginSpec.all);
+                // double.Parse reads a dot decimal whatever the culture and throws FormatException
+                // on non-numeric text.
+                float v = (float) double.Parse(marginSpec.all, System.Globalization.CultureInfo.InvariantCulture);
                 this.marginTop = v;
                 this.marginBottom = v;
                 this.marginLeft = v;
@@ -89,24 +89,24 @@ public class VisualTextInput : VisualInput {
             }
             if (marginSpec.top != null)
             {
-                marginTop = (float) double.Parse(marginSpec.top);
+                marginTop = (float) double.Parse(marginSpec.top, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (marginSpec.bottom != null)
             {
-                marginBottom = (float) double.Parse(marginSpec.bottom);
+                marginBottom = (float) double.Parse(marginSpec.bottom, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (marginSpec.left != null)
             {
-                marginLeft = (float) double.Parse(marginSpec.left);
+                marginLeft = (float) double.Parse(marginSpec.left, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (marginSpec.right != null)
             {
-                marginRight = (float) double.Parse(marginSpec.right);
+                marginRight = (float) double.Parse(marginSpec.right, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         else if (tie.margin != null)
         {
-            this.margin = (float) double.Parse(tie.margin);
+            this.margin = (float) double.Parse(tie.margin, System.Globalization.CultureInfo.InvariantCulture);
             this.marginLeft = margin;
             this.marginRight = margin;
             this.marginTop = margin;
@@ -230,7 +230,7 @@ public class VisualCheckbox : VisualInput {
     GridLayoutGroup glg;
     string imageOn, imageOff;
 
-    public VisualCheckbox(CheckboxElement cbe)
+    public VisualCheckbox(CheckboxElement cbe) : this(cbe.id, cbe.id, cbe.value)
     {
         init(cbe);
     }

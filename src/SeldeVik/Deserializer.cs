@@ -21,7 +21,7 @@ namespace SeldeVik {
         if(type.Equals(typeof(System.Single))) {
           result = System.Convert.ToSingle(data);
         } else if(type.Equals(typeof(System.Double))) {
-          result = (System.Double)data;
+          result = System.Convert.ToDouble(data);
         } else if(type.Equals(typeof(System.Int32))) {
           if((Type)data.GetType() == typeof(string)) {
             result = Int32.Parse((string)data);

@@ -167,7 +167,7 @@ namespace SeldeVik
                             if (count <= 0) break;
                             read += count;
                         }
-                        string jsonIn = System.Text.Encoding.Default.GetString( buffer);
+                        string jsonIn = System.Text.Encoding.UTF8.GetString( buffer, 0, read);
                         inputDict = (Dictionary<string,object>)Json.Deserialize(jsonIn);
                     }
                     object output = BratazoEngine.instance.jsRunner.callNativeFunction(inputDict);
@@ -198,6 +198,8 @@ namespace SeldeVik
                 } catch ( Exception exc)
                 {
                     Logger.debug("LocalServer: POST failed " + exc, SeldeVik.Logger.Priority.INFO);
+                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                    context.Response.Close();
                 }
             }
             }

@@ -67,9 +67,11 @@ namespace SeldeVik {
                         (result as Jurassic.Library.ArrayInstance).Push(csToJurassic(elemValue));
                     }
                 } else if (obj.GetType() == typeof(long)) {
-                    result = ((int)((long)(obj)));
+                    long l = (long)(obj);
+                    result = (l >= int.MinValue && l <= int.MaxValue) ? (object)((int)l) : (object)((double)l);
                 } else if (obj.GetType() == typeof(uint)) {
-                    result = ((int)((uint)(obj)));
+                    uint u = (uint)(obj);
+                    result = (u <= int.MaxValue) ? (object)((int)u) : (object)((double)u);
                 } else {
                     result = obj;
                 }

@@ -38,6 +38,7 @@ namespace SeldeVik
             embeddingScript = es;
             random = new System.Random();
             bool ok = false;
+            HashSet<int> tried = new HashSet<int>();
             while (!ok) {
                 int port = random.Next (8100, 8400);
                 try {
@@ -45,6 +46,8 @@ namespace SeldeVik
                     ok = true;
                 } catch (Exception ) {
                     // if already in use, keep going
+                    tried.Add (port);
+                    if (tried.Count >= (8400 - 8100)) throw;
                 }
             }
         }
@@ -86,6 +89,7 @@ namespace SeldeVik
                 Logger.debug( "LocalServer.restart: Creating new thread",Logger.Priority.INFO);
                 random = new System.Random();
                 bool ok = false;
+                HashSet<int> tried = new HashSet<int>();
                 while (!ok) {
                     port = random.Next (8100, 8400);
                     try {
@@ -93,6 +97,8 @@ namespace SeldeVik
                         ok = true;
                     } catch (Exception ) {
                         // if already in use, keep going
+                        tried.Add (port);
+                        if (tried.Count >= (8400 - 8100)) throw;
                     }
                 }
                 _serverThread1 = new Thread(Listen);
@@ -126,7 +132,14 @@ namespace SeldeVik
                 try
                 {
                     HttpListenerContext context = this._listener.GetContext();
-                    this.Process(context);
+                    try
+                    {
+                        this.Process(context);
+                    }
+                    catch (Exception processExc)
+                    {
+                        Logger.debug("LocalServer.Listen: Request failed " + processExc, Logger.Priority.INFO);
+                    }
                 }
                 catch (Exception exc)
                 {
@@ -218,6 +231,8 @@ namespace SeldeVik
                 } catch ( Exception exc)
                 {
                     Logger.debug("LocalServer: POST failed " + exc, SeldeVik.Logger.Priority.INFO);
+                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                    context.Response.Close();
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using SeldeVik.MiniJSON;
 using SeldeVik;
 
@@ -16,6 +17,7 @@ namespace SeldeVik
         {
              System.Random random = new System.Random();
              bool ok = false;
+             HashSet<int> tried = new HashSet<int>();
              while (!ok) {
                  port = random.Next (8100, 8400);
                  try {
@@ -25,6 +27,8 @@ namespace SeldeVik
                      ok = true;
                  } catch (Exception ) {
                      // if already in use, keep going
+                     tried.Add (port);
+                     if (tried.Count >= (8400 - 8100)) throw;
                  }
              }
         }

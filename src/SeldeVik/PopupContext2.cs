@@ -54,9 +54,9 @@ namespace SeldeVik
 				Boolean isAssigned = false;
 				if (t == typeof(int) || t == typeof(Int32) || t == typeof(Int64)) {
 					// An int field of 0 counts as unset and takes the prototype value, so an
-					// explicit 0 cannot override a styled default; a long field would fail this
-					// cast.
-					isAssigned = (int)valueOb != 0;
+					// explicit 0 cannot override a styled default; a long field is treated the
+					// same way.
+					isAssigned = Convert.ToInt64(valueOb) != 0;
 				} else {
 					isAssigned = (valueOb != null);
 				}
@@ -346,7 +346,7 @@ namespace SeldeVik
 		/// A root is attached through the Image overload instead, so joining a container does
 		/// nothing.
 		/// </summary>
-		public virtual void setParent(VisualContainer parent) {
+		public override void setParent(VisualContainer parent) {
 			/* do nothing */
 		}
 
@@ -355,10 +355,10 @@ namespace SeldeVik
 		}
 
 		public void addCloseButton(UnityEngine.Events.UnityAction cb) {
-			float closeButtonOffsetX = System.Convert.ToSingle(rootElement.closeButtonOffsetX);
-			float closeButtonOffsetY = System.Convert.ToSingle(rootElement.closeButtonOffsetY);
-			float closeButtonWidth = System.Convert.ToSingle(rootElement.closeButtonWidth);
-			float closeButtonHeight = System.Convert.ToSingle(rootElement.closeButtonHeight);
+			float closeButtonOffsetX = System.Convert.ToSingle(rootElement.closeButtonOffsetX, System.Globalization.CultureInfo.InvariantCulture);
+			float closeButtonOffsetY = System.Convert.ToSingle(rootElement.closeButtonOffsetY, System.Globalization.CultureInfo.InvariantCulture);
+			float closeButtonWidth = System.Convert.ToSingle(rootElement.closeButtonWidth, System.Globalization.CultureInfo.InvariantCulture);
+			float closeButtonHeight = System.Convert.ToSingle(rootElement.closeButtonHeight, System.Globalization.CultureInfo.InvariantCulture);
 			// The close button is 50x50 only when both its width and height are 0; a single 0 is
 			// kept as it is.
 			if (closeButtonWidth == 0 && closeButtonHeight == 0) {

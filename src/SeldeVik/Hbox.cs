@@ -2,6 +2,7 @@ namespace SeldeVik
 {
 	using UnityEngine;
 	using UnityEngine.UI;
+	using System.Globalization;
 
 
 	// Hbox: A visual container that lays out a set of children left to right.
@@ -84,7 +85,7 @@ namespace SeldeVik
 				}
 			}
 			if (he.padding != null) {
-				this.padding = (float)double.Parse(he.padding);
+				this.padding = (float)double.Parse(he.padding, CultureInfo.InvariantCulture);
 			}
 			if (he.backgroundColor != null) {
 				this.backgroundColor = new Color(he.backgroundColor.r, he.backgroundColor.g, he.backgroundColor.b, he.backgroundColor.a);
@@ -93,26 +94,26 @@ namespace SeldeVik
 			if (he.margins != null) {
 				this.marginSpec = he.margins;
 				if (this.marginSpec.all != null) {
-					float m = (float)double.Parse(this.marginSpec.all);
+					float m = (float)double.Parse(this.marginSpec.all, CultureInfo.InvariantCulture);
 					this.marginTop = m;
 					this.marginBottom = m;
 					this.marginLeft = m;
 					this.marginRight = m;
 				}
 				if (this.marginSpec.top != null) {
-					this.marginTop = (float)double.Parse(this.marginSpec.top);
+					this.marginTop = (float)double.Parse(this.marginSpec.top, CultureInfo.InvariantCulture);
 				}
 				if (this.marginSpec.bottom != null) {
-					this.marginBottom = (float)double.Parse(this.marginSpec.bottom);
+					this.marginBottom = (float)double.Parse(this.marginSpec.bottom, CultureInfo.InvariantCulture);
 				}
 				if (this.marginSpec.left != null) {
-					this.marginLeft = (float)double.Parse(this.marginSpec.left);
+					this.marginLeft = (float)double.Parse(this.marginSpec.left, CultureInfo.InvariantCulture);
 				}
 				if (this.marginSpec.right != null) {
-					this.marginRight = (float)double.Parse(this.marginSpec.right);
+					this.marginRight = (float)double.Parse(this.marginSpec.right, CultureInfo.InvariantCulture);
 				}
 			} else if (he.margin != null) {
-				this.margin = (float)double.Parse(he.margin);
+				this.margin = (float)double.Parse(he.margin, CultureInfo.InvariantCulture);
 				this.marginLeft = this.margin;
 				this.marginRight = this.margin;
 				this.marginTop = this.margin;

@@ -13,7 +13,7 @@ public class Scrollbox : VisualContainer {
 	ScrollRect scroll;
 	Border border;
 	Image background;
-	List<DocElement> childrenList;
+	List<DocElement> childrenList = new List<DocElement>();
 	float alignmentPoint = 0.0f;
 	float margin = 0.0f;
 	float padding = 0.0f;
@@ -30,7 +30,7 @@ public class Scrollbox : VisualContainer {
 	}
 	public Scrollbox(string _name, float width, float height) {
 		name = _name;
-		targetWidth = new Dimension(100.0f, Unit.PCT);
+		targetWidth = new Dimension(width, Unit.PX);
 		targetHeight = new Dimension(height, Unit.PX);
 		realise();
 	}
@@ -59,10 +59,10 @@ public class Scrollbox : VisualContainer {
 		// padding and margin are parsed with double.Parse, so a value that is not a number throws
 		// FormatException here.
 		if(sbe.padding != null) {
-			padding = (float)double.Parse(sbe.padding);
+			padding = (float)double.Parse(sbe.padding, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		if(sbe.margin != null) {
-			margin = (float)double.Parse(sbe.margin);
+			margin = (float)double.Parse(sbe.margin, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		borderSpec = sbe.border;
 		marginSpec = sbe.margins;
@@ -571,8 +571,8 @@ public class VisualLabelledTextInput : VisualInput {
 		holder.color = Color.clear;
 		holder.rectTransform.sizeDelta = new Vector2(LABEL_WIDTH, HEIGHT);
 		txt = new GameObject(name).AddComponent<Text>();
-		// The label always reads "Label"; the description argument is not used.
-		txt.text = "Label";
+		// The label shows the description argument.
+		txt.text = description;
 		txt.rectTransform.SetParent(holder.transform);
 		txt.fontSize = LABEL_SIZE;
 		txt.font = popupResources.m_font;
@@ -592,7 +592,7 @@ public class VisualLabelledTextInput : VisualInput {
 		fldHLG.padding = new RectOffset(5, 5, 5, 0);
 		Text fldText = new GameObject("Label").AddComponent<Text>();
 		inputField.textComponent = fldText;
-		fldText.text = value;
+		inputField.text = value;
 		fldText.font = popupResources.m_font;
 		fldText.fontSize = FONT_SIZE;
 		fldText.alignment = TextAnchor.MiddleCenter;

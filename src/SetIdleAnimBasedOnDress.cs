@@ -98,8 +98,9 @@ public class SetIdleAnimBasedOnDress : MonoBehaviour
                     m_rightLeg.radius = m_defaultColliderRadius;
                     break;
 
-                // Salsa leaves m_armCorrective as it was and changes only the leg radius.
+                // Salsa turns m_armCorrective off and widens the leg radius.
                 case DanceScript.DanceType.Salsa:
+                    m_armCorrective = false;
                     m_leftLeg.radius = m_SalsaColliderRadius;
                     m_rightLeg.radius = m_SalsaColliderRadius;
                     break;

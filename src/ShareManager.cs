@@ -66,6 +66,7 @@ public class ShareManager : FullInspector.BaseBehavior
     private RenderTexture m_renderTexture;
     private bool isRenderingSelfie = false;
     private string m_ShareMessage = string.Empty;
+    private Sprite m_resultSprite;
     
     /// <summary>
     /// ShareManager Instance singleton.
@@ -78,7 +79,7 @@ public class ShareManager : FullInspector.BaseBehavior
 
         Instance = this;
 
-        // The stored message starts as the hashtag, and later share messages are appended to it.
+        // The stored message starts as the hashtag; each share message is put after the hashtag.
         m_ShareMessage = GetSKUHashTag();
     }
 
@@ -98,9 +99,8 @@ public class ShareManager : FullInspector.BaseBehavior
             TakeShareScreenshot();
         }
 
-        // The message is appended to the stored one and never reset, so each call adds another
-        // suffix after the hashtag set in Awake.
-        m_ShareMessage += i_sShareMessage;
+        // The stored message is rebuilt from the hashtag and the new message on each call.
+        m_ShareMessage = GetSKUHashTag() + i_sShareMessage;
 
         //: Attempt to post the resulting screenshot.
         StartCoroutine(ShareImageAndTextCoroutine(m_ShareMessage));
@@ -199,6 +199,12 @@ public class ShareManager : FullInspector.BaseBehavior
             tTexture = new Texture2D(m_frameOverlayWidth, m_frameOverlayHeight, TextureFormat.RGB24, false);
 
             // Render to renderTexture
+            if (m_renderTexture != null)
+            {
+                m_frameUICamera.targetTexture = null;
+                m_renderTexture.Release();
+                Destroy(m_renderTexture);
+            }
             m_renderTexture = new RenderTexture(m_frameOverlayWidth, m_frameOverlayHeight, 24);
             tAvatarTexture = new Texture2D(m_frameOverlayWidth, m_frameOverlayHeight, TextureFormat.RGB24, false);
             var render = new RenderTexture(m_frameOverlayWidth, m_frameOverlayHeight, 24);
@@ -211,6 +217,9 @@ public class ShareManager : FullInspector.BaseBehavior
             RenderTexture.active = render;
             tAvatarTexture.ReadPixels(new Rect(0, 0, m_frameOverlayWidth, m_frameOverlayHeight), 0, 0);
             RenderTexture.active = null;
+            m_mainCamera.targetTexture = null;
+            render.Release();
+            Destroy(render);
 
             // The culling mask is restored before the second render so the framed image includes
             // the full scene.
@@ -264,6 +273,7 @@ public class ShareManager : FullInspector.BaseBehavior
             m_tScreenshotBytes = tAvatarTexture.EncodeToPNG();
             sPath = string.Format("{0}{1}", Application.persistentDataPath, m_sAvatarPath);
             File.WriteAllBytes(sPath, m_tScreenshotBytes);
+            Destroy(tAvatarTexture);
         }
 
 
@@ -283,10 +293,15 @@ public class ShareManager : FullInspector.BaseBehavior
 
         //: update result image to display the selfie after processing it through the ShareManager,
         //:     so the displayed version matches the saved/shared version.
-        Rect rect = new Rect(0.0f, 0.0f, m_frameOverlayWidth, m_frameOverlayHeight);
-        // The sprite rect uses the overlay size even on the full screen path, where the texture
-        // has the screen size.
+        Rect rect = new Rect(0.0f, 0.0f, tTexture.width, tTexture.height);
+        // The sprite rect uses the texture's own size, which differs between the two paths.
         Sprite sprite = Sprite.Create(tTexture, rect, new Vector2(0, 0), 100);
+        if (m_resultSprite != null)
+        {
+            Destroy(m_resultSprite.texture);
+            Destroy(m_resultSprite);
+        }
+        m_resultSprite = sprite;
         m_resultImage.sprite = sprite;
 
         isRenderingSelfie = false;

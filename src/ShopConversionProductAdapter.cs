@@ -52,6 +52,10 @@ public class ShopConversionProductAdapter : ShopProductAdapter
         CharacterCustomisationLink content = CharacterCustomisationGlobal.Instance.FemaleCharacterCustomisation;
         
         var data = content != null ? content.Data : null;
+        if (data == null)
+        {
+            return;
+        }
 
         ShoesDataOp shoes = data.m_shoes;
         HairDataOp hair = data.m_hair;
@@ -67,37 +71,37 @@ public class ShopConversionProductAdapter : ShopProductAdapter
         {
             ShoesRecipe recipeShoes;
             shoes.TryGetShoe(id, out recipeShoes);
-            thumbnailPath = recipeShoes.m_thumbnail;
+            thumbnailPath = recipeShoes != null ? recipeShoes.m_thumbnail : string.Empty;
         }
         else if (id.StartsWith("HAIRCLR"))
         {
             HairColorRecipe recipeHairColor;
             hair.TryGetHairColour(id, out recipeHairColor);
-            thumbnailPath = recipeHairColor.m_thumbnail;
+            thumbnailPath = recipeHairColor != null ? recipeHairColor.m_thumbnail : string.Empty;
         }
         else if (id.StartsWith("HAIR"))
         {
             HairRecipe recipeHair;
             hair.TryGetHair(id, out recipeHair);
-            thumbnailPath = recipeHair.m_thumbnail;
+            thumbnailPath = recipeHair != null ? recipeHair.m_thumbnail : string.Empty;
         }
         else if (id.StartsWith("MAKEUP"))
         {
             MakeupRecipe recipeMakeup;
             makeup.TryGetItem(id, out recipeMakeup);
-            thumbnailPath = recipeMakeup.m_thumbnail;
+            thumbnailPath = recipeMakeup != null ? recipeMakeup.m_thumbnail : string.Empty;
         }
         else if (id.StartsWith("AMULET"))
         {
             AccessoryRecipe recipeAmulet;
             amulets.TryGetAmulet(id, out recipeAmulet);
-            thumbnailPath = recipeAmulet.m_thumbnail;
+            thumbnailPath = recipeAmulet != null ? recipeAmulet.m_thumbnail : string.Empty;
         }
         else if (id.StartsWith("ACCESSORY"))
         {
             AccessoryRecipe recipeAccessory;
             accessories.TryGetAccessory(id, out recipeAccessory);
-            thumbnailPath = recipeAccessory.m_thumbnail;
+            thumbnailPath = recipeAccessory != null ? recipeAccessory.m_thumbnail : string.Empty;
         }
 
         m_pngAsset = new TextureAsset(thumbnailPath);
@@ -119,8 +123,8 @@ public class ShopConversionProductAdapter : ShopProductAdapter
 
     void OnDisable()
     {
-        // Dropping the pending asset stops Update applying it; the recipe is not refetched unless
-        // SetupFromProduct runs again.
+        // Dropping the pending asset stops Update applying it; the next enable fetches it again.
+        m_needsRecipeData |= m_pngAsset != null;
         m_pngAsset = null;
     }
 }

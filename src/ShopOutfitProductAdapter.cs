@@ -78,6 +78,10 @@ public class ShopOutfitProductAdapter : ShopProductAdapter
         CharacterCustomisationLink characterCustomisationLink = CharacterCustomisationGlobal.Instance.FemaleCharacterCustomisation;
 
         CharacterCustomisationData characterCustomisationData = characterCustomisationLink != null ? characterCustomisationLink.Data : null;
+        if (characterCustomisationData == null)
+        {
+            return;
+        }
 
         ClothingDataOp clothingData = characterCustomisationData.m_clothes;
         ShoesDataOp shoesData = characterCustomisationData.m_shoes;
@@ -92,7 +96,10 @@ public class ShopOutfitProductAdapter : ShopProductAdapter
         string clothingInvId = product.items[0].type;
 
         ClothingRecipe clothingRecipe;
-        clothingData.TryGetItem(clothingInvId, out clothingRecipe);
+        if (!clothingData.TryGetItem(clothingInvId, out clothingRecipe))
+        {
+            return;
+        }
 
         m_pngAsset = new TextureAsset(clothingRecipe.m_thumbnail);
         m_danceType = clothingRecipe.m_dance;
@@ -109,37 +116,37 @@ public class ShopOutfitProductAdapter : ShopProductAdapter
                 {
                     ShoesRecipe shoesRecipe;
                     shoesData.TryGetShoe(invId, out shoesRecipe);
-                    relativePath = shoesRecipe.m_thumbnail;
+                    relativePath = shoesRecipe != null ? shoesRecipe.m_thumbnail : string.Empty;
                 }
                 else if (invId.StartsWith("HAIRCLR"))
                 {
                     HairColorRecipe hairColorRecipe;
                     hairData.TryGetHairColour(invId, out hairColorRecipe);
-                    relativePath = hairColorRecipe.m_thumbnail;
+                    relativePath = hairColorRecipe != null ? hairColorRecipe.m_thumbnail : string.Empty;
                 }
                 else if (invId.StartsWith("HAIR"))
                 {
                     HairRecipe hairRecipe;
                     hairData.TryGetHair(invId, out hairRecipe);
-                    relativePath = hairRecipe.m_thumbnail;
+                    relativePath = hairRecipe != null ? hairRecipe.m_thumbnail : string.Empty;
                 }
                 else if (invId.StartsWith("MAKEUP"))
                 {
                     MakeupRecipe makeupRecipe;
                     makeupData.TryGetItem(invId, out makeupRecipe);
-                    relativePath = makeupRecipe.m_thumbnail;
+                    relativePath = makeupRecipe != null ? makeupRecipe.m_thumbnail : string.Empty;
                 }
                 else if (invId.StartsWith("AMULET"))
                 {
                     AccessoryRecipe amuletRecipe;
                     amuletData.TryGetAmulet(invId, out amuletRecipe);
-                    relativePath = amuletRecipe.m_thumbnail;
+                    relativePath = amuletRecipe != null ? amuletRecipe.m_thumbnail : string.Empty;
                 }
                 else if (invId.StartsWith("ACCESSORY"))
                 {
                     AccessoryRecipe accessoryRecipe;
                     accessoryData.TryGetAccessory(invId, out accessoryRecipe);
-                    relativePath = accessoryRecipe.m_thumbnail;
+                    relativePath = accessoryRecipe != null ? accessoryRecipe.m_thumbnail : string.Empty;
                 }
 
                 // An id with no matching prefix leaves an empty path here.
@@ -174,7 +181,7 @@ public class ShopOutfitProductAdapter : ShopProductAdapter
         {
             // Accessory assets are set in GetRecipeData, so this expects that call to have run
             // before the first Update.
-            if (i < m_outfitAccessories.Length && m_outfitAccessories[i].m_pngAsset.IsDone())
+            if (i < m_outfitAccessories.Length && m_outfitAccessories[i].m_pngAsset != null && m_outfitAccessories[i].m_pngAsset.IsDone())
             {
                 m_outfitAccessories[i].m_thumbnailImage.texture = m_outfitAccessories[i].m_pngAsset.GetAsset();
                 m_outfitAccessories[i].m_thumbnailImage.enabled = true;
@@ -184,7 +191,8 @@ public class ShopOutfitProductAdapter : ShopProductAdapter
 
     private void OnDisable()
     {
-        // Dropping the asset stops Update from reapplying it.
+        // Dropping the asset stops Update from reapplying it; the next enable fetches it again.
+        m_needsRecipeData |= m_pngAsset != null;
         m_pngAsset = null;
     }
 

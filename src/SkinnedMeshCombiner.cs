@@ -295,7 +295,7 @@ public class SkinnedMeshCombiner
             {
                 for (int i = 0; i < originalIndices.Length >> 1; ++i)
                 {
-                    for (int j = originalIndices[i << 1]; j < originalIndices[(i << 1) + 1]; ++j)
+                    for (int j = originalIndices[i << 1]; j < originalIndices[(i << 1) + 1] && j < uvChannel.Count; ++j)
                     {
                         var remap = uvMap[i, channelIdx];
 

@@ -272,10 +272,10 @@ public class StepTilesObjective : MonoBehaviour {
 			m_particleEffectManager.TileEffect(ParticleEffectManager.EffectType.ScoreHitsObject, transform.position, m_particleEffectManager.m_tileColours[Objective.m_index], gameObject);
 		}
 
-		// Boosts add up in m_startingBonus. The card shows the running total, and after each
-		// activation the card restarts from it.
+		// Boosts add up in m_startingBonus. Each boost is added to the card's count, and after each
+		// activation the card restarts from the running total.
 		m_startingBonus += amount;
-		UpdateNumbers (m_startingBonus);
+		UpdateNumbers (m_renderedCount + amount);
 	}
 
 	void FtueNumbersUpdateCheck(){
@@ -878,12 +878,14 @@ public class RippleTextScript : MonoBehaviour
 		{
 			m_currentTime += Time.deltaTime;
 			
-			// On the frame the ripple ends, time resets to 0, so the text written below has its
-			// highlight back at the start and keeps the colour tags.
+			// On the frame the ripple ends, time resets to 0 and the text goes back to its
+			// unpadded form without colour tags.
 			if(m_currentTime > m_rippleDuration) 
 			{
 				m_animating = false;
 				m_currentTime = 0;
+				m_text.text = m_startString.Substring(2, m_len - 4);
+				return;
 			}
 			
 			

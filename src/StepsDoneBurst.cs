@@ -114,10 +114,14 @@ public class StepsDoneBurst : MonoBehaviour {
                 if (m_particles[i] != null)
                 {
                     Destroy(m_particles[i].gameObject);
-                    // Destroyed entries stay in the list as nulls, so AnyActiveParticles still
-                    // reports them.
-                    m_particles[i] = null;
                 }
+            }
+            // Destroyed entries are dropped from the list, so AnyActiveParticles no longer
+            // reports them.
+            m_particles.Clear();
+            if (m_particleLeftToSpawn <= 0)
+            {
+                Spawning = false;
             }
         }
     }
@@ -156,8 +160,8 @@ public class StepsDoneBurst : MonoBehaviour {
             m_onDestinationReached();
         }
 
-        // Comes true after the first wave lands if more waves are still waiting on their delay.
-        if (m_particles.Count == 0)
+        // Comes true only once the last particle lands and no waves are still waiting on their delay.
+        if (m_particles.Count == 0 && m_particleLeftToSpawn <= 0)
         {
             Spawning = false;
             if(m_onComplete != null)

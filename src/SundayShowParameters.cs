@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using FullInspector;
 
 using UnityEngine;
@@ -76,7 +77,7 @@ public class SundayShowParameters : BaseBehavior
                         m_moveCardFansMultiplier = new float[bits.Length];
                         for(int i=0;i<bits.Length;++i)
                         {
-                            float.TryParse(bits[i], out m_moveCardFansMultiplier[i]);
+                            float.TryParse(bits[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out m_moveCardFansMultiplier[i]);
                         }
                     }
 

@@ -53,7 +53,7 @@ public class SwapSkinnedMeshes : BaseBehavior
 		    toSwap.m_skinnedMeshRendererFrom.sharedMaterials = toSwap.m_skinnedMeshRendererTo.sharedMaterials;
 		    if (toSwap.m_redirectPhysics)
 		    {
-			    ClothManager.LoadParameters(gameObject, toSwap.m_skinnedMeshRendererTo.gameObject);
+			    ClothManager.LoadParameters(toSwap.m_skinnedMeshRendererFrom.gameObject, toSwap.m_skinnedMeshRendererTo.gameObject);
 			    StartCoroutine(ClothManager.UpdateParameters());
 		    }
         }

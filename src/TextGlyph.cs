@@ -17,7 +17,7 @@ public class TextGlyph : MonoBehaviour
                 renderer.materials = new Material[]
                 {
                     renderer.materials[0],
-                    null
+                    new Material(renderer.materials[0])
                 };
             }
 

@@ -14,17 +14,20 @@ public class TextureAsset
     public TextureAsset(string assetDefinition)
     {
         LoadOperation loadOperation;
-        if (ms_loadOperations.TryGetValue(assetDefinition, out loadOperation) == false)
+        lock (ms_loadOperations)
         {
-            loadOperation = new LoadOperation();
-            loadOperation.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<Texture>(assetDefinition, true);
-            
-            ms_loadOperations.Add(assetDefinition, loadOperation);
-        }
+            if (ms_loadOperations.TryGetValue(assetDefinition, out loadOperation) == false)
+            {
+                loadOperation = new LoadOperation();
+                loadOperation.m_bundleLoadOperation = BundleManager.Instance.LoadAssetAsync<Texture>(assetDefinition, true);
+                
+                ms_loadOperations.Add(assetDefinition, loadOperation);
+            }
 
-        // Counts one use per instance, so two instances with the same definition share one load
-        // and a count of 2.
-        ++loadOperation.m_useCount;
+            // Counts one use per instance, so two instances with the same definition share one load
+            // and a count of 2.
+            ++loadOperation.m_useCount;
+        }
 
         m_assetDefinition = assetDefinition;
         m_loadOperation = loadOperation;
@@ -68,9 +71,12 @@ public class TextureAsset
     {
         if (m_loadOperation != null)
         {
-            if (m_loadOperation.Finished(m_assetDefinition) == true)
+            lock (ms_loadOperations)
             {
-                ms_loadOperations.Remove(m_assetDefinition);
+                if (m_loadOperation.Finished(m_assetDefinition) == true)
+                {
+                    ms_loadOperations.Remove(m_assetDefinition);
+                }
             }
 
             // Clearing the fields makes a second Finished call do nothing, so each instance

@@ -78,7 +78,7 @@ public class TextureAtlasBuilder
 			// one.
 			if (curX + w > width)
 			{ /* Drop down to the next line */
-				if (curY + h > height)
+				if (curY + rowH + h > height)
 				{
 					return false;
 				}
@@ -86,6 +86,10 @@ public class TextureAtlasBuilder
 				curY += rowH;
 				curX = 0;
 				rowH = 0;
+			}
+			else if (curY + h > height)
+			{
+				return false;
 			}
 
 			rects[i] = new Vector4(curX, curY, w, h);
@@ -134,7 +138,6 @@ public class TextureAtlasBuilder
 		{
 		/* 8 bytes per 4x4 block */
 		case TextureFormat.DXT1:
-		case TextureFormat.DXT5:
 		case TextureFormat.ETC2_RGB:
 		case TextureFormat.PVRTC_RGB4:
 		case TextureFormat.PVRTC_RGBA4:
@@ -145,6 +148,7 @@ public class TextureAtlasBuilder
 			break;
 
 		/* 16 bytes per 4x4 block */
+		case TextureFormat.DXT5:
 		case TextureFormat.ETC2_RGBA8:
 			blockW = 2;
 			blockH = 2;
@@ -273,7 +277,7 @@ public class TextureAtlasBuilder
 				blockW = blockW,
 				blockH = blockH,
 				bytesPerBlock = bytesPerBlock,
-				numMips = texture.mipmapCount,
+				numMips = Mathf.Min(texture.mipmapCount, numMipLayers),
 				mipOffsets = offsets
 			};
 

@@ -90,7 +90,7 @@ public class TimerI2Renderer : MonoBehaviour
 	
 	/// <summary>
 	/// Returns the seconds left for the selected timer, clamped at 0. For TimeTillLiveShowEnd it
-	/// returns the end time's Unix timestamp itself, not the seconds remaining.
+	/// returns the seconds remaining until the end time.
 	/// </summary>
 	public int GrabTime()
 	{
@@ -99,7 +99,7 @@ public class TimerI2Renderer : MonoBehaviour
 		switch(m_whichTimer)
 		{
 		case WhichTimer.TimeTillLiveShowEnd:
-			ret = BRIBERO.Utilities.ToUnixTimestamp(m_galvodorApiLeaderboard.GetLeaderboardEndTimeLocal());
+			ret = BRIBERO.Utilities.ToUnixTimestamp(m_galvodorApiLeaderboard.GetLeaderboardEndTimeLocal()) - GameManager.GetCurrentTime().GetUnixTimestamp();
 			break;
 			
 		case WhichTimer.LeaderboardCountdown:

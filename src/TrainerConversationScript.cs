@@ -143,7 +143,13 @@ public class TrainerConversationScript : MonoBehaviour
 
     public void I2TrainingEnergyTime(string variable, System.Text.StringBuilder builder)
     {
-        // Unlike the cost helpers this reads ServerInfo with no null check.
+        // Like the cost helpers this shows "[?]" until ServerInfo is loaded.
+        if (m_galvodorApiGeneral.ServerInfo == null)
+        {
+            builder.Append("[?]");
+            return;
+        }
+
         var time = m_playerProfile.GetTimeTillEnergy(m_galvodorApiGeneral.ServerInfo.energyData.trainingEnergyCost);
         string translatedString = string.Empty;
         // Example: 75 s shows "1m 15s", 15 s shows "15s", 5 s shows "5s"; under 1 s the text stays
@@ -207,6 +213,12 @@ public class TrainerConversationScript : MonoBehaviour
 	
     public void I2RehearsalEnergyTime(string variable, System.Text.StringBuilder builder)
     {
+        if (m_galvodorApiGeneral.ServerInfo == null)
+        {
+            builder.Append("[?]");
+            return;
+        }
+
         var time = m_playerProfile.GetTimeTillEnergy(m_galvodorApiGeneral.ServerInfo.energyData.rehearsalEnergyCost);
         string translatedString = string.Empty;
         if (time.Minutes < 1)

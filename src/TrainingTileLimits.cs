@@ -61,9 +61,9 @@ public class TileLimitBehaviour : BaseBehavior
         for (int i = 1; i < m_limits.Count; ++i)
         {
             TilePopulationLimits e = m_limits[i];
-            // Either field passing the given values stops the scan, so a row with a higher step
-            // but lower rank also stops it.
-            if (e.m_rank > rank || e.m_rankStep > rankStep)
+            // A row stops the scan once it is past the given rank, or at that rank and past
+            // the given step.
+            if (e.m_rank > rank || (e.m_rank == rank && e.m_rankStep > rankStep))
             {                
                 return m_limits[i-1];
             }

@@ -23,6 +23,11 @@ public class UIManager : MonoBehaviour
 	public	GameObject	m_gachaBG;
 	private	Animator	m_gachaBackground_anim;
 
+	private	bool		m_hiddenAfterWeekly;
+	private	bool		m_imagesWereActive;
+	private	bool		m_swooshWasActive;
+	private	float		m_bgAlpha;
+
 	public	GameObject 	m_images;
 	public	GameObject 	m_swoosh;
 	
@@ -54,6 +59,7 @@ public class UIManager : MonoBehaviour
 
 	public void ShowGachaPick()
 	{
+		RestoreAfterWeekly();
 		m_gachaBG			.SetActive(false);
 		m_newSmallGachabox	.gameObject.SetActive(false);
 
@@ -69,6 +75,7 @@ public class UIManager : MonoBehaviour
 	
 	public void HideGachaPick()
 	{
+		RestoreAfterWeekly();
 		m_gachaPickPanel	.SetBool("isHidden", true);
 		m_gachaBG			.SetActive(true);
 		m_gachaBackground_anim.SetBool("isHidden", false);
@@ -81,6 +88,13 @@ public class UIManager : MonoBehaviour
 
 	public void HideAfterWeekly()
 	{
+		if (!m_hiddenAfterWeekly)
+		{
+			m_hiddenAfterWeekly = true;
+			m_imagesWereActive = m_images.activeSelf;
+			m_swooshWasActive = m_swoosh.activeSelf;
+			m_bgAlpha = m_gachaBG.GetComponent<Image>().color.a;
+		}
 		m_gachaBackground_anim.SetBool("isHidden", true);
 		m_images.SetActive(false);
 
@@ -92,6 +106,18 @@ public class UIManager : MonoBehaviour
 		_bgImage.color    = _clr;
 
 		m_swoosh.SetActive(false);
+	}
+
+	private void RestoreAfterWeekly()
+	{
+		if (!m_hiddenAfterWeekly) return;
+		m_hiddenAfterWeekly = false;
+		m_images.SetActive(m_imagesWereActive);
+		m_swoosh.SetActive(m_swooshWasActive);
+		Image _bgImage  = m_gachaBG.GetComponent<Image>();
+		Color _clr		= _bgImage.color;
+		_clr.a            = m_bgAlpha;
+		_bgImage.color    = _clr;
 	}
 
 	public void FTUEHideGachaPick()
@@ -106,6 +132,7 @@ public class UIManager : MonoBehaviour
 
 	public void JustShowGachaResults()
 	{
+		RestoreAfterWeekly();
 		m_gachaBG			.SetActive(true);
 		if(m_vignette != null) m_vignette.SetBool("isHidden", false);
 		m_gachaBackground_anim.SetBool("isHidden", false);
@@ -121,6 +148,7 @@ public class UIManager : MonoBehaviour
 
 	public void ShowLeaderboardGachaPrize()
 	{
+		RestoreAfterWeekly();
 		m_gachaBG			.SetActive(true);
 		if(m_vignette != null) m_vignette.SetBool("isHidden", false);
 		m_gachaBackground_anim.SetBool("isHidden", false);

@@ -19,8 +19,8 @@ public class UIScaler : MonoBehaviour
     private float m_origPreferedWidth = 0.0f;
 
     /// <summary>
-    /// Runs once after each Rescale. Copies the shorter side of sizeDelta into the other preferred
-    /// dimension: 10 by 50 sets the preferred height to 10.
+    /// Runs once at start and once after each Rescale. Copies the shorter side of sizeDelta into
+    /// the other preferred dimension: 10 by 50 sets the preferred height to 10.
     /// </summary>
     void LateUpdate()
     {
@@ -29,6 +29,12 @@ public class UIScaler : MonoBehaviour
             m_rescaled = true;
             if (m_layoutElement != null)
             {
+                // The sizes are captured before the first shrink, so Rescale restores them.
+                if (!m_initialised)
+                {
+                    m_initialised = true;
+                    Init();
+                }
 
                 // Needs m_rectTransform assigned; Init only fills it when the layout element was
                 // also missing.

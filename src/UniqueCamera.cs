@@ -55,7 +55,8 @@ public class UniqueCamera : MonoBehaviour
 
 		// Only one previous camera is remembered, so enabling three cameras in a row loses the
 		// first.
-		newCamera.previousCamera = oldCamera != null ? oldCamera.activeCamera : null;
+		if (oldCamera != null && oldCamera.activeCamera != m_Camera)
+			newCamera.previousCamera = oldCamera.activeCamera;
 		newCamera.activeCamera = m_Camera;
 		m_ActiveCameras[m_Key] = newCamera;
 

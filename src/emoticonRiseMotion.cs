@@ -11,7 +11,7 @@ public class emoticonRiseMotion : MonoBehaviour {
 
     void Start()
     {
-        m_emoticonPosition = this.transform.localPosition;
+        m_emoticonPosition = this.transform.position;
         m_emoticonSpeedMod = m_emoticonSpeed;
     }
 	void Update () 
@@ -28,7 +28,7 @@ public class emoticonRiseMotion : MonoBehaviour {
         // objects are created at shutdown.
         if (m_appQuiting == false)
         {
-            Instantiate(m_emoticonPop, transform.localPosition, Quaternion.identity);
+            Instantiate(m_emoticonPop, transform.position, Quaternion.identity);
         }
     }
 

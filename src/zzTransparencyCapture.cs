@@ -66,6 +66,8 @@ public class zzTransparencyCapture {
 	
 	static Color getColor(Color pColorWhenBlack, Color pColorWhenWhite) {
 		float lAlpha = getAlpha(pColorWhenBlack.r, pColorWhenWhite.r);
+		if (lAlpha <= 0f)
+			return Color.clear;
 		// Divides by alpha to undo blending. Red 0.3 at alpha 0.5 becomes 0.6.
 		return new Color(pColorWhenBlack.r / lAlpha, pColorWhenBlack.g / lAlpha, pColorWhenBlack.b / lAlpha, lAlpha);
 	}

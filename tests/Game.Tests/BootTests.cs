@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BRIBERO;
@@ -22,6 +23,26 @@ public class BootTests
 		{
 			Assert.True(env.Server.Profiles.ContainsKey(profile));
 			Assert.Contains("POST /combi/" + profile + "/login 200", env.Server.RequestLog);
+		}
+	}
+
+	[Fact]
+	public void Boot_logs_in_under_a_culture_whose_calendar_counts_other_years()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+		try
+		{
+			using var env = new GameEnvironment();
+
+			Assert.True(Boot.Run(900).Succeeded);
+			lock (env.Server.Sync)
+				Assert.Contains("POST /combi/" + PlayerPrefs.GetString("Profile") + "/login 200", env.Server.RequestLog);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+			CultureInfo.DefaultThreadCurrentCulture = null;
 		}
 	}
 

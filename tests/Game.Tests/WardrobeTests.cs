@@ -47,6 +47,23 @@ public class WardrobeTests
 	}
 
 	[Fact]
+	public void A_chosen_hair_colour_is_put_on_the_hair()
+	{
+		using var env = new GameEnvironment();
+		env.Play(ToWardrobe);
+		Dressed();
+		Female.m_hairRenderer.sharedMaterials = new[] { new Material(Shader.Find("Standard")) };
+		Female.GetHairClrRecipe("HAIRCLR2").m_color = Color.red;
+
+		env.Play("tap WardrobeContentPopulator.ShowHairColours");
+		env.Play("click " + Item("HairClrPanel/List", "HAIRCLR2"), "frames 5");
+		Dressed();
+
+		Assert.Equal("HAIRCLR2", Female.m_currentCharacterInfo.hairClrId);
+		Assert.Equal(Color.red, Female.m_hairRenderer.materials[0].GetColor("_base"));
+	}
+
+	[Fact]
 	public void The_outfit_is_saved_to_the_profile_when_leaving_its_unowned_hair_paid_for_and_comes_back_after_a_restart()
 	{
 		using var env = new GameEnvironment();

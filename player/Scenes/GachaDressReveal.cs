@@ -1,4 +1,4 @@
-// The gacha reveal's dress (issue 35), for the map's and the leaderboards' gacha: the mannequin that wears a won
+// The gacha reveal's dress, for the map's and the leaderboards' gacha: the mannequin that wears a won
 // dress (its customisation with blank renderers and its animator, never dressed from the profile) and the dress
 // panel (GachaDressPanel): the dress's name, the copies won, its dance's logo, the level bar and the wardrobe's
 // fan bonus icon (blank sprites).

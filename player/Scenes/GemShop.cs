@@ -1,4 +1,4 @@
-// The shop's scene (issues 16, 27), a permanent scene that the splash scene loads, as the map's
+// The shop's scene, a permanent scene that the splash scene loads, as the map's
 // daily rewards read its gems bar on Start and the wardrobe's purchases open it: the shop screen
 // with its gems bar, the gem shop's pack, the bundle and offer panels, the spinner, the offer
 // triggers, and the ShopManager that the purchase panels set to the gem shop when gems are short.

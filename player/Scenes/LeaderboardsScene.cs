@@ -144,7 +144,7 @@ public static class LeaderboardsSceneBuilder
 		Placeholders.Set(rewards, "m_rewardPrefab", rewardPrefab);
 		Placeholders.Set(rewards, "m_activeRewardBadges", new ActiveRewardBadge[0]);
 		Placeholders.Set(rewards, "m_rewardElements", new LeaderboardRewardElement[0]);
-		// The tutorial's leaderboard intro (issue 29): player/Scenes/TutorialEnd.cs.
+		// The tutorial's leaderboard intro: player/Scenes/TutorialEnd.cs.
 		TutorialEnd.AddToLeaderboards(root);
 
 		Placeholders.Finish(scene);

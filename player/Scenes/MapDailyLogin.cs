@@ -1,4 +1,4 @@
-// The daily login (issue 26): the manager that fires on a day's first start, and the panel it opens,
+// The daily login: the manager that fires on a day's first start, and the panel it opens,
 // with its message (a term of each kind), its OK button and, while the free bag is ready, the button
 // that opens the free bag; both close the panel and bring the map's pointers back.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The fame map's reward popup (issue 26): its background and panel, one part per kind of reward (energy,
+// The fame map's reward popup: its background and panel, one part per kind of reward (energy,
 // gems, dress, dance, the new rank's icon) with their texts, and the close button that hides both; and
 // the sign-in button's tap, which starts the fame map's login.
 using UnityEngine;

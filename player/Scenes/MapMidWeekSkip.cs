@@ -1,4 +1,4 @@
-// The mid-week event's cooldown skip (issue 26): the cooldown popup's skip button, paid in gems through
+// The mid-week event's cooldown skip: the cooldown popup's skip button, paid in gems through
 // the map's purchase panels, and the paid events' collection that the purchase raises.
 using UnityEngine;
 using UnityEngine.UI;

@@ -81,24 +81,24 @@ public static class MapSceneBuilder
 		Placeholders.Set(results, "m_openGachaEvent", new UnityEvent());
 		// ---- end of leaderboard ----
 
-		// The dance shop's scene loads beside the map (issue 16).
+		// The dance shop's scene loads beside the map.
 		package.m_cacheScenes = new[] { new ScenePackage.CacheScene { m_identifier = "DanceShopScene", m_priority = ScenePackage.PriorityType.RequiredByCurrent } };
-		// Its button on the map, with the new-dance badge (issue 34): player/Scenes/MapDanceShop.cs.
+		// Its button on the map, with the new-dance badge: player/Scenes/MapDanceShop.cs.
 		MapDanceShop.Add(package.gameObject, transitionIn);
 		BuildShop(package.gameObject);
 		// The objective lists of the training, rehearsal and show (the costume designer reads them): ObjectiveFunctions ensures them on Start,
 		// from the dance tables the map holds, as a round's scene holds them (a dance bought in the shop beside the map chooses from them too).
 		Match3SceneBuilder.BuildLevelTables(package.gameObject);
 		Placeholders.Child<ObjectiveFunctions>(package.gameObject, "ObjectiveFunctions");
-		// The red room's respin and costume designer (issue 17): player/Scenes/MapRedRoom.cs.
+		// The red room's respin and costume designer: player/Scenes/MapRedRoom.cs.
 		MapRedRoomBuilder.Build(package.gameObject);
-		// The map's part of the tutorial (issue 29): player/Scenes/TutorialFirstSteps.cs.
+		// The map's part of the tutorial: player/Scenes/TutorialFirstSteps.cs.
 		TutorialFirstSteps.Map(package.gameObject, switcher);
-		// The tutorial's middle part (issue 29): player/Scenes/TutorialRehearsal.cs.
+		// The tutorial's middle part: player/Scenes/TutorialRehearsal.cs.
 		TutorialRehearsal.AddToMap(package.gameObject);
-		// The map's daily features (issue 15): built by MapFeatures below.
+		// The map's daily features: built by MapFeatures below.
 		MapFeatures(package.gameObject);
-		// The tutorial's last part (issue 29): player/Scenes/TutorialEnd.cs.
+		// The tutorial's last part: player/Scenes/TutorialEnd.cs.
 		TutorialEnd.AddToMap(package.gameObject);
 		Placeholders.Finish(scene);
 	}
@@ -392,7 +392,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_scrollRect", scroll);
 	}
 
-	// ---- The shop (issue 16): the purchase panels, the energy refill (the shop screen is the ShopScene's, GemShop.cs) ----
+	// ---- The shop: the purchase panels, the energy refill (the shop screen is the ShopScene's, GemShop.cs) ----
 	static void BuildShop(GameObject package)
 	{
 		GameObject shop = Placeholders.Child(package, "Shop");

@@ -1,4 +1,4 @@
-// The stats screen's way in and out (issue 26): the red room's button that opens it on the dance cards,
+// The stats screen's way in and out: the red room's button that opens it on the dance cards,
 // its back buttons (to the dance cards, to the red room), and the move card that a dance's card lists
 // its moves with (DanceCardScript: name, image, level, meter, background, the move's tile, the
 // overlay of a move not owned).

@@ -1,4 +1,4 @@
-// A pro dancer's abilities (issue 27), in the wardrobe's pro dancer panel and its info canvas: the
+// A pro dancer's abilities, in the wardrobe's pro dancer panel and its info canvas: the
 // strength slider with the reference ability button that ProDancerAbilityRender clones along it
 // (its icon, its locked overlay, and its popup naming the ability, opened by a tap), and the
 // ability info that gives each ability its icon and popup term.

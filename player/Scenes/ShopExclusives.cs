@@ -1,4 +1,4 @@
-// The map's exclusive offer (issue 16): the top bar's button with the stock left, its panel (stock
+// The map's exclusive offer: the top bar's button with the stock left, its panel (stock
 // slider, item, buy button through the purchase panels), and the couple on the map, who are dressed
 // in what a purchase brings.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The map's triggered offers (issue 16): the shop's offer panel with its countdown and item icons,
+// The map's triggered offers: the shop's offer panel with its countdown and item icons,
 // the map's offer button with the shortest offer's countdown, the dance unlock rewards that trigger
 // an offer, and the gacha's close that checks them.
 using System.Collections.Generic;

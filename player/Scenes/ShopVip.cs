@@ -1,4 +1,4 @@
-// The map's VIP (issue 16): the VIP bar (not VIP / VIP with its time left), the VIP panel (cost, buy
+// The map's VIP: the VIP bar (not VIP / VIP with its time left), the VIP panel (cost, buy
 // through the purchase panels, back), and the gacha manager that offers the free bag to others and
 // the VIP's free bag (its button opens it, its timer counts down to the next) to VIPs.
 using UnityEngine;

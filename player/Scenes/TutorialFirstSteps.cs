@@ -39,7 +39,7 @@ public static class TutorialFirstSteps
 		ConversationScript result = TutorialLiveRound.Line(ftue.gameObject, "TrainingResultConversation", "Pro dancer",
 			"Well done! Every training earns stars, and five stars unlock the dress rehearsal.", "OK", (ftue, "TriggerIncrementSubState", null));
 
-		// ---- issue 29, BloggerIntro to TrainingResult ----
+		// ---- BloggerIntro to TrainingResult ----
 		ftue.m_StateNodeList = new[]
 		{
 			Node(FtueStoreState.FTUEState.BloggerIntro,

@@ -1,4 +1,4 @@
-// The wardrobe's hint on an unowned dress (issue 27): choosing a dress the player doesn't own leaves
+// The wardrobe's hint on an unowned dress: choosing a dress the player doesn't own leaves
 // it unworn and the wardrobe's m_unobtainedDressChosen opens the popup window saying where it is won
 // (PopupTrigger through the global PopupWindowManager), closed with its OK button.
 using System.Collections.Generic;

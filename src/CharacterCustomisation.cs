@@ -1446,7 +1446,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 	/// <summary>
 	/// Drains m_activeSwapOperations in two phases: first PerformAsynchronous until every op
 	/// reports done, then PerformSynchronous/Complete in the order the render queue controller
-	/// accepts them. Only after both phases do accessory visibility, cloth GPU buffers and
+	/// accepts them. Only after both phases do accessory visibility, the cloth parameters and
 	/// OnSwapComplete run, so those always see the finished meshes and materials.
 	/// </summary>
 	IEnumerator CompleteSwap()

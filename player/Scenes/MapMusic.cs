@@ -1,5 +1,5 @@
 // The music's sound manager (RepetitivePreventScript: a round's, the menu's and the show's track for
-// each dance, for all stores), and the map's music and audio state, set when the map transitions in.
+// each dance, for the US and IN stores), and the map's music and audio state, set when the map transitions in.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -64,9 +64,9 @@ namespace UI
 				for (int i = 0; i < indexes.Count; ++i)
 				{
 					Vector3[] charVertices = new Vector3[6];
-					// Six stream vertices per character (two triangles). The string index lines up
-					// with the quads only while no rich-text tag or dropped glyph comes before the
-					// '$'.
+					// Six stream vertices per character (two triangles), a rich-text tag's characters
+					// included, so the string index lines up with the quads while no glyph before the
+					// '$' is dropped.
 					int bottomIndex = indexes[i] * 6;
 					int topIndex = bottomIndex + 6;
 

@@ -297,8 +297,8 @@ public class AnalyticsHelper
 				int currentTime = DateTime.UtcNow.GetUnixTimestamp();
 
 				int diffTime = currentTime - m_playerProfile.AnalyticsInfo.setUserTypeToRTime;
-				float num = (float)diffTime/86400;
-				float daysSinceInstall = (float)System.Math.Ceiling((double)num);
+				float days = (float)diffTime/86400;
+				float daysSinceInstall = (float)System.Math.Ceiling(days);
 				
 				analyticsEvent["g_rdy"] = (int)daysSinceInstall;
 			}

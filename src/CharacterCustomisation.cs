@@ -2072,8 +2072,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 			}
 		}
 
-		int num = best_matches.Count;
-		switch (num)
+		switch (best_matches.Count)
 		{
 			case 0:
 			{
@@ -2136,8 +2135,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 			break;
 		}
 
-		int num = matches.Count;
-		switch( num )
+		switch( matches.Count )
 		{
 			case 0:
 			{

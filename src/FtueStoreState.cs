@@ -97,8 +97,7 @@ public class FtueStoreState : BaseBehavior {
     }
 
     public bool IsFtueInState(FtueStoreState.FTUEState name) {
-        bool flag = CurrentSuperState == name;
-        return flag;
+        return CurrentSuperState == name;
     }
 
     /// <summary>

@@ -43,12 +43,12 @@ public class GalvodorApiCache {
         return;
 
       if (st.StartsWith("max-age=")) {
-        int num;
+        int maxAgeSeconds;
         // NumberStyles.None rejects signs and spaces, so a value like "max-age=-5" is ignored.
-        bool t = int.TryParse(st.Split("=".ToCharArray())[1], NumberStyles.None, CultureInfo.InvariantCulture, out num);
-        if (t) {
-          if (maxage == -1 || num < maxage)
-            maxage = num;
+        bool parsed = int.TryParse(st.Split("=".ToCharArray())[1], NumberStyles.None, CultureInfo.InvariantCulture, out maxAgeSeconds);
+        if (parsed) {
+          if (maxage == -1 || maxAgeSeconds < maxage)
+            maxage = maxAgeSeconds;
         }
       }
     }

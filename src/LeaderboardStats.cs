@@ -165,16 +165,16 @@ public class LeaderboardStats : MonoBehaviour
 
     private void SetTrophy()
     {
-        int num = m_leaderboardData.m_players[m_activeCharacter].metadata.GetMiscQuantity("LEADERBOARD_TROPHY", 0);
+        int badgeLevel = m_leaderboardData.m_players[m_activeCharacter].metadata.GetMiscQuantity("LEADERBOARD_TROPHY", 0);
 
         // For the local player's own row the live badge level replaces the server copy;
         // PlayerPosition is 1-based, hence the -1.
         if (m_activeCharacter == m_leaderboardData.PlayerPosition - 1)
         {
-            num = LeaderboardsBadge.GetBadgeLevel();
+            badgeLevel = LeaderboardsBadge.GetBadgeLevel();
         }
 
-        if (num == 0)
+        if (badgeLevel == 0)
         {
             m_leaderboardStatsUI.m_trophy.transform.parent.gameObject.SetActive(false);
         }
@@ -182,11 +182,11 @@ public class LeaderboardStats : MonoBehaviour
         {
             m_leaderboardStatsUI.m_trophy.transform.parent.gameObject.SetActive(true);
 
-            m_leaderboardStatsUI.m_trophyCount.text = num.ToString();
+            m_leaderboardStatsUI.m_trophyCount.text = badgeLevel.ToString();
 
             // Levels at or past the last sprite reuse the final sprite and show the numeric
             // counter instead, e.g. with 5 sprites level 7 shows sprite 5 and "7".
-            if (num >= m_trophies.Count)
+            if (badgeLevel >= m_trophies.Count)
             {
                 m_leaderboardStatsUI.m_trophy.sprite = m_trophies[m_trophies.Count - 1];
                 m_leaderboardStatsUI.m_trophyCountRoot.SetActive(true);
@@ -194,7 +194,7 @@ public class LeaderboardStats : MonoBehaviour
             else
             {
                 // Levels are 1-based here; level 0 was already handled by hiding the trophy.
-                m_leaderboardStatsUI.m_trophy.sprite = m_trophies[num - 1];
+                m_leaderboardStatsUI.m_trophy.sprite = m_trophies[badgeLevel - 1];
                 m_leaderboardStatsUI.m_trophyCountRoot.SetActive(false);
             }
         }

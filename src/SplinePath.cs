@@ -101,27 +101,27 @@ public class SplinePath : MonoBehaviour
 		{
 			return m_pointPositions[m_noofPoints-1];
 		}
-		int num = 0;
+		int segmentEnd = 0;
 		// Linear search for the first waypoint whose cumulative distance reaches dist; that
 		// waypoint and the one before bound the segment.
-		while (num < m_noofPoints && m_pointDistances[num] < dist)
+		while (segmentEnd < m_noofPoints && m_pointDistances[segmentEnd] < dist)
 		{
-			num++;
+			segmentEnd++;
 		}
-		if (num == 0)
+		if (segmentEnd == 0)
 		{
 			return m_pointPositions[0];
 		}
-		m_p1n = num - 1;
-		m_p2n = num;
+		m_p1n = segmentEnd - 1;
+		m_p2n = segmentEnd;
 		// Fraction along the segment, e.g. with bounds 2 and 6 and dist 3 this gives 0.25.
 		m_inverse = Mathf.InverseLerp(m_pointDistances[m_p1n], m_pointDistances[m_p2n], dist);
 		if (m_smoothRoute)
 		{
 			// Catmull-Rom needs a neighbour on each side; at the ends the end point is repeated in
 			// its place.
-			m_p0n = num - 2;
-			m_p3n = num + 1;
+			m_p0n = segmentEnd - 2;
+			m_p3n = segmentEnd + 1;
 			if (m_p0n < 0)
 			{
 				m_p0n = 0;
@@ -147,54 +147,54 @@ public class SplinePath : MonoBehaviour
 		}
 
 		// Finds the nearest waypoint, then narrows the distance range around it to within 0.001.
-		float num = Vector3.Distance(m_pointPositions[0], position);
-		int num2 = 0;
+		float nearestDistance = Vector3.Distance(m_pointPositions[0], position);
+		int nearestIndex = 0;
 		for (int i = 1; i < m_noofPoints; i++)
 		{
-			float num3 = Vector3.Distance(m_pointPositions[i], position);
-			if (num3 < num)
+			float distance = Vector3.Distance(m_pointPositions[i], position);
+			if (distance < nearestDistance)
 			{
-				num2 = i;
-				num = num3;
+				nearestIndex = i;
+				nearestDistance = distance;
 			}
 		}
-		float num4 = 0f;
-		float num5 = 0f;
-		if (num2 == 0)
+		float rangeStart = 0f;
+		float rangeEnd = 0f;
+		if (nearestIndex == 0)
 		{
-			num4 = m_pointDistances[0];
+			rangeStart = m_pointDistances[0];
 			// At least two waypoints are required here, or index 1 does not exist.
-			num5 = m_pointDistances[1];
+			rangeEnd = m_pointDistances[1];
 		}
-		else if (num2 == m_noofPoints - 1)
+		else if (nearestIndex == m_noofPoints - 1)
 		{
-			num4 = m_pointDistances[m_noofPoints - 2];
-			num5 = m_pointDistances[m_noofPoints - 1];
+			rangeStart = m_pointDistances[m_noofPoints - 2];
+			rangeEnd = m_pointDistances[m_noofPoints - 1];
 		}
 		else
 		{
-			num4 = m_pointDistances[num2 - 1];
-			num5 = m_pointDistances[num2 + 1];
+			rangeStart = m_pointDistances[nearestIndex - 1];
+			rangeEnd = m_pointDistances[nearestIndex + 1];
 		}
-		float num6 = 0.001f;
+		float tolerance = 0.001f;
 		// Each step cuts a quarter from the side that is further from the position. On a range of
 		// 4 the next range is 3, so the loop ends in a bounded number of steps.
-		while (num5 - num4 > num6)
+		while (rangeEnd - rangeStart > tolerance)
 		{
-			Vector3 a = GetRoutePosition(num4);
-			Vector3 b = GetRoutePosition(num5);
-			float num7 = Vector3.Distance(a, position);
-			float num8 = Vector3.Distance(b, position);
-			if (num7 < num8)
+			Vector3 startPosition = GetRoutePosition(rangeStart);
+			Vector3 endPosition = GetRoutePosition(rangeEnd);
+			float startDistance = Vector3.Distance(startPosition, position);
+			float endDistance = Vector3.Distance(endPosition, position);
+			if (startDistance < endDistance)
 			{
-				num5 = Mathf.Lerp(num4, num5, 0.75f);
+				rangeEnd = Mathf.Lerp(rangeStart, rangeEnd, 0.75f);
 			}
 			else
 			{
-				num4 = Mathf.Lerp(num4, num5, 0.25f);
+				rangeStart = Mathf.Lerp(rangeStart, rangeEnd, 0.25f);
 			}
 		}
-		return (num4+num5)*0.5f;
+		return (rangeStart+rangeEnd)*0.5f;
 	}
 
 	private Vector3 CatmullRom(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float i)
@@ -212,15 +212,15 @@ public class SplinePath : MonoBehaviour
 		{
 			m_pointDistances = new float[m_noofPoints];
 		}
-		float num = 0f;
+		float distance = 0f;
 		for (int i = 0; i < m_noofPoints - 1; i++)
 		{
-			Transform transform = Waypoints[i];
-			Transform transform2 = Waypoints[i + 1];
-			if (transform != null && transform2 != null)
+			Transform waypoint = Waypoints[i];
+			Transform nextWaypoint = Waypoints[i + 1];
+			if (waypoint != null && nextWaypoint != null)
 			{
-				Vector3 localPosition = transform.localPosition;
-				Vector3 localPosition2 = transform2.localPosition;
+				Vector3 localPosition = waypoint.localPosition;
+				Vector3 nextLocalPosition = nextWaypoint.localPosition;
 				if (m_useLocalPositions)
 				{
 					m_pointPositions[i] = Waypoints[i].localPosition;
@@ -229,10 +229,10 @@ public class SplinePath : MonoBehaviour
 				{
 					m_pointPositions[i] = Waypoints[i].position;
 				}
-				m_pointDistances[i] = num;
+				m_pointDistances[i] = distance;
 				// Segment lengths use local positions even when world positions are cached, so
 				// distances ignore any scale on the parents.
-				num += (localPosition - localPosition2).magnitude;
+				distance += (localPosition - nextLocalPosition).magnitude;
 			}
 		}
 		if (m_useLocalPositions)
@@ -243,8 +243,8 @@ public class SplinePath : MonoBehaviour
 		{
 			m_pointPositions[m_noofPoints-1] = Waypoints[m_noofPoints-1].position;
 		}
-		m_pointDistances[m_noofPoints-1] = num;
-		m_totalDistance = num;
+		m_pointDistances[m_noofPoints-1] = distance;
+		m_totalDistance = distance;
 	}
 
 	private void CacheWaypoints()
@@ -289,37 +289,37 @@ public class SplinePath : MonoBehaviour
 			return;
 		}
 		Gizmos.color = (!selected) ? new Color(1f, 1f, 0f, 0.5f) : Color.yellow;
-		Vector3 vector = Waypoints[0].position;
+		Vector3 lineStart = Waypoints[0].position;
 
 		if (m_smoothRoute)
 		{
-			float num = 0f;
-			while (num < m_totalDistance)
+			float distance = 0f;
+			while (distance < m_totalDistance)
 			{
 				if (m_useLocalPositions)
 				{
-					Vector3 vector2 = transform.TransformPoint(GetRoutePosition(num + 1f));
-					Gizmos.DrawLine(vector, vector2);
-					vector = vector2;
+					Vector3 lineEnd = transform.TransformPoint(GetRoutePosition(distance + 1f));
+					Gizmos.DrawLine(lineStart, lineEnd);
+					lineStart = lineEnd;
 				}
 				else
 				{
-					Vector3 vector2 = GetRoutePosition(num + 1f);
-					Gizmos.DrawLine(vector, vector2);
-					vector = vector2;
+					Vector3 lineEnd = GetRoutePosition(distance + 1f);
+					Gizmos.DrawLine(lineStart, lineEnd);
+					lineStart = lineEnd;
 				}
 				// Draws m_editorVisualisationSubsteps segments along the path, each sampled 1 unit
 				// ahead.
-				num += m_totalDistance / m_editorVisualisationSubsteps;
+				distance += m_totalDistance / m_editorVisualisationSubsteps;
 			}
 		}
 		else
 		{
 			for (int i = 0; i < m_noofPoints - 1; i++)
 			{
-				Vector3 vector2 = Waypoints[i + 1].position;
-				Gizmos.DrawLine(vector, vector2);
-				vector = vector2;
+				Vector3 lineEnd = Waypoints[i + 1].position;
+				Gizmos.DrawLine(lineStart, lineEnd);
+				lineStart = lineEnd;
 			}
 		}
 		if (m_drawSpheres)

@@ -106,7 +106,7 @@ public class SwipeSplineCamera : MonoBehaviour
 		}
 
 		BRIBERO.TouchInfo[] touchInfo = BRIBERO.Input.ComputeTouchInfo();
-		bool flag = false;
+		bool swipeInProgress = false;
 		for (int i = 0; i < touchInfo.Length; i++)
 		{
 			switch (touchInfo[i].SwipePhase)
@@ -120,12 +120,12 @@ public class SwipeSplineCamera : MonoBehaviour
 				{
 					SmoothSwipeInput(touchInfo[i]);
 				}
-				flag = true;
+				swipeInProgress = true;
 				break;
 			case TouchInfo.SwipePhaseEnum.SmallSwipe:
 				if (m_smoothSwipe)
 				{
-					flag = true;
+					swipeInProgress = true;
 					SmoothSwipeInput(touchInfo[i]);
 				}
 				break;
@@ -155,7 +155,7 @@ public class SwipeSplineCamera : MonoBehaviour
 			}
 		}
 		// Lets interactable objects ignore taps while a swipe is in progress.
-		InteractableObject.SwipeInProgress = flag;
+		InteractableObject.SwipeInProgress = swipeInProgress;
 	}
 
 	private void SmoothSwipeInput(BRIBERO.TouchInfo touchInfo)
@@ -278,10 +278,10 @@ public class SwipeSplineCamera : MonoBehaviour
 		m_targetTimeElapsed += Time.deltaTime;
 
 		// Goes past 1 on the last frame, so the curve should hold its end value beyond 1.
-		float num = m_targetTimeElapsed / m_targetSwitchTime;
-		float num2 = m_targetSwitchCurve.Evaluate(num);
+		float progress = m_targetTimeElapsed / m_targetSwitchTime;
+		float easedProgress = m_targetSwitchCurve.Evaluate(progress);
 
-		m_currentPointFraction = Mathf.Lerp(m_startPointFraction, m_targetPointFraction, num2);
+		m_currentPointFraction = Mathf.Lerp(m_startPointFraction, m_targetPointFraction, easedProgress);
 		if (m_targetTimeElapsed >= m_targetSwitchTime)
 		{
 			m_speed = 0f;
@@ -296,24 +296,24 @@ public class SwipeSplineCamera : MonoBehaviour
 		m_currentPointFraction = Mathf.Clamp01(m_currentPointFraction);
 
 		// Bounce zone width as a fraction, e.g. 0.5 on a 10 unit path gives 0.05 at each end.
-		float num = (!(m_targetSpline != null)) ? 0f : (m_bounceDistance / m_targetSpline.m_totalDistance);
-		if (m_currentPointFraction < num)
+		float bounceFraction = (!(m_targetSpline != null)) ? 0f : (m_bounceDistance / m_targetSpline.m_totalDistance);
+		if (m_currentPointFraction < bounceFraction)
 		{
 			// Springs back out of the end zone, and speed heading further in is scaled down by
 			// depth.
-			m_currentPointFraction += (num - m_currentPointFraction) * m_bounceSpring;
+			m_currentPointFraction += (bounceFraction - m_currentPointFraction) * m_bounceSpring;
 			if (m_speed < 0f)
 			{
-				m_speed *= m_currentPointFraction / num;
+				m_speed *= m_currentPointFraction / bounceFraction;
 			}
 		}
-		float num2 = 1f - num;
-		if (m_currentPointFraction > num2)
+		float upperBounce = 1f - bounceFraction;
+		if (m_currentPointFraction > upperBounce)
 		{
-			m_currentPointFraction += (num2 - m_currentPointFraction) * m_bounceSpring;
+			m_currentPointFraction += (upperBounce - m_currentPointFraction) * m_bounceSpring;
 			if (m_speed > 0f)
 			{
-				m_speed *= (1f - m_currentPointFraction) / num;
+				m_speed *= (1f - m_currentPointFraction) / bounceFraction;
 			}
 		}
 		SetOnSpline(m_currentPointFraction);

@@ -85,20 +85,20 @@ public static class CharacterObjects
 
 	static CharacterCustomisationData FemaleData()
 	{
-		var q = DanceScript.DanceType.Quickstep;
+		var quickstep = DanceScript.DanceType.Quickstep;
 		CharacterCustomisationData data = ScriptableObject.CreateInstance<CharacterCustomisationData>();
 		// The dresses unlocked by default, which a new player owns (the server's starting inventory), and
 		// the tutorial's bag shows but for CLOTHES1 and CLOTHES9: CLOTHES1, CLOTHES3 and CLOTHES9.
-		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", q, ItemRarity.Common, "red", true), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
-			Clothes("CLOTHES3", DanceScript.DanceType.Jive, ItemRarity.Common, "", true), Clothes("CLOTHES9", q, ItemRarity.Common, "", true) } };
-		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOES1", q), Shoes("SHOES2", DanceScript.DanceType.Jive) } };
+		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHES1", quickstep, ItemRarity.Common, "red", true), Clothes("CLOTHES2", DanceScript.DanceType.Jive, ItemRarity.Rare),
+			Clothes("CLOTHES3", DanceScript.DanceType.Jive, ItemRarity.Common, "", true), Clothes("CLOTHES9", quickstep, ItemRarity.Common, "", true) } };
+		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOES1", quickstep), Shoes("SHOES2", DanceScript.DanceType.Jive) } };
 		data.m_hair = new HairDataOp
 		{
 			m_items = new[] { Hair("HAIR1", "hair/long"), Hair("HAIR2", "hair/bun") },
-			m_hairColors = new[] { new HairDataOp.HairColor { m_id = "HAIRCLR1", m_data = Item<HairColorRecipe>(q) }, new HairDataOp.HairColor { m_id = "HAIRCLR2", m_data = Item<HairColorRecipe>(q) } },
+			m_hairColors = new[] { new HairDataOp.HairColor { m_id = "HAIRCLR1", m_data = Item<HairColorRecipe>(quickstep) }, new HairDataOp.HairColor { m_id = "HAIRCLR2", m_data = Item<HairColorRecipe>(quickstep) } },
 		};
 		data.m_head = Head("HEAD1", "HEAD2", "SKINCLR3", "SKINCLR1", "EYECLR1", "EYECLR2");
-		data.m_eyes = new EyesDataOp { m_items = new[] { new EyesDataOp.Item { m_id = "EYES1", m_data = Item<EyesRecipe>(q) } } };
+		data.m_eyes = new EyesDataOp { m_items = new[] { new EyesDataOp.Item { m_id = "EYES1", m_data = Item<EyesRecipe>(quickstep) } } };
 		data.m_makeup = Makeup("MAKEUP1", "MAKEUP2");
 		data.m_amulets = new AmuletDataOp { m_items = new[] { Amulet("AMULET10"), Amulet("AMULET1"), Amulet("AMULET3"), Amulet("AMULET4"), Amulet("AMULET7"), Amulet("AMULET9") } };
 		// ACCESSORY1, a tiara, does not go with the bun.
@@ -118,17 +118,17 @@ public static class CharacterObjects
 
 	static CharacterCustomisationData MaleData()
 	{
-		var q = DanceScript.DanceType.Quickstep;
+		var quickstep = DanceScript.DanceType.Quickstep;
 		CharacterCustomisationData data = ScriptableObject.CreateInstance<CharacterCustomisationData>();
-		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHESM1", q, ItemRarity.Common), Clothes("CLOTHESM2", q, ItemRarity.Common) } };
-		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOESM1", q), Shoes("SHOESM3", q) } };
+		data.m_clothes = new ClothingDataOp { m_items = new[] { Clothes("CLOTHESM1", quickstep, ItemRarity.Common), Clothes("CLOTHESM2", quickstep, ItemRarity.Common) } };
+		data.m_shoes = new ShoesDataOp { m_items = new[] { Shoes("SHOESM1", quickstep), Shoes("SHOESM3", quickstep) } };
 		data.m_hair = new HairDataOp
 		{
 			m_items = new[] { Hair("HAIRM1", "hair/short"), Hair("HAIRM2", "hair/quiff") },
-			m_hairColors = new[] { new HairDataOp.HairColor { m_id = "HAIRCLRM1", m_data = Item<HairColorRecipe>(q) } },
+			m_hairColors = new[] { new HairDataOp.HairColor { m_id = "HAIRCLRM1", m_data = Item<HairColorRecipe>(quickstep) } },
 		};
 		data.m_head = Head("HEADM1", "HEADM2", "SKINCLRM4", "SKINCLRM3", "EYECLRM1", "EYECLRM2");
-		data.m_eyes = new EyesDataOp { m_items = new[] { new EyesDataOp.Item { m_id = "EYESM1", m_data = Item<EyesRecipe>(q) } } };
+		data.m_eyes = new EyesDataOp { m_items = new[] { new EyesDataOp.Item { m_id = "EYESM1", m_data = Item<EyesRecipe>(quickstep) } } };
 		data.m_makeup = Makeup("MAKEUPM1", "MAKEUPM2");
 		data.m_amulets = new AmuletDataOp { m_items = new AmuletDataOp.Item[0] };
 		data.m_accessories = new AccessoryDataOp { m_jointLookUpTable = new AccessoryDataOp.Joint[0], m_items = new AccessoryDataOp.Item[0] };
@@ -151,14 +151,14 @@ public static class CharacterObjects
 
 	static HeadDataOp Head(string head1, string head2, string skin1, string skin2, string eye1, string eye2)
 	{
-		var q = DanceScript.DanceType.Quickstep;
-		HeadRecipe h1 = Item<HeadRecipe>(q), h2 = Item<HeadRecipe>(q);
+		var quickstep = DanceScript.DanceType.Quickstep;
+		HeadRecipe h1 = Item<HeadRecipe>(quickstep), h2 = Item<HeadRecipe>(quickstep);
 		h1.m_mesh = "heads/" + head1; h2.m_mesh = "heads/" + head2;
 		return new HeadDataOp
 		{
 			m_items = new[] { new HeadDataOp.Item { m_id = head1, m_data = h1 }, new HeadDataOp.Item { m_id = head2, m_data = h2 } },
-			m_skinColorTable = new[] { new HeadDataOp.SkinColor { m_id = skin1, m_data = Item<SkinColorRecipe>(q) }, new HeadDataOp.SkinColor { m_id = skin2, m_data = Item<SkinColorRecipe>(q) } },
-			m_eyeColorTable = new[] { new HeadDataOp.EyeColor { m_id = eye1, m_data = Item<EyeColorRecipe>(q) }, new HeadDataOp.EyeColor { m_id = eye2, m_data = Item<EyeColorRecipe>(q) } },
+			m_skinColorTable = new[] { new HeadDataOp.SkinColor { m_id = skin1, m_data = Item<SkinColorRecipe>(quickstep) }, new HeadDataOp.SkinColor { m_id = skin2, m_data = Item<SkinColorRecipe>(quickstep) } },
+			m_eyeColorTable = new[] { new HeadDataOp.EyeColor { m_id = eye1, m_data = Item<EyeColorRecipe>(quickstep) }, new HeadDataOp.EyeColor { m_id = eye2, m_data = Item<EyeColorRecipe>(quickstep) } },
 		};
 	}
 

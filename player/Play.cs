@@ -263,8 +263,8 @@ public static class Play
 			line.Add("[" + sprite.sprite.name + "]");
 		if (camera != null && !(t is RectTransform) && t.position != Vector3.zero)
 		{
-			Vector3 s = camera.WorldToScreenPoint(t.position);
-			line.Add(string.Format(CultureInfo.InvariantCulture, "at ({0:0}, {1:0})", s.x, s.y));
+			Vector3 screenPoint = camera.WorldToScreenPoint(t.position);
+			line.Add(string.Format(CultureInfo.InvariantCulture, "at ({0:0}, {1:0})", screenPoint.x, screenPoint.y));
 		}
 		Console.WriteLine(string.Join(" ", line));
 		foreach (Transform child in t)

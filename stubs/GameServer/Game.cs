@@ -211,8 +211,8 @@ public partial class Server
 		Add("POST", "/profiles/{p}/purchaseenergy", true, r => Pay(r.Me, (int?)Energy["refilEnergyCostHardCurrency"] ?? 0, () =>
 		{
 			// A refill tops the energy up to the tariff's maximum, never past it.
-			float now = EnergyNow(r.Me);
-			SetEnergy(r.Me, Math.Max(now, Math.Min(now + r.F("energy"), Tariff(r.Me, "energyMaxTariff", "maxEnergyTariffs", "maxEnergy"))));
+			float energy = EnergyNow(r.Me);
+			SetEnergy(r.Me, Math.Max(energy, Math.Min(energy + r.F("energy"), Tariff(r.Me, "energyMaxTariff", "maxEnergyTariffs", "maxEnergy"))));
 		}));
 		Add("POST", "/profiles/{p}/purchaseGeneral", true, r => Pay(r.Me, Price(r), () => MergeKv(r)));
 		Add("POST", "/profiles/{p}/purchaseDanceMoves", true, r => Pay(r.Me, Price(r)));
@@ -260,11 +260,11 @@ public partial class Server
 			// The other players of LeaderboardPlayers.json have no profile: their stats are empty.
 			if (Config.LeaderboardPlayers.Any(o => Str(o["id"]) == r["u"]))
 				return Ok(new JObject { ["data"] = new JObject { ["creationTime"] = 0, ["dev"] = false, ["favouriteItems"] = new JArray(), ["moveCards"] = new JArray(), ["sessions"] = none, ["maxFansFrom"] = none } });
-			if (!Profiles.TryGetValue(r["u"], out Profile t)) return Fail(404, "no such profile");
+			if (!Profiles.TryGetValue(r["u"], out Profile profile)) return Fail(404, "no such profile");
 			return Ok(new JObject { ["data"] = new JObject
 			{
-				["creationTime"] = t.Int("creationTime"), ["dev"] = t.Info["dev"], ["favouriteItems"] = new JArray(), ["moveCards"] = new JArray(),
-				["sessions"] = new JObject { ["training"] = t.Training, ["rehearsal"] = t.Rehearsal, ["show"] = t.Show }, ["maxFansFrom"] = none
+				["creationTime"] = profile.Int("creationTime"), ["dev"] = profile.Info["dev"], ["favouriteItems"] = new JArray(), ["moveCards"] = new JArray(),
+				["sessions"] = new JObject { ["training"] = profile.Training, ["rehearsal"] = profile.Rehearsal, ["show"] = profile.Show }, ["maxFansFrom"] = none
 			} });
 		});
 		Add("GET", "/profiles/{p}/famerewards", true, r => Ok(new JObject { ["rewards"] = Config.FameRewards.DeepClone() }));

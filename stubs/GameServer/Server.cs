@@ -161,12 +161,12 @@ public partial class Server
 			using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); raw = ms.ToArray(); }
 			req.Body = Encoding.UTF8.GetString(raw);
 			string rawUrl = ctx.Request.RawUrl ?? "/";
-			int q = rawUrl.IndexOf('?');
-			req.Path = q < 0 ? rawUrl : rawUrl.Substring(0, q);
+			int queryStart = rawUrl.IndexOf('?');
+			req.Path = queryStart < 0 ? rawUrl : rawUrl.Substring(0, queryStart);
 			try { req.Json = string.IsNullOrWhiteSpace(req.Body) ? null : JToken.Parse(req.Body); } catch (JsonException) { req.Json = null; }
 			lock (Sync)
 			{
-				reply = Dispatch(req, raw, q < 0 ? string.Empty : rawUrl.Substring(q));
+				reply = Dispatch(req, raw, queryStart < 0 ? string.Empty : rawUrl.Substring(queryStart));
 				RequestLog.Add(req.Method + " " + req.Path + " " + reply.Status);
 				if (StateFile != null && req.Method != "GET")
 					File.WriteAllText(StateFile, JsonConvert.SerializeObject(new { Profiles, Buckets, SdkUsers }));

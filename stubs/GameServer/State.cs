@@ -107,14 +107,14 @@ public class ServerConfig
 	// The shop's catalogue (Catalogue.json beside the server): starting items, item costs, products and gacha bags.
 	public ServerConfig()
 	{
-		JObject c = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Catalogue.json")));
-		StartingInventory = (JArray)c["startingItems"];
-		ItemCosts = c["itemCosts"].ToObject<Dictionary<string, int>>();
-		Iaps = (JArray)c["iaps"];
-		OfferTriggers = (JArray)c["offerTriggers"];
-		Exclusives = (JArray)c["exclusives"];
-		General["gachaData"] = c["gachaData"];
-		GachaItems = (JObject)c["items"];
+		JObject catalogue = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Catalogue.json")));
+		StartingInventory = (JArray)catalogue["startingItems"];
+		ItemCosts = catalogue["itemCosts"].ToObject<Dictionary<string, int>>();
+		Iaps = (JArray)catalogue["iaps"];
+		OfferTriggers = (JArray)catalogue["offerTriggers"];
+		Exclusives = (JArray)catalogue["exclusives"];
+		General["gachaData"] = catalogue["gachaData"];
+		GachaItems = (JObject)catalogue["items"];
 	}
 
 	// Three tiers of ten positions: 1st moves up a tier with 50 gems, 2nd and 3rd with 20 gems, the

@@ -81,9 +81,9 @@ namespace UnityEngine
             }
             foreach (Transform child in src.transform.m_children.ToArray())
             {
-                GameObject cc = CopyTree(child.gameObject, map);
-                cc.transform.m_parent = go.transform;
-                go.transform.m_children.Add(cc.transform);
+                GameObject childCopy = CopyTree(child.gameObject, map);
+                childCopy.transform.m_parent = go.transform;
+                go.transform.m_children.Add(childCopy.transform);
             }
             return go;
         }

@@ -142,19 +142,19 @@ namespace UnityEngine.SceneManagement
             Scene old = GetActiveScene();
             if (mode == LoadSceneMode.Single)
                 foreach (Data d in s_scenes.ToArray()) Unload(d);
-            Data scene = New(name, s_build.IndexOf(name));
-            var s = new Scene(scene.handle);
-            if (mode == LoadSceneMode.Single) { s_active = scene.handle; Time.LevelLoaded(); }
+            Data data = New(name, s_build.IndexOf(name));
+            var scene = new Scene(data.handle);
+            if (mode == LoadSceneMode.Single) { s_active = data.handle; Time.LevelLoaded(); }
             if (s_builders.TryGetValue(name, out Action<Scene> build))
             {
-                s_building = scene.handle;
-                try { build(s); }
+                s_building = data.handle;
+                try { build(scene); }
                 catch (Exception e) { EngineLoop.Report(e, null); }
                 finally { s_building = 0; }
             }
             else Debug.Log("Scene '" + name + "' has no builder: it loaded empty.");
-            sceneLoaded?.Invoke(s, mode);
-            if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, s);
+            sceneLoaded?.Invoke(scene, mode);
+            if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
         }
 
         static void Unload(Data d)

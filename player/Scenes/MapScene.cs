@@ -222,7 +222,7 @@ public static class MapSceneBuilder
 	{
 		StatsScreenScript stats = Placeholders.Child<StatsScreenScript>(map, "StatsScreen");
 		stats.m_danceImages = stats.gameObject.AddComponent<DanceCardImages>();
-		stats.m_danceImages.m_logoImagesUnlocked = new System.Collections.Generic.Dictionary<DanceScript.DanceType, Sprite> { [DanceScript.DanceType.Quickstep] = null };
+		stats.m_danceImages.m_logoImagesUnlocked = new Dictionary<DanceScript.DanceType, Sprite> { [DanceScript.DanceType.Quickstep] = null };
 		stats.m_showEmptyDances = true;
 		stats.m_title = Placeholders.Child<Text>(stats.gameObject, "Title").gameObject;
 		stats.m_scrollWindow = Placeholders.Child(stats.gameObject, "Cards");
@@ -238,7 +238,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(card, "m_button", card.gameObject.AddComponent<Button>());
 		Placeholders.Set(card, "m_background", Placeholders.Child<Image>(card.gameObject, "Background"));
 		DanceColourData colours = ScriptableObject.CreateInstance<DanceColourData>();
-		colours.DanceColours = new System.Collections.Generic.List<DanceColourData.DanceColour>();
+		colours.DanceColours = new List<DanceColourData.DanceColour>();
 		Placeholders.Set(card, "m_danceColours", colours);
 		Placeholders.Set(card, "m_lockedObjects", new[] { Placeholders.Child(card.gameObject, "Locked") });
 		Placeholders.Set(card, "m_unlockedObjects", new[] { Placeholders.Child(card.gameObject, "Unlocked") });
@@ -283,7 +283,7 @@ public static class MapSceneBuilder
 	{
 		DailyChallengeEntries entries = Placeholders.Child<DailyChallengeEntries>(map, "DailyChallengeEntries");
 		var standard = DailyChallengeEntries.ChallengeType.Standard;
-		entries.m_dailyChallenges = new System.Collections.Generic.List<DailyChallengeEntries.DailyChallengeEntry>
+		entries.m_dailyChallenges = new List<DailyChallengeEntries.DailyChallengeEntry>
 		{
 			Entry(DailyChallengeEntries.Challenge.CompleteAllDailyChallenges, standard, "CHALLENGE_COMPLETE_ALL", 20),
 			Entry(DailyChallengeEntries.Challenge.EarnStars, standard, "CHALLENGE_EARN_STARS", 5, 3, 6, 9),
@@ -366,7 +366,7 @@ public static class MapSceneBuilder
 		popup.SetActive(false);
 		Placeholders.Wire(button.AddComponent<Button>().onClick, popup, "SetActive", true);
 		ScrollRect scroll = Placeholders.Child<ScrollRect>(popup, "Days");
-		var days = new System.Collections.Generic.List<DailyReward>();
+		var days = new List<DailyReward>();
 		for (int i = 0; i < 5; i++)
 		{
 			DailyReward day = Placeholders.Child<DailyReward>(scroll.gameObject, "Day" + i);
@@ -427,7 +427,7 @@ public static class MapSceneBuilder
 		Placeholders.Set(manager, "m_advertSettings", new List<AdvertConfig>
 		{
 			new AdvertConfig { GamePlacement = GalvodorAdvertManagerPlacement.Gacha.ToString(), ProviderPlacement = "gacha_video", Type = AdvertProvider.AdvertType.RewardVideo,
-				OnStart = new UnityEngine.Events.UnityEvent(), OnFinished = new UnityEngine.Events.UnityEvent(), OnCanceled = new UnityEngine.Events.UnityEvent() }
+				OnStart = new UnityEvent(), OnFinished = new UnityEvent(), OnCanceled = new UnityEvent() }
 		});
 		Placeholders.Set(manager, "m_defaultLimitSettings", new AdvertLimitSettings
 		{
@@ -471,7 +471,7 @@ public static class MapSceneBuilder
 		GameObject watchAd = Placeholders.Child(advertBag.gameObject, "WatchAd");
 		watchAd.SetActive(false);
 		GalvodorAdvertManagerCaller caller = watchAd.AddComponent<GalvodorAdvertManagerCaller>();
-		var finished = new UnityEngine.Events.UnityEvent();
+		var finished = new UnityEvent();
 		Placeholders.Wire(finished, advertBag, "Trigger");
 		Placeholders.Set(caller, "m_onFinishAd", finished);
 		AdvertRenderer renderer = advertBag.gameObject.AddComponent<AdvertRenderer>();
@@ -590,7 +590,7 @@ public static class MapSceneBuilder
 			Placeholders.Wire(buy.onClick, helper, "MakePurchase");
 			visible.Add(buy.gameObject);
 		}
-		var started = new UnityEngine.Events.UnityEvent();
+		var started = new UnityEvent();
 		Placeholders.Wire(started, helper, "ClosePanel");
 		Placeholders.Set(helper, "m_onPurchaseStarted", started);
 		// Its cancel button closes it and tells the purchase's caller.

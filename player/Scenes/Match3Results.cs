@@ -10,16 +10,15 @@ public static class Match3Results
 {
 	public static void Add(GameObject resultsObject, ObjectiveSceneScript results)
 	{
-		GameObject go = resultsObject;
 		var feedback = new Text[3];
 		for (int i = 0; i < feedback.Length; i++)
 		{
-			feedback[i] = Placeholders.Child<Text>(go, "FeedbackText" + i);
+			feedback[i] = Placeholders.Child<Text>(resultsObject, "FeedbackText" + i);
 			feedback[i].gameObject.AddComponent<Animator>();
 		}
 		Placeholders.Set(results, "m_feedbackText", feedback);
 		// The feedback texts' tags, filled by the results' I2 callbacks.
-		I2Tags tags = go.AddComponent<I2Tags>();
+		I2Tags tags = resultsObject.AddComponent<I2Tags>();
 		var variables = new List<I2Variable>();
 		foreach (string name in new[] { "NewDanceMove", "PreviousDanceMove", "NextDanceMove", "MoveUpgradeLevel", "DanceType", "DanceUpgradeLevel" })
 		{
@@ -29,14 +28,14 @@ public static class Match3Results
 		}
 		Placeholders.Set(tags, "m_variableArray", variables.ToArray());
 		Placeholders.Set(results, "m_i2Tags", tags);
-		GameObject tap = Placeholders.Child<Text>(go, "TapToContinue").gameObject;
+		GameObject tap = Placeholders.Child<Text>(resultsObject, "TapToContinue").gameObject;
 		// Its Localize takes the text as its term.
 		tap.GetComponent<Text>().text = "TAP_TO_CONTINUE";
 		tap.AddComponent<I2.Loc.Localize>();
 		tap.SetActive(false);
 		Placeholders.Set(results, "m_tapToContinue", tap);
-		Placeholders.Set(results, "m_multiplierSlider", Placeholders.Child<Slider>(go, "MultiplierSlider"));
-		Placeholders.Set(results, "m_danceProgressUI", ProgressUI(go));
+		Placeholders.Set(results, "m_multiplierSlider", Placeholders.Child<Slider>(resultsObject, "MultiplierSlider"));
+		Placeholders.Set(results, "m_danceProgressUI", ProgressUI(resultsObject));
 		// A reward card hides itself once the player has seen it.
 		const BindingFlags own = BindingFlags.Instance | BindingFlags.NonPublic;
 		foreach (GameObject card in (GameObject[])typeof(ObjectiveSceneScript).GetField("m_rewardsObjList", own).GetValue(results))

@@ -114,8 +114,7 @@ public static class AkSoundEngine
 
     public static AKRESULT GetRTPCValue(string in_pszRtpcName, out float out_rValue)
     {
-        bool found = s_rtpcs.TryGetValue(in_pszRtpcName.ToLowerInvariant(), out out_rValue);
-        return found ? AKRESULT.AK_Success : AKRESULT.AK_IDNotFound;
+        return s_rtpcs.TryGetValue(in_pszRtpcName.ToLowerInvariant(), out out_rValue) ? AKRESULT.AK_Success : AKRESULT.AK_IDNotFound;
     }
 
     public static AKRESULT Suspend()

@@ -153,7 +153,7 @@ namespace Zenject
                 bool active = prefab.activeSelf;
                 prefab.SetActive(false);
                 GameObject go;
-                try { go = (GameObject)UnityEngine.Object.Instantiate(prefab); }
+                try { go = UnityEngine.Object.Instantiate(prefab); }
                 finally { prefab.SetActive(active); }
                 go.name = prefab.name;
                 if (RootTransform != null) go.transform.parent = RootTransform;

@@ -24,7 +24,7 @@ public class MapTests
 		using var env = new GameEnvironment();
 		env.Play(ToTheMap);
 		int start = Gems(env);
-		Assert.Equal("5", GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/Days/Day0/Value").GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal("5", GameObject.Find("MapScene/DailyRewards/DailyRewardsPopup/Days/Day0/Value").GetComponent<Text>().text);
 
 		env.Play("tap DailyRewardsManager.CollectReward", "frames 100", "tap DailyRewardsManager.CollectReward", "frames 100");
 		Assert.Equal(start + 5, Gems(env));

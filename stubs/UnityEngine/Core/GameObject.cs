@@ -137,7 +137,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) => CollectT(type, true, includeInactive, true);
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) { var l = Parents<T>(includeInactive, false); return l.Count > 0 ? l[0] : default; }
-        public Component GetComponentInParent(Type type) => (Component)(object)GetComponentInParent<Component>(type, false);
+        public Component GetComponentInParent(Type type) => GetComponentInParent<Component>(type, false);
         public T[] GetComponentsInParent<T>() => Parents<T>(false, true).ToArray();
         public T[] GetComponentsInParent<T>(bool includeInactive) => Parents<T>(includeInactive, true).ToArray();
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(Parents<T>(includeInactive, true)); }

@@ -43,8 +43,7 @@ namespace UnityEngine
 
         static TextAsset LoadText(string path)
         {
-            string folder = Folder;
-            string dir = Path.Combine(folder, Path.GetDirectoryName(path) ?? "");
+            string dir = Path.Combine(Folder, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
             string name = Path.GetFileName(path);
             foreach (string file in Directory.GetFiles(dir))

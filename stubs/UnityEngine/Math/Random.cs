@@ -9,8 +9,7 @@ namespace UnityEngine
 
         public static void InitState(int seed)
         {
-            uint s = (uint)seed;
-            s0 = s;
+            s0 = (uint)seed;
             s1 = s0 * 1812433253u + 1u;
             s2 = s1 * 1812433253u + 1u;
             s3 = s2 * 1812433253u + 1u;

@@ -8,7 +8,7 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		int maxFrames = 3000;
+		int maxFrames = Play.MaxFrames;
 		string play = null;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{

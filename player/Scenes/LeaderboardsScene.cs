@@ -36,9 +36,9 @@ public static class LeaderboardsSceneBuilder
 		Placeholders.Set(characters, "m_competionObjects", new GameObject[0]);
 		Placeholders.Set(characters, "m_firstPlaceGlitter", Placeholders.Child(couples, "FirstPlaceGlitter"));
 		Type slotType = typeof(LeaderboardCharacterManager).GetNestedType("UITexts", System.Reflection.BindingFlags.NonPublic);
-		Array slots = Array.CreateInstance(slotType, 3);
 		string[] slotNames = { "Previous", "Active", "Next" };
-		for (int i = 0; i < 3; i++)
+		Array slots = Array.CreateInstance(slotType, slotNames.Length);
+		for (int i = 0; i < slotNames.Length; i++)
 		{
 			GameObject slot = Placeholders.Child(canvas, slotNames[i] + "Slot");
 			object texts = Activator.CreateInstance(slotType);

@@ -1270,7 +1270,12 @@ public partial class CharacterCustomisation : MonoBehaviour
 
 	private void RemoveAccessory( AccessoryPlacement placement )
 	{
-		Transform joint = m_placementToJoint[ placement ];
+		// A placement with no joint in the skeleton has no accessory to remove.
+		Transform joint = null;
+		if( m_placementToJoint.TryGetValue( placement, out joint ) == false || joint == null )
+		{
+			return;
+		}
 		GameObject accessory = null;
 		string prevAccessoryId = GetAccessoryAtJoint(joint, placement, out accessory);
 
@@ -1813,10 +1818,7 @@ public partial class CharacterCustomisation : MonoBehaviour
 	{
 		if (m_currentCharacterInfo.accessoryIds.Count > 0) {
 			foreach (AccessoryPlacement placement in Enum.GetValues(typeof(AccessoryPlacement))) {
-				Transform joint = null;
-				if (m_placementToJoint.TryGetValue(placement, out joint) && joint != null) {
-					RemoveAccessory(placement);
-				}
+				RemoveAccessory(placement);
 			}
 		}
 

@@ -7,11 +7,11 @@ public class Match3MovesOfferTests
 {
 	const string Offer = "Match3SceneTraining/BuyMoreMoves/Popup";
 
-	/// <summary>A training round from the map, played until its moves run out and the offer opens.</summary>
+	/// <summary>A training round from the map (seeded: the same board whatever ran before), played until its moves run out and the offer opens.</summary>
 	static Match3Script OutOfMoves(GameEnvironment env)
 	{
 		env.Play("scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "tap DevOptionsMenu.CloseDevMenu",
-			"tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200");
+			"random 1", "tap DevDebugFunctions.LoadTrainingScene", "scene Match3SceneTraining", "frames 200");
 		Match3Script match3 = Match3Script.Instance;
 		for (int i = 0; i < 40 && match3.m_topPanelScript.GetMovesRemaining() > 0; i++)
 			env.Play(Match3Tests.Swipe(true), "frames 100");

@@ -10,8 +10,9 @@ public class Match3ResultsTests
 	{
 		using var env = new GameEnvironment();
 		env.Play("scene Match3SceneLive", "key BackQuote", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene",
-			"tap DevOptionsMenu.CloseDevMenu", "frames 30", "tap DevDebugFunctions.LoadTrainingScene", "frames 200");
-		// A matching swipe from the board shown (the board differs with the day).
+			"tap DevOptionsMenu.CloseDevMenu", "frames 30", "random 1", "tap DevDebugFunctions.LoadTrainingScene", "frames 200");
+		// A matching swipe from the board shown. The round is seeded: on a board drawn from what earlier
+		// code left in Random, the out-of-moves bombs can set off a cascade that runs for minutes.
 		env.Play(Match3Tests.Swipe(true), "frames 150");
 		int cards = Cards(env);
 		env.Play("tap DevDebugFunctions.CompleteAllStarObjectives");

@@ -20,10 +20,11 @@ public class TutorialRehearsalTests
 			"click MapScene/Gacha/GachaPick/FtueBag", "frames 100", "tap GalvodorApiGacha.OnClickNext");
 		const string name = "MapScene/Gacha/OpenTheBox/Results/DressInfoPanel/DressName";
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(name)?.GetComponent<UnityEngine.UI.Text>().text == "CLOTHES3", 300));
-		// The runner's line closes the reveal; the designer's dress (the pro dancer's popup stays open), the rehearsal.
+		// The runner's line closes the reveal; the designer's dress (the pro dancer's popup stays open), the rehearsal, its
+		// board seeded as tutorial.play's.
 		env.Play("tap ConversationOptionPanel.OnClickListener", "frames 5", "tap ConversationOptionPanel.OnClickListener", "frames 30",
 			"click MapScene/RedRoom/CostumeDesignerButton", "frames 5", "click MapScene/RedRoom/CostumeDesignerPopup/Dresses/Optimal/DesignerDressItem(Clone)",
-			"frames 30", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/DressRehearsalPanel/RehearsalButton",
+			"frames 30", "random 1", "click MapScene/RedRoom/ProDancerPopup/ChoicePanel/DressRehearsalPanel/RehearsalButton",
 			"scene Match3SceneLive", "frames 200", "tap ConversationOptionPanel.OnClickListener", "frames 100");
 		Assert.True(Match3Script.Instance.m_runningRehearsalSecondFtue);
 

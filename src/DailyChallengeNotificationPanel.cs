@@ -24,10 +24,9 @@ public class DailyChallengeNotificationPanel : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
+		m_canvasGroup = GetComponent<CanvasGroup>();
         // Force to transparent
 		AlphaZero();
-		// AlphaZero runs before this assignment, so at start it only clears the open flag.
-		m_canvasGroup = GetComponent<CanvasGroup>();
 	}
 
 	void OnDisable()

@@ -47,8 +47,11 @@ public class DanceInfoPanel : MonoBehaviour
         for (int index = 0; index < m_danceMoves.Length; index++)
         {
             DanceCardPanel card = m_danceMoves[index];
-            card.CachedNameBackgroundColour = card.NameBackground.color;
-            card.CachedOuterGlowColour = card.OuterGlow.color;
+            if (card.NameBackground != null && card.OuterGlow != null)
+            {
+                card.CachedNameBackgroundColour = card.NameBackground.color;
+                card.CachedOuterGlowColour = card.OuterGlow.color;
+            }
         }
     }
 
@@ -107,8 +110,11 @@ public class DanceInfoPanel : MonoBehaviour
             else
             {
                 //Make unlocked
-                card.NameBackground.color = card.CachedNameBackgroundColour;
-                card.OuterGlow.color = card.CachedOuterGlowColour;
+                if (card.NameBackground != null && card.OuterGlow != null)
+                {
+                    card.NameBackground.color = card.CachedNameBackgroundColour;
+                    card.OuterGlow.color = card.CachedOuterGlowColour;
+                }
                 card.DanceIcon.color = Color.white;
                 card.WasLocked = false;
                 card.LockIcon.gameObject.SetActive(false);

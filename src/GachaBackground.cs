@@ -164,12 +164,11 @@ public class GachaBackground : MonoBehaviour
 
         if (instant)
         {
-            // With no current background the new one is recorded but not activated here.
             if (null != m_currentBackground)
             {
                 m_currentBackground.m_rootObject.SetActive(false);
-                newBackground.m_rootObject.SetActive(true);
             }
+            newBackground.m_rootObject.SetActive(true);
 
             m_currentBackground = newBackground;
         }

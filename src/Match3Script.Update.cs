@@ -21,14 +21,13 @@ public partial class Match3Script : MonoBehaviour {
             for(int i = 0; i < tileScript.m_threat.m_threatEffects.Count; ++i) {
                ThreatEffect effect = tileScript.m_threat.m_threatEffects[i];
                // If we are not interval based and activate when created
-               if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.AtSpawn && tileScript.m_threat.m_timeAlive == 0 ) {
+               if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.AtSpawn && tileScript.m_threat.m_timeAlive == 0 && !tileScript.m_threat.m_activatedThisTurn ) {
                   // Activate Threat
                   ActivateThreat( tileScript.m_threat, i, x );             
-                  // Setting the lifetime to int.MinValue stops the AtSpawn effect firing
-                  // again, since the lifetime can no longer equal 0 at the next check. It also
-                  // keeps the AfterKMoves and EveryKMoves checks false on later effects of the
-                  // same threat, because the count starts far below zero.
-                  tileScript.m_threat.m_timeAlive = int.MinValue;
+                  // Marking the threat activated stops the AtSpawn effect firing again before the
+                  // next move ages it (UpdateThreatLifetime clears the mark), while the lifetime
+                  // goes on counting for the AfterKMoves and EveryKMoves effects.
+                  tileScript.m_threat.m_activatedThisTurn = true;
                }
                // If we are interval based and our interval is ready to active
                else if( tileScript.m_threat.m_threatEffects[i].m_frequency == ThreatFrequency.AfterKMoves && tileScript.m_threat.m_timeAlive == tileScript.m_threat.m_threatEffects[i].m_kValue ) {

@@ -90,8 +90,7 @@ public class PositionOverObject : MonoBehaviour
 		localPosition.x = (localPosition.x * (m_canvasRect.rect.xMax - m_canvasRect.rect.xMin)) + m_canvasRect.rect.xMin;
 		localPosition.y = (localPosition.y * (m_canvasRect.rect.yMax - m_canvasRect.rect.yMin)) + m_canvasRect.rect.yMin;
 		
-		// Dividing by scaleFactor converts the result into local units of this canvas.
-		localPosition /= m_canvas.scaleFactor;
+		// The canvas rect is already in this canvas's local units, whatever its scale factor.
 		transform.localPosition = localPosition;
 	}
 

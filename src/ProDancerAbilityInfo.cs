@@ -23,12 +23,12 @@ public class ProDancerAbilityInfo : BaseBehavior
       m_abilityInfo.TryGetValue(abilityType, out info);
       if (info != null)
       {
-        if (!string.IsNullOrEmpty(specifier))
+        Sprite specifierImage;
+        if (!string.IsNullOrEmpty(specifier) && m_specifierLookup != null && m_specifierLookup.TryGetValue(specifier, out specifierImage))
         {
-          // Writes into the shared AbilityInfo instance, so the specifier sprite replaces the
-          // type's image for every later caller. An unmatched specifier sets the image to null,
-          // and a null lookup table throws here.
-          m_specifierLookup.TryGetValue(specifier, out info.m_image);
+          // A copy carries the specifier's sprite, so the type's shared info keeps its own image;
+          // an unmatched specifier keeps the type's image.
+          info = new AbilityInfo { m_popupTerm = info.m_popupTerm, m_image = specifierImage };
         }
         return info;
       }

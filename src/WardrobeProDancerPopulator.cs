@@ -119,6 +119,8 @@ public class WardrobeProDancerPopulator : BaseBehavior
             } else if (a.m_proType == ProDancers.ProDancerType.alonzo || a.m_proType == ProDancers.ProDancerType.aliana)
             {
                 // Two owned, default then alpha
+                if (b.m_proType == ProDancers.ProDancerType.alonzo || b.m_proType == ProDancers.ProDancerType.aliana)
+                    return string.Compare(a.m_name, b.m_name);
                 return -1;
             } else if( b.m_proType == ProDancers.ProDancerType.alonzo || b.m_proType == ProDancers.ProDancerType.aliana )
             {

@@ -457,7 +457,7 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 		Logger.debug("SeldeVik.handleEvent kind "+ke.kind+" "+serializeForLog(ke.dict)+" mode="+bratazoMode, Logger.Priority.INFO);
 
 		// Ignore events from client
-		if (ke.dict.ContainsKey("origin") && ke.dict["origin"]=="client") {
+		if (ke.dict.ContainsKey("origin") && ke.dict["origin"].Equals("client")) {
 			Logger.debug("SeldeVik.handleEvent. Ignoring message from client.");
 			return;
 		}
@@ -1007,8 +1007,9 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 					Logger.debug("    "+k+" -> "+(isSecretKey(k) ? "***" : param[k]));
 				}
 				String funname = (String) param["function"];
-				// The indexer throws if no function is registered under funname.
-				Action<Dictionary<String,object>> fun = this.functions[funname];
+				// A function that is not registered is skipped, and the popup still closes.
+				Action<Dictionary<String,object>> fun;
+				this.functions.TryGetValue(funname, out fun);
 				if (fun!=null) {
 					try {
 						fun(param);
@@ -1281,8 +1282,8 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 	{
 		String persDir = Application.persistentDataPath;
 		// The file name starts with the "EVT" prefix that sendUnsentEvents looks for, followed by
-		// a UTC timestamp to the 100-nanosecond tick.
-		String filename = "EVT"+System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
+		// a UTC timestamp to the 100-nanosecond tick, with no colons, which some file systems refuse.
+		String filename = "EVT"+System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH-mm-ss.fffffffZ");
 		String filepath = persDir + "/" + filename;
 		Logger.debug("Writing "+filepath);
 		string json = Json.Serialize(evt);
@@ -1310,6 +1311,7 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 			while((nr=f.Read(buf,0,buf.Length)) > 0) {
 				ms.Write(buf,0,nr);
 			}
+			f.Close();
 			// The file is deleted before the event is sent. A send that fails again with retry
 			// writes a new file.
 			File.Delete(filepath);
@@ -1339,7 +1341,9 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 	public static readonly Queue<Action> executeOnMainThreadQueue = new Queue<Action>();
 	public void executeOnMainThread(Action act)
 	{
-		executeOnMainThreadQueue.Enqueue (act);
+		lock (executeOnMainThreadQueue) {
+			executeOnMainThreadQueue.Enqueue (act);
+		}
 	}
 
 	int frameCount = 0;
@@ -1355,17 +1359,23 @@ public class BratazoEngine : EngineComponent, UserManagerDelegate
 			this.bootstrap ();
 		}
 		// Actions queued from other threads run here on the main thread. The queue is drained
-		// fully each frame, including actions enqueued while draining.
+		// fully each frame, including actions enqueued while draining; each is taken out under
+		// the lock that other threads enqueue under, and run outside it.
 		while (executeOnMainThreadQueue.Count > 0) {
-			executeOnMainThreadQueue.Dequeue ().Invoke ();
+			Action act;
+			lock (executeOnMainThreadQueue) {
+				act = executeOnMainThreadQueue.Dequeue ();
+			}
+			act.Invoke ();
 		}
 		// Events are held in eventQueue until the rules are loaded (webViewReady); before that,
-		// sendEvent only queues. Each event is handled before it is removed, so a handler that
-		// calls sendEvent appends behind it and is processed in this same frame.
+		// sendEvent only queues. Each event is removed before it is handled, so one whose handling
+		// throws is not handled again; a handler that calls sendEvent appends behind it, and that
+		// event is processed in this same frame.
 		while (eventQueue.Count > 0 && webViewReady) {
 			BratazoEvent evt = eventQueue [0];
-			this.handleEvent (evt);
 			eventQueue.RemoveAt (0);
+			this.handleEvent (evt);
 		}
 		maybeNotifyPendingEvents();
 

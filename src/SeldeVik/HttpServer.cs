@@ -127,9 +127,19 @@ namespace SeldeVik
             }
             Logger.debug(logString, SeldeVik.Logger.Priority.INFO);
 
+            // Only pages served from this machine may call the native functions (see LocalServer).
+            string origin = context.Request.Headers.Get ("Origin");
+            if (!LocalServer.isLocalOrigin (origin)) {
+                Logger.debug("LocalServer: refused a request from " + origin, SeldeVik.Logger.Priority.INFO);
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                context.Response.Close();
+                return;
+            }
             var responseHeaders = context.Request.Headers.Get ("Access-Control-Request-Headers");
             if (context.Request.HttpMethod == "OPTIONS") {
-                context.Response.AddHeader ("Access-Control-Allow-Origin", "*");
+                if (origin != null) {
+                    context.Response.AddHeader ("Access-Control-Allow-Origin", origin);
+                }
                 context.Response.AddHeader ("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                 if (responseHeaders != null) {
                     context.Response.AddHeader ("Access-Control-Allow-Headers",responseHeaders);

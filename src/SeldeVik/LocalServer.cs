@@ -161,9 +161,20 @@ namespace SeldeVik
             }
             Logger.debug(logString, SeldeVik.Logger.Priority.INFO);
 
+            // A browser names the page that sends a request in Origin: only pages served from this
+            // machine may call the native functions, and a request with no page behind it is let in.
+            string origin = context.Request.Headers.Get ("Origin");
+            if (!isLocalOrigin (origin)) {
+                Logger.debug("LocalServer: refused a request from " + origin, SeldeVik.Logger.Priority.INFO);
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                context.Response.Close();
+                return;
+            }
             string responseHeaders = context.Request.Headers.Get ("Access-Control-Request-Headers");
             if (context.Request.HttpMethod == "OPTIONS") {
-                context.Response.AddHeader ("Access-Control-Allow-Origin", "*");
+                if (origin != null) {
+                    context.Response.AddHeader ("Access-Control-Allow-Origin", origin);
+                }
                 context.Response.AddHeader ("Access-Control-Allow-Methods", "GET, POST, OPTIONS");
                 if (responseHeaders != null) {
                     context.Response.AddHeader ("Access-Control-Allow-Headers",responseHeaders);
@@ -235,6 +246,12 @@ namespace SeldeVik
                     context.Response.Close();
                 }
             }
+        }
+
+        internal static bool isLocalOrigin (string origin)
+        {
+            Uri uri;
+            return origin == null || (Uri.TryCreate (origin, UriKind.Absolute, out uri) && uri.IsLoopback);
         }
 
         public string performRpcToString (Dictionary<string,object> inputDict){

@@ -263,10 +263,13 @@ public class VisualText : VisualObject {
 				string fileName = dataPath + "/fontx.ttf";
 				File.Copy((string)o, fileName, true);
 				Font f = Resources.Load<Font>(fileName);
+				// Resources.Load reads only what the build holds, not this file, so a font it
+				// cannot give leaves the text in the font it was built with.
 				if(f == null) {
 					Logger.debug("VisualText.init: Loaded font from " + fileName + ": NULL");
+				} else {
+					font = f;
 				}
-				font = f;
 				uiText.font = font;
 				uiText.fontSize = fontSize;
 				uiText.color = color;

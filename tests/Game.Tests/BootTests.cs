@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using BRIBERO;
+using BRIBERO.AssetBundles;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +64,12 @@ public class BootTests
 			Assert.True(Boot.Run(900).Succeeded);
 			Assert.Equal("core bundle", File.ReadAllText(Path.Combine(env.DataDir, "downloadedContent", "core")));
 			Assert.Contains("core", GameUpdater.CoreAssetBundles);
+
+			// A bundle asked for again while its first load is under way loads twice, and both loads finish.
+			BundleLoadOperation first = Singleton<BundleManager>.Instance.LoadBundleAsync("extra");
+			BundleLoadOperation second = Singleton<BundleManager>.Instance.LoadBundleAsync("extra");
+			Assert.True(first.IsDone() && second.IsDone());
+			Assert.NotNull(Singleton<BundleManager>.Instance.GetLoadedAssetBundle("extra"));
 		}
 
 		File.WriteAllText(Path.Combine(platform, "stages.xml"), string.Format(stages, "0123456789abcdef0123456789abcdef"));

@@ -76,10 +76,18 @@ public class Match3BoardTests
 	}
 
 	[Fact]
-	public void A_move_bomb_left_alone_takes_a_move_when_its_countdown_ends_and_the_turn_goes_on()
+	public void A_move_bomb_left_alone_takes_a_move_when_its_countdown_ends_and_the_turn_goes_on_also_with_an_effect_at_its_spawn()
 	{
 		using var env = new GameEnvironment();
+		// The bomb also has an effect (of none) when it spawns, added as the round's scene loads, before its board starts.
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> loaded = (scene, mode) =>
+		{
+			if (scene.name == "Match3SceneTraining")
+				scene.GetRootGameObjects()[0].GetComponentInChildren<Match3Threats>(true).m_threats[0].m_threatEffects.Add(new ThreatEffect { m_frequency = ThreatFrequency.AtSpawn });
+		};
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += loaded;
 		env.Play(Training);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
 		Match3Script match3 = Match3Script.Instance;
 		var exceptions = new System.Collections.Generic.List<string>();
 		Application.LogCallback log = (condition, trace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + trace); };

@@ -8,12 +8,15 @@ using Xunit;
 public class SdkTests
 {
 	[Fact]
-	public void The_sdk_signs_in_loads_the_scheduled_rules_and_becomes_ready_during_the_boot()
+	public void The_sdk_signs_in_loads_the_scheduled_rules_and_becomes_ready_during_the_boot_and_its_popups_close_on_a_function_that_is_not_registered()
 	{
 		string content = Directory.CreateTempSubdirectory("sdk-content").FullName;
-		string rules = "var rules = { appActivated: function(evt) { return { kind: 'noop' }; } };\nfunction initFuncs() {}\n";
+		string rules = "var rules = { appActivated: function(evt) { return { kind: 'noop' }; },\n"
+			+ "shopOpened: function(evt) { return { kind: 'info', msg: { version: '2', title: 'Rate us', priority: 100, content: [],"
+			+ " actions: [ { label: 'Rate', action: 'function', param: { function: 'rateApp' } } ] } }; } };\nfunction initFuncs() {}\n";
 		Directory.CreateDirectory(Path.Combine(content, "bratazo", "packages", "rules1", "assets"));
 		File.WriteAllText(Path.Combine(content, "bratazo", "packages", "rules1", "assets", "rules"), rules);
+		File.WriteAllText(Path.Combine(content, "bratazo", "expgroups.json"), "[ { \"gameId\": \"dancegame\", \"expName\": \"bratazoMode\", \"egName\": \"visible\" } ]");
 
 		using var env = new GameEnvironment(content);
 		env.Server.Config.SdkSchedule = JObject.FromObject(new
@@ -33,6 +36,12 @@ public class SdkTests
 		}
 		Assert.NotNull(BratazoEngine.instance.database.getObject("supports/" + user.userId));
 		Assert.True(File.Exists(Path.Combine(env.DataDir, "bratazo", "packages", "rules1", "assets", "rules")));
+
+		// The button of a popup from the rules names a function that the game does not register (it registers share, showShop and notify).
+		env.Play("scene Match3SceneLive", "tap DevDebugFunctions.callFtueStoreStateDisable", "scene MapScene", "tap ShopAccessor.OpenShopWindow false");
+		Assert.True(EngineLoop.RunUntil(() => BratazoManagerScript.IsShowingPopup(), 60));
+		env.Play("click GlobalObjectLoader/GlobalObjects(Clone)/Bratazo/BratazoPopupBackground/Window/main/ButtonBox/SeldeVik.VisualButton");
+		Assert.False(BratazoManagerScript.IsShowingPopup());
 	}
 
 	[Fact]

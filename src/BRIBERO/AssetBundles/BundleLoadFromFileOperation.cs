@@ -27,14 +27,17 @@ namespace BRIBERO.AssetBundles
 
         /// <summary>
         /// The bundle is added to the shared dictionary once, the first time IsDone is polled after
-        /// the request finishes. It only appears there if someone polls. Add throws if the name is
-        /// already a key.
+        /// the request finishes. It only appears there if someone polls. A second load of the same
+        /// name, begun before the first was done, leaves the first one's bundle there.
         /// </summary>
         public override bool IsDone()
         {
             if (m_request.isDone && !m_done)
             {
-                m_loadedBundles.Add(m_bundleName, m_request.assetBundle);
+                if (!m_loadedBundles.ContainsKey(m_bundleName))
+                {
+                    m_loadedBundles.Add(m_bundleName, m_request.assetBundle);
+                }
 
                 m_done = true;
             }

@@ -163,8 +163,8 @@ namespace BRIBERO.AssetBundles
             Log(LogType.Info, string.Format("Loading Asset Bundle {0}.", assetBundleName));
 
             AssetBundle bundle = GetLoadedAssetBundle(assetBundleName);
-            // Refusing a second load keeps the dictionary from receiving a duplicate key when the
-            // operation completes.
+            // A bundle already loaded is refused; one still loading is loaded again, and the first
+            // operation to report done keeps its bundle.
             if (bundle != null)
             {
                 Log(LogType.Error, "Asset bundle \"" + assetBundleName + "\" is already loaded!");

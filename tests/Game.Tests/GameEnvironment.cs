@@ -40,13 +40,15 @@ public sealed class GameEnvironment : IDisposable
 		foreach (string field in new[] { "ms_updateEndUtcFromServerBusy", "ms_delayBeforeNextUpdateEndUtcFromServerCall" })
 			typeof(ActiveChallenges).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field.EndsWith("Busy") ? (object)false : 0);
 		EngineLoop.Reset();
-		// The SDK keeps its engine, rules and user sign-in for the whole process, as a fresh start
-		// of the game would not: each test starts them anew.
+		// The SDK keeps its engine, rules and user sign-in, and the game its note that the SDK started
+		// (which lifts the start's block on popups), for the whole process, as a fresh start of the
+		// game would not: each test starts them anew.
 		foreach (string field in new[] { "__instance", "rulesText", "userManagerInitialised" })
 		{
 			FieldInfo f = typeof(SeldeVik.BratazoEngine).GetField(field, BindingFlags.Static | BindingFlags.NonPublic);
 			f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
 		}
+		BratazoManagerScript.BratazoStarted = false;
 		// So do the leaderboard's results state and harvest flag.
 		GalvodorApiLeaderboard.LeaderboardsResultState = LeaderboardsResultManager.LeaderboardDisplayState.InProgress;
 		typeof(GalvodorApiLeaderboard).GetProperty("AttemptingHarvest").SetValue(null, false);

@@ -127,12 +127,8 @@ namespace SeldeVik
             }
             Logger.debug(logString, SeldeVik.Logger.Priority.INFO);
 
-            // Only pages served from this machine may call the native functions (see LocalServer).
             string origin = context.Request.Headers.Get ("Origin");
-            if (!LocalServer.isLocalOrigin (origin)) {
-                Logger.debug("LocalServer: refused a request from " + origin, SeldeVik.Logger.Priority.INFO);
-                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
-                context.Response.Close();
+            if (LocalServer.refuseForeignPage (context, origin)) {
                 return;
             }
             var responseHeaders = context.Request.Headers.Get ("Access-Control-Request-Headers");

@@ -161,13 +161,8 @@ namespace SeldeVik
             }
             Logger.debug(logString, SeldeVik.Logger.Priority.INFO);
 
-            // A browser names the page that sends a request in Origin: only pages served from this
-            // machine may call the native functions, and a request with no page behind it is let in.
             string origin = context.Request.Headers.Get ("Origin");
-            if (!isLocalOrigin (origin)) {
-                Logger.debug("LocalServer: refused a request from " + origin, SeldeVik.Logger.Priority.INFO);
-                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
-                context.Response.Close();
+            if (refuseForeignPage (context, origin)) {
                 return;
             }
             string responseHeaders = context.Request.Headers.Get ("Access-Control-Request-Headers");
@@ -248,10 +243,21 @@ namespace SeldeVik
             }
         }
 
-        internal static bool isLocalOrigin (string origin)
+        /// <summary>
+        /// A browser names the page that sends a request in Origin: only pages served from this
+        /// machine may call the native functions, and a request with no page behind it is let in.
+        /// A request from any other page is answered 403 here, and true is returned.
+        /// </summary>
+        internal static bool refuseForeignPage (HttpListenerContext context, string origin)
         {
             Uri uri;
-            return origin == null || (Uri.TryCreate (origin, UriKind.Absolute, out uri) && uri.IsLoopback);
+            if (origin == null || (Uri.TryCreate (origin, UriKind.Absolute, out uri) && uri.IsLoopback)) {
+                return false;
+            }
+            Logger.debug("LocalServer: refused a request from " + origin, SeldeVik.Logger.Priority.INFO);
+            context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+            context.Response.Close();
+            return true;
         }
 
         public string performRpcToString (Dictionary<string,object> inputDict){

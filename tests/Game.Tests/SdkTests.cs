@@ -16,7 +16,7 @@ public class SdkTests
 			+ " actions: [ { label: 'Rate', action: 'function', param: { function: 'rateApp' } } ] } }; } };\nfunction initFuncs() {}\n";
 		Directory.CreateDirectory(Path.Combine(content, "bratazo", "packages", "rules1", "assets"));
 		File.WriteAllText(Path.Combine(content, "bratazo", "packages", "rules1", "assets", "rules"), rules);
-		File.WriteAllText(Path.Combine(content, "bratazo", "expgroups.json"), "[ { \"gameId\": \"dancegame\", \"expName\": \"bratazoMode\", \"egName\": \"visible\" } ]");
+		File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Content", "bratazo", "expgroups.json"), Path.Combine(content, "bratazo", "expgroups.json"));
 
 		using var env = new GameEnvironment(content);
 		env.Server.Config.SdkSchedule = JObject.FromObject(new

@@ -34,10 +34,7 @@ namespace BRIBERO.AssetBundles
         {
             if (m_request.isDone && !m_done)
             {
-                if (!m_loadedBundles.ContainsKey(m_bundleName))
-                {
-                    m_loadedBundles.Add(m_bundleName, m_request.assetBundle);
-                }
+                m_loadedBundles.TryAdd(m_bundleName, m_request.assetBundle);
 
                 m_done = true;
             }
